@@ -1,0 +1,131 @@
+using System;
+using UnityEngine;
+
+public class NuclearBombController : Item {
+    private Rigidbody2D rigid_body;
+    private SpriteRenderer sprite_renderer;
+    private bool blow = false;
+    private int frame = 0;
+    private float frame_ps;
+    private float blow_timer = 1f;
+    private AudioSource audio_source;
+    public AudioClip clipBlow;
+    public GameObject effect_blow;
+    private Action<bool> PauseDelegate;
+
+    public override void OnAwake() {
+        audio_source = GetComponent<AudioSource>();
+        sprite_renderer = transform.GetComponent<SpriteRenderer>();
+        rigid_body = transform.GetComponent<Rigidbody2D>();
+
+        rigid_body.angularVelocity = -50;
+
+        PauseDelegate = (bool pause) => { rigid_body.simulated = !pause; };
+        GameUIController.PauseDelegate += PauseDelegate;
+    }
+
+    public void Setup(bool right) {
+        if (right) {
+            rigid_body.angularVelocity = -50;
+        } else {
+            rigid_body.angularVelocity = 50;
+        }
+    }
+    
+    void Update() {
+        if (GameUIController.Pause) {
+            return;
+        }
+        
+        if (!blow) {
+            if (transform.position.y < 1) {
+                transform.position = new Vector3(transform.position.x, 0, 0);
+                transform.rotation = Quaternion.identity;
+                rigid_body.simulated = false;
+                sprite_renderer.sprite = null;
+
+                blow = true;
+
+                GameObject obj = Instantiate(effect_blow, new Vector2(transform.position.x, 0), Quaternion.identity);
+                obj.GetComponent<ParticleController>().Play(0, 1);
+                
+                SoundManager.PlaySound(audio_source, clipBlow);
+
+                UnityEngine.Object.Destroy(transform.gameObject, 3f);
+
+                blow_timer = 1f;
+            }
+        } else {
+            if (blow_timer >= 1f) {
+                blow_timer += Time.deltaTime;
+
+                if (blow_timer > 1.3f) {
+                    Hit();
+
+                    blow_timer = 0;
+                }
+            }
+        }
+    }
+
+    void Hit() {
+        RaycastHit2D[] hits = Tools.hitsVector(new Vector2(transform.position.x - BearC2Plane.nuclear_bomb_injury_radius, transform.position.y + 1.75f), Vector2.right, BearC2Plane.nuclear_bomb_injury_radius*2f);
+
+        foreach(RaycastHit2D hit in hits) {
+            if(hit.collider.gameObject.layer == Tools.LAYER_CHARACTER && hit.collider.GetType() == typeof(CapsuleCollider2D)) {
+                CharacterController cc = hit.collider.transform.GetComponent<CharacterController>();
+                if(cc != null) {
+                    int value = BearC2Plane.nuclear_bomb_damage[cc.Settings.index];
+                    
+                    cc.Hit(value);
+                }
+            } else if (hit.collider.transform.gameObject.layer == Tools.LAYER_BASE) {
+                Base b = hit.collider.transform.parent.GetComponent<Base>();
+                if(b != null) {
+                    float distance = Mathf.Abs(hit.collider.transform.position.x - transform.position.x);
+                    if (distance < BearC2Plane.nuclear_bomb_injury_radius) {
+                        float r = (1 - distance / BearC2Plane.nuclear_bomb_injury_radius);
+                        int final = (int)(float)BearC2Plane.nuclear_bomb_damage[BearC2Plane.nuclear_bomb_damage.Length-1];
+                        final = (int)(final * r);
+                    
+                        b.Hit(final);
+                    }
+                }
+            }
+        }
+    }
+
+    public override void Destroy() {
+        GameUIController.PauseDelegate -= PauseDelegate;
+    }
+    
+    public override byte[] SetupState {
+        get {
+            if (blow) {
+                return null;
+            }
+            
+            byte[] stream = new byte[4];
+            
+            Tools.set(ref stream, 0, transform.position.x);
+            Tools.set(ref stream, 1, transform.position.y);
+            Tools.set(ref stream, 2, transform.eulerAngles.z);
+            Tools.set(ref stream, 3, rigid_body.velocity.y);
+            Tools.set(ref stream, 4, blow_timer);
+            
+            return stream;
+        }
+
+        set {
+            Vector2 position = transform.position;
+            position.x = Tools.getF(value, 0);
+            position.y = Tools.getF(value, 1);
+
+            blow_timer = Tools.getF(value, 4);
+
+            transform.position = position;
+            transform.eulerAngles = new Vector3(0, 0, Tools.getF(value, 2));
+            rigid_body.velocity = new Vector2(0f, Tools.getF(value, 3));
+        }
+    }
+}

@@ -1,0 +1,144 @@
+using System;
+using UnityEngine;
+
+public class PlasmaController : Item {
+    private float damage_timer = 0;
+    private float duration_timer = 0;
+    private bool stop = false;
+    private int additional_damage;
+    private Color plasma_color = new Color(52.0f / 256, 197.0f / 256, 41.0f / 256);
+    private ParticleSystem line, bubble;
+    private Action<bool> PauseDelegate;
+    
+    public override void OnAwake() {
+        line = transform.Find("lines").GetComponent<ParticleSystem>();
+        bubble = transform.Find("bubble").GetComponent<ParticleSystem>();
+
+        damage_timer = VampireC1Magician.plasma_damage_interval;
+
+        PauseDelegate = (bool pause) => {
+            if (pause) {
+                if (line.isPlaying) {
+                    line.Pause();
+                }
+                if(bubble.isPlaying) {
+                    bubble.Pause();
+                }
+            } else {
+                if (line.isPaused) {
+                    line.Play();
+                }
+                if(bubble.isPaused) {
+                    bubble.Play();
+                }
+            }
+        };
+        GameUIController.PauseDelegate += PauseDelegate;
+    }
+
+    void Update() {
+        if (GameUIController.Pause) {
+            return;
+        }
+        
+        duration_timer -= Time.deltaTime;
+        damage_timer += Time.deltaTime;
+        
+        if (!stop) {
+            RaycastHit2D[] hits = Tools.hitsVector(new Vector2(transform.position.x - VampireC1Magician.plasma_injury_radius, transform.position.y + 2), Vector2.right, VampireC1Magician.plasma_injury_radius * 2);
+            
+            foreach(RaycastHit2D hit in hits) {
+                if(hit.collider.gameObject.layer == Tools.LAYER_ENEMY && hit.collider.GetType() == typeof(CapsuleCollider2D)) {
+                    CharacterController cc = hit.collider.transform.GetComponent<CharacterController>();
+                    if(cc != null) {
+                        if (duration_timer > 0) {
+                            if (!cc.GetTrigger(Tools.GREEN_PLASMA)) {
+                                Debug.Log("GREEN_PLASMA true ID[" + transform.GetInstanceID() + "]");
+                                cc.SetDamageReduction(VampireC1Magician.plasma_debuff[cc.Settings.index], 0f);
+                                cc.SetChangeColor(plasma_color);
+                                cc.SetTrigger(Tools.GREEN_PLASMA, true);
+                            }
+                            if (damage_timer > VampireC1Magician.plasma_damage_interval) {
+                                int value = VampireC1Magician.plasma_damage[cc.Settings.index];
+                                value += VampireC1Lance.willtowin_damage;
+                                value += additional_damage;
+                                cc.Hit(value);
+                            }
+                        } else {
+                            if (cc.GetTrigger(Tools.GREEN_PLASMA)) {
+                                Debug.Log("GREEN_PLASMA false ID[" + transform.GetInstanceID() + "]");
+                                cc.SetDamageReduction(0, 0);
+                                cc.SetChangeColor(Color.white, 0.5f);
+                                cc.SetTrigger(Tools.GREEN_PLASMA, false);
+                            }
+                        }
+                    }
+                } else if(hit.collider.gameObject.layer == Tools.LAYER_ENEMY_BASE && damage_timer > VampireC1Magician.plasma_damage_interval) {
+                    Base b = hit.collider.transform.parent.GetComponent<Base>();
+                    int value = VampireC1Magician.plasma_damage[VampireC1Magician.plasma_damage.Length-1];
+                    value += VampireC1Lance.willtowin_damage;
+                    value += additional_damage;
+                    if(b != null) {
+                        b.Hit(value);
+                    }
+                }
+            }
+        } 
+        
+        if (damage_timer > VampireC1Magician.plasma_damage_interval) {
+            damage_timer -= VampireC1Magician.plasma_damage_interval;
+        }
+
+        if (duration_timer < 0) {
+            if (!stop) {
+                line.Stop();
+                bubble.Stop();
+                stop = true;
+            }
+            
+            if (duration_timer < (-2)) {
+                Destroy(transform.gameObject);
+            }
+        }
+    }
+
+    public void start(float x, int additional_damage) {
+        Debug.Log("PlasmaController: x[" + x + "]");
+        Vector2 position = transform.position;
+        position.y = 0;
+        position.x = x;
+
+        duration_timer = VampireC1Magician.plasma_injury_duration;
+        transform.position = position;
+
+        this.additional_damage = additional_damage;
+    }
+
+    public override void Destroy() {
+        GameUIController.PauseDelegate -= PauseDelegate;
+    }
+
+    
+    // ITEM
+    public override byte[] SetupState {
+        get {
+            byte[] stream = new byte[4];
+            Tools.set(ref stream, 0, transform.position.x);
+            Tools.set(ref stream, 1, transform.position.y);
+            Tools.set(ref stream, 2, duration_timer);
+            Tools.set(ref stream, 3, damage_timer);
+            return stream;
+        }
+
+        set {
+            Vector2 position = transform.position;
+            position.x = Tools.getF(value, 0);
+            position.y = Tools.getF(value, 1);
+
+            transform.position = position;
+            
+            duration_timer = Tools.getF(value, 2);
+            damage_timer = Tools.getF(value, 3);
+        }
+    }
+}

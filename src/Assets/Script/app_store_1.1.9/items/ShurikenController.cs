@@ -1,0 +1,129 @@
+using System;
+
+using UnityEngine;
+
+public class ShurikenController : Item
+{
+    Rigidbody2D rigid_body;
+    CircleCollider2D circle_collider;
+    SpriteRenderer sprite_renderer;
+    AudioSource audio_source;
+    ParticleSystem particle_system;
+    
+    public AudioClip hitClip;
+
+    Action<bool> PauseDelegate;
+
+    public override void OnAwake()
+    {
+        audio_source = GetComponent<AudioSource>();
+        rigid_body = transform.GetComponent<Rigidbody2D>();
+        circle_collider = transform.GetComponent<CircleCollider2D>();
+        sprite_renderer = transform.GetComponent<SpriteRenderer>();
+        particle_system = transform.GetComponent<ParticleSystem>();
+
+        PauseDelegate = pause =>
+        {
+            rigid_body.simulated = !pause;
+        };
+        GameUIController.PauseDelegate += PauseDelegate;
+    }
+
+    bool destory;
+    void Update()
+    {
+        if (GameUIController.Pause) return;
+
+        if (!destory)
+        {
+            transform.Rotate(0f, 0f, Time.deltaTime * 150f);
+
+            if (transform.position.y < 0f)
+            {
+                destroy();
+                transform.position = new Vector3(transform.position.x, 0f, 0f);
+            }
+        }
+    }
+    public void drop(Vector3 source, Vector3 target)
+    {
+        transform.position = source;
+
+        rigid_body.simulated = true;
+        float error_angle = (1f - (UnityEngine.Random.value - 0.5f) * 0.2f);
+        float angle = Tools.CalcAngle(true, rigid_body.gravityScale, BearC2Pitcher.shuriken_throwing_power, source, target) + error_angle;
+
+        Vector3 vec = (Quaternion.Euler(0, 0, angle) * Vector3.right).normalized;
+
+        rigid_body.velocity = vec * BearC2Pitcher.shuriken_throwing_power;
+    }
+    void OnTriggerEnter2D(Collider2D collider)
+    {
+        if (collider.gameObject.layer == 9 && collider.GetType() == typeof(CapsuleCollider2D))
+        {
+            CharacterController cc = collider.transform.GetComponent<CharacterController>();
+            if (cc != null)
+            {
+                int damage = BearC2Pitcher.settings.damage[cc.Settings.index] + BearC2Pitcher.value_upgrade_damage_shuriken;
+                
+                cc.Hit(damage);
+
+                destroy();
+            }
+        }
+        else if (collider.gameObject.layer == 11)
+        {
+            Base b = collider.transform.parent.GetComponent<Base>();
+            if (b != null)
+            {
+                int damage = BearC2Pitcher.settings.damage[BearC2Pitcher.settings.damage.Length - 1] + BearC2Pitcher.value_upgrade_damage_shuriken;
+                
+                b.Hit(damage);
+
+                destroy();
+            }
+        }
+    }
+    void destroy()
+    {
+        destory = true;
+        Destroy(particle_system);
+
+        rigid_body.simulated = false;
+        circle_collider.enabled = false;
+        
+        sprite_renderer.sprite = null;
+
+        SoundManager.PlaySound(audio_source, hitClip);
+        Destroy(transform.gameObject, 2f);
+    }
+    public override void Destroy()
+    {
+        GameUIController.PauseDelegate -= PauseDelegate;
+    }
+    public override byte[] SetupState
+    {
+        get
+        {
+            if (destory) return null;
+
+            byte[] bytes = new byte[4];
+
+            Tools.set(ref bytes, 0, transform.position.x);
+            Tools.set(ref bytes, 1, transform.position.y);
+
+            Tools.set(ref bytes, 2, rigid_body.velocity.x);
+            Tools.set(ref bytes, 3, rigid_body.velocity.y);
+
+            return bytes;
+        }
+        set
+        {
+            rigid_body.simulated = true;
+
+            transform.position = new Vector2(Tools.getF(value, 0), Tools.getF(value, 1));
+
+            rigid_body.velocity = new Vector2(Tools.getF(value, 2), Tools.getF(value, 3));
+        }
+    }
+}

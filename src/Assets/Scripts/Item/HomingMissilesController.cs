@@ -1,0 +1,259 @@
+using UnityEngine;
+using System;
+
+public class HomingMissilesController : Item
+{
+	bool blow;
+	bool fuel_end;
+	float fuel_volume;
+	float velocity;
+	float angular_velocity;
+
+	float random_timer;
+	float random_angle;
+
+	public GameObject effect_blow;
+	SpriteRenderer sprite_renderer;
+
+	AudioSource audio_source;
+	ParticleController exhaust;
+
+	Transform target;
+    Vector2 pos;
+    Vector2 direction_velocity;
+
+    public AudioClip blowClip;
+
+	public override void OnAwake()
+    {
+		fuel_volume = BearC2Katiusha.rocker_fuel + UnityEngine.Random.value;
+
+		audio_source = GetComponent<AudioSource>();
+		sprite_renderer = transform.GetComponent<SpriteRenderer>();
+
+		exhaust = transform.Find("exhaust").GetComponent<ParticleController>();
+	}
+
+	// Update is called once per frame
+	void Update()
+    {
+		if(GameUIController.Pause)
+        {
+			return;
+        }
+
+		if(!blow)
+        {
+			if(fuel_end)
+            {
+				//курс
+				pos = transform.position;
+				direction_velocity += Vector2.down * 9.8f * Time.deltaTime;
+				if(direction_velocity.magnitude > 15)
+                {
+					direction_velocity += direction_velocity * Time.deltaTime * -0.9f;
+				}
+				transform.position += (Vector3)direction_velocity * Time.deltaTime;
+				//скорость поворота
+				Vector2 f = Quaternion.Euler(0f, 0f, angular_velocity * Time.deltaTime) * transform.up;
+				transform.up = f;
+
+                if(transform.position.y < 0)
+                {
+					Blow();
+					return;
+				}
+			}
+			else
+            {
+				fuel_volume -= Time.deltaTime;
+				if(fuel_volume < 0 || transform.position.y < 0)
+                {
+					fuel_end = true;
+					exhaust.Stop();
+					return;
+                }
+
+				//start update update направления полета
+				pos = transform.position;
+				Vector2 dir1 = transform.up;
+				if (target != null)
+                {
+					random_timer -= Time.deltaTime;
+					if(random_timer < 0)
+                    {
+						random_timer = UnityEngine.Random.value * 2;
+						random_angle = (UnityEngine.Random.value - 0.5f) * 50;
+                    }
+
+					//курс
+					Vector2 dir0 = (target.position - transform.position).normalized;
+					float angle = Vector2.SignedAngle(transform.up, dir0) + random_angle;
+					float k = Mathf.Abs(angle) / 30;
+					angular_velocity = 50 * k;
+					if(angle < -1)
+                    {
+						angular_velocity = -50 * k;
+					}
+					else if(angle > 1)
+                    {
+						angular_velocity = 50 * k;
+                    }
+					//скорость поворота
+					dir1 = Quaternion.Euler(0f, 0f, angular_velocity * Time.deltaTime) * transform.up;
+					transform.up = dir1;
+
+                    direction_velocity = dir1 * velocity;
+                }
+				else
+                {
+					fuel_volume = 0;
+					fuel_end = true;
+					exhaust.Stop();
+					return;
+				}
+				//end update
+				transform.position += (Vector3)direction_velocity * Time.deltaTime;
+			}
+
+			//update hit
+			UpdateHit();
+		}
+	}
+
+	void UpdateHit()
+    {
+		Vector2 dir0 = (Vector2)transform.position - pos;
+		RaycastHit2D[] hits = Physics2D.RaycastAll(pos, dir0, dir0.magnitude, CharacterController.BASE_LAYER);
+		Debug.DrawLine(pos, transform.position, Color.green);
+		foreach(RaycastHit2D hit in hits)
+        {
+			if(hit.collider.gameObject.layer == (int)CharacterController.Layers.VAMPIRE && hit.collider.GetType() == typeof(CapsuleCollider2D))
+            {
+				Blow();
+				return;
+            }else if(hit.collider.gameObject.layer == (int)CharacterController.Layers.VAMPIRE_BASE)
+            {
+				Blow();
+				return;
+            }
+        }
+	}
+
+	void Blow()
+    {
+		SoundManager.PlaySound(audio_source, blowClip, 0.1f);
+		blow = true;
+		sprite_renderer.sprite = null;
+		var prefab = Instantiate(effect_blow, new Vector3(transform.position.x, transform.position.y, 0), Quaternion.identity);
+		prefab.GetComponent<ParticleController>().Play(0, 3);
+		exhaust.Stop();
+		Destroy(transform.gameObject, 3);
+		//damage
+		var hits = Tools.hitsVector(new Vector2(transform.position.x - BearC2Katiusha.rocket_damage_radius, transform.position.y), Vector2.right, BearC2Katiusha.rocket_damage_radius * 2, CharacterController.BASE_LAYER);
+		foreach(var hit in hits)
+        {
+			if (hit.collider.gameObject.layer == (int)CharacterController.Layers.VAMPIRE && hit.collider.GetType() == typeof(CapsuleCollider2D))
+			{
+				CharacterController unit = hit.collider.transform.GetComponent<CharacterController>();
+				if (unit != null)
+				{
+					int damage = BearC2Katiusha.settings.damage[unit.Settings.index] + BearC2Katiusha.value_upgrade_damage;
+					unit.Hit(damage);
+				}
+				break;
+			}
+			else if (hit.collider.gameObject.layer == (int)CharacterController.Layers.VAMPIRE_BASE)
+			{
+				Base unit = hit.collider.transform.parent.GetComponent<Base>();
+				if (unit != null)
+				{
+					int damage = BearC2Katiusha.settings.damage[BearC2Katiusha.settings.damage.Length - 1] + BearC2Katiusha.value_upgrade_damage;
+					unit.Hit(damage);
+				}
+				break;
+			}
+		}
+	}
+
+	public void Launch(Transform transform, Vector2 direction)
+    {
+		this.target = transform;
+		this.transform.up = direction;
+
+		velocity = 15 + UnityEngine.Random.value * 7;
+	}
+
+	public override void Destroy()
+    {
+
+    }
+
+	public override byte[] SetupState
+	{
+		get
+		{
+			if(blow)
+            {
+				return null;
+            }
+
+			byte[] mass = null;
+
+			int arg0 = 0;
+			Tools.set(ref arg0, 0, fuel_end);
+
+			Tools.set(ref mass, 0, arg0);
+			Tools.set(ref mass, 1, transform.position.x);
+			Tools.set(ref mass, 2, transform.position.y);
+			Tools.set(ref mass, 3, velocity);
+			if(target != null)
+            {
+				Tools.set(ref mass, 4, target.gameObject.GetInstanceID());
+            }
+			else
+            {
+				Tools.set(ref mass, 4, 0);
+			}
+			Tools.set(ref mass, 5, pos.x);
+			Tools.set(ref mass, 6, pos.y);
+			Tools.set(ref mass, 7, fuel_volume);
+			Tools.set(ref mass, 8, transform.up.x);
+			Tools.set(ref mass, 9, transform.up.y);
+			Tools.set(ref mass, 10, angular_velocity);
+			Tools.set(ref mass, 11, direction_velocity.x);
+			Tools.set(ref mass, 12, direction_velocity.y);
+
+			return mass;
+		}
+
+		set
+		{
+			//data
+			int arg0 = Tools.getI(value, 0);
+			fuel_end = Tools.getB(arg0, 0);
+			if(fuel_end)
+            {
+				exhaust.Stop();
+			}
+			velocity = Tools.getF(value, 3);
+			transform.position = new Vector2(Tools.getF(value, 1), Tools.getF(value, 2));
+			pos = new Vector2(Tools.getF(value, 5), Tools.getF(value, 6));
+			fuel_volume = Tools.getF(value, 7);
+			transform.up = new Vector3(Tools.getF(value, 8), Tools.getF(value, 9), 0);
+			angular_velocity = Tools.getF(value, 10);
+			direction_velocity = new Vector2(Tools.getF(value, 11), Tools.getF(value, 12));
+
+			//find tank from list
+			int au = Tools.getI(value, 4);
+			foreach (var obj in LevelManager.list_vampires)
+            {
+				if(obj.gameObjectIdOld == au)
+                {
+					target = obj.transform;
+					break;
+                }
+            }
+		}
+	}
+}

@@ -1,0 +1,238 @@
+using UnityEngine;
+
+public class BulletController : Item {
+
+	private SpriteRenderer sprite_renderer;
+	private ParticleController particle_controller;
+
+	//Запущен
+	private bool run;
+
+	//В момент взрыва
+	private bool blow;
+
+	//Урон
+	private int[] damage;
+
+	//Таймер взрыва
+	private float timer;
+
+	private float lifeitimer;
+
+	private Vector2 pos;
+	private Vector2 velocity;
+
+	private int extra_damage;
+
+
+	//Столкновение с данным коллайдером
+
+	//0 - столкновение с любыми коллайдерами
+	public int collider_id;
+	public int mask;
+
+	public override void OnAwake () {
+		particle_controller = transform.GetComponent<ParticleController>();
+		sprite_renderer = transform.GetComponent<SpriteRenderer>();
+
+		run = false;
+		blow = false;		
+	}
+	
+	// Update is called once per frame
+	void Update () {
+		if (GameUIController.Pause) return;
+		if (!run) return;
+		lifeitimer += Time.deltaTime;
+		if (lifeitimer > 3f) {
+			Destroy (transform.gameObject);
+			return;
+		}
+
+		if (!blow) {
+			if (transform.position.y < 0) Blow();
+			pos = transform.position;
+			transform.position = (Vector2)transform.position + velocity * Time.deltaTime;
+			UpdateHit();
+
+		} else {
+			timer += Time.deltaTime;
+			if (timer > 0.5f) {
+				Destroy(transform.gameObject);
+			}
+		}
+
+	}
+
+	void UpdateHit() {
+		Vector2 pos2 = transform.position;
+		Vector2 dir = pos2 - pos;
+
+		var hits = Physics2D.RaycastAll(pos, dir, dir.magnitude, mask);
+		Debug.DrawLine (pos, pos + dir * dir.magnitude, Color.green);
+		foreach( var hit in hits) {
+			if (collider_id == 0) {
+				if (hit.collider.GetType() == typeof(CapsuleCollider2D)) {
+					var controller = hit.collider.transform.GetComponent<CharacterController> ();
+					if (controller != null) {
+						int damage_ = extra_damage;
+						if (damage != null && controller.Settings.index < damage.Length) damage_ += damage [controller.Settings.index];
+						controller.Hit (damage_);
+						Blow ();
+						return;
+					}
+				} else if (hit.collider.GetType() == typeof(PolygonCollider2D)) {
+					Base baseControl = hit.collider.transform.parent.GetComponent<Base> ();
+					if (baseControl != null) {
+						int damage_ = extra_damage;
+						if (damage != null && damage.Length > 0) damage_ += damage [damage.Length - 1];
+						baseControl.Hit (damage_);
+						Blow ();
+						return;
+					}
+				}
+			} else if (hit.collider.GetInstanceID () == collider_id) {
+				if (hit.collider.GetType() == typeof(PolygonCollider2D)) {
+					Base baseControl = hit.collider.transform.parent.GetComponent<Base> ();
+					if (baseControl != null) {
+						int damage_ = extra_damage;
+						if (damage != null && damage.Length > 0) damage_ += damage [damage.Length - 1];
+						baseControl.Hit (damage_);
+						Blow ();
+						return;
+					}
+				} else {
+					var controller = hit.collider.transform.GetComponent<CharacterController> ();
+					if (controller != null) {
+						int damage_ = extra_damage;
+						if (damage != null && controller.Settings.index < damage.Length) damage_ += damage [controller.Settings.index];
+						controller.Hit (damage_);
+						Blow ();
+						return;
+					}
+				}
+			} 
+		}	
+	}
+
+	//Выстрелить
+	public void Shoot(Vector2 velocity, int mask, int[] damage, int extra_damage, int collider_id) {
+		this.damage = damage;
+		this.velocity = velocity;
+		this.mask = mask;
+
+		this.extra_damage = extra_damage;
+		if (velocity.x < 0) transform.localScale = new Vector3(
+			-1, 1, 1
+		);
+
+		this.collider_id = collider_id;
+
+		run = true;
+		timer = 0;
+		if (particle_controller != null) particle_controller.Play(0, 0);
+	}
+
+	public void Shoot(Vector2 velocity, int mask, int[] damage, int extra_damage) {
+		Shoot (velocity, mask, damage, extra_damage, 0x0);
+	}
+
+	void Blow() {
+		timer = 0;
+		blow = true;
+		if (particle_controller != null ) particle_controller.Stop(0);
+		sprite_renderer.sprite = null;
+	}
+
+	// Уничтожение объекта
+	public override void Destroy() {
+	}
+
+
+	// Восстановить сохранённое состояние
+	public override byte[] SetupState { 
+		get {
+			//Ничего не сохраняем если взорвался
+			if (blow) return null;
+
+			int z0 = 0;
+			Tools.set(ref z0, 0, run);
+			Tools.set(ref z0, 1, blow);
+
+			byte[] s = null;
+
+			Tools.set(ref s, 0, transform.position.x);
+			Tools.set(ref s, 1, transform.position.y);
+			Tools.set(ref s, 2, lifeitimer);
+			Tools.set(ref s, 3, timer);
+			Tools.set(ref s, 4, mask);
+			Tools.set(ref s, 5, z0);
+
+			Tools.set(ref s, 6, velocity.x);
+			Tools.set(ref s, 7, velocity.y);
+			Tools.set(ref s, 8, pos.x);
+			Tools.set(ref s, 9, pos.y);
+
+			Tools.set(ref s, 10, collider_id);
+			Tools.set(ref s, 11, extra_damage);
+
+
+			if (damage != null && damage.Length >= 0x9) {
+				Tools.set(ref s, 12, damage[0x0]);
+				Tools.set(ref s, 13, damage[0x1]);
+				Tools.set(ref s, 14, damage[0x2]);
+				Tools.set(ref s, 15, damage[0x3]);
+				Tools.set(ref s, 16, damage[0x4]);
+				Tools.set(ref s, 17, damage[0x5]);
+				Tools.set(ref s, 18, damage[0x6]);
+				Tools.set(ref s, 19, damage[0x7]);
+				Tools.set(ref s, 20, damage[0x8]);
+			}
+			return s;
+		} set {
+			//Если при восстановлении объект уже взорвался то эта функция не будет вызвана
+
+			// Здесь нужно восстановить все значения
+			transform.position = new Vector2(
+				Tools.getF(value, 0),
+				Tools.getF(value, 1)
+			);
+			lifeitimer = Tools.getF(value, 2);
+			timer = Tools.getF(value, 3);
+			mask = Tools.getI(value, 4);
+			int z0 = Tools.getI(value, 5);
+
+			velocity = new Vector2(
+				Tools.getF(value, 6),
+				Tools.getF(value, 7)
+			);
+
+			pos = new Vector2(
+				Tools.getF(value, 8),
+				Tools.getF(value, 9)
+			);
+
+			collider_id = Tools.getI(value, 10);
+			extra_damage = Tools.getI(value, 11);
+
+			if (particle_controller != null) particle_controller.Play (0, 0);
+
+			run = Tools.getB(z0, 0);
+			blow = Tools.getB(z0, 1);
+
+			damage = new int[9];
+			damage[0x0] = Tools.getI(value, 12);
+			damage[0x1] = Tools.getI(value, 13);
+			damage[0x2] = Tools.getI(value, 14);
+			damage[0x3] = Tools.getI(value, 15);
+			damage[0x4] = Tools.getI(value, 16);
+			damage[0x5] = Tools.getI(value, 17);
+			damage[0x6] = Tools.getI(value, 18);
+			damage[0x7] = Tools.getI(value, 19);
+			damage[0x8] = Tools.getI(value, 20);
+			if (velocity.x < 0) transform.localScale = new Vector3(
+				-1, 1, 1
+			);
+		}
+	}
+}

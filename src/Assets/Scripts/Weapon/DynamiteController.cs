@@ -1,0 +1,113 @@
+using UnityEngine;
+
+public class DynamiteController : Item {
+
+	private static float anim_time = 0.14f;
+	public static bool mining = false;
+	public GameObject blow;
+
+    public AudioClip clipBlow;
+    public AudioClip clipTimer;
+
+    private int frame = 0;
+	private float explode_timer;
+	private SpriteRenderer sprite_renderer;
+
+	private bool destory = false;
+
+	private AudioSource audio_source;
+
+	private ContactFilter2D contact_filter;
+	private Collider2D[] colliders = new Collider2D[5];
+
+	// Use this for initialization
+	public override void OnAwake () {
+		sprite_renderer = transform.Find ("Sprite").GetComponent<SpriteRenderer> ();
+		contact_filter = new ContactFilter2D();
+		contact_filter.useTriggers = true;
+		contact_filter.SetLayerMask (1 << 8);
+		explode_timer = BearC2Deserter.dinamite_explode_time;
+
+        audio_source = GetComponent<AudioSource>();
+        SoundManager.PlaySound(audio_source, clipTimer, 1, 0, true, true);
+	}
+	
+	// Update is called once per frame
+	void Update () {
+		if (GameUIController.Pause) return;
+		if (destory)  {
+			return;
+		}
+        //Обновляем таймер взрыва
+        explode_timer -= Time.deltaTime;
+
+        if (explode_timer <= 0) {
+			SoundManager.PlaySound(audio_source, clipBlow, 1, 0);
+
+            GameObject particle = Instantiate(blow, transform.position, Quaternion.identity);
+            particle.GetComponent<ParticleController>().Play(3, 1f);
+
+            RaycastHit2D[] raycastHit = Tools.hitsVector(
+                new Vector2(transform.position.x - BearC2Deserter.dynamite_explode_radius, 1.75f),
+                Vector2.right,
+                BearC2Deserter.dynamite_explode_radius * 2f, 1 << 8 | 1 << 10
+            );
+
+            foreach (RaycastHit2D hit in raycastHit) {
+                if (hit.collider.GetType() == typeof(CapsuleCollider2D) && hit.collider.gameObject.layer == 8)
+                {
+                    var controller = hit.collider.transform.GetComponent<CharacterController>();
+                    if (controller != null)
+					{
+						int damage = BearC2Deserter.dynamite_damage[controller.Settings.index] + VampireC2Officer.extra_damage + BearC2Deserter.upgrade_damage_value;
+						controller.Hit(damage);
+						break;
+                    }
+				} 
+				else if (hit.collider.GetType() == typeof(PolygonCollider2D) && hit.collider.gameObject.layer == 10)
+                {
+                    Base bControl = hit.collider.transform.parent.GetComponent<Base>();
+                    if (bControl != null)
+                    {
+                        bControl.Hit(BearC2Deserter.dynamite_damage[BearC2Deserter.dynamite_damage.Length - 1] + VampireC2Officer.extra_damage + BearC2Deserter.upgrade_damage_value);
+                        break;
+                    }
+                }
+            }
+			
+            Destroy(transform.gameObject, 2f);
+            sprite_renderer.sprite = null;
+
+            destory = true;
+        }
+    }
+
+	// Уничтожение объекта
+	public override void Destroy() {
+		
+	}
+
+
+	// Восстановить сохранённое состояние
+	public override byte[] SetupState { 
+		get {
+			byte[] ret = new byte[4];
+
+			Tools.set(ref ret, 0, transform.position.x);
+			Tools.set(ref ret, 1, transform.position.y);
+			Tools.set(ref ret, 2, explode_timer);
+			
+			return ret;
+        } set {
+			//Если при восстановлении объект уже взорвался то эта функция не будет вызвана
+
+			transform.position = new Vector2(
+				Tools.getF(value, 0),
+				Tools.getF(value, 1)
+			);
+			explode_timer = Tools.getF(value, 2);
+
+
+		}
+	}
+}

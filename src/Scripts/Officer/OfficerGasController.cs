@@ -1,0 +1,62 @@
+using UnityEngine;
+
+public class OfficerGasController : MonoBehaviour
+{
+
+	public GameObject gas_effect;
+
+	ParticleController particle_controller;
+
+	bool play;
+
+	float gas_duration_timer;
+	float gas_frequencyn_timer;
+
+	void Awake() {
+		particle_controller = Instantiate (gas_effect, transform.position, Quaternion.identity).GetComponent<ParticleController> ();
+		particle_controller.Play (0f, 0f);
+		play = true;
+		gas_duration_timer = VampireC2Officer.die_gas_damage_duration;
+	}
+
+	void Update() {
+
+		if (play) {
+			gas_duration_timer -= Time.deltaTime;
+			if (gas_duration_timer < 0) {
+				play = false;
+
+				particle_controller.Stop (5);
+				Destroy (transform.gameObject, 5);
+
+			} else {
+
+				gas_frequencyn_timer -= Time.deltaTime;
+				if (gas_frequencyn_timer <= 0) {
+					gas_frequencyn_timer = VampireC2Officer.die_gas_damage_frequency;
+					
+					RaycastHit2D[] hits = Tools.hitsVector (new Vector2 (transform.position.x - VampireC2Officer.die_gas_damage_radius, 1.75f), Vector2.right, VampireC2Officer.die_gas_damage_radius*2, (1 << 10) + (1 << 8));
+					foreach (RaycastHit2D hit in hits) {
+
+						if (hit.collider.GetType () == typeof(CapsuleCollider2D) && hit.collider.gameObject.layer == 8) {
+							CharacterController character = hit.collider.transform.GetComponent<CharacterController> ();
+							if (character != null) {
+								int damage = VampireC2Officer.die_gas_damage [character.Settings.index];
+								character.Hit (damage);
+								break;
+							}
+						} else if (hit.collider.GetType () == typeof(PolygonCollider2D) && hit.collider.gameObject.layer == 10) {
+							Base b = hit.collider.transform.parent.GetComponent<Base> ();
+							if (b != null) {
+								b.Hit (VampireC2Officer.die_gas_damage [VampireC2Officer.die_gas_damage.Length - 1]);
+								break;
+							}
+						}
+					}
+				}
+			}
+		}
+
+	}
+
+}
