@@ -207,7 +207,7 @@ public class BearC1Mace : CharacterController {
                     return;
                 }
 
-            } else if (hit.collider.gameObject.layer == (int)Layers.BASE) {
+            } else if (hit.collider.gameObject.layer == (int)Layers.VAMPIRE_BASE) {
                 if (hit.distance <= settings.attack_radius) {
                     status = STATUS.ATTACK;
                     SetSpeed(0, false);
@@ -241,7 +241,7 @@ public class BearC1Mace : CharacterController {
                     }
                     return;
                 }
-            } else if (hit.collider.gameObject.layer == (int)Layers.BASE) {
+            } else if (hit.collider.gameObject.layer == (int)Layers.VAMPIRE_BASE) {
                 Base target = hit.collider.transform.parent.GetComponent<Base>();
                 if (target != null) {
                     int damage = settings.damage[settings.damage.Length - 1];

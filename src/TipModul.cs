@@ -131,7 +131,7 @@ public class TipModul : MonoBehaviour
         this.Hide(0, action);
     }
     /*表示（コールバック付き＆タイマー消し指定可能）*/
-    public void Show(float delay, Action action)
+    public void Show(float delay, Action action = null)
     {
         state = STATE.SHOWING;
         visible = true;
@@ -143,7 +143,7 @@ public class TipModul : MonoBehaviour
         Debug.Log("SHOW: " + gameObject.name);
     }
     /*非表示（コールバック付き＆タイマー消し指定可能）*/
-    public void Hide(float delay, Action action)
+    public void Hide(float delay, Action action = null)
     {
         state = STATE.HIDING;
         visible = false;

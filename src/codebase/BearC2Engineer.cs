@@ -112,6 +112,10 @@ public class BearC2Engineer : CharacterController
 
     const float anim_time_idle = 0.6f;
     const float anim_time_dying = 0.15f;
+    enum ANIMATION { IDLE = 0, WALK = 1, DIE = 2, ABILITY1 = 3, ABILITY2 = 4, ABILITY3 = 5 } // sequences: sunrise, treats, demining
+    enum SOUND { DYING = 0, ABILITY_SUNRISE = 1, ABILITY_TREATS = 2 } // audioClips
+    enum GAMEOBJECT { SUNRISE = 0, AURA = 1, HEAL = 2 } // gameObjects, as BearC1Magus
+    enum BonusBar { SUNRISECYAN = 22, BOX1 = 23 } // upgrade icons: sunrise, treats (as BearC1Magus)
 
     public static float build_time_value, treats_radius;
     public static int value_upgrade_life, value_upgrade_sunrise_damage;

@@ -175,7 +175,7 @@ public class BearC2Bunny : CharacterController
                     shoot = true;
                     var bullet = Instantiate(GetGameObject(0), muzzle.position, Quaternion.identity);
                     var s = bullet.GetComponent<BulletController>();
-                    s.Shoot(Vector2.right * 50, (1 << (int)Layers.VAMPIRE) | (1 << (int)Layers.BASE), settings.damage, 0, collider_id);
+                    s.Shoot(Vector2.right * 50, (1 << (int)Layers.VAMPIRE) | (1 << (int)Layers.VAMPIRE_BASE), settings.damage, 0, collider_id);
                     PlaySound(1, 0.5f);
                 }
             }
@@ -235,7 +235,7 @@ public class BearC2Bunny : CharacterController
 
     private bool CheckHits()
     {
-        var hits = Physics2D.RaycastAll(new Vector2(transform.position.x, character_height_half), Vector2.right, settings.attack_radius, (1 << (int)Layers.VAMPIRE) | (1 << (int)Layers.BASE));
+        var hits = Physics2D.RaycastAll(new Vector2(transform.position.x, character_height_half), Vector2.right, settings.attack_radius, (1 << (int)Layers.VAMPIRE) | (1 << (int)Layers.VAMPIRE_BASE));
         foreach (var hit in hits)
         {
             if (hit.collider.GetInstanceID() == collider_id)

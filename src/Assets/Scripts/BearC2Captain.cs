@@ -150,8 +150,8 @@ public class BearC2Captain : CharacterController
         setupHP = settings.heal_point + value_upgrade_life;
         StartAnimation(1, frame_time_ms_walk, true);
         status = STATUS.WALK;
-        enemy_rays = new Tools.ColliderManager(transform.GetInstanceID(), settings.attack_radius, Vector2.right, (1 << (int)Layers.VAMPIRE) | (1 << (int)Layers.BASE), Layers.BEAR);
-        rays = new Tools.ColliderManager(transform.GetInstanceID(), settings.attack_radius, Vector2.right, (1 << (int)Layers.VAMPIRE) | (1 << (int)Layers.BASE) | (1 << (int)Layers.STEEL_WALL), Layers.BEAR);
+        enemy_rays = new Tools.ColliderManager(transform.GetInstanceID(), settings.attack_radius, Vector2.right, (1 << (int)Layers.VAMPIRE) | (1 << (int)Layers.VAMPIRE_BASE), Layers.BEAR);
+        rays = new Tools.ColliderManager(transform.GetInstanceID(), settings.attack_radius, Vector2.right, (1 << (int)Layers.VAMPIRE) | (1 << (int)Layers.VAMPIRE_BASE) | (1 << (int)Layers.STEEL_WALL), Layers.BEAR);
         muzzle = transform.Find("muzzle_gun");
     }
 
@@ -445,7 +445,7 @@ public class BearC2Captain : CharacterController
                                 PlaySound(2, 0.3f);
                             }
                         }
-                        else if (hit.collider.gameObject.layer == (int)Layers.BASE)
+                        else if (hit.collider.gameObject.layer == (int)Layers.VAMPIRE_BASE)
                         {
                             var damage = damage_knife[settings.damage.Length - 1] + value_upgrade_damage;
                             hit.collider.transform.parent.GetComponent<Base>().Hit(damage);
@@ -463,7 +463,7 @@ public class BearC2Captain : CharacterController
                     {
                         var bullet = Instantiate(GetGameObject(0), muzzle.position, Quaternion.identity);
                         var s = bullet.GetComponent<BulletController>();
-                        s.Shoot(Vector2.right * bullet_speed, (1 << (int)Layers.VAMPIRE) | (1 << (int)Layers.BASE), settings.damage, value_upgrade_damage);
+                        s.Shoot(Vector2.right * bullet_speed, (1 << (int)Layers.VAMPIRE) | (1 << (int)Layers.VAMPIRE_BASE), settings.damage, value_upgrade_damage);
                         PlaySound(1, 0.3f);
                     }
                 }
@@ -493,7 +493,7 @@ public class BearC2Captain : CharacterController
                     return;
                 } 
             }
-            else if (ray.collider.gameObject.layer == (int)Layers.BASE)
+            else if (ray.collider.gameObject.layer == (int)Layers.VAMPIRE_BASE)
             {
                 if (ray.distance <= settings.attack_radius)
                 {

@@ -905,3 +905,12 @@ public class CampaignSettingsController
         return (T)(object)string.Empty;
     }
 }
+
+public class CharacterSprites // slot of each unit in the campaign tables (BEARS / VAMPIRES), as the units' settings getters read them
+{
+    public class BEAR { public enum Id { BOX = 0, MACE = 1, CHINESE = 2, ARCHER = 3, SHIELD = 4, GUN = 5, FLY = 6, MAGUS = 7, CANNON = 8, PITCHER = 1, CAPTAIN = 2, SNIPER = 3, ENGINEER = 5, PLANE = 6, KATIUSHA = 7, GUNNER = 8, BUNNY = 9 } }
+    public class VAMPIRE { public enum Id { CLAWS = 0, LANCE = 1, SCYTHE = 2, CROSSBOW = 3, SEDUCTIVE = 4, WOLF = 5, BADSOUL = 6, MAGICIAN = 7, BAT = 8, SYRINGES = 0, ASSAULT = 1, RECRUITER = 2, OFFICER = 3, TESLA = 4, PLANE = 5, SNIPER = 6, FLAMER = 8 } }
+}
+public enum BEAR_TYPE { ENGINEER = (int)CharacterSprites.BEAR.Id.ENGINEER }
+public enum CHARACTER_INDEX { LANCE = (int)CharacterSprites.VAMPIRE.Id.LANCE }
+public enum VAMPIRE_TYPE { VAMPIRE_SEDUCTIVE = (int)CharacterSprites.VAMPIRE.Id.SEDUCTIVE, VAMPIRE_WOLF = (int)CharacterSprites.VAMPIRE.Id.WOLF, VAMPIRE_CHARM = 6 } // Seductive also compares WOLF / CHARM with a bear's index

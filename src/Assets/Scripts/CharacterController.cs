@@ -4,6 +4,7 @@ using System;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.Events;
+using Assets; // CharacterControllerData
 
 public abstract class CharacterController : MonoBehaviour {
 
@@ -43,7 +44,12 @@ public abstract class CharacterController : MonoBehaviour {
         OBJECT = 14,
         HIDDEN = 15,
         TEARGET = 16, // Цели для бомб
+        STEEL_WALL = 17, BEAR_MINE = 18, VAMPIRE_MINE = 19, // wall that stops the Captain's gun; mines aimed at bears / at vampires
+        BUILD_ONLY_AS_MINERAL = 1 << BEAR_MINE, // mask: the mines the Engineer clears
     }
+
+    public const int BEAR_LAYER = 1 << (int)Layers.BEAR, VAMPIRE_LAYER = 1 << (int)Layers.VAMPIRE; // masks
+    public const int BASE_LAYER = VAMPIRE_LAYER | 1 << (int)Layers.VAMPIRE_BASE, SIDE_ENEMY_IMPACT = BEAR_LAYER | 1 << (int)Layers.BEAR_BASE; // what bear / vampire weapons hit
 
     public enum Effect {
         HEAL = 0,
@@ -394,7 +400,7 @@ public abstract class CharacterController : MonoBehaviour {
         }
     }
 
-    public void RunCoroutine(IEnumerator enumerator) {
+    public void RunCoroutine(IEnumerator enumerator = null) {
         if(routine != null) {
             StopCoroutine(routine);
         }
@@ -436,10 +442,12 @@ public abstract class CharacterController : MonoBehaviour {
         get { return SPEED; }
     }
 
-    public void SetSpeed(float value, bool update_speed) {
+    public void SetSpeed(float value) { SetSpeed(value, value != 0.0f); } // SetSpeed(0) stops as SetSpeed(0, false); a speed walks as (speed, true)
+
+    public void SetSpeed(float value, bool toggle_walk) {
        
         this.SPEED = value;
-        this.update_speed = update_speed;
+        this.update_speed = toggle_walk;
         
         if(SPEED == 0.0f) {
             moving = false;
@@ -516,7 +524,7 @@ public abstract class CharacterController : MonoBehaviour {
         UpdateDebugInfo(HP + " / " + MAX_HP);
     }
 
-    public void SetDamageReduction(int value, float time, System.Action dm) {
+    public void SetDamageReduction(int value, float time, System.Action dm = null) {
         if(value > 0) {
             damage_reduction_value = value;
             action_reduction_method = dm;
@@ -570,17 +578,21 @@ public abstract class CharacterController : MonoBehaviour {
         animation_handler.SetListeners(animation_end); 
     }
 
-    public float StartAnimation(int index, float step, bool loop, bool forward) {
+    public float StartAnimation(int index, float step, bool loop = true, bool forward = true) {
         last_anim_index = -1;
         sprite_sequence_index = index;
         return animation_handler.StartAnimation(asset_manager.sequence[index].sprites, step, 0.0f, loop, forward); 
     }  
 
-    public float StartAnimation(int index, float step, float delay, bool loop, bool forward) {
+    public float StartAnimation(int index, float step, float delay, bool loop, bool forward = true) {
         last_anim_index = -1;
         sprite_sequence_index = index;
         return animation_handler.StartAnimation(asset_manager.sequence[index].sprites, step, delay, loop, forward); 
     }  
+
+    public float StartAnimation(STATUS status, float step, bool loop, bool forward) { // sequence of a status, in the sibling order idle, walk, die, attack, mining
+        return StartAnimation(Array.IndexOf(new[] { STATUS.IDLE, STATUS.WALK, STATUS.DIE, STATUS.ATTACK, STATUS.MINING }, status), step, loop, forward);
+    }
 
     public bool StartAnimation(int anim_index, int index, float step, float delay, bool loop, bool forward) {
         if(anim_index == last_anim_index) {
@@ -744,7 +756,7 @@ public abstract class CharacterController : MonoBehaviour {
         }
     } 
 
-    public void SetChangeColor(Color color, float time) {
+    public void SetChangeColor(Color color, float time = 0.0f) {
         if(sprite_renderer == null) {
             return;
         }
@@ -988,7 +1000,7 @@ public abstract class CharacterController : MonoBehaviour {
         }
     }
 
-    public void Teleporting(Vector2 position, bool teleport_start, bool teleport_end) {
+    public void Teleporting(Vector2 position, bool teleport_start = true, bool teleport_end = false) {
         Pause = true;
         VULNERABLE = false;
         TELEPORTING = true;

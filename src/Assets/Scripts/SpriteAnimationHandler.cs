@@ -89,7 +89,7 @@ public class SpriteAnimationHandler {
         return 0;
     }
 
-    public void Stop(bool call_listeners) {
+    public void Stop(bool call_listeners = false) {
         if (call_listeners && action_animation_end != null) {
             action_animation_end();
         }

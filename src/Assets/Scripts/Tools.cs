@@ -6,9 +6,12 @@ using System.Text;
 using System.Runtime.Serialization.Formatters.Binary;
 using UnityEngine;
 
-public class Tools {
+public static class Tools {
 
-	public static bool getB(int data, byte index){
+	public const int LAYER_CHARACTER = 9, LAYER_BASE = 11, LAYER_ENEMY = 8, LAYER_ENEMY_BASE = 10; // item weapons: the vampires and their base (bear weapons), the bears and theirs (vampire weapons)
+	public const byte GREEN_PLASMA = 2; // CharacterController trigger bit: plasma debuff on (bits 0, 1 are the units' own)
+
+	public static bool getB(this int data, byte index){
 		if((data & (1 << index)) >> index == 0)
 			return false;
 		return true;

@@ -233,7 +233,7 @@ public class VampireC2Tesla : CharacterController {
 					foreach(RaycastHit2D hit in hits){
 						
 						// check character
-						if(hit.collider.gameObject.layer == CharacterController.Layers.ENEMY && hit.collider.GetType() == typeof(CapsuleCollider2D)){
+						if(hit.collider.gameObject.layer == (int)CharacterController.Layers.BEAR && hit.collider.GetType() == typeof(CapsuleCollider2D)){
 							CharacterController character = hit.collider.transform.GetComponent<CharacterController>();
 							if(character != null){
 								int d = die_explode_damage[character.Settings.index] + upgrade_damage_value;
@@ -242,7 +242,7 @@ public class VampireC2Tesla : CharacterController {
 								character.Hit (d);
 							}
 							// check Base
-						} else if(hit.collider.gameObject.layer == CharacterController.Layers.ENEMY_BASE && hit.collider.GetType() == typeof(PolygonCollider2D)){
+						} else if(hit.collider.gameObject.layer == (int)CharacterController.Layers.BEAR_BASE && hit.collider.GetType() == typeof(PolygonCollider2D)){
 							
 							Base base_enemy = hit.collider.transform.parent.GetComponent<Base>();
 							if(base_enemy != null){
@@ -461,7 +461,7 @@ public class VampireC2Tesla : CharacterController {
 					}
 
 					// check character
-					if(hit.collider.gameObject.layer == Layers.ENEMY){
+					if(hit.collider.gameObject.layer == (int)Layers.BEAR){
 						CharacterController character = hit.collider.transform.GetComponent<CharacterController>();
 
                         if (character != null) {
@@ -472,7 +472,7 @@ public class VampireC2Tesla : CharacterController {
 						}
 						
 						// check Base
-					} else if(hit.collider.gameObject.layer == Layers.ENEMY_BASE){
+					} else if(hit.collider.gameObject.layer == (int)Layers.BEAR_BASE){
 						
 						Base base_enemy = hit.collider.transform.parent.GetComponent<Base>();
 						if(base_enemy != null){
@@ -544,7 +544,7 @@ public class VampireC2Tesla : CharacterController {
 					foreach(RaycastHit2D hit in hits){
 						
 						// check character
-						if(hit.collider.gameObject.layer == CharacterController.Layers.ENEMY && hit.collider.GetType() == typeof(CapsuleCollider2D)){
+						if(hit.collider.gameObject.layer == (int)CharacterController.Layers.BEAR && hit.collider.GetType() == typeof(CapsuleCollider2D)){
 							
 							CharacterController character = hit.collider.transform.GetComponent<CharacterController>();
 							
@@ -557,7 +557,7 @@ public class VampireC2Tesla : CharacterController {
 							}
 							
 							// check Base
-						} else if(hit.collider.gameObject.layer == CharacterController.Layers.ENEMY_BASE && hit.collider.GetType() == typeof(PolygonCollider2D)){
+						} else if(hit.collider.gameObject.layer == (int)CharacterController.Layers.BEAR_BASE && hit.collider.GetType() == typeof(PolygonCollider2D)){
 							
 							Base base_enemy = hit.collider.transform.parent.GetComponent<Base>();
 							if(base_enemy != null){

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
-using Tools;
+using static Tools;
 
 public class BearC1Magus : CharacterController {
 
@@ -230,7 +230,7 @@ public class BearC1Magus : CharacterController {
             int hit_count = 0;
             foreach (var col in collide_sunrise.hit_list) {
                 if (hit_count > 2) break;
-                if (col.collider.gameObject.layer == Layers.ENEMY) {
+                if (col.collider.gameObject.layer == (int)Layers.VAMPIRE) {
                     var enemy = col.collider.transform.GetComponent<CharacterController>();
                     if (enemy != null) {
                         int damage = settings.damage[enemy.Settings.index];
@@ -246,7 +246,7 @@ public class BearC1Magus : CharacterController {
                             hit_count++;
                         }
                     }
-                } else if (col.collider.gameObject.layer == Layers.BASE) {
+                } else if (col.collider.gameObject.layer == (int)Layers.VAMPIRE_BASE) {
                     var @base = col.collider.transform.parent.GetComponent<Base>();
                     if (@base != null) {
                         int damage = settings.damage[settings.damage.Length - 1];
@@ -308,9 +308,9 @@ public class BearC1Magus : CharacterController {
         ability_frequency_timer += Time.deltaTime;
         if (ability_frequency_timer > value_upgrade_treats_frequency) {
             ability_frequency_timer = 0;
-            var hits = Tools.Tools.hitsVector(new Vector2(transform.position.x - treats_radius, transform.position.y + character_height_half), Vector2.right, treats_radius * 2, 256);
+            var hits = Tools.hitsVector(new Vector2(transform.position.x - treats_radius, transform.position.y + character_height_half), Vector2.right, treats_radius * 2, 256);
             foreach (var col in hits) {
-                if (col.collider.gameObject.layer == Layers.BEAR && col.collider.GetType() == typeof(CapsuleCollider2D)) {
+                if (col.collider.gameObject.layer == (int)Layers.BEAR && col.collider.GetType() == typeof(CapsuleCollider2D)) {
                     var bear = col.collider.transform.GetComponent<CharacterController>();
                     var effect = bear.GetEffect(Effect.HEAL);
                     if (effect == null) {
@@ -329,7 +329,7 @@ public class BearC1Magus : CharacterController {
     }
 
     private bool CheckHeal() {
-        var hits = Tools.Tools.hitsVector(new Vector2(transform.position.x - treats_radius, transform.position.y + character_height_half), Vector2.right, treats_radius * 2, 256);
+        var hits = Tools.hitsVector(new Vector2(transform.position.x - treats_radius, transform.position.y + character_height_half), Vector2.right, treats_radius * 2, 256);
         foreach (var col in hits) {
             if (col.collider.GetType() == typeof(CapsuleCollider2D)) {
                 var bear = col.collider.transform.GetComponent<CharacterController>();
@@ -455,12 +455,12 @@ public class BearC1Magus : CharacterController {
                 case STATUS.WALK:
                     collider_manager.prepareCollidersList(transform.position.x, transform.position.y + character_height_half);
                     foreach (var col in collider_manager.hit_list) {
-                        if (col.collider.gameObject.layer == Layers.ENEMY) {
+                        if (col.collider.gameObject.layer == (int)Layers.VAMPIRE) {
                             status = STATUS.IDLE;
                             StartAnimation(0, anim_time_idle, true, true);
                             SetSpeed(0f, false);
                             return;
-                        } else if (col.collider.gameObject.layer == Layers.BASE) {
+                        } else if (col.collider.gameObject.layer == (int)Layers.VAMPIRE_BASE) {
                             status = STATUS.IDLE;
                             StartAnimation(0, anim_time_idle, true, true);
                             SetSpeed(0f, false);
@@ -575,21 +575,21 @@ public class BearC1Magus : CharacterController {
     public override byte[] SetupState {
         get {
             int configuration = 0;
-            Tools.Tools.set(ref configuration, 0, ability_treats);
-            Tools.Tools.set(ref configuration, 1, ability_sunrise);
+            Tools.set(ref configuration, 0, ability_treats);
+            Tools.set(ref configuration, 1, ability_sunrise);
 
             byte[] state = null;
-            Tools.Tools.set(ref state, 0, wait_timer);
-            Tools.Tools.set(ref state, 1, configuration);
+            Tools.set(ref state, 0, wait_timer);
+            Tools.set(ref state, 1, configuration);
             return state;
         }
         set {
-            var configuration = Tools.Tools.getI(value, 1);
-            ability_treats = Tools.Tools.getB(configuration, 0);
-            ability_sunrise = Tools.Tools.getB(configuration, 1);
+            var configuration = Tools.getI(value, 1);
+            ability_treats = Tools.getB(configuration, 0);
+            ability_sunrise = Tools.getB(configuration, 1);
             switch (status) {
                 case STATUS.WAIT:
-                    wait_timer = Tools.Tools.getF(value, 0);
+                    wait_timer = Tools.getF(value, 0);
                     StartAnimation(0, anim_time_idle, true, true);
                     SetSpeed(0f, false);
                     break;

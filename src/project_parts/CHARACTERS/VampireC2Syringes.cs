@@ -21,6 +21,8 @@ public class VampireC2Syringes : CharacterController {
     private static readonly float anim_time_attack = 0.12f;
     private static readonly float anim_time_attack_delay = 0.36f;
     private static readonly float anim_time_dying = 0.15f;
+    private const int sprite_arms_body_idle = 0, sprite_arms_body_walk = 1, sprite_arms_body_death = 2, sprite_arms_body_attack = 3, // sequences
+        sprite_arms_body_attack_ready = 4, sprite_arms_body_attack_ready_loop = 5, sprite_arms_body_attack_stop = 6, sprite_arms_body_capsule = 7;
 
     private bool attack = false;
     private float wait_timer = 0.0f;
@@ -106,7 +108,7 @@ public class VampireC2Syringes : CharacterController {
             transform.GetInstanceID(),
             settings.attack_radius,
             Vector2.left,
-            (1 << (int)Layers.BEAR_SIDE) | (1 << (int)Layers.BASE),
+            (1 << (int)Layers.BEAR) | (1 << (int)Layers.BEAR_BASE),
             CharacterController.Layers.VAMPIRE
         );
         capusel_position = transform.Find("capsule");
@@ -218,7 +220,7 @@ public class VampireC2Syringes : CharacterController {
         }
         if (!attack) {
             foreach (RaycastHit2D hit in collider_manager.hit_list) {
-                if (hit.collider.gameObject.layer == (int)Layers.BEAR_SIDE) {
+                if (hit.collider.gameObject.layer == (int)Layers.BEAR) {
                     CharacterController friend = hit.collider.transform.GetComponent<CharacterController>();
                     attack = true;
                     if ((float)friend.HP / (float)friend.MAX_HP > drain_enemy_heal_point_less_percentages / 100.0f) {
@@ -228,7 +230,7 @@ public class VampireC2Syringes : CharacterController {
                     }
                     break;
                 }
-                if (hit.collider.gameObject.layer == (int)Layers.BASE) {
+                if (hit.collider.gameObject.layer == (int)Layers.BEAR_BASE) {
                     attack = true;
                     RunCoroutine(Attack());
                     break;
@@ -239,7 +241,7 @@ public class VampireC2Syringes : CharacterController {
     private void updateWalk() {
         collider_manager.prepareCollidersList(transform.position.x, transform.position.y + character_height_half);
         foreach (RaycastHit2D hit in collider_manager.hit_list) {
-            if (hit.collider.gameObject.layer == (int)Layers.BEAR_SIDE || hit.collider.gameObject.layer == (int)Layers.BASE ) {
+            if (hit.collider.gameObject.layer == (int)Layers.BEAR || hit.collider.gameObject.layer == (int)Layers.BEAR_BASE ) {
                 IN_BATTLE = true;
                 status = STATUS.ATTACK;
                 SetSpeed(0.0f, false);
@@ -353,7 +355,7 @@ public class VampireC2Syringes : CharacterController {
                 );
                 var hits = collider_manager.hit_list;
                 if (hits.Count > 0) {
-                    if (hits[0].collider.gameObject.layer == (int)Layers.BEAR_SIDE) {
+                    if (hits[0].collider.gameObject.layer == (int)Layers.BEAR) {
                         CharacterController character_controller = hits[0].collider.transform.GetComponent<CharacterController>();
                         character_controller.Hit(drain_heal_point_value);
                         if (character_controller.TELEPORTING || character_controller.DIE) {

@@ -53,7 +53,24 @@ namespace UnityEngine
             Compact();
             ActiveScene = buildIndex;
             LevelTimeExact = 0;
-            s_Scenes[buildIndex]();
+            // As in Unity, every object of the scene exists before the first Awake: hold the wake-ups back while the builder runs.
+            s_Building = true;
+            try { s_Scenes[buildIndex](); }
+            finally { s_Building = false; }
+            List<MonoBehaviour> held = new List<MonoBehaviour>(s_Held);
+            s_Held.Clear();
+            foreach (MonoBehaviour mb in held)
+                if (!mb.destroyed && mb.gameObject != null && mb.gameObject.Live) mb.Activate();
+        }
+
+        private static bool s_Building;
+        private static readonly List<MonoBehaviour> s_Held = new List<MonoBehaviour>();
+
+        internal static bool DeferActivation(MonoBehaviour mb)
+        {
+            if (!s_Building) return false;
+            if (!s_Held.Contains(mb)) s_Held.Add(mb);
+            return true;
         }
 
         /// <summary>Every live GameObject of the loaded scene and the kept ones.</summary>

@@ -19,6 +19,7 @@ namespace UnityEngine
         // The behaviour's object is active in the running scene: Awake once, then OnEnable if enabled.
         internal void Activate()
         {
+            if (Engine.DeferActivation(this)) return;
             if (!awoken)
             {
                 awoken = true;

@@ -178,6 +178,7 @@ public class GameUIController : MonoBehaviour
         GameObject settings_object = GameObject.Find("SettingsObject");
 
         PAUSE = false;
+        CampaignSettingsController.LoadCharacters(SettingsObject.GetCampaignSettings); // the units' static data, before the bear menu reads it
 
 
         if (settings_object != null)

@@ -1,7 +1,6 @@
-using Characters;
 using System;
 using System.Collections.Generic;
-using Tools;
+using static Tools;
 using UnityEngine;
 using static CharacterController;
 
@@ -26,10 +25,10 @@ public class VampireC1Seductive : CharacterController
 
     public static void SetupStaticData()
     {
-        step_upgrade_extra_life = Tools.Tools.SetupAtLevel(settings.Get<int>("upgrade_life_levels"), LevelManager.LEVEL);
+        step_upgrade_extra_life = Tools.SetupAtLevel(settings.Get<int>("upgrade_life_levels"), LevelManager.LEVEL);
         value_upgrade_extra_life = step_upgrade_extra_life * settings.Get<int>("upgrade_life_per_step");
 
-        step_upgrade_build_time = Tools.Tools.SetupAtLevel(settings.Get<int>("upgrade_build_time_levels"), LevelManager.LEVEL);
+        step_upgrade_build_time = Tools.SetupAtLevel(settings.Get<int>("upgrade_build_time_levels"), LevelManager.LEVEL);
         build_time_value = settings.build_time - step_upgrade_build_time * settings.Get<float>("upgrade_build_time_per_step_sec");
 
         metamorphose_price = settings.Get<int>("metamorphose_price");
@@ -42,7 +41,7 @@ public class VampireC1Seductive : CharacterController
 
     public static void Upgrade(AI ai)
     {
-        while (Tools.Tools.AccessibilityAtLevel(settings.Get<int>("upgrade_life_levels"), step_upgrade_extra_life, LevelManager.LEVEL) &&
+        while (Tools.AccessibilityAtLevel(settings.Get<int>("upgrade_life_levels"), step_upgrade_extra_life, LevelManager.LEVEL) &&
                ai.gold >= settings.Get<int>("upgrade_life_gold"))
         {
             ai.gold -= settings.Get<int>("upgrade_life_gold");
@@ -53,7 +52,7 @@ public class VampireC1Seductive : CharacterController
             Debug.Log("AI UPGRADE: VampireSeductive extra_life[" + value_upgrade_extra_life + "]");
         }
 
-        while (Tools.Tools.AccessibilityAtLevel(settings.Get<int>("upgrade_build_time_levels"), step_upgrade_build_time, LevelManager.LEVEL) &&
+        while (Tools.AccessibilityAtLevel(settings.Get<int>("upgrade_build_time_levels"), step_upgrade_build_time, LevelManager.LEVEL) &&
                ai.gold >= settings.Get<int>("upgrade_build_time_gold"))
         {
             ai.gold -= settings.Get<int>("upgrade_build_time_gold");
@@ -72,19 +71,19 @@ public class VampireC1Seductive : CharacterController
         if (data == null)
         {
             data = new byte[4];
-            Tools.Tools.set(ref data, 0, step_upgrade_extra_life);
-            Tools.Tools.set(ref data, 1, value_upgrade_extra_life);
-            Tools.Tools.set(ref data, 2, step_upgrade_build_time);
-            Tools.Tools.set(ref data, 3, build_time_value);
+            Tools.set(ref data, 0, step_upgrade_extra_life);
+            Tools.set(ref data, 1, value_upgrade_extra_life);
+            Tools.set(ref data, 2, step_upgrade_build_time);
+            Tools.set(ref data, 3, build_time_value);
             return data;
         }
         // Load
         if (data.Length == 16)
         {
-            step_upgrade_extra_life = Tools.Tools.getI(data, 0);
-            value_upgrade_extra_life = Tools.Tools.getI(data, 1);
-            step_upgrade_build_time = Tools.Tools.getI(data, 2);
-            build_time_value = Tools.Tools.getF(data, 3);
+            step_upgrade_extra_life = Tools.getI(data, 0);
+            value_upgrade_extra_life = Tools.getI(data, 1);
+            step_upgrade_build_time = Tools.getI(data, 2);
+            build_time_value = Tools.getF(data, 3);
 
             Debug.Log("AI UPGRADE LOAD: VampireSeductive extra_life[" + value_upgrade_extra_life + "]");
             Debug.Log("AI UPGRADE LOAD: VampireSeductive build_time[" + build_time_value + "]");
@@ -98,6 +97,8 @@ public class VampireC1Seductive : CharacterController
     private static readonly float anim_time_idle = 0.6f;
     private static readonly float anim_time_attack = 0.14f;
     private static readonly float anim_time_dying = 0.15f;
+    private enum AUDIO { DIE = 0, ATTACK = 1, POTION = 2, METAMORPHOSE = 3 } // audioClips (die first, as the siblings)
+    private enum GO { CAST_EFFECT = 0, PARTICLE_CHARM = 1, CAST_METAMORPHOSE = 2, PARTICLE_UPGRADE = 3 } // gameObjects
 
     public static List<CharacterController> characters = new List<CharacterController>();
 
@@ -379,7 +380,7 @@ public class VampireC1Seductive : CharacterController
             IN_BATTLE = false;
             status = STATUS.DIE;
 
-            if (!Tools.Tools.AbilityAtLevel(self_metamorphose_levels, LevelManager.LEVEL) ||
+            if (!Tools.AbilityAtLevel(self_metamorphose_levels, LevelManager.LEVEL) ||
                 ai.Mana < self_metamorphose_price || (msg != null && msg.Equals("holy")))
             {
                 PlaySound((int)AUDIO.DIE);
@@ -418,7 +419,7 @@ public class VampireC1Seductive : CharacterController
         if (collider_manager.hit_list.Count > 0)
         {
             RaycastHit2D cast = collider_manager.hit_list[0];
-            if (cast.collider.gameObject.layer == (int)Layers.ENEMY)
+            if (cast.collider.gameObject.layer == (int)Layers.BEAR)
             {
                 if (!enemyCheckAttack(cast.collider.transform))
                 {
@@ -431,7 +432,7 @@ public class VampireC1Seductive : CharacterController
                 }
                 return;
             }
-            else if (cast.collider.gameObject.layer == (int)Layers.CASTLE)
+            else if (cast.collider.gameObject.layer == (int)Layers.BEAR_BASE)
             {
                 IN_BATTLE = false;
                 status = STATUS.IDLE;
@@ -476,7 +477,7 @@ public class VampireC1Seductive : CharacterController
         if (collider_manager.hit_list.Count > 0)
         {
             RaycastHit2D cast = collider_manager.hit_list[0];
-            if (cast.collider.gameObject.layer == (int)Layers.ENEMY)
+            if (cast.collider.gameObject.layer == (int)Layers.BEAR)
             {
                 if (enemyCheckAttack(cast.collider.transform))
                     return;
@@ -493,7 +494,7 @@ public class VampireC1Seductive : CharacterController
             case (int)VAMPIRE_TYPE.VAMPIRE_WOLF:
                 {
 
-                    if (!Tools.Tools.AbilityAtLevel(metamorphose_levels, LevelManager.LEVEL) ||
+                    if (!Tools.AbilityAtLevel(metamorphose_levels, LevelManager.LEVEL) ||
                          ai.Mana < metamorphose_price ||
                          enemy_character.HP / enemy_character.MAX_HP > metamorphose_min_life_percent)
                     {
@@ -575,7 +576,7 @@ public class VampireC1Seductive : CharacterController
                         if (this.enemy_transform != null && enemy_character.VULNERABLE &&
                             !enemy_character.DIE)
                         {
-                            if (VampireC1Wolf.characters.Count == 0 && Tools.Tools.AbilityAtLevel(metamorphose_levels, LevelManager.LEVEL) &&
+                            if (VampireC1Wolf.characters.Count == 0 && Tools.AbilityAtLevel(metamorphose_levels, LevelManager.LEVEL) &&
                                      ai.Mana >= metamorphose_price &&
                                      enemy_character.HP / enemy_character.MAX_HP < metamorphose_min_life_percent)
                             {
@@ -607,7 +608,7 @@ public class VampireC1Seductive : CharacterController
         {
             byte[] data = new byte[4];
 
-            Tools.Tools.set(ref data, 0, wait_timer);
+            Tools.set(ref data, 0, wait_timer);
 
             return data;
         }
@@ -616,7 +617,7 @@ public class VampireC1Seductive : CharacterController
             switch (status)
             {
                 case STATUS.WAIT:
-                    wait_timer = Tools.Tools.getF(value, 0);
+                    wait_timer = Tools.getF(value, 0);
                     StartAnimation(0, anim_time_idle, true, true);
                     SetSpeed(0f, false);
                     break;

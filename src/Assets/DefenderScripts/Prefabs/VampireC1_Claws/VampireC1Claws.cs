@@ -93,7 +93,7 @@ public class VampireC1Claws : CharacterController
 		setupHP = settings.heal_point + value_upgrade_extra_life;
 		status = STATUS.WALK;
 		StartAnimation(1, frame_time_ms_walk, true);
-		collider_manager = new Tools.ColliderManager(transform.GetInstanceID(), settings.attack_radius, Vector2.left, 1 << (int)Layers.DEFENCE | 1 << (int)Layers.BASE, Layers.VAMPIRE);
+		collider_manager = new Tools.ColliderManager(transform.GetInstanceID(), settings.attack_radius, Vector2.left, 1 << (int)Layers.BEAR | 1 << (int)Layers.BEAR_BASE, Layers.VAMPIRE);
 	}
 	public override CharacterSettings Settings { get { return settings; } }
 	public override List<CharacterController> GetCharacterList { get { return characters; } }
@@ -209,7 +209,7 @@ public class VampireC1Claws : CharacterController
 		collider_manager.prepareCollidersList(transform.position.x, transform.position.y + character_height_half);
 		foreach (RaycastHit2D hit in collider_manager.hit_list)
 		{
-			if (hit.collider.gameObject.layer == (int)Layers.DEFENCE)
+			if (hit.collider.gameObject.layer == (int)Layers.BEAR)
 			{
 				if (hit.distance <= settings.attack_radius)
 				{
@@ -220,7 +220,7 @@ public class VampireC1Claws : CharacterController
 					animation_handler.AddActionInTime(0.36f, Attack);
 					return;
 				}
-			} else if (hit.collider.gameObject.layer == (int)Layers.BASE)
+			} else if (hit.collider.gameObject.layer == (int)Layers.BEAR_BASE)
 			{
 				if (hit.distance <= settings.attack_radius)
 				{
@@ -244,7 +244,7 @@ public class VampireC1Claws : CharacterController
 	{
 		foreach (RaycastHit2D hit in collider_manager.hit_list)
 		{
-			if (hit.collider.transform.gameObject.layer == (int)Layers.DEFENCE)
+			if (hit.collider.transform.gameObject.layer == (int)Layers.BEAR)
 			{
 				CharacterController defence = hit.collider.transform.GetComponent<CharacterController>();
 				if (defence != null)
@@ -257,7 +257,7 @@ public class VampireC1Claws : CharacterController
 					PlaySound(1);
 					break;
 				}
-			} else if (hit.collider.gameObject.transform.parent.gameObject.layer == (int)Layers.BASE)
+			} else if (hit.collider.gameObject.transform.parent.gameObject.layer == (int)Layers.BEAR_BASE)
 			{
 				int damage = settings.damage[settings.damage.Length - 1];
 				damage += value_upgrade_extra_damage;

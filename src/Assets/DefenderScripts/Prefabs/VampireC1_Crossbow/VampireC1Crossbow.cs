@@ -95,7 +95,7 @@ public class VampireC1Crossbow : CharacterController
 		crossbow_bos = transform.Find("crowssbow_pos");
 		status = STATUS.WALK;
 		StartAnimation(1, frame_time_ms_walk, true);
-		collider_manager = new Tools.ColliderManager(transform.GetInstanceID(), settings.attack_radius, Vector2.left, 1 << (int)Layers.DEFENCE | 1 << (int)Layers.VAMPIRE | 1 << (int)Layers.BASE, Layers.VAMPIRE);
+		collider_manager = new Tools.ColliderManager(transform.GetInstanceID(), settings.attack_radius, Vector2.left, 1 << (int)Layers.BEAR | 1 << (int)Layers.VAMPIRE | 1 << (int)Layers.BEAR_BASE, Layers.VAMPIRE);
 		collider_manager.color = Color.yellow;
 	}
 	public override CharacterSettings Settings { get { return settings; } }
@@ -203,7 +203,7 @@ public class VampireC1Crossbow : CharacterController
 			if (hit.collider.gameObject.layer == (int)Layers.VAMPIRE)
 			{
 				break;
-			} else if (hit.collider.gameObject.layer == (int)Layers.DEFENCE)
+			} else if (hit.collider.gameObject.layer == (int)Layers.BEAR)
 			{
 				if (hit.distance <= settings.attack_radius)
 				{
@@ -214,7 +214,7 @@ public class VampireC1Crossbow : CharacterController
 					SetSpeed(0f);
 					return;
 				}
-			} else if (hit.collider.gameObject.layer == (int)Layers.BASE)
+			} else if (hit.collider.gameObject.layer == (int)Layers.BEAR_BASE)
 			{
 				if (hit.distance <= settings.attack_radius)
 				{
@@ -262,7 +262,7 @@ public class VampireC1Crossbow : CharacterController
 	{
 		foreach (RaycastHit2D hit in collider_manager.hit_list)
 		{
-			if (hit.collider.gameObject.layer == (int)Layers.DEFENCE)
+			if (hit.collider.gameObject.layer == (int)Layers.BEAR)
 			{
 				CharacterController defense = hit.collider.transform.GetComponent<CharacterController>();
 				if (defense != null)
@@ -278,7 +278,7 @@ public class VampireC1Crossbow : CharacterController
 					}
 					break;
 				}
-			} else if (hit.collider.gameObject.layer == (int)Layers.BASE)
+			} else if (hit.collider.gameObject.layer == (int)Layers.BEAR_BASE)
 			{
 				int damage = value_upgrade_extra_damage;
 				damage += VampireC1Lance.willtowin_damage;
@@ -321,12 +321,12 @@ public class VampireC1Crossbow : CharacterController
 						{
 							vampire_character_controller.friend_id = transform.GetInstanceID();
 						} else if (vampire_character_controller.friend_id != transform.GetInstanceID()) return null;
-						collider_manager.prepareCollidersList(result.position.x, result.position.y + character_height_half, 1 << (int)Layers.DEFENCE | 1 << (int)Layers.BASE);
+						collider_manager.prepareCollidersList(result.position.x, result.position.y + character_height_half, 1 << (int)Layers.BEAR | 1 << (int)Layers.BEAR_BASE);
 						if (collider_manager.total_count > 0)
 						{
 							if (ai.Mana >= 100f)
 							{
-								ai.Mana -= 100f;
+								ai.Mana = -100f;
 								return result;
 							}
 							return null;

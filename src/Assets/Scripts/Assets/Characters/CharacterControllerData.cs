@@ -48,7 +48,7 @@ namespace Assets
             ret += "trigger[" + trigger + "]\n";
             ret += "instance_id[" + instance_id + "]\n";
             ret += "Status[" + (CharacterController.STATUS)status + "]\n";
-            ret += "state_setup[" + Tools.Tools.ByteArrayToString(state_setup) + "]\n";
+            ret += "state_setup[" + Tools.ByteArrayToString(state_setup) + "]\n";
             
             return ret;
         }

@@ -111,7 +111,7 @@ public class VampireC1Wolf : CharacterController
 		status = STATUS.WALK; // начальний статус на старті
 		StartAnimation(1, frame_time_ms_walk, true, true); // запускаємо потрібний для нього анімаційний потік
 
-		collider_manager = new Tools.ColliderManager(transform.GetInstanceID(), settings.attack_radius, Vector2.left, (1 << (int)Layers.BEAR) | (1 << (int)Layers.BASE), Layers.VAMPIRE); // Layer
+		collider_manager = new Tools.ColliderManager(transform.GetInstanceID(), settings.attack_radius, Vector2.left, (1 << (int)Layers.BEAR) | (1 << (int)Layers.BEAR_BASE), Layers.VAMPIRE); // Layer
 
 		box_collider_pos_y = box_collider.offset.y;
 
@@ -433,7 +433,7 @@ public class VampireC1Wolf : CharacterController
 			return;
 		}
 
-		RaycastHit2D[] l = Tools.hitsVector(new Vector2(this.transform.position.x, this.transform.position.y + character_height_half), Vector2.left, this.shock_wave_lenght, (1 << (int)Layers.BEAR) | (1 << (int)Layers.BASE));
+		RaycastHit2D[] l = Tools.hitsVector(new Vector2(this.transform.position.x, this.transform.position.y + character_height_half), Vector2.left, this.shock_wave_lenght, (1 << (int)Layers.BEAR) | (1 << (int)Layers.BEAR_BASE));
 		CharacterController c_ctrl;
 		foreach (RaycastHit2D a in l)
 		{
@@ -469,7 +469,7 @@ public class VampireC1Wolf : CharacterController
 			}
 			else
 			{
-				if (!shock_wave_base_damage && a.collider.gameObject.layer == (int)Layers.BASE)
+				if (!shock_wave_base_damage && a.collider.gameObject.layer == (int)Layers.BEAR_BASE)
 				{
 					shock_wave_base_damage = true;
 					int _damage = shock_wave_damage[settings.damage.Length - 1];
@@ -502,7 +502,7 @@ public class VampireC1Wolf : CharacterController
 			}
 			else
 			{
-				if (hit.collider.gameObject.layer == (int)Layers.BASE)
+				if (hit.collider.gameObject.layer == (int)Layers.BEAR_BASE)
 				{
 					IN_BATTLE = true;
 					status = STATUS.ATTACK;
@@ -546,7 +546,7 @@ public class VampireC1Wolf : CharacterController
 			}
 			else
 			{
-				if (hit.collider.transform.parent.gameObject.layer == (int)Layers.BASE)
+				if (hit.collider.transform.parent.gameObject.layer == (int)Layers.BEAR_BASE)
 				{
 					int _damage = settings.damage[settings.damage.Length - 1];
 					_damage += value_upgrade_extra_damage;

@@ -117,7 +117,7 @@ public class VampireC2Assault : CharacterController
         direction_front = this.rpg_front_muzzle.up;
 
         this.status = STATUS.WALK;
-        StartAnimation(1, this.frame_time_ms_walk, true, true);
+        StartAnimation(1, frame_time_ms_walk, true, true);
 
         this.enemy_rays = new Tools.ColliderManager(this.transform.GetInstanceID(),
                                                 settings.attack_radius,
@@ -227,7 +227,7 @@ public class VampireC2Assault : CharacterController
                     {
                         SetSpeed(settings.movement_speed, true);
                         this.status = STATUS.WALK;
-                        StartAnimation(1, this.frame_time_ms_walk, true, true);
+                        StartAnimation(1, frame_time_ms_walk, true, true);
                     }
                     else
                     {
@@ -252,7 +252,7 @@ public class VampireC2Assault : CharacterController
                 if (isMoving)
                 {
                     this.status = STATUS.WALK;
-                    StartAnimation(1, this.frame_time_ms_walk, true, true);
+                    StartAnimation(1, frame_time_ms_walk, true, true);
                 }
                 break;
         }
@@ -260,14 +260,14 @@ public class VampireC2Assault : CharacterController
 
     void updateIdle()
     {
-        enemy_rays.prepareCollidersList(this.transform.position.x, this.transform.position.y + this.character_height_half);
+        enemy_rays.prepareCollidersList(this.transform.position.x, this.transform.position.y + character_height_half);
         if (enemy_rays.total_count == 0)
         {
             if (FriendFront == null)
             {
                 SetSpeed(settings.movement_speed, true);
                 this.status = STATUS.WALK;
-                StartAnimation(1, this.frame_time_ms_walk, true, true);
+                StartAnimation(1, frame_time_ms_walk, true, true);
             }
             return;
         }
@@ -282,7 +282,7 @@ public class VampireC2Assault : CharacterController
 
     void updateWalk()
     {
-        enemy_rays.prepareCollidersList(this.transform.position.x, this.transform.position.y + this.character_height_half);
+        enemy_rays.prepareCollidersList(this.transform.position.x, this.transform.position.y + character_height_half);
         if (enemy_rays.enemy_count > 0 || enemy_rays.enemy_base_hit)
         {
             this.status = STATUS.ATTACK;
@@ -325,7 +325,7 @@ public class VampireC2Assault : CharacterController
                     {
                         SetSpeed(settings.movement_speed, true);
                         this.status = STATUS.WALK;
-                        StartAnimation(1, this.frame_time_ms_walk, true, true);
+                        StartAnimation(1, frame_time_ms_walk, true, true);
                     }
                     else
                     {
@@ -361,7 +361,7 @@ public class VampireC2Assault : CharacterController
                     {
                         SetSpeed(settings.movement_speed, true);
                         this.status = STATUS.WALK;
-                        StartAnimation(1, this.frame_time_ms_walk, true, true);
+                        StartAnimation(1, frame_time_ms_walk, true, true);
                     }
                     else
                     {
@@ -400,14 +400,14 @@ public class VampireC2Assault : CharacterController
         if (attack)
             return;
 
-        enemy_rays.prepareCollidersList(this.transform.position.x, this.transform.position.y + this.character_height_half);
+        enemy_rays.prepareCollidersList(this.transform.position.x, this.transform.position.y + character_height_half);
         if (enemy_rays.enemy_count == 0 && !enemy_rays.enemy_base_hit)
         {
             if (FriendFront == null)
             {
                 SetSpeed(settings.movement_speed, true);
                 this.status = STATUS.WALK;
-                StartAnimation(1, this.frame_time_ms_walk, true, true);
+                StartAnimation(1, frame_time_ms_walk, true, true);
             }
             else
             {
@@ -535,7 +535,7 @@ public class VampireC2Assault : CharacterController
                     else
                     {
                         this.status = STATUS.WALK;
-                        StartAnimation(1, this.frame_time_ms_walk, true, true);
+                        StartAnimation(1, frame_time_ms_walk, true, true);
                     }
                     break;
             }

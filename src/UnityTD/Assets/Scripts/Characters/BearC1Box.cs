@@ -240,7 +240,7 @@ public class BearC1Box : CharacterController
 
         foreach (RaycastHit2D hit in collider_manager.hit_list)
         {
-            if (hit.collider.gameObject.layer == (int)Layers.ENEMY)
+            if (hit.collider.gameObject.layer == (int)Layers.VAMPIRE)
             {
                 if (hit.distance <= settings.attack_radius)
                 {
@@ -253,7 +253,7 @@ public class BearC1Box : CharacterController
                     return;
                 }
             }
-            else if (hit.collider.gameObject.layer == (int)Layers.BASE_VAMPIRE)
+            else if (hit.collider.gameObject.layer == (int)Layers.VAMPIRE_BASE)
             {
                 if (hit.distance <= settings.attack_radius)
                 {
@@ -281,7 +281,7 @@ public class BearC1Box : CharacterController
     {
         foreach (RaycastHit2D hit in collider_manager.hit_list)
         {
-            if (hit.collider.gameObject.layer == (int)Layers.ENEMY)
+            if (hit.collider.gameObject.layer == (int)Layers.VAMPIRE)
             {
                 CharacterController enemy = hit.collider.transform.GetComponent<CharacterController>();
 
@@ -304,7 +304,7 @@ public class BearC1Box : CharacterController
                     return;
                 }
             }
-            else if(hit.collider.gameObject.layer == (int)Layers.BASE_VAMPIRE)
+            else if(hit.collider.gameObject.layer == (int)Layers.VAMPIRE_BASE)
             {
                 int val = settings.damage[settings.damage.Length - 1];
 

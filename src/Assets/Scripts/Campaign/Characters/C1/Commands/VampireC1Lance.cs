@@ -107,6 +107,8 @@ public class VampireC1Lance : CharacterController
     private static readonly float anim_time_attack = 0.13f;
     private static readonly float anim_time_attack_delay = 0.36f;
     private static readonly float anim_time_dying = 0.15f;
+    private const int ANIM_IDLE = 0, ANIM_WALK = 1, ANIM_DIE = 2, ANIM_ATTACK = 3; // sequences, in the siblings' order
+    private static class SOUND_INDEX { public const int DIE = 0, HIT = 1, TELEPORT = 2; } // audioClips
 
     private static float min_procent_teleport = 0;
 

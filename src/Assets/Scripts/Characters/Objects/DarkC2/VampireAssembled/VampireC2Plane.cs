@@ -23,6 +23,8 @@ public class VampireC2Plane : CharacterController
     private static float movement_speed = 0;
     private static float falling_speed = 0;
     private static float explode_radius = 0;
+    private enum Layer { ManIdle = 8, RangeAttack = 9, EnemyBase = 10, BlindEnemyBase = 11, // layers: bears, vampires, bear base, vampire base (as BearC2Plane)
+        NOT_EATABLE = 1 << ManIdle, LIGHT = 1 << ManIdle | 1 << EnemyBase, ENEMY_UNION = 1 << ManIdle | 1 << RangeAttack | 1 << EnemyBase | 1 << BlindEnemyBase } // masks: bears; bullet; blast
     private bool play_boomzoom_sound = false;
 
     Transform sprite_transform;

@@ -31,6 +31,8 @@ public class VampireC2Sniper : CharacterController
     private static readonly float anim_time_attack_delay = 0.52f;
 
     private static readonly float anim_time_dying = 0.15f;
+    private static class PlayOptions { public const int death = 0, effect = 1, mine = 2; } // audioClips: dying, shot, mine set
+    private static class Option { public const int bullet = 0, bomb = 1; } // gameObjects: bullet, mine
 
     private static bool can_bunny_kill = false;
 

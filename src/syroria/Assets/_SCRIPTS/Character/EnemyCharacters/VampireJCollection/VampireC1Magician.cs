@@ -188,10 +188,10 @@ public class VampireC1Magician : CharacterController
 		{
 			if (status != STATUS.DIE)
 			{
-				CollidersActive(status: false);
+				CollidersActive(false);
 				status = STATUS.DIE;
 				PlaySound(0);
-				StartAnimation(2, anim_time_dying, loop: false, save_old_time: true);
+				StartAnimation(2, anim_time_dying, false, true);
 				SetListeners(delegate
 				{
 					Delete();
