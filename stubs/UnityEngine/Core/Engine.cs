@@ -118,7 +118,7 @@ namespace UnityEngine
 
             Phase = FramePhase.Start;
             foreach (MonoBehaviour mb in s_Behaviours.ToArray())
-                if (!mb.started && Runs(mb))
+                if (!mb.started && Runs(mb) && !mb.IsDestroyed)
                 {
                     mb.started = true;
                     LifeCycle.Call(mb, "Start");
@@ -155,6 +155,9 @@ namespace UnityEngine
         /// <summary>Forgets every object, scene, resource and the time (for tests starting afresh).</summary>
         public static void Reset()
         {
+            // As when the player quits: the scene's objects get OnDestroy, so the game's own registries empty themselves.
+            foreach (GameObject go in s_Objects.ToArray())
+                if (go.InScene && go.transform.parent == null) DestroyNow(go);
             foreach (GameObject go in s_Objects)
             {
                 go.destroyed = true;
