@@ -197,7 +197,7 @@ public class BearC1Mace : CharacterController {
     private void updateWalk() {
         collider_manager.prepareCollidersList(transform.position.x, transform.position.y + character_height_half);
         foreach (RaycastHit2D hit in collider_manager.hit_list) {
-            if (hit.collider.gameObject.layer == (int)Layers.BEAR) {
+            if (hit.collider.gameObject.layer == (int)Layers.VAMPIRE) {
                 if (hit.distance <= settings.attack_radius) {
                     status = STATUS.ATTACK;
                     SetSpeed(0, false);
@@ -226,7 +226,7 @@ public class BearC1Mace : CharacterController {
     }
     void attack() {
         foreach (RaycastHit2D hit in collider_manager.hit_list) {
-            if (hit.collider.gameObject.layer == (int)Layers.BEAR) {
+            if (hit.collider.gameObject.layer == (int)Layers.VAMPIRE) {
                 CharacterController target = hit.collider.transform.GetComponent<CharacterController>();
                 if (target != null) {
                     int damage = settings.damage[target.Settings.index];

@@ -24,8 +24,35 @@ public abstract class Game : IDisposable
     public void Dispose()
     {
         Engine.Reset();
+        UnityEngine.Purchasing.StandInStore.PurchasesSucceed = false;
         Time.timeScale = 1f;
         try { Directory.Delete(data, true); } catch (IOException) { }
+    }
+
+    // The player's way into a battle: play, the campaign, the level button; "no" to the first-launch tutorial.
+    // A level above 2 is behind the store: the test pays for it (the store stand-in answers unpaid otherwise);
+    // campaign 2 opens after level 10.
+    protected static LevelManager StartLevel(int level)
+    {
+        if (level > 2) UnityEngine.Purchasing.StandInStore.PurchasesSucceed = true;
+        if (level > 10 && SettingsObject.CompletedLevel < 10)
+        {
+            SettingsObject.CompletedLevel = 10;
+            Engine.LoadScene(0);
+        }
+        Wait(3f);
+        Click("MenuGUI/play/Button");
+        Wait(2f);
+        int campaign = (level - 1) / 10 + 1;
+        Click("MenuGUI/campaign_panel/panel/portrait_panel/Button_portrait_" + (campaign == 1 ? "one" : "two"));
+        Wait(2f);
+        string[] pairs = { "level_I_II", "level_III_IV", "level_V_VI", "level_VII_VIII", "level_IX_X" };
+        int n = (level - 1) % 10 + 1;
+        Click("MenuGUI/levels_panel/C" + campaign + "/bars_panel/" + pairs[(n - 1) / 2] + "/icon_" + n);
+        Wait(2f);
+        if (GameObject.Find("MenuGUI/ftu_panel/no") != null) Click("MenuGUI/ftu_panel/no");
+        Wait(3f);
+        return Find("Level").GetComponent<LevelManager>();
     }
 
     protected static void Wait(float seconds) { HostSetup.Run(seconds); }

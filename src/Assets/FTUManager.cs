@@ -475,7 +475,7 @@ public class FTUManager {
 						ui.SetupButtonAction(GameUIController.BTN.build_1, ()=>{
 							Wait(0f);
 							ui.level_manager.SpawnScanario(CharacterController.Layers.VAMPIRE,2f,0,0,0,0,0,3);
-							tip_bears_menu.next[2].next[0].Hide();
+							tip_bears_menu.next[1].next[0].Hide();
 							LevelManager.delegate_character_activity = (CharacterController character_controller, bool spawn)=>{
 								if (!spawn || character_controller.side == CharacterController.SIDE.VAMPIRE) return;
 								if (character_controller.Settings.name.Equals(BearC1Mace.settings.name) && cc_mace_1 == null) {

@@ -44,8 +44,8 @@ public class BearC2Engineer : CharacterController
 
     public static int StepTreatsDuration
     {
-        get { return PlayerPrefs.GetInt(settings.name + "upgrade_treats_range_step"); }
-        set { PlayerPrefs.SetInt(settings.name + "upgrade_treats_range_step", value); }
+        get { return PlayerPrefs.GetInt(settings.name + "upgrade_treats_duration_step"); }
+        set { PlayerPrefs.SetInt(settings.name + "upgrade_treats_duration_step", value); }
     }
 
     public static int StepTreatsRange

@@ -112,11 +112,11 @@ public class BearC2Bunny : CharacterController
             landing = true;
             pos.y = 0;
             transform.position = pos;
-            var rays = Tools.hitsVector(new Vector2(transform.position.x, character_height_half), Vector2.right, settings.attack_radius, 1 << (int)Layers.STEEL_WALL);
+            var rays = Tools.hitsVector(new Vector2(transform.position.x, character_height_half), Vector2.right, settings.attack_radius, (1 << (int)Layers.VAMPIRE) | (1 << (int)Layers.STEEL_WALL));
             var has_target = false;
             foreach (var ray in rays)
             {
-                if (ray.collider.GetInstanceID() == target_id)
+                if (ray.collider.GetInstanceID() == collider_id)
                 {
                     has_target = true;
                     break;
@@ -221,7 +221,7 @@ public class BearC2Bunny : CharacterController
                 continue;
             pos += villian.transform.position.x;
             cou ++;
-            var target = Instantiate(GetGameObject(0), muzzle.position, Quaternion.identity);
+            var target = Instantiate(GetGameObject(2), muzzle.position, Quaternion.identity);
             var target_handler = target.GetComponent<CommandoTargetHandler>();
             target_handler.Setup(null, villian.transform, delegate (GameObject prefab, Transform select, Transform button)
             {

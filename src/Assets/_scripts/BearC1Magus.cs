@@ -253,7 +253,6 @@ public class BearC1Magus : CharacterController {
                         damage -= damage_reduction_value;
                         if (BearC1Mace.ability_bears_damage) damage += BearC1Mace.value_upgrade_bears_damage;
                         @base.Hit(damage);
-                        hit_count--;
                     }
                 }
             }
@@ -444,7 +443,7 @@ public class BearC1Magus : CharacterController {
             bool healing = CheckHeal();
 
             collide_sunrise.prepareCollidersList(transform.position.x, transform.position.y + character_height_half);
-            if (collide_sunrise.total_count > 0) CAN_ATTACK = true;
+            CAN_ATTACK = collide_sunrise.total_count > 0;
             SetTrigger(0, CAN_ATTACK);
             SetTrigger(1, healing);
 

@@ -101,7 +101,7 @@ public class ArrowController : Item
         {
             destroy = true;
 
-            Destroy();
+            Destroy(gameObject);
         }
     }
 

@@ -63,6 +63,11 @@ namespace UnityEngine
                 if (!mb.destroyed && mb.gameObject != null && mb.gameObject.Live) mb.Activate();
         }
 
+        private static readonly List<Action> s_NextFrame = new List<Action>();
+
+        // An outside service's answer, delivered at the start of the next frame (as a callback from the device would be).
+        internal static void NextFrame(Action action) { s_NextFrame.Add(action); }
+
         private static bool s_Building;
         private static readonly List<MonoBehaviour> s_Held = new List<MonoBehaviour>();
 
@@ -115,6 +120,9 @@ namespace UnityEngine
             LevelTimeExact += scaled;
 
             ProcessSceneLoads(true);
+            Action[] later = s_NextFrame.ToArray();
+            s_NextFrame.Clear();
+            foreach (Action a in later) a();
 
             Phase = FramePhase.Start;
             foreach (MonoBehaviour mb in s_Behaviours.ToArray())
@@ -172,6 +180,7 @@ namespace UnityEngine
             s_Scenes.Clear();
             s_AsyncLoads.Clear();
             s_PendingScene = -1;
+            s_NextFrame.Clear();
             Resources.Clear();
             Phase = FramePhase.Outside;
             TimeExact = 0;

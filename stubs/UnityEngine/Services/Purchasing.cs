@@ -197,7 +197,7 @@ namespace UnityEngine.Purchasing
             foreach (ProductDefinition d in builder.definitions) products.Add(new Product(d));
             Debug.Log("[store] initialised with " + products.Count + " product(s), none owned");
             StandInStore.Controller controller = new StandInStore.Controller(listener, new ProductCollection(products));
-            listener.OnInitialized(controller, controller);
+            Engine.NextFrame(delegate { listener.OnInitialized(controller, controller); });
         }
     }
 

@@ -327,7 +327,7 @@ public class GameUIController : MonoBehaviour
                  bear_menu_buttons.Add( new BearMenuButton( "bear_3" , BearC2Katiusha.build_time_value    , BearC2Katiusha.settings   , transform, sequence[ 1 ] ) );
                  bear_menu_buttons.Add( new BearMenuButton( "bear_4" , BearC2Captain.build_time_value     , BearC2Captain.settings    , transform, sequence[ 1 ] ) );
                  bear_menu_buttons.Add( new BearMenuButton( "bear_5" , BearC2Shield.build_time_value      , BearC2Shield.settings     , transform, sequence[ 1 ] ) );
-                 bear_menu_buttons.Add( new BearMenuButton( "bear_6" , BearC2Engineer.settings.build_time , BearC2Engineer.settings  , transform, sequence[ 1 ] ) );
+                 bear_menu_buttons.Add( new BearMenuButton( "bear_6" , BearC2Engineer.build_time_value    , BearC2Engineer.settings  , transform, sequence[ 1 ] ) );
 
                 int                 bear_level_planes_limitation = settings.Get<int[]>( "bear_level_planes_limitation" )[ LevelManager.LEVEL_RELATIVE ];
                 BearMenuButton      bear_plane_button;

@@ -162,7 +162,7 @@ public class VampireC1Seductive : CharacterController
 
                     PlaySound((int)AUDIO.POTION);
 
-                    CoroutineMethod(5f, () =>
+                    Coroutine(5f, () =>
                     {
                         if (GetAudioSource.isPlaying)
                             GetAudioSource.Stop();

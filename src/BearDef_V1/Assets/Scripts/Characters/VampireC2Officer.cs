@@ -306,7 +306,7 @@ public class VampireC2Officer : CharacterController
 						pc.Play (5f, 2f);
 						PlaySound(1, 0.2f);
 
-						CoroutineMethod (5, () =>
+						Coroutine (5, () =>
 							{
 								if (GetAudioSource.isPlaying) GetAudioSource.Stop();
 							}

@@ -60,7 +60,7 @@ public class VampireC2Sniper : CharacterController
         upgrade_build_time_step = Tools.SetupAtLevel(settings.Get<int>("upgrade_build_time_levels"), LevelManager.LEVEL);
         build_time_value = settings.build_time - upgrade_build_time_step * settings.Get<float>("upgrade_build_time_value");
 
-        can_bunny_kill = LevelManager.LEVEL > settings.Get<int>("upgrade_can_kill_bunny_level") ? true : false;
+        can_bunny_kill = Tools.SetupAtLevel(settings.Get<int>("upgrade_can_kill_bunny_level"), LevelManager.LEVEL) > 0 ? true : false;
 
         bullet_velocity = settings.Get<float>("bullet_velocity");
         max_mine_count = settings.Get<int>("max_mine_count");
@@ -174,7 +174,7 @@ public class VampireC2Sniper : CharacterController
 
     override public void OnUpdate()
     {
-        if(level_manger.BASE_VAMPIRE.Destroyed)
+        if(level_manger.BASE_BEAR.Destroyed)
         {
             if(status != STATUS.WAIT)
             {
