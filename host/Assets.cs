@@ -45,6 +45,16 @@ namespace Host
             return tip;
         }
 
+        // The plate texts of tips (path under root, UiLanguage key, ...): TipModulPlate.text_id, read in its Awake.
+        public static void TipTexts(GameObject root, params string[] path_key)
+        {
+            for (int i = 0; i < path_key.Length; i += 2)
+            {
+                Transform tip = path_key[i].Length == 0 ? root.transform : root.transform.Find(path_key[i]);
+                tip.Find("plate").GetComponent<TipModulPlate>().text_id = path_key[i + 1];
+            }
+        }
+
         private static void Assets()
         {
             // LevelManager: background/L{LEVEL}

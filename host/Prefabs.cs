@@ -127,6 +127,11 @@ namespace Host
                 I("Dynamite",     VAMPIRE_ITEM, new[] { typeof(DynamiteController), AS }, new[] { "Sprite" }),
                 I("Mine",         VAMPIRE_ITEM, new[] { typeof(MineController), AS, BOX }, new[] { "Sprite" }),
             };
+            // the project's layer collision matrix: a side's projectiles pass through its own units and base
+            Physics2D.IgnoreLayerCollision(BEAR_ITEM, BEAR);
+            Physics2D.IgnoreLayerCollision(BEAR_ITEM, BEAR_BASE);
+            Physics2D.IgnoreLayerCollision(VAMPIRE_ITEM, VAMPIRE);
+            Physics2D.IgnoreLayerCollision(VAMPIRE_ITEM, VAMPIRE_BASE);
             foreach (ItemSpec spec in items)
             {
                 GameObject go = Prefab(spec.name, spec.layer, spec.types);
@@ -143,6 +148,9 @@ namespace Host
                     Build.Set(item, kv[0], Get(kv[1]));
                 }
                 FillPrefabFields(item, "effect_blow");
+                // a projectile that hits through OnTriggerEnter2D flies with a trigger collider
+                if (spec.types[0].GetMethod("OnTriggerEnter2D", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic) != null)
+                    foreach (Collider2D c in go.GetComponents<Collider2D>()) c.isTrigger = true;
                 Items.Add(go);
             }
         }

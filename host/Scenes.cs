@@ -22,6 +22,7 @@ namespace Host
             canvas.SetActive(false);
             Build.At(canvas, "message/text", TXT);
             Build.At(canvas, "message/ok", IMG, BTN);
+            Labels(canvas, "message/ok/Text", "ok");
             so.SetActive(true);
             return so;
         }
@@ -102,6 +103,17 @@ namespace Host
                 sprite_data.sequence[c].pressed = Art.Sprites("upgrade_pressed_c" + (c + 1), 10);
             }
 
+            // the texts the scene gives a TextLanguage (UiLanguage key), and the tips' plate texts
+            Labels(menu, "play/Button/Text", "play", "exit/Button/Text", "exit", "share/Button/Text", "share", "back/Button/Text", "back",
+                   "upgrade/Button/Text", "upgrade", "training/Button/Text", "training", "about_credits/button_about/Text", "about",
+                   "about_credits/button_credits/Text", "credits", "scroll_frame/Text", "lor", "continue_panel/Text", "continue",
+                   "continue_panel/yes/Text", "yes", "continue_panel/no/Text", "no", "ftu_panel/Text", "ftu_first_level",
+                   "ftu_panel/yes/Text", "yes", "ftu_panel/no/Text", "no",
+                   "campaign_panel/panel/portrait_panel/Button_portrait_one/Text", "campaign_1_about",
+                   "campaign_panel/panel/portrait_panel/Button_portrait_two/Text", "campaign_2_about",
+                   "campaign_panel/panel/portrait_panel/Button_portrait_three/Text", "campaign_3_about");
+            Prefabs.TipTexts(menu, "upgrade/ftu_modul_upgrade", "ftu_menu_upgrade_button",
+                             "upgrade/ftu_modul_upgrade/next_0", "ftu_menu_upgrade_characters");
             Build.At(menu, "google_play", IMG);
             Build.At(menu, "background_c1").SetActive(false);
             Build.At(menu, "background_c2").SetActive(false);
@@ -133,8 +145,10 @@ namespace Host
             cam.transform.position = new Vector3(0f, 0f, -10f);
             Build.Add(cam, typeof(CameraControl));
 
-            GameObject level = Build.Root("Level", false);
+            // GameUI wakes first: GameUIController.Awake loads the units' static data and builds the build slots and the
+            // AbilityManager that LevelManager.Awake uses (the AI's upgrades, SaveGameManager.LOAD)
             GameObject ui = GameUI();
+            GameObject level = Build.Root("Level", false);
             LevelManager lm = level.AddComponent<LevelManager>();
             Art.Fill(lm);
             lm.prefabsCharacter = Prefabs.Characters.ToArray();
@@ -177,6 +191,13 @@ namespace Host
             Build.At(ui, "pause_panel/background/sound", IMG, BTN, typeof(ImageHandler));
             Build.At(ui, "pause_panel/background/save", IMG, BTN);
             Build.At(ui, "pause_panel/background/restart", IMG, BTN);
+            // play: running / paused icon, sound: on / off icon, one per campaign (ImageHandler.GetImage / GetButtonDisable)
+            foreach (string p in new[] { "pause_panel/play", "pause_panel/background/sound" })
+            {
+                ImageHandler ih = Build.Get<ImageHandler>(ui, p);
+                ih.image_sprites = Art.Sprites(p + "_on", 3);
+                ih.button_disable = Art.Sprites(p + "_off", 3);
+            }
             Prefabs.Tip(Build.At(ui, "pause_panel/play"), "ftu_modul_pause", 1);
             // abilities
             Build.At(ui, "bear_abilities/icon", IMG, BTN);
@@ -213,6 +234,26 @@ namespace Host
             Build.At(ui, "loading_screen/background", IMG);
             Build.At(ui, "loading_screen/Slider/Fill", IMG);
             Build.At(ui, "loading_screen").SetActive(false);
+            Labels(ui, "pause_panel/background/save/Text", "save", "bar_end_game/win/Text", "game won", "bar_end_game/lose/Text", "game over",
+                   "save_game/Text", "game saved", "completed_ftu/Text", "ftu_completed", "replay_ftu/Text", "ftu_replay",
+                   "replay_ftu/yes/Text", "yes", "replay_ftu/no/Text", "no", "skip_ftu/Text", "ftu_skip");
+            string bears = "bar_bottom/bears_menu/ftu_modul_bears_menu_button", gold = "bar_top/gold/field/ftu_modul_gold";
+            Prefabs.TipTexts(ui, gold, "ftu_gold", gold + "/next_0", "ftu_mana", gold + "/next_0/next_0", "ftu_counter",
+                             gold + "/next_0/next_0/next_0", "ftu_speed", bears, "ftu_game_select_bears",
+                             bears + "/next_0", "ftu_game_bear_mace", bears + "/next_1", "ftu_game_bear_archer", bears + "/next_2", "ftu_game_bear_chinese",
+                             bears + "/next_3", "ftu_game_bear_gun", bears + "/next_4", "ftu_game_bear_magus", bears + "/next_5", "ftu_game_bear_fly",
+                             bears + "/next_0/next_0", "ftu_game_build_bear", bears + "/next_1/next_0", "ftu_game_build_bear",
+                             bears + "/next_2/next_0", "ftu_game_build_bear", bears + "/next_2/next_1", "ftu_game_build_bear",
+                             bears + "/next_3/next_0", "ftu_game_build_bear", bears + "/next_4/next_0", "ftu_game_build_bear",
+                             bears + "/next_5/next_0", "ftu_game_build_bear",
+                             "bear_abilities/icon/ftu_modul_ability_menu", "ftu_game_ability_panel",
+                             "bear_abilities/GroupAbility/bear_0/ftu_modul_ability_mace", "ftu_game_ability_bear_mace",
+                             "bear_abilities/GroupAbility/bear_1/ftu_modul_ability_chinese", "ftu_game_ability_bear_chinese",
+                             "bear_abilities/GroupAbility/bear_2/ftu_modul_ability_gun", "ftu_game_ability_bear_gun",
+                             "bear_abilities/GroupAbility/bear_3/ftu_modul_ability_magus", "ftu_game_ability_bear_magus",
+                             "bear_abilities/left/ftu_modul_ability_one", "ftu_game_ability", "bear_abilities/right/ftu_modul_ability_two", "ftu_game_ability",
+                             "bar_bottom/strategy_menu/ftu_modul_strategy", "ftu_game_strategy_button",
+                             "pause_panel/play/ftu_modul_pause", "ftu_game_pause", "pause_panel/play/ftu_modul_pause/next_0", "ftu_game_save_game");
 
             GameUIController guc = ui.AddComponent<GameUIController>();
             Art.Fill(guc);
@@ -234,6 +275,13 @@ namespace Host
             Build.OnClick(next, guc, "onClickNext");
             Build.OnClick(menu, guc, "onClickStop");
             return ui;
+        }
+
+        // Texts with a TextLanguage (path, UiLanguage key, path, key, ...): the text the game sets in Start.
+        private static void Labels(GameObject root, params string[] path_key)
+        {
+            for (int i = 0; i < path_key.Length; i += 2)
+                Build.At(root, path_key[i], TXT, typeof(TextLanguage)).GetComponent<TextLanguage>().StringName = path_key[i + 1];
         }
     }
 }

@@ -18,8 +18,11 @@ namespace Host
 
         private static UnitSpec U(string name, Type type, string[] children, params string[] objects)
         {
-            bool bear = name.StartsWith("B");
-            return new UnitSpec { name = name, type = type, layer = bear ? BEAR : VAMPIRE, tag = bear ? "Bear" : "Vampire",
+            bool bear = name.StartsWith("B") && name != "BC2_Deserter";   // the Deserter is a bear gone over to the vampires
+            // the Deserter walks hidden (layer 15: only the Gunner's deserter detection sees it); the commando Bunny is a
+            // target only the vampire Sniper's bunny-kill upgrade shoots (layer 16, its mask 66816)
+            int layer = name == "BC2_Deserter" ? 15 : name == "BC2_Bunny" ? 16 : bear ? BEAR : VAMPIRE;
+            return new UnitSpec { name = name, type = type, layer = layer, tag = bear ? "Bear" : "Vampire",
                                   children = children ?? new string[0], objects = objects };
         }
 
@@ -80,6 +83,7 @@ namespace Host
             BoxCollider2D box = go.GetComponent<BoxCollider2D>();
             box.size = new Vector2(4f, 3.5f);
             box.offset = new Vector2(0f, 1.75f);
+            if (u.name == "BC2_Bunny") box.isTrigger = true;   // the parachuting commando kills what it touches (OnTriggerEnter2D)
             CapsuleCollider2D capsule = go.GetComponent<CapsuleCollider2D>();
             capsule.size = new Vector2(2f, 3.5f);
             capsule.offset = new Vector2(0f, 1.75f);
@@ -102,7 +106,7 @@ namespace Host
                 GameObject canvas = Build.At(go, "Canvas", typeof(Canvas));
                 GameObject button = Build.At(canvas, "Button", IMG, BTN);
                 Build.OnClick(button, go.GetComponent(u.type), "OnCick");
-                if (u.name == "BC1_Fly") Tip(button, "ftu_modul");
+                if (u.name == "BC1_Fly") TipTexts(Tip(button, "ftu_modul").gameObject, "", "ftu_game_bear_fly_barrel");
             }
 
             CharAssetManager assets = go.GetComponent<CharAssetManager>();
@@ -151,6 +155,8 @@ namespace Host
             Build.At(gunner, "body/gun_point/gun", SR);
             Build.At(gunner, "body/gun_point/gun/gun_belts", SR);
             Build.At(gunner, "body/gun_point/gun/muzzle");
+            // the gun stands on the base tower, above the units it aims down at (AngleOutOfRage takes 0..60° below the horizon)
+            gunner.transform.Find("body/gun_point").localPosition = new Vector3(0f, 6f, 0f);
             Build.Set(gunner.GetComponent<BearC2Gunner>(), "bullet", Get("Bullet"));
 
             GameObject flamer = Prefab("VC2_Flamer", 0, typeof(VampireC2Flamer), typeof(Animation), AS);

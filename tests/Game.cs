@@ -16,6 +16,9 @@ public abstract class Game : IDisposable
         Engine.Reset();
         // A new process in Unity: the kept SettingsObject is made again.
         typeof(SettingsObject).GetField("create", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, false);
+        SettingsObject.Screen = SettingsObject.SCREEN.NONE;   // the menu opens on its main screen, not a battle's way back
+        GameUIController.run_ftu = false;
+        AI.enable = true;   // the vampire opponent plays unless a test switches it off (the debug panel's switch)
         HostSetup.Install(data);
         Engine.LoadScene(0);
         Engine.Frame(HostSetup.Step);
@@ -35,14 +38,14 @@ public abstract class Game : IDisposable
     protected static LevelManager StartLevel(int level)
     {
         if (level > 2) UnityEngine.Purchasing.StandInStore.PurchasesSucceed = true;
-        if (level > 10 && SettingsObject.CompletedLevel < 10)
+        if (SettingsObject.CompletedLevel < level - 1)   // level n opens once level n-1 is completed
         {
-            SettingsObject.CompletedLevel = 10;
+            SettingsObject.CompletedLevel = level - 1;
             Engine.LoadScene(0);
         }
         Wait(3f);
         Click("MenuGUI/play/Button");
-        Wait(2f);
+        Wait(3f);
         int campaign = (level - 1) / 10 + 1;
         Click("MenuGUI/campaign_panel/panel/portrait_panel/Button_portrait_" + (campaign == 1 ? "one" : "two"));
         Wait(2f);

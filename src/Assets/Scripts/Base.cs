@@ -112,6 +112,7 @@ public class Base : MonoBehaviour {
 
 		destroy = false;
 		image_life.fillAmount = 1;
+		sr_base.sprite = sprite_100; status = DAMAGED._100;
 		vulnerable = true;
 
 		if (bear_artillery != null) {

@@ -154,6 +154,8 @@ public class BoltController : Item
         set
         {
             life_time = Tools.getF(value, 2);
+            fly = true;
+            rigid_body.gravityScale = 0;
             rigid_body.simulated = true;
             box_collider.enabled = true;
             transform.position = new Vector2(Tools.getF(value, 0), Tools.getF(value, 1));

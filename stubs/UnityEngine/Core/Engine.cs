@@ -157,6 +157,7 @@ namespace UnityEngine
             }
             ProcessDestroys();
             ProcessSceneLoads(false);
+            Input.EndFrame();
             Phase = FramePhase.Outside;
         }
 

@@ -11,6 +11,17 @@ namespace UnityEngine
 
         public static Vector2 gravity { get; set; } = new Vector2(0f, -9.81f);
 
+        // The layer collision matrix of the project's Physics 2D settings (every pair collides unless set): pairs it ignores send no trigger messages.
+        static readonly bool[,] ignored_layers = new bool[32, 32];
+
+        public static void IgnoreLayerCollision(int layer1, int layer2, bool ignore = true)
+        {
+            ignored_layers[layer1, layer2] = ignore;
+            ignored_layers[layer2, layer1] = ignore;
+        }
+
+        public static bool GetIgnoreLayerCollision(int layer1, int layer2) { return ignored_layers[layer1, layer2]; }
+
         // Pairs of colliders (by instance id) that overlapped at the last step, for OnTriggerEnter2D once.
         static readonly HashSet<long> touching = new HashSet<long>();
 
@@ -107,6 +118,7 @@ namespace UnityEngine
                     if (!live[i].isTrigger && !live[j].isTrigger) continue;
                     if (bodies[i] == null && bodies[j] == null) continue;
                     if (bodies[i] != null && ReferenceEquals(bodies[i], bodies[j])) continue;
+                    if (ignored_layers[live[i].gameObject.layer, live[j].gameObject.layer]) continue;
                     if (!WorldShape.Overlap(shapes[i], shapes[j])) continue;
                     long key = PairKey(live[i], live[j]);
                     now.Add(key);

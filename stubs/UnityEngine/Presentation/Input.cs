@@ -41,10 +41,22 @@ namespace UnityEngine
             return s_Touches[index];
         }
 
-        /// <summary>Stand-in extra: the touches of the following frames (none: call with no argument).</summary>
+        /// <summary>Stand-in extra: the touches of the following frames (none: call with no argument).
+        /// As in Unity, Began and Moved last one frame: a finger that stays is Stationary afterwards.</summary>
         public static void SetTouches(params Touch[] touches)
         {
             s_Touches = touches == null ? new Touch[0] : (Touch[])touches.Clone();
+        }
+
+        // End of a frame: the fingers that began or moved in it now rest where they are.
+        internal static void EndFrame()
+        {
+            for (int i = 0; i < s_Touches.Length; i++)
+            {
+                if (s_Touches[i].phase != TouchPhase.Began && s_Touches[i].phase != TouchPhase.Moved) continue;
+                s_Touches[i].phase = TouchPhase.Stationary;
+                s_Touches[i].deltaPosition = Vector2.zero;
+            }
         }
 
         /// <summary>Screen pixels; settable in the stand-in.</summary>

@@ -21,6 +21,9 @@ public class AI
     int phase;
     float phase_timer;
 
+    //ai_wait_player_build_unit_sec: at the start the AI waits for the player's first bear (BearSpawn ends the wait),
+    //at most that long, and gets no mana meanwhile. The C2 keys ai_vampire_teleport_* have no caller that gives them
+    //a meaning, so they stay unread.
     float wait_player_build_timer;
 
     //постройка вампира

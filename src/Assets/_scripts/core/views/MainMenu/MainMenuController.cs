@@ -954,6 +954,7 @@ public class MainMenuController : MonoBehaviour {
         this.aniui_help_frame.Update();
         this.aniui_help_scroll.Update();
         this.aniui_help_about_credits.Update();
+        this.aniui_help_credits_text.Update();
     }
 
     /**

@@ -354,7 +354,7 @@ public class BearC2Plane : CharacterController
         }
         else
         {
-            Vector4 item = list_infected_areas[active_area_index];
+            Vector3 item = list_infected_areas[active_area_index];
             item.z = gas_hit_duration_sec;
             item.y = transform.position.x;
             list_infected_areas[active_area_index] = item;

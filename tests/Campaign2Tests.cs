@@ -1,0 +1,128 @@
+using System;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+// Campaign 2 battles (level 11): units spawned the way the game does (LevelManager.SpawnBear/SpawnVampire with
+// LevelManager.GetName), the vampire AI held off so that only the spawned units fight.
+public class Campaign2Tests : Game, IDisposable
+{
+    public new void Dispose()
+    {
+        AI.enable = true;
+        base.Dispose();
+    }
+
+    private static LevelManager Battle()
+    {
+        UnityEngine.Random.InitState(11);   // the snipers' mining and the throws' spread
+        LevelManager lm = StartLevel(11);
+        AI.enable = false;
+        return lm;
+    }
+
+    private static CharacterController Spawn(LevelManager lm, CharacterController.SIDE side, int index)
+    {
+        string name = LevelManager.GetName(index, side);
+        Transform t = side == CharacterController.SIDE.BEAR ? lm.SpawnBear(name, false) : lm.SpawnVampire(name, false);
+        return t.GetComponent<CharacterController>();
+    }
+
+    private static void WaitUntil(Func<bool> done, float seconds)
+    {
+        for (float t = 0; t < seconds && !done(); t += 0.1f) Wait(0.1f);
+        Assert.True(done(), "not within " + seconds + " s");
+    }
+
+    [Fact]
+    public void J15_c2_bears_hit_vampires_with_their_own_weapons_by_target_index()
+    {
+        LevelManager lm = Battle();
+        CharacterController sniper = Spawn(lm, CharacterController.SIDE.BEAR, 3);
+        Spawn(lm, CharacterController.SIDE.BEAR, 3);               // queues behind the first
+        CharacterController tesla = Spawn(lm, CharacterController.SIDE.VAMPIRE, 4);
+        Assert.IsType<BearC2Sniper>(sniper);
+        WaitUntil(() => tesla.HP < tesla.MAX_HP, 20f);
+        Assert.Equal(tesla.MAX_HP - BearC2Sniper.settings.damage[VampireC2Tesla.settings.index], tesla.HP);
+        WaitUntil(() => tesla == null, 30f);                       // dies and is removed
+        Assert.DoesNotContain(tesla, LevelManager.list_vampires);
+    }
+
+    [Fact]
+    public void J16_c2_vampires_hit_bears_with_their_own_weapons_by_target_index()
+    {
+        LevelManager lm = Battle();
+        CharacterController shield = Spawn(lm, CharacterController.SIDE.BEAR, 4);
+        Spawn(lm, CharacterController.SIDE.VAMPIRE, 6);
+        WaitUntil(() => shield.HP < shield.MAX_HP, 20f);
+        int damage = VampireC2Sniper.settings.damage[BearC2Shield.settings.index] + VampireC2Officer.extra_damage + VampireC2Sniper.upgrade_damage_value;
+        Assert.Equal(shield.MAX_HP - damage, shield.HP);
+    }
+
+    [Fact]
+    public void C2_bullets_hit_a_base_with_the_last_damage_entry()
+    {
+        LevelManager lm = Battle();
+        Spawn(lm, CharacterController.SIDE.BEAR, 3);
+        WaitUntil(() => lm.BASE_VAMPIRE.HP < lm.BASE_VAMPIRE.MAX_HP, 30f);
+        int[] bear = BearC2Sniper.settings.damage;
+        Assert.Equal(lm.BASE_VAMPIRE.MAX_HP - bear[bear.Length - 1], lm.BASE_VAMPIRE.HP);
+    }
+
+    [Fact]
+    public void C2_base_gunner_shoots_vampires_in_its_range()
+    {
+        LevelManager lm = Battle();
+        CharacterController syringes = Spawn(lm, CharacterController.SIDE.VAMPIRE, 0);
+        WaitUntil(() => syringes.HP < syringes.MAX_HP, 40f);
+        Assert.True(syringes.transform.position.x > -40f + BearC2Gunner.settings.attack_radius - 4f);
+        Assert.Equal(syringes.MAX_HP - BearC2Gunner.settings.damage[VampireC2Syringes.settings.index], syringes.HP);
+    }
+
+    [Fact]
+    public void C2_plane_drops_one_nuke_on_taps_of_its_button()
+    {
+        PlayerPrefs.SetInt("BC2_Planeupgrade_nuclear_bomb_step", 1);   // the bomb bought in the upgrade menu
+        LevelManager lm = Battle();
+        Spawn(lm, CharacterController.SIDE.BEAR, 6);
+        CharacterController syringes = Spawn(lm, CharacterController.SIDE.VAMPIRE, 0);
+        Wait(8.4f);
+        Click("BC2_Plane(Clone)/Canvas/Button");
+        Click("BC2_Plane(Clone)/Canvas/Button");
+        Assert.Single(Item.all_items.OfType<NuclearBombController>());
+        Wait(2.5f);
+        Assert.True(syringes.MAX_HP - syringes.HP >= BearC2Plane.nuclear_bomb_damage[VampireC2Syringes.settings.index]);
+    }
+
+    [Fact]
+    public void C2_captain_commando_button_drops_a_bunny_on_its_target()
+    {
+        LevelManager lm = Battle();
+        CharacterController captain = Spawn(lm, CharacterController.SIDE.BEAR, 2);
+        Wait(2f);
+        Spawn(lm, CharacterController.SIDE.VAMPIRE, 0);
+        CharacterController assault = Spawn(lm, CharacterController.SIDE.VAMPIRE, 1);
+        Wait(14f);
+        captain.CommandListener(CharacterController.COMMAND.MSG, "b1");   // the commando ability, as AbilityManager sends it
+        Wait(1f);
+        Click("VC2_Assault(Clone)/commando_target(Clone)");
+        Assert.Single(BearC2Bunny.characters.Distinct());
+        WaitUntil(() => assault == null, 15f);
+        WaitUntil(() => BearC2Bunny.characters.Count == 0, 15f);   // on duty, drills a mine and goes
+    }
+
+    [Fact]
+    public void C2_recruiter_turns_a_weak_bear_into_a_deserter_who_blasts_the_bear_base()
+    {
+        LevelManager lm = Battle();
+        Spawn(lm, CharacterController.SIDE.BEAR, 3);
+        Spawn(lm, CharacterController.SIDE.VAMPIRE, 2);
+        WaitUntil(() => BearC2Deserter.characters.Count > 0, 40f);
+        Assert.Equal(15, BearC2Deserter.characters[0].gameObject.layer);   // hidden from the bears' rays
+        WaitUntil(() => Item.all_items.OfType<DynamiteController>().Any(), 40f);   // planted at the bear base
+        float hp = lm.BASE_BEAR.HP;
+        WaitUntil(() => lm.BASE_BEAR.HP < hp, 4f);
+        int[] dynamite = BearC2Deserter.dynamite_damage;
+        Assert.Equal(hp - dynamite[dynamite.Length - 1] - VampireC2Officer.extra_damage - BearC2Deserter.upgrade_damage_value, lm.BASE_BEAR.HP);
+    }
+}
