@@ -31,7 +31,6 @@ namespace Host
         public static void Menu()
         {
             SettingsObjectRoot();
-            Build.BeginScene();
             Build.Root("EventSystem", false, typeof(EventSystem));
 
             GameObject menu = Build.Root("MenuGUI", true);
@@ -132,14 +131,12 @@ namespace Host
             for (int c = 0; c < 3; c++)
                 for (int i = 0; i < 10; i++)
                     Build.OnClick(level_buttons[c, i], mmc, "onClickLevel", c * 10 + i + 1);
-            Build.EndScene();
         }
 
         // ---------------------------------------------------------------- scene 2: the battle
         public static void Battle()
         {
             SettingsObjectRoot();
-            Build.BeginScene();
             GameObject cam = Build.Root("Main Camera", false, typeof(Camera));
             cam.tag = "MainCamera";
             cam.transform.position = new Vector3(0f, 0f, -10f);
@@ -154,7 +151,6 @@ namespace Host
             lm.prefabsCharacter = Prefabs.Characters.ToArray();
             lm.prefabsItem = Prefabs.Items.ToArray();
             ui.GetComponent<GameUIController>().level_manager = lm;
-            Build.EndScene();
         }
 
         // The HUD: GameUI with GameUIController and three AudioSources ([0],[1] music cross-fade, [2] sound).

@@ -14,6 +14,7 @@ public abstract class Game : IDisposable
     protected Game()
     {
         Engine.Reset();
+        UnityEngine.Random.InitState(11);   // the game's dice, the same in every run
         // A new process in Unity: the kept SettingsObject is made again.
         typeof(SettingsObject).GetField("create", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, false);
         SettingsObject.Screen = SettingsObject.SCREEN.NONE;   // the menu opens on its main screen, not a battle's way back
