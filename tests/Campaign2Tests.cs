@@ -95,6 +95,16 @@ public class Campaign2Tests : Game, IDisposable
     }
 
     [Fact]
+    public void C2_plane_gas_hurts_the_vampire_below_it()
+    {
+        LevelManager lm = Battle();
+        Spawn(lm, CharacterController.SIDE.BEAR, 6);
+        CharacterController syringes = Spawn(lm, CharacterController.SIDE.VAMPIRE, 0);
+        WaitUntil(() => syringes.HP < syringes.MAX_HP, 30f);
+        Assert.Equal(syringes.MAX_HP - BearC2Plane.settings.damage[VampireC2Syringes.settings.index], syringes.HP);
+    }
+
+    [Fact]
     public void C2_captain_commando_button_drops_a_bunny_on_its_target()
     {
         LevelManager lm = Battle();
