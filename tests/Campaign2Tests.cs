@@ -5,14 +5,8 @@ using Xunit;
 
 // Campaign 2 battles (level 11): units spawned the way the game does (LevelManager.SpawnBear/SpawnVampire with
 // LevelManager.GetName), the vampire AI held off so that only the spawned units fight.
-public class Campaign2Tests : Game, IDisposable
+public class Campaign2Tests : Game
 {
-    public new void Dispose()
-    {
-        AI.enable = true;
-        base.Dispose();
-    }
-
     private static LevelManager Battle()
     {
         UnityEngine.Random.InitState(11);   // the snipers' mining and the throws' spread
