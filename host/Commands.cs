@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
 namespace Host
@@ -68,7 +69,8 @@ namespace Host
             return GameObject.Find(path);
         }
 
-        // A tap on the Button at path: runs its onClick when the object is active and the button interactable.
+        // A tap on the Button at path: runs its onClick only where a Unity tap lands: the object active, the button
+        // interactable, its own Image shown, and the scene's EventSystem on.
         public static string Click(string path)
         {
             GameObject go = Find(path);
@@ -76,6 +78,13 @@ namespace Host
             Button button = go.GetComponent<Button>();
             if (button == null) return "host: no Button on " + path;
             if (!button.enabled || !button.interactable) return "host: " + path + " is not interactable";
+            Image image = go.GetComponent<Image>();
+            if (image != null && !image.enabled) return "host: " + path + " is hidden (its Image is off)";
+            foreach (GameObject o in Engine.Objects)
+            {
+                EventSystem events = o.GetComponent<EventSystem>();
+                if (events != null && !events.isActiveAndEnabled) return "host: the scene's EventSystem is off, no tap reaches " + path;
+            }
             button.onClick.Invoke();
             return "host: clicked " + path;
         }

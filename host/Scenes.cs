@@ -160,7 +160,8 @@ namespace Host
             Build.Add(ui, typeof(Canvas), typeof(AudioSource), typeof(AudioSource), typeof(AudioSource));
 
             // top bar
-            Build.At(ui, "bar_top/stop", IMG, BTN);
+            // the stop button is taken only while the pause panel is open (GameUIController.onClickPause)
+            Build.At(ui, "bar_top/stop", IMG, BTN).GetComponent<Button>().interactable = false;
             Build.At(ui, "bar_top/speed", IMG, BTN);
             foreach (string t in new[] { "mana", "gold", "unit" }) Build.At(ui, "bar_top/" + t + "/Text", TXT);
             Prefabs.Tip(Build.At(ui, "bar_top/gold/field"), "ftu_modul_gold", 1, 1, 1);

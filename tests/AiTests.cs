@@ -135,6 +135,21 @@ public class AiTests : Game
     }
 
     [Fact]
+    public void The_ai_buys_no_bat_step_at_the_start_and_the_bat_buys_its_own_with_the_ai_gold()
+    {
+        VampireC1Bat.UpgradeState(new byte[8]);   // a new process: no Bat step bought yet
+        LevelManager lm = null;
+        string log = Log(() => lm = StartLevel(4));
+        Assert.DoesNotContain("AI UPGRADE: VampireBat", log);   // its Awake sets the step from the level
+        AI ai = lm.artificial_intelligence;
+        AI.enable = false;
+        int gold = ai.gold;
+        log = Log(() => Wait(8f));   // the Bat buys from its Update every 10 s (level 4 opens one more step)
+        Assert.Contains("AI UPGRADE: VampireBat", log);
+        Assert.Equal(gold - VampireC1Bat.settings.Get<int>("upgrade_detection_distance_gold"), ai.gold);
+    }
+
+    [Fact]
     public void The_ai_gold_buys_upgrades_and_grows_with_bear_kills_a_crossbow_teleport_takes_100_mana_and_the_ai_off_builds_nothing()
     {
         LevelManager lm = StartLevel(2);

@@ -164,6 +164,7 @@ public class BattleTests : Game
         Click("GameUI/bear_abilities/GroupAbility/bear_0/icon");
         Click("GameUI/bear_abilities/left");                                // Mace: damage for all bears, 10 s
         Assert.True(BearC1Mace.ability_bears_damage);
+        Assert.Equal("host: GameUI/bar_top/stop is not interactable", Host.Commands.Click("GameUI/bar_top/stop"));   // until the pause panel opens
 
         List<CharacterController> units = LevelManager.list_bears.Concat(LevelManager.list_vampires).Where(u => !u.DIE).ToList();
         Vector3[] before = units.Select(u => u.transform.position).ToArray();

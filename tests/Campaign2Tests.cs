@@ -82,7 +82,8 @@ public class Campaign2Tests : Game
         CharacterController syringes = Spawn(lm, CharacterController.SIDE.VAMPIRE, 0);
         Wait(8.4f);
         Click("BC2_Plane(Clone)/Canvas/Button");
-        Click("BC2_Plane(Clone)/Canvas/Button");
+        // the bomb dropped, the game hides the button (its Image off): a second tap finds nothing, as in Unity
+        Assert.Equal("host: BC2_Plane(Clone)/Canvas/Button is hidden (its Image is off)", Host.Commands.Click("BC2_Plane(Clone)/Canvas/Button"));
         Assert.Single(Item.all_items.OfType<NuclearBombController>());
         Wait(2.5f);
         Assert.True(syringes.MAX_HP - syringes.HP >= BearC2Plane.nuclear_bomb_damage[VampireC2Syringes.settings.index]);

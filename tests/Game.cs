@@ -68,6 +68,16 @@ public abstract class Game : IDisposable
         Wait(HostSetup.Step);
     }
 
+    // What the game logs (Debug.Log, uncaught exceptions: standard output) while act runs.
+    protected static string Log(Action act)
+    {
+        TextWriter console = Console.Out;
+        StringWriter log = new StringWriter();
+        Console.SetOut(log);
+        try { act(); } finally { Console.SetOut(console); }
+        return log.ToString();
+    }
+
     protected static string Text(string path) { return Find(path).GetComponent<UnityEngine.UI.Text>().text; }
 
     protected static GameObject Find(string path)

@@ -100,6 +100,21 @@ public class SaveTests : Game
     }
 
     [Fact]
+    public void A_saved_level_above_2_behind_the_bought_unlock_asks_to_continue_and_yes_continues_it()
+    {
+        LevelManager lm = StartLevel(5);                                 // the test pays the store's unlock once
+        UnityEngine.Purchasing.StandInStore.PurchasesSucceed = false;    // from now on the kept unlock opens the level
+        Wait(2f);
+        PauseAndSave();
+        float mana = lm.Mana;
+        Assert.Equal(5, SaveGameManager.ExistsFileSave(1));
+
+        lm = Relaunch("MenuGUI/levels_panel/C1/bars_panel/level_V_VI/icon_5", Yes);   // the menu takes the answer
+        Assert.Equal(5, LevelManager.LEVEL);
+        Assert.Equal(mana, lm.Mana);
+    }
+
+    [Fact]
     public void Continue_no_and_restart_start_the_level_afresh_and_delete_the_save()
     {
         float start_mana = SettingsObject.campaign_settings_1.Get<float>("bear_mana_start_value");
@@ -137,6 +152,7 @@ public class SaveTests : Game
         List<string> units = Units(), items = Items();
         Assert.True(Item.all_items.Count(i => i != null) > items.Count, "a spent stone");
         Assert.True(LevelManager.list_vampires.Count(c => c != null) > units.Count(u => u.StartsWith("VC1_")), "a dead vampire");
+        Wait(2f);                                                        // the pause panel opens (and the stop button with it)
 
         // level 1 is not level 2's battle: it starts afresh, and the save stays
         lm = Relaunch("MenuGUI/levels_panel/C1/bars_panel/level_I_II/icon_1", "MenuGUI/ftu_panel/no");

@@ -47,10 +47,11 @@ public class AI
         switch (LevelManager.COMPANY)
         {
             case 1:
+                //the Bat is left out: its Awake sets its step from the level, and it buys its own steps from its Update
                 upgrades = new System.Action<AI>[] {
                     VampireC1Claws.Upgrade, VampireC1Lance.Upgrade, VampireC1Scythe.Upgrade,
                     VampireC1Crossbow.Upgrade, VampireC1Seductive.Upgrade, VampireC1Wolf.Upgrade,
-                    VampireC1Badsoul.Upgrade, VampireC1Magician.Upgrade, VampireC1Bat.Upgrade };
+                    VampireC1Badsoul.Upgrade, VampireC1Magician.Upgrade };
                 upgrade_states = new System.Func<byte[], byte[]>[] {
                     VampireC1Claws.UpgradeState, VampireC1Lance.UpgradeState, VampireC1Scythe.UpgradeState,
                     VampireC1Crossbow.UpgradeState, VampireC1Seductive.UpgradeState, VampireC1Wolf.UpgradeState,

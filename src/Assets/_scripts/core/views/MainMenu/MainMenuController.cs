@@ -1235,6 +1235,7 @@ public class MainMenuController : MonoBehaviour {
             {
                 if (succsess)
                 {
+                    this.event_system.enabled = true;
                     this.button_back.interactable = false;
                     this.button_upgrade.interactable = false;
                     this.button_instructions.interactable = false;
