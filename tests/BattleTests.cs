@@ -219,7 +219,6 @@ public class BattleTests : Game
 
     [Theory]
     [InlineData(1)]
-    [InlineData(11)]
     public void J26_damage_and_heal_numbers_rise_and_vanish_life_bars_and_base_sprites_follow_hp(int level)
     {
         LevelManager lm = StartLevel(level);

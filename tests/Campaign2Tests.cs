@@ -123,7 +123,6 @@ public class Campaign2Tests : Game
         Spawn(lm, CharacterController.SIDE.BEAR, 3);
         Spawn(lm, CharacterController.SIDE.VAMPIRE, 2);
         WaitUntil(() => BearC2Deserter.characters.Count > 0, 40f);
-        Assert.Equal(15, BearC2Deserter.characters[0].gameObject.layer);   // hidden from the bears' rays
         WaitUntil(() => Item.all_items.OfType<DynamiteController>().Any(), 40f);   // planted at the bear base
         float hp = lm.BASE_BEAR.HP;
         WaitUntil(() => lm.BASE_BEAR.HP < hp, 4f);

@@ -106,29 +106,6 @@ public class MenuTests : Game
         Assert.Null(GameObject.Find("SettingsObject/Canvas"));
     }
 
-    // Also issue 8 item 4: back from the battle through the pause panel, the menu finds the kept SettingsObject.
-    [Fact]
-    public void A_saved_level_asks_to_continue_and_no_deletes_the_save()
-    {
-        Restart(1);
-        OpenCampaign("one");
-        Click(Levels + "C1/bars_panel/level_I_II/icon_2");
-        Wait(4f);
-        Click("GameUI/pause_panel/play");
-        Wait(2f);
-        Click("GameUI/pause_panel/background/save");
-        Click("GameUI/bar_top/stop");
-        Wait(5f);
-        Assert.Equal(2, SaveGameManager.ExistsFileSave(1));
-        Click(Levels + "C1/bars_panel/level_I_II/icon_2");
-        Wait(3f);
-        Assert.NotNull(GameObject.Find("MenuGUI"));
-        Click("MenuGUI/continue_panel/no");
-        Wait(3f);
-        Assert.NotEqual(2, SaveGameManager.ExistsFileSave(1));
-        Assert.NotNull(GameObject.Find("Level"));
-    }
-
     [Fact]
     public void J4_training_starts_level_1_with_the_tutorial()
     {

@@ -1,4 +1,4 @@
-// Stand-in for Android Java bridge (AndroidJavaClass, AndroidJavaObject): records the calls made on it and prints the intent startActivity would start.
+// Stand-in for Android Java bridge (AndroidJavaClass, AndroidJavaObject): keeps the intent a share builds and prints the intent startActivity would start.
 using System;
 using System.Collections.Generic;
 using System.Text;
@@ -6,13 +6,9 @@ using System.Text;
 namespace UnityEngine
 {
     /// <summary>A Java object seen from C#. The stand-in knows what NativeShare needs of android.content.Intent,
-    /// android.net.Uri and the Unity player's activity; other calls are recorded and return default values.</summary>
+    /// android.net.Uri and the Unity player's activity; other calls return default values.</summary>
     public class AndroidJavaObject : IDisposable
     {
-        /// <summary>Stand-in extra: every call made on the bridge, in order, e.g.
-        /// "android.content.Intent.setAction(android.intent.action.SEND)".</summary>
-        public static readonly List<string> Calls = new List<string>();
-
         /// <summary>Stand-in extra: the intents passed to startActivity (as printed).</summary>
         public static readonly List<string> StartedIntents = new List<string>();
 
@@ -28,15 +24,10 @@ namespace UnityEngine
         public AndroidJavaObject(string className, params object[] args)
         {
             m_ClassName = className;
-            Record(className + ".<init>", args);
         }
-
-        /// <summary>The Java class name.</summary>
-        public string ClassName { get { return m_ClassName; } }
 
         public void Call(string methodName, params object[] args)
         {
-            Record(m_ClassName + "." + methodName, args);
             if (methodName == "startActivity" && args.Length > 0)
             {
                 string intent = Describe(args[0] as AndroidJavaObject);
@@ -47,7 +38,6 @@ namespace UnityEngine
 
         public ReturnType Call<ReturnType>(string methodName, params object[] args)
         {
-            Record(m_ClassName + "." + methodName, args);
             object result = null;
             if (m_ClassName == "android.content.Intent")
             {
@@ -72,24 +62,22 @@ namespace UnityEngine
 
         public FieldType GetStatic<FieldType>(string fieldName)
         {
-            Record(m_ClassName + "." + fieldName, null);
             object value = StaticField(m_ClassName, fieldName);
             return value is FieldType ? (FieldType)value : default(FieldType);
         }
 
         public ReturnType CallStatic<ReturnType>(string methodName, params object[] args)
         {
-            Record(m_ClassName + "." + methodName, args);
             object result = null;
             if (m_ClassName == "android.net.Uri" && methodName == "parse" && args.Length > 0)
             {
-                AndroidJavaObject uri = new AndroidJavaObject("android.net.Uri", true);
+                AndroidJavaObject uri = new AndroidJavaObject("android.net.Uri");
                 uri.m_Uri = Convert.ToString(args[0]);
                 result = uri;
             }
             else if (m_ClassName == "android.content.Intent" && methodName == "createChooser" && args.Length > 0)
             {
-                AndroidJavaObject chooser = new AndroidJavaObject("android.content.Intent", true);
+                AndroidJavaObject chooser = new AndroidJavaObject("android.content.Intent");
                 chooser.m_Action = "android.intent.action.CHOOSER";
                 chooser.m_Target = args[0] as AndroidJavaObject;
                 chooser.m_Title = args.Length > 1 ? Convert.ToString(args[1]) : null;
@@ -109,12 +97,6 @@ namespace UnityEngine
             return m_ClassName;
         }
 
-        // An object made by the bridge itself (a return value or a class), not recorded as a construction.
-        internal AndroidJavaObject(string className, bool internalObject)
-        {
-            m_ClassName = className;
-        }
-
         private static object StaticField(string className, string fieldName)
         {
             if (className == "android.content.Intent")
@@ -128,7 +110,7 @@ namespace UnityEngine
                 }
             }
             if (className == "com.unity3d.player.UnityPlayer" && fieldName == "currentActivity")
-                return new AndroidJavaObject("com.unity3d.player.UnityPlayerActivity", true);
+                return new AndroidJavaObject("com.unity3d.player.UnityPlayerActivity");
             return null;
         }
 
@@ -145,28 +127,12 @@ namespace UnityEngine
             sb.Append(" }");
             return sb.ToString();
         }
-
-        private static void Record(string what, object[] args)
-        {
-            StringBuilder sb = new StringBuilder(what);
-            if (args != null)
-            {
-                sb.Append('(');
-                for (int i = 0; i < args.Length; i++)
-                {
-                    if (i > 0) sb.Append(", ");
-                    sb.Append(args[i] == null ? "null" : args[i].ToString());
-                }
-                sb.Append(')');
-            }
-            lock (Calls) Calls.Add(sb.ToString());
-        }
     }
 
     /// <summary>A Java class seen from C#: its static fields and methods.</summary>
     public class AndroidJavaClass : AndroidJavaObject
     {
-        public AndroidJavaClass(string className) : base(className, true)
+        public AndroidJavaClass(string className) : base(className)
         {
         }
     }

@@ -120,9 +120,6 @@ namespace UnityEngine.Purchasing
         public ProductDefinition definition { get; private set; }
 
         public bool availableToPurchase { get { return true; } }
-
-        /// <summary>Nothing is ever owned in the stand-in.</summary>
-        public bool hasReceipt { get { return false; } }
     }
 
     public class ProductCollection
