@@ -19,7 +19,7 @@ namespace Host
         public const int Sequences = 18;
         public const int UnitClips = 8;
 
-        public const int BEAR = 8, VAMPIRE = 9, BEAR_BASE = 10, VAMPIRE_BASE = 11, BEAR_ITEM = 12, VAMPIRE_ITEM = 13;
+        public const int BEAR = 8, VAMPIRE = 9, BEAR_BASE = 10, VAMPIRE_BASE = 11, BEAR_ITEM = 12, VAMPIRE_ITEM = 13, OBJECT = 14;
 
         private static readonly Type SR = typeof(SpriteRenderer);
         private static readonly Type PS = typeof(ParticleSystem);

@@ -100,6 +100,8 @@ namespace Host
                 Type t = pc.Length > 1 ? ComponentType(pc[1]) : null;
                 if (t == null) Build.At(go, pc[0]); else Build.At(go, pc[0], t);
             }
+            // the Box's spot on the ground while it jumps: an object the characters behind it stop at (Layers.OBJECT)
+            if (u.name == "BC2_Box") go.transform.Find("place").gameObject.layer = OBJECT;
             if (u.name == "BC1_Fly" || u.name == "BC2_Plane")
             {
                 // the tap button over the flyer: a persistent OnClick to CharacterController.OnCick (sic)

@@ -54,6 +54,47 @@ public class Campaign2Tests : Game
     }
 
     [Fact]
+    public void C2_box_wave_holds_its_place_and_the_bear_behind_waits_for_it()
+    {
+        LevelManager lm = Battle();
+        CharacterController box = Spawn(lm, CharacterController.SIDE.BEAR, 0);
+        Wait(1.5f);
+        CharacterController behind = Spawn(lm, CharacterController.SIDE.BEAR, 0);
+        Wait(3f);                                                  // walks up to the Box
+        box.CommandListener(CharacterController.COMMAND.MSG, "wave");   // the ability, as AbilityManager sends it
+        string log = Log(() => Wait(1.4f));                        // the jump: the Box is off the ground, its place held
+        Assert.DoesNotContain("Exception", log);
+        float x = behind.transform.position.x;
+        Wait(0.3f);
+        Assert.True(box.transform.position.y > 1f, "the Box is in the air");
+        Assert.Equal(x, behind.transform.position.x, 3);           // the bear behind waits at the Box's place
+        Assert.True(x < box.transform.position.x - 2f);
+    }
+
+    [Fact]
+    public void C2_syringes_life_capsule_heals_the_first_wounded_vampire_on_it_and_goes()
+    {
+        LevelManager lm = Battle();
+        CharacterController syringes = Spawn(lm, CharacterController.SIDE.VAMPIRE, 0);
+        Wait(1f);
+        // dropped as VampireC2Syringes does: its first asset at its capsule point
+        GameObject capsule = UnityEngine.Object.Instantiate(syringes.GetComponent<CharAssetManager>().gameObjects[0],
+                                                            syringes.transform.Find("capsule").position, Quaternion.identity);
+        capsule.GetComponent<LifeCapsuleController>().Drop(syringes);
+        Wait(3f);                                                  // lands and lies
+        float x = capsule.transform.position.x;
+        CharacterController full = Spawn(lm, CharacterController.SIDE.VAMPIRE, 1);
+        WaitUntil(() => full.transform.position.x < x - 3f, 20f);  // a vampire at full HP walks over it: it stays
+        Assert.True(capsule != null, "kept for a wounded vampire");
+        CharacterController wounded = Spawn(lm, CharacterController.SIDE.VAMPIRE, 1);
+        Wait(0.1f);
+        wounded.Hit((int)wounded.MAX_HP - 30);                     // wounded by more than the capsule heals
+        float hp = wounded.HP;
+        WaitUntil(() => capsule == null, 20f);
+        Assert.Equal(hp + VampireC2Syringes.capsule_heal_point_capacity, wounded.HP);
+    }
+
+    [Fact]
     public void C2_bullets_hit_a_base_with_the_last_damage_entry()
     {
         LevelManager lm = Battle();

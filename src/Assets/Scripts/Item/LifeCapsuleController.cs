@@ -35,7 +35,9 @@ public class LifeCapsuleController : Item
                 {
 					lies = true;
 					box_collider.enabled = true;
-					rigid_body.simulated = false;
+					rigid_body.isKinematic = true;
+					rigid_body.velocity = Vector2.zero;
+					rigid_body.angularVelocity = 0;
 					transform.position = new Vector3(transform.position.x, 0.25f, 0);
                     transform.rotation = Quaternion.identity;
                     box_collider.isTrigger = true;
@@ -128,7 +130,8 @@ public class LifeCapsuleController : Item
 			if(lies)
             {
 				box_collider.enabled = true;
-				rigid_body.simulated = false;
+				rigid_body.simulated = true;
+				rigid_body.isKinematic = true;
 				box_collider.isTrigger = true;
 			}
 			else
