@@ -1,5 +1,3 @@
-using System;
-using System.IO;
 using UnityEngine;
 using UnityEngine.UI;
 using Host;
@@ -115,7 +113,7 @@ public class ControlsTests : Game
         LevelManager lm = StartLevel(1);
         lm.addGold(40);                                  // gold of the battle (vampire kills)
         int gold = lm.Gold;
-        string said = Said(() => { lm.BASE_VAMPIRE.Hit(1e9f); Wait(1f); });
+        string said = Log(() => { lm.BASE_VAMPIRE.Hit(1e9f); Wait(1f); });
 
         Assert.True(Find("GameUI/bar_end_game/win").activeSelf);
         Assert.False(GameObject.Find("GameUI/bar_end_game/lose") != null);
@@ -170,16 +168,5 @@ public class ControlsTests : Game
         Click("GameUI/bar_end_game/win/next");           // paid: the next level
         Wait(3f);
         Assert.Equal(3, LevelManager.LEVEL);
-    }
-
-    // What the game printed while the action ran.
-    static string Said(Action action)
-    {
-        TextWriter was = Console.Out;
-        StringWriter said = new StringWriter();
-        Console.SetOut(said);
-        try { action(); }
-        finally { Console.SetOut(was); }
-        return said.ToString();
     }
 }
