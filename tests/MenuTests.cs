@@ -51,6 +51,8 @@ public class MenuTests : Game
     public void J2_play_campaign_levels_and_back()
     {
         Wait(3f);
+        RectTransform back = (RectTransform)Find("MenuGUI/back").transform;
+        Vector2 closed = back.anchoredPosition;                        // the back gear, closed from the start
         OpenCampaign("one");
         Assert.NotNull(Find(Levels + "C1"));
         Assert.Null(GameObject.Find(Levels + "C2"));
@@ -60,6 +62,7 @@ public class MenuTests : Game
         Click("MenuGUI/back/Button");
         Wait(3f);
         Assert.True(Interactable("MenuGUI/play/Button"));
+        Assert.Equal(closed, back.anchoredPosition);                   // closed again where it started
     }
 
     [Fact]

@@ -152,13 +152,9 @@ public class TutorialTests : Game
         Touch("");
     }
 
-    [Fact]
-    public void J25_the_tutorial_runs_its_four_quests_and_hands_the_level_back()
+    // The tutorial's quests 2 and 3, as the player takes them, up to the second strategy tap (quest 4 comes 6 s later).
+    private static void QuestsTwoAndThree(TipModul bears_menu)
     {
-        Launch(null);
-        Assert.False(AI.enable);
-        TipModul bears_menu = Tip("bar_bottom/bears_menu/ftu_modul_bears_menu_button");
-        Assert.True(Tip("bar_top/gold/field/ftu_modul_gold").Visible);
         // quest 2: two maces and a chinese against three claws, their abilities, the garlic
         Tap("GameUI/bar_bottom/bears_menu"); Wait(1f);
         Click("GameUI/bear_panel/icon_layer/bear_4"); Wait(1f);
@@ -189,6 +185,16 @@ public class TutorialTests : Game
         Click("GameUI/bar_bottom/strategy_menu");
         WaitFor(() => strategy.Visible, 90f);                          // the first mace has fallen
         Click("GameUI/bar_bottom/strategy_menu");
+    }
+
+    [Fact]
+    public void J25_the_tutorial_runs_its_four_quests_and_hands_the_level_back()
+    {
+        Launch(null);
+        Assert.False(AI.enable);
+        TipModul bears_menu = Tip("bar_bottom/bears_menu/ftu_modul_bears_menu_button");
+        Assert.True(Tip("bar_top/gold/field/ftu_modul_gold").Visible);
+        QuestsTwoAndThree(bears_menu);
         // quest 4: the fly drops its barrel, then pause and save
         Tap("GameUI/bar_bottom/bears_menu", 15f); Wait(1f);
         Click("GameUI/bear_panel/icon_layer/bear_7"); Wait(1f);
@@ -255,5 +261,18 @@ public class TutorialTests : Game
         Assert.True(AI.enable);
         Assert.False(Tip("bar_top/gold/field/ftu_modul_gold").Visible);
         Assert.True(Find("GameUI/bar_bottom/bears_menu").GetComponent<Button>().interactable);
+    }
+
+    [Fact]
+    public void Tutorial_skip_in_the_pause_before_quest_4_keeps_it_ended()
+    {
+        GameUIController ui = Launch(null);
+        QuestsTwoAndThree(Tip("bar_bottom/bears_menu/ftu_modul_bears_menu_button"));
+        Click("GameUI/skip_ftu");
+        Wait(8f);
+        Assert.False(GameUIController.run_ftu);
+        Assert.False(ui.ability_manager.manual_control);
+        Assert.True(Find("GameUI/bar_bottom/bears_menu").GetComponent<Button>().interactable);
+        Assert.False(Tip("bar_bottom/bears_menu/ftu_modul_bears_menu_button").Visible);
     }
 }

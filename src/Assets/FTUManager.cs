@@ -543,7 +543,7 @@ public class FTUManager {
 													ui.GetBearBuildButton(2).setMenuButton(null);
 													ui.GetBearBuildButton(3).setMenuButton(null);
 
-													ui.StartCoroutine(Pause(6f,()=>{Play(QUEST.fourth);}));
+													ui.StartCoroutine(Pause(6f,()=>{if (quest == QUEST.third) Play(QUEST.fourth);}));
 												});
 												cc_mace_1 = null;
 											};

@@ -47,9 +47,9 @@ public class PanelGear : Panel {
 		position_anchored = new Vector2 (rt_panel.anchoredPosition.x, rt_panel.anchoredPosition.y);
 
 		timer = this.move_time;
-		passed = distance;
+		passed = this.distance;
 		stage = STAGE.CLOSE;
-		rt_panel.anchoredPosition = position_anchored + close_direction * distance;
+		rt_panel.anchoredPosition = position_anchored + close_direction * this.distance;
 
 	}
 
