@@ -87,7 +87,10 @@ public class TipModul : MonoBehaviour
 
         foreach (TipControl t in list_tips)
         {
-            t.Visibility(visibility);
+            if (t != null)
+            {
+                t.Visibility(visibility);
+            }
         }
         if(child)
         {
@@ -133,6 +136,7 @@ public class TipModul : MonoBehaviour
     /*表示（コールバック付き＆タイマー消し指定可能）*/
     public void Show(float delay, Action action = null)
     {
+        show_time = 0;
         state = STATE.SHOWING;
         visible = true;
         timer_delay = delay;

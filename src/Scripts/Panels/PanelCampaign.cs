@@ -142,7 +142,7 @@ public class PanelCampaign : Panel {
 	public override int getStage() {
 		if (stage == STAGE.CLOSE_PORTRAIT)
 			return 1;
-		else if (stage == STAGE.CLOSE_PORTRAIT)
+		else if (stage == STAGE.CLOSE)
 			return 2;
 		else
 			return 0;

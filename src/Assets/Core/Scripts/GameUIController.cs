@@ -1246,9 +1246,6 @@ public class GameUIController : MonoBehaviour
     {
         Pause = true;
 
-        if ( PauseDelegate != null )
-            PauseDelegate( true );
-
         image_strategy.raycastTarget = false;
 
         settings.ShowAD();
@@ -1315,9 +1312,6 @@ public class GameUIController : MonoBehaviour
 
                                                     } );
 
-            if ( PauseDelegate != null )
-                PauseDelegate( true );
-
             image_strategy.raycastTarget = false;
         }
         else
@@ -1328,9 +1322,6 @@ public class GameUIController : MonoBehaviour
                                                        image_button_play_pause.sprite = image_handler_pause.GetImage;
                                                      } );
             image_strategy.raycastTarget = true;
-
-            if ( PauseDelegate != null )
-                PauseDelegate( false );
         }
            
     }
@@ -1712,10 +1703,10 @@ public class GameUIController : MonoBehaviour
                 building                    = next_bbb.building;
                 SpriteState ss              = button.spriteState;
                 SpriteState ss2             = next_bbb.button.spriteState;
-                ss2.disabledSprite          = ss.disabledSprite;
-                next_bbb.button.spriteState = ss2;
-                ss.disabledSprite           = null;
+                ss.disabledSprite           = ss2.disabledSprite;
                 button.spriteState          = ss;
+                ss2.disabledSprite          = null;
+                next_bbb.button.spriteState = ss2;
                 next_bbb.clone();
             }
             else

@@ -98,6 +98,7 @@ public class MainMenuController : MonoBehaviour {
             }
 
             this.list_bars.Clear();
+            this.clip = 0;
 
             ButtonHandler button_top, button_bottom;
             int completed_level = SettingsObject.CompletedLevel;
@@ -1489,8 +1490,6 @@ public class MainMenuController : MonoBehaviour {
 
     private void backFromCompaignToMainMenu()
     {
-        SoundManager.PlaySound(audio_source_sound, clipButtonBack);
-
         this.back_to = BACK_BUTTON.NULL;
 
         this.button_back.interactable = false;
@@ -1523,8 +1522,6 @@ public class MainMenuController : MonoBehaviour {
 
     private void backFromLevelsToComapign()
     {
-        SoundManager.PlaySound(audio_source_sound, clipButtonBack);
-
         this.back_to = BACK_BUTTON.COMPAIGN_TO_MAINMENU;
         this.button_back.interactable = false;
 
@@ -1568,8 +1565,6 @@ public class MainMenuController : MonoBehaviour {
     {
         this.button_back.interactable = false;
 
-        SoundManager.PlaySound(audio_source_sound, clipButtonBack);
-
         this.character_bar_handler.Interctable(false);
 
         this.back_to = BACK_BUTTON.LEVELS_TO_COMPAIGN;
@@ -1589,8 +1584,6 @@ public class MainMenuController : MonoBehaviour {
 
     private void backFromUpgradeCharToCharacters()
     {
-        SoundManager.PlaySound(audio_source_sound, clipButtonBack);
-
         this.upgrade_menu_manager.Reset();
 
         this.back_to = BACK_BUTTON.CHARACTERS_TO_LEVELS;
