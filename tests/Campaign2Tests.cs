@@ -158,6 +158,52 @@ public class Campaign2Tests : Game
     }
 
     [Fact]
+    public void C2_captain_commando_call_with_only_flyers_listed_leaves_the_ability_free()
+    {
+        LevelManager lm = Battle();
+        CharacterController captain = Spawn(lm, CharacterController.SIDE.BEAR, 2);
+        Wait(2f);
+        Spawn(lm, CharacterController.SIDE.VAMPIRE, 5);            // a Plane: no commando target
+        Wait(1f);
+        captain.CommandListener(CharacterController.COMMAND.MSG, "b1");
+        Wait(2f);
+        Spawn(lm, CharacterController.SIDE.VAMPIRE, 0);
+        Wait(1f);
+        captain.CommandListener(CharacterController.COMMAND.MSG, "b1");   // called again: a target over the Syringes
+        Wait(1f);
+        Click("VC2_Syringes(Clone)/commando_target(Clone)");
+        Assert.Single(BearC2Bunny.characters.Distinct());
+    }
+
+    [Fact]
+    public void C2_a_continued_bunny_on_the_ground_kills_no_vampire_by_touch()
+    {
+        LevelManager lm = Battle();
+        CharacterController captain = Spawn(lm, CharacterController.SIDE.BEAR, 2);
+        Wait(2f);
+        Spawn(lm, CharacterController.SIDE.VAMPIRE, 0);
+        Spawn(lm, CharacterController.SIDE.VAMPIRE, 1);
+        Wait(14f);
+        captain.CommandListener(CharacterController.COMMAND.MSG, "b1");
+        Wait(1f);
+        Click("VC2_Assault(Clone)/commando_target(Clone)");
+        Spawn(lm, CharacterController.SIDE.VAMPIRE, 0);            // walks in while the bunny drops
+        WaitUntil(() => BearC2Bunny.characters[0].transform.position.y <= 0f, 10f);   // landed
+        Click("GameUI/pause_panel/play");
+        Wait(2f);
+        Click("GameUI/pause_panel/background/save");
+        Click("GameUI/bar_top/stop");
+        Wait(3f);
+        Click("MenuGUI/levels_panel/C2/bars_panel/level_I_II/icon_1");
+        Wait(2f);
+        Click("MenuGUI/continue_panel/yes");
+        WaitUntil(() => BearC2Bunny.characters.Count > 0, 5f);      // continued on the ground
+        CharacterController syringes = LevelManager.list_vampires.First(v => v is VampireC2Syringes && !v.DIE);
+        WaitUntil(() => BearC2Bunny.characters[0].transform.position.x > syringes.transform.position.x + 2f, 8f);   // walks past it
+        Assert.False(syringes.DIE);
+    }
+
+    [Fact]
     public void C2_recruiter_turns_a_weak_bear_into_a_deserter_who_blasts_the_bear_base()
     {
         LevelManager lm = Battle();

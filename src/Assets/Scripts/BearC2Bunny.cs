@@ -281,6 +281,7 @@ public class BearC2Bunny : CharacterController
         set
         {
             state = (STATE)Tools.getI(value, 0);
+            landing = state != STATE.Airborne;
             transform.position = new Vector3(Tools.getF(value, 1), Tools.getF(value, 2));
             var old_id = Tools.getI(value, 3);
             max_target = Tools.getI(value, 4);

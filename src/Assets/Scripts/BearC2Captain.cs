@@ -385,6 +385,8 @@ public class BearC2Captain : CharacterController
         }
         if (cou > 0)
             Camera.main.transform.GetComponent<CameraControl>().Move(new Vector2(pos / cou, 0));
+        else
+            transform_id_call_commandos = 0;
     }
 
     private System.Collections.IEnumerator CorutineAttack()
