@@ -282,7 +282,7 @@ public class BearC2Engineer : CharacterController
                         {
                             int damage = settings.damage[settings.damage.Length - 1] + value_upgrade_sunrise_damage;
                             b.Hit(damage);
-                            max_count--;
+                            max_count++;
                         }
                     }
                 }
@@ -507,7 +507,7 @@ public class BearC2Engineer : CharacterController
     {
         SetTrigger(0, false);
 
-        RaycastHit2D[] hits = Tools.hitsVector(new Vector2(transform.position.x - treats_radius, transform.position.y + character_height_half), Vector2.right, treats_radius * 2, 1 << 8);
+        RaycastHit2D[] hits = Tools.hitsVector(new Vector2(transform.position.x - (treats_radius + value_upgrade_treats_range), transform.position.y + character_height_half), Vector2.right, (treats_radius + value_upgrade_treats_range) * 2, 1 << 8);
 
         foreach (RaycastHit2D hit in hits)
         {

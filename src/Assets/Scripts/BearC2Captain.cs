@@ -233,6 +233,7 @@ public class BearC2Captain : CharacterController
                             {
                                 PlaySound(3, 0.5f);
                                 status = STATUS.ATTACK;
+                                attack_start_frame = 0;
                                 RunCoroutine(CorutineCallBunny());
                             }
                             break;

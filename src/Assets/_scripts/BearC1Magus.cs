@@ -382,6 +382,10 @@ public class BearC1Magus : CharacterController {
                     frame = 0;
                     anim_timer = 0;
                     stage = null;
+                    if (instance_effect_aura != null) {
+                        var particle = instance_effect_aura.GetComponent<ParticleController>();
+                        particle.Stop(1f);
+                    }
                     return true;
                 }
             case COMMAND.MSG: {
@@ -501,7 +505,7 @@ public class BearC1Magus : CharacterController {
 
 
                     collider_manager.prepareCollidersList(transform.position.x, transform.position.y + character_height_half);
-                    if (collider_manager.total_count == 0) {
+                    if (status == STATUS.IDLE && collider_manager.total_count == 0) {
                         status = STATUS.WALK;
                         StartAnimation(1, frame_time_ms_walk, true, true);
                         SetSpeed(settings.movement_speed, true);
@@ -537,7 +541,7 @@ public class BearC1Magus : CharacterController {
                     }
 
 
-                    if (isMoving == true) {
+                    if (status == STATUS.QUEUE && isMoving == true) {
                         status = STATUS.WALK;
                         StartAnimation(1, frame_time_ms_walk, true, true);
                     }

@@ -218,6 +218,7 @@ public class BearC1Archer : CharacterController {
                             status = CharacterController.STATUS.QUEUE;
                             StartAnimation(0, anim_time_idle, true, true);
                         }
+                        break;
                     }
 
                     setupAttack(collider_manager.friend_count);

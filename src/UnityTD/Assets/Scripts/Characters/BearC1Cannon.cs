@@ -291,7 +291,7 @@ public class BearC1Cannon : MonoBehaviour
                 return Mathf.Atan((v * v + root) / (gr * distance)) * Mathf.Rad2Deg;
         }
 
-        return 0f;
+        return 90f;
     }
 
     // парабола

@@ -337,6 +337,9 @@ public class BearC2Pitcher : CharacterController {
             return data;
         }
         set {
+            int options = Tools.getI(value, 1);
+            select_granade = Tools.getB(options, 0);
+            select_molotov = Tools.getB(options, 1);
             if (status == STATUS.WAIT) {
                 wait_timer = Tools.getF(value, 0);
                 status = STATUS.WAIT;
@@ -344,9 +347,6 @@ public class BearC2Pitcher : CharacterController {
                 SetSpeed(0);
             }
             if (status == STATUS.ATTACK) {
-                int options = Tools.getI(value, 1);
-                select_granade = Tools.getB(options, 0);
-                select_molotov = Tools.getB(options, 1);
                 animation_handler.AddActionInTime(0.32f, UpdateAttack);
             }
         }
