@@ -233,6 +233,7 @@ public class BearC2Captain : CharacterController
                             {
                                 PlaySound(3, 0.5f);
                                 status = STATUS.ATTACK;
+                                attack_start_frame = 0;
                                 RunCoroutine(CorutineCallBunny());
                             }
                             break;
@@ -385,6 +386,8 @@ public class BearC2Captain : CharacterController
         }
         if (cou > 0)
             Camera.main.transform.GetComponent<CameraControl>().Move(new Vector2(pos / cou, 0));
+        else
+            transform_id_call_commandos = 0;
     }
 
     private System.Collections.IEnumerator CorutineAttack()
