@@ -180,6 +180,36 @@ public class Campaign1Tests : Game
     }
 
     [Fact]
+    public void A_lance_dying_leaves_the_other_lances_their_will_to_win()
+    {
+        LevelManager lm = Battle(3);   // ability_willtowin_levels start at 3
+        CharacterController lance = Spawn(lm, SIDE.VAMPIRE, 1);
+        Wait(1f);
+        Spawn(lm, SIDE.VAMPIRE, 1);
+        int bonus = VampireC1Lance.settings.Get<int>("ability_willtowin_damage");
+        Assert.True(RunUntil(() => VampireC1Lance.willtowin_damage == bonus, 10f));
+        lance.Hit(100000);
+        Assert.True(RunUntil(() => lance == null, 5f));
+
+        Assert.True(RunUntil(() => VampireC1Lance.willtowin_damage == bonus, 16f), "the survivor's bonus comes back");
+    }
+
+    [Fact]
+    public void The_bat_whose_target_died_before_takeoff_waits_again_and_attacks_the_next_bear()
+    {
+        LevelManager lm = Battle(1);
+        int range = VampireC1Bat.settings.Get<int>("detection_distance_initial");
+        CharacterController box = Spawn(lm, SIDE.BEAR, 0);
+        Func<bool> in_range = () => Array.Exists(Physics2D.RaycastAll(new Vector2(40f, 1.75f), Vector2.left, range, 1 << 8), h => h.collider is CapsuleCollider2D);
+        Assert.True(RunUntil(in_range, 40f));
+        box.Hit(100000);   // dies as its body comes in the bat's range, its colliders still on for a frame
+        Wait(2f);
+        CharacterController next = Spawn(lm, SIDE.BEAR, 0);
+
+        Assert.True(RunUntil(() => next.HP < next.MAX_HP, 45f), "the bat attacks the next bear");
+    }
+
+    [Fact]
     public void The_seductive_charms_a_bear_and_turns_a_weakened_one_into_a_wolf_with_its_life()
     {
         LevelManager lm = Battle(5);   // metamorphose_levels start at 5

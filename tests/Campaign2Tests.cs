@@ -141,6 +141,24 @@ public class Campaign2Tests : Game
     }
 
     [Fact]
+    public void C2_vampire_plane_fires_one_bullet_a_shot_at_bears_in_a_row()
+    {
+        LevelManager lm = Battle();
+        for (int i = 0; i < 4; i++) { Spawn(lm, CharacterController.SIDE.BEAR, 4); Wait(1.5f); }
+        Spawn(lm, CharacterController.SIDE.VAMPIRE, 5);
+        var seen = new System.Collections.Generic.HashSet<Item>();
+        int shots = 0;
+        for (int f = 0; f < 12 * 30; f++)
+        {
+            Wait(Host.HostSetup.Step);
+            int bullets = Item.all_items.OfType<BulletController>().Count(b => seen.Add(b));
+            Assert.InRange(bullets, 0, 1);
+            shots += bullets;
+        }
+        Assert.True(shots >= 3, "shots: " + shots);
+    }
+
+    [Fact]
     public void C2_captain_commando_button_drops_a_bunny_on_its_target()
     {
         LevelManager lm = Battle();

@@ -378,7 +378,7 @@ public class VampireC2Tesla : CharacterController {
 					});
 
 					animation_handler.AddActionInTime(anim_time_attack, ()=>{
-						int d = settings.damage[enemy_character.Settings.index];
+						int d = settings.damage[enemy_character.Settings.index] + upgrade_damage_value;
 						d += VampireC2Officer.extra_damage;
 						d = d - damage_reduction_value;
 						enemy_character.Hit(d);

@@ -150,6 +150,7 @@ public class VampireC2Flamer : MonoBehaviour
                         particle_controller.Play();
                         STATE = _ATTACK;
                         SoundManager.PlaySound(this.audio_source, clipFlame, 0.1f);
+                        break;
                     }
             }
         }

@@ -312,7 +312,7 @@ public class VampireC2Recruiter : CharacterController
 			if (raycast.collider.gameObject.layer == 8)
 			{
 				CharacterController character_controller = raycast.collider.gameObject.GetComponent<CharacterController>();
-				if (character_controller.FLYING || character_controller.TELEPORTING || character_controller.DIE) break;
+				if (character_controller.FLYING || character_controller.TELEPORTING || character_controller.DIE) continue;
 				float current_life = character_controller.HP / character_controller.MAX_HP * 100f;
 				if (current_life < metamorphose_less_life)
 				{

@@ -113,7 +113,7 @@ public class VampireC1Bat : MonoBehaviour {
     {
         if (!stand_up)
         {
-            if (stand_up_dist > 0f)
+            if (stand_up_dist >= 0f)
             {
                 stand_up_dist -= Time.deltaTime * 2f;
                 if (stand_up_dist <= 0f)

@@ -213,7 +213,6 @@ public class VampireC1Lance : CharacterController
                     SetListeners(() =>
                     {
                         willtowin_damage = 0;
-                        willtowin_available = false;
                         Delete();
                     });
 

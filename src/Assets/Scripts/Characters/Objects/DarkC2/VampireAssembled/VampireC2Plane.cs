@@ -236,6 +236,7 @@ public class VampireC2Plane : CharacterController
         if (DIE)
         {
             DIE = false;
+            gun_fire.enabled = false;
             StartAnimation(1, frame_time_ms_walk);
             CollidersActive(false);
             STAGE = _FALL;
@@ -266,6 +267,7 @@ public class VampireC2Plane : CharacterController
                         gun_fire.enabled = true;
 
                         PlaySound(3, 0.25f);
+                        break;
                     }
                 }
             }
@@ -273,6 +275,10 @@ public class VampireC2Plane : CharacterController
             {
                 gun_fire.enabled = false;
             }
+        }
+        else if (gun_fire.enabled)
+        {
+            gun_fire.enabled = false;
         }
     }
 
@@ -305,7 +311,7 @@ public class VampireC2Plane : CharacterController
         {
             forward = aim_target;
         }
-        else if (angle < 0 && angle + rotate > 0)
+        else if (angle < 0 && angle - rotate > 0)
         {
             forward = aim_target;
         }

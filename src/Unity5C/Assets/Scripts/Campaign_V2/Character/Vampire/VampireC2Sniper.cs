@@ -442,7 +442,7 @@ public class VampireC2Sniper : CharacterController
                         {
                             GameObject bullet = (GameObject)MonoBehaviour.Instantiate(GetGameObject(Option.bullet), muzzle.position, Quaternion.identity);
                             BulletController bullet_cont = bullet.GetComponent<BulletController>();
-                            bullet_cont.Shoot(Vector2.left * bullet_velocity, 1280, settings.damage, VampireC2Officer.extra_damage + upgrade_damage_value);
+                            bullet_cont.Shoot(Vector2.left * bullet_velocity, can_bunny_kill ? 66816 : 1280, settings.damage, VampireC2Officer.extra_damage + upgrade_damage_value);
                         });
                         break;
                     }

@@ -322,7 +322,7 @@ public class VampireC1Magician : CharacterController
 			active_plasma = true;
 			IN_BATTLE = true;
 			attack_timer = duration_plasma;
-			UnityEngine.Object.Instantiate(GetGameObject(2)).GetComponent<PlasmaController>().start(spwan_pos_x, value_upgrade_extra_damage);
+			UnityEngine.Object.Instantiate(GetGameObject(2)).GetComponent<PlasmaController>().start(spwan_pos_x, value_upgrade_extra_damage - damage_reduction_value);
 		}
 	}
 
@@ -487,7 +487,10 @@ public class VampireC1Magician : CharacterController
 			active_tornado = Tools.getB(flags, 1);
 			active_plasma = Tools.getB(flags, 2);
 			active_meteors = Tools.getB(flags, 3);
-			status = STATUS.WALK;
+			if (status != STATUS.WAIT)
+			{
+				status = STATUS.WALK;
+			}
 			attack_timer = 0f;
 			if (active_tornado)
 			{
