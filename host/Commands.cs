@@ -99,7 +99,7 @@ namespace Host
         }
 
         // touch                      — no finger on the screen
-        // touch X Y [X2 Y2]          — one or two fingers at screen pixels (began the first time, then moved)
+        // touch X Y [X2 Y2]          — one or two fingers at screen pixels (began the first time, then moved; a finger left out lifts)
         // touch end                  — the fingers lift (ended), then none
         public static string Touch(string arg)
         {
@@ -131,7 +131,10 @@ namespace Host
                 touches[i] = MakeTouch(i, pos, moved ? pos - last : Vector2.zero, moved ? TouchPhase.Moved : TouchPhase.Began);
                 last_touch[i] = pos;
             }
-            Input.SetTouches(touches);
+            List<UnityEngine.Touch> set = new List<UnityEngine.Touch>(touches);
+            foreach (int finger in new List<int>(last_touch.Keys))
+                if (finger >= touches.Length) { set.Add(MakeTouch(finger, last_touch[finger], Vector2.zero, TouchPhase.Ended)); last_touch.Remove(finger); }
+            Input.SetTouches(set.ToArray());
             return "host: " + touches.Length + " touch(es) set";
         }
 

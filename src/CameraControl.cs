@@ -75,7 +75,7 @@ public class CameraControl : MonoBehaviour
 	void Update ()
 	{
 		if (move) {
-			float delta0 = Time.deltaTime/Time.timeScale;
+			float delta0 = Time.unscaledDeltaTime;
 			time +=delta0;
 
 			angle_rad+=delta0*time_rato;

@@ -63,6 +63,24 @@ public class BattleTests : Game
         Assert.True(music.isPlaying);
     }
 
+    [Fact]
+    public void J10_a_device_with_a_decimal_comma_reads_the_campaign_numbers_alike()
+    {
+        System.Globalization.CultureInfo culture = System.Globalization.CultureInfo.CurrentCulture;
+        try
+        {
+            System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("fr-FR");
+            LevelManager lm = StartLevel(1);
+            float mana = lm.Mana;
+            Wait(2f);
+            Near(mana + 2f * 5f, lm.Mana);                                  // "5.0" mana a second
+        }
+        finally
+        {
+            System.Globalization.CultureInfo.CurrentCulture = culture;
+        }
+    }
+
     [Theory]
     [InlineData(1, "bear_0", 0, "bear_1", 2, "BC1_Chinese", 200, 3f)]
     [InlineData(11, "bear_4", 2, "bear_5", 4, "BC2_Shield", 450, 2f)]

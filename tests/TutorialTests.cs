@@ -153,6 +153,19 @@ public class TutorialTests : Game
     }
 
     [Fact]
+    public void A_finger_lifted_from_a_pinch_and_put_back_starts_a_fresh_pinch()
+    {
+        StartLevel(2);
+        Camera cam = Cam();
+        Touch("560 540 1360 540"); Touch("960 540");                  // two fingers, then the second lifts
+        Touch("660 540 1260 540"); Touch("760 540 1160 540");         // it lands again: its first move sets the start
+        Assert.Equal(10f, cam.orthographicSize, 2);
+        Touch("810 540 1110 540");
+        Assert.Equal(13.33f, cam.orthographicSize, 2);                // 10 x 400 / 300
+        Touch("end");
+    }
+
+    [Fact]
     public void J25_the_tutorial_runs_its_four_quests_and_hands_the_level_back()
     {
         Launch(null);

@@ -69,7 +69,7 @@ public class TextureManager : MonoBehaviour
 
         Texture2D targetTex = new Texture2D(width, height, TextureFormat.RGB24, false);	// RGB24
 
-        Graphics.CopyTexture(src, 0, level, 0, 0, targetTex.width, targetTex.height, targetTex, 0, 0, 0, 0);
+        targetTex.SetPixels(src.GetPixels(level));
 
         targetTex.Compress(true);
         targetTex.Apply(false);

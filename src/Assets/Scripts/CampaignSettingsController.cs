@@ -827,7 +827,7 @@ public class CampaignSettingsController
                         }
                         else if (type == typeof(float))
                         {
-                            return (T)(object)float.Parse(pairs.VALUE[0]);
+                            return (T)(object)float.Parse(pairs.VALUE[0], System.Globalization.CultureInfo.InvariantCulture);
                         }
                         else if (type == typeof(int[]))
                         {
@@ -856,7 +856,7 @@ public class CampaignSettingsController
                             {
                                 try
                                 {
-                                    arr[i] = float.Parse(pairs.VALUE[i]);
+                                    arr[i] = float.Parse(pairs.VALUE[i], System.Globalization.CultureInfo.InvariantCulture);
                                 }
                                 catch (System.ArgumentNullException)
                                 {

@@ -328,7 +328,7 @@ public abstract class CharacterController : MonoBehaviour {
         }
         set {
             transform.position = new Vector3(value.x, value.y, 0);
-            transform.localRotation = new Quaternion(value.angle_x, value.angle_y, value.angle_z, 1);
+            transform.localRotation = new Quaternion(value.angle_x, value.angle_y, value.angle_z, Mathf.Sqrt(Mathf.Max(0f, 1f - value.angle_x * value.angle_x - value.angle_y * value.angle_y - value.angle_z * value.angle_z)));
             transform.localScale = new Vector3(value.scale_x, value.scale_y, value.scale_z);
             status = (STATUS)value.status;
             FLYING = Tools.getB(value.trigger, 0);
@@ -690,10 +690,10 @@ public abstract class CharacterController : MonoBehaviour {
         HP = 0;
                    
         if(this.transform.gameObject.layer == 9) {
-            float gills = MAX_HP  * 0.1f;
+            float gills = Settings.mana_price * 0.1f;
             level_manger.addGold((int)gills);
         } else if(this.transform.gameObject.layer == 8) {
-            float gills = MAX_HP * 0.1f;
+            float gills = Settings.mana_price * 0.1f;
             ai.AddGold((int)gills);
         }
 

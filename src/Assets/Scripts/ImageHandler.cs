@@ -68,7 +68,7 @@ public class ImageHandler : MonoBehaviour {
 	// Use this for initialization
 	void Awake () {
 		image = transform.GetComponent<Image> ();
-		if (image == null && image_sprites == null) {
+		if (image == null || image_sprites == null) {
 			return;
         }
 		switch (LevelManager.COMPANY) {

@@ -64,6 +64,7 @@ public class SoundManager {
             } else {
                 clip_info += "faild: " + load_clip.loadState + "";
             }
+            www.Dispose();
         }
         Debug.Log(clip_info);
         

@@ -73,7 +73,7 @@ public class SpriteAnimationHandler {
         if (forward) {
             FRAME = 0;
         } else {
-            FRAME = sequence.Length - 1;
+            FRAME = sequence != null ? sequence.Length - 1 : 0;
         }
         delay_after_loop = delay;
         frame_delay_timer = delay;
@@ -255,7 +255,7 @@ public class SpriteAnimationHandler {
         } else {
             if (triggers != null) {
                 for (int i = 0; i < triggers.Length; i++) {
-                    if (!GetBoolean(triggers_states, i) && total_time <= triggers[i].time) {
+                    if (!GetBoolean(triggers_states, i) && active_animation.Length * frame_time - total_time <= triggers[i].time) {
                         if (triggers[i].action != null) {
                             triggers[i].action();
                             SetBoolean(ref triggers_states, i, true);

@@ -16,7 +16,7 @@ public class SpriteResourceManager {
             Texture2D t = new Texture2D(src.width, src.height, src.format, false);
             t.wrapMode = src.wrapMode;
             t.filterMode = src.filterMode;
-            Graphics.CopyTexture(src, 0, 0, 0, 0, t.width, t.height, t, 0, 0, 0, 0);
+            t.SetPixels(src.GetPixels());
             t.name = src.name + "_reduced";
             t.Compress(false);
             t.Apply(false);
@@ -37,7 +37,7 @@ public class SpriteResourceManager {
             Texture2D t = new Texture2D(xx, yy, src.format, false);
             t.wrapMode = src.wrapMode;
             t.filterMode = src.filterMode;
-            Graphics.CopyTexture(src, 0, level, 0, 0, t.width, t.height, t, 0, 0, 0, 0);
+            t.SetPixels(src.GetPixels(level));
             t.name = src.name + "_reduced";
             t.Compress(false);
             t.Apply(false);
@@ -57,7 +57,7 @@ public class SpriteResourceManager {
             Texture2D t = new Texture2D(src.width, src.height, src.format, false);
             t.wrapMode = src.wrapMode;
             t.filterMode = src.filterMode;
-            Graphics.CopyTexture(src, 0, 0, 0, 0, t.width, t.height, t, 0, 0, 0, 0);
+            t.SetPixels(src.GetPixels());
             t.name = src.name + "_reduced";
             t.Compress(false);
             t.Apply(false);
@@ -75,7 +75,7 @@ public class SpriteResourceManager {
             Texture2D t = new Texture2D(xx, yy, src.format, false);
             t.wrapMode = src.wrapMode;
             t.filterMode = src.filterMode;
-            Graphics.CopyTexture(src, 0, level, 0, 0, t.width, t.height, t, 0, 0, 0, 0);
+            t.SetPixels(src.GetPixels(level));
             t.name = src.name + "_reduced";
             t.Compress(false);
             t.Apply(false);
@@ -136,7 +136,7 @@ public class SpriteResourceManager {
             Texture2D t = new Texture2D(src.width, src.height, src.format, false);
             t.wrapMode = src.wrapMode;
             t.filterMode = src.filterMode;
-            Graphics.CopyTexture(src, 0, 0, 0, 0, t.width, t.height, t, 0, 0, 0, 0);
+            t.SetPixels(src.GetPixels());
             t.name = src.name + "_reduced";
 
             t.Compress(false);
@@ -160,7 +160,7 @@ public class SpriteResourceManager {
                 Texture2D t = new Texture2D(xx, yy, src.format, false);
                 t.wrapMode = src.wrapMode;
                 t.filterMode = src.filterMode;
-                Graphics.CopyTexture(src, 0, level, 0, 0, t.width, t.height, t, 0, 0, 0, 0);
+                t.SetPixels(src.GetPixels(level));
                 t.name = src.name + "_reduced";
 
                 t.Compress(false);

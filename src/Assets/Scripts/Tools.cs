@@ -357,7 +357,7 @@ public static RaycastHit2D hitVector(Vector2 position, Vector2 direction, float 
 			info.Delete ();
 			writer = info.CreateText ();
 		}
-		writer.WriteLine(data);
+		writer.BaseStream.Write(data, 0, data.Length);
 		writer.Close();
 		Debug.Log(total);
 	}

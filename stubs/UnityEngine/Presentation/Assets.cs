@@ -1,4 +1,4 @@
-// Stand-in for Unity engine: art assets (Sprite, Texture, Texture2D, TextAsset, Material, Graphics) as plain data holders.
+// Stand-in for Unity engine: art assets (Sprite, Texture, Texture2D, TextAsset, Material) as plain data holders.
 using System.Collections.Generic;
 using System.Text;
 
@@ -63,23 +63,22 @@ namespace UnityEngine
 
         public TextureFormat format { get { return m_Format; } }
 
+        /// <summary>The pixels of a mip level: blank, as the stand-in's textures hold no pixels.</summary>
+        public Color[] GetPixels(int miplevel = 0)
+        {
+            return new Color[System.Math.Max(1, m_Width >> miplevel) * System.Math.Max(1, m_Height >> miplevel)];
+        }
+
+        public void SetPixels(Color[] colors)
+        {
+        }
+
         public void Compress(bool highQuality)
         {
         }
 
         public void Apply(bool updateMipmaps)
         {
-        }
-    }
-
-    public static class Graphics
-    {
-        /// <summary>Copies a region of pixels between textures; the stand-in's textures hold no pixels.</summary>
-        public static void CopyTexture(Texture src, int srcElement, int srcMip, int srcX, int srcY, int srcWidth, int srcHeight,
-            Texture dst, int dstElement, int dstMip, int dstX, int dstY)
-        {
-            if (src == null) throw new System.ArgumentNullException("src");
-            if (dst == null) throw new System.ArgumentNullException("dst");
         }
     }
 

@@ -42,15 +42,16 @@ namespace UnityEngine
         }
 
         /// <summary>Stand-in extra: the touches of the following frames (none: call with no argument).
-        /// As in Unity, Began and Moved last one frame: a finger that stays is Stationary afterwards.</summary>
+        /// As in Unity, Began, Moved and Ended last one frame: a finger that stays is Stationary afterwards, a lifted one is gone.</summary>
         public static void SetTouches(params Touch[] touches)
         {
             s_Touches = touches == null ? new Touch[0] : (Touch[])touches.Clone();
         }
 
-        // End of a frame: the fingers that began or moved in it now rest where they are.
+        // End of a frame: the fingers that began or moved in it now rest where they are; the ones that ended are gone.
         internal static void EndFrame()
         {
+            s_Touches = System.Array.FindAll(s_Touches, t => t.phase != TouchPhase.Ended);
             for (int i = 0; i < s_Touches.Length; i++)
             {
                 if (s_Touches[i].phase != TouchPhase.Began && s_Touches[i].phase != TouchPhase.Moved) continue;
