@@ -152,6 +152,19 @@ public class TutorialTests : Game
         Touch("");
     }
 
+    [Fact]
+    public void A_finger_lifted_from_a_pinch_and_put_back_starts_a_fresh_pinch()
+    {
+        StartLevel(2);
+        Camera cam = Cam();
+        Touch("560 540 1360 540"); Touch("960 540");                  // two fingers, then the second lifts
+        Touch("660 540 1260 540"); Touch("760 540 1160 540");         // it lands again: its first move sets the start
+        Assert.Equal(10f, cam.orthographicSize, 2);
+        Touch("810 540 1110 540");
+        Assert.Equal(13.33f, cam.orthographicSize, 2);                // 10 x 400 / 300
+        Touch("end");
+    }
+
     // The tutorial's quests 2 and 3, as the player takes them, up to the second strategy tap (quest 4 comes 6 s later).
     private static void QuestsTwoAndThree(TipModul bears_menu)
     {
