@@ -154,6 +154,7 @@ public class GasGrenadeController : Item {
 
 			blow = Tools.getB (flags, 0);
 			if (blow) {
+				particles_gas.transform.position = transform.position;
 				particles_gas.Play ();
 				sprite_renderer.sprite = null;
 				rigid_body.velocity = Vector3.zero;
@@ -179,7 +180,7 @@ public class GasGrenadeController : Item {
 		run = false;
 
 		PauseDelegate = (bool pause) => {
-			rigid_body.simulated = !pause;
+			rigid_body.simulated = !pause && run && !blow;
 		};
 
 
@@ -293,7 +294,7 @@ public class GasGrenadeController : Item {
 		float var = 1 - (UnityEngine.Random.value - 0.5f) * 0.2f;
 
 		// Угол броска
-		float grenade_angle = Tools.CalcAngle(true,  rigid_body.gravityScale, BearC2Pitcher.grenade_throwing_power, source, target) + var;
+		float grenade_angle = Tools.CalcAngle(true,  rigid_body.gravityScale, BearC2Pitcher.grenade_throwing_power, source, target) * var;
 
 		Vector3 grenade_velocity = (Quaternion.Euler (0, 0, grenade_angle) * Vector3.right).normalized * BearC2Pitcher.grenade_throwing_power;
 

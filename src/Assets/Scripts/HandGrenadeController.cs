@@ -130,7 +130,7 @@ public class HandGrenadeController : Item {
 		run = false;
 
 		PauseDelegate = (bool pause) => {
-			rigid_body.simulated = !pause;
+			rigid_body.simulated = !pause && run && !blow;
 		};
 
 
@@ -223,7 +223,7 @@ public class HandGrenadeController : Item {
 
 
 		float grenade_angle = Tools.CalcAngle(true, rigid_body.gravityScale, VampireC2Assault.grenade_throwing_power, source, target)
-			+ var;
+			* var;
 
 		Vector3 grenade_velocity = (Quaternion.Euler (0, 0, grenade_angle) * Vector3.left).normalized * VampireC2Assault.grenade_throwing_power;
 

@@ -45,7 +45,7 @@ public class ArrowController : Item
 
         PauseDelegate = (bool pause)=>
         {
-            rigid_body.simulated = !pause;
+            rigid_body.simulated = !pause && !destroy;
         };
 
         GameUIController.PauseDelegate += PauseDelegate;
@@ -150,7 +150,7 @@ public class ArrowController : Item
         distance += h / Mathf.Tan(a);   // Correct for small height differences.
 
         // Calculate the velocity magnitude.
-        float velocity = Mathf.Sqrt(distance * Physics.gravity.magnitude * rigid_body.gravityScale/ Mathf.Sin(2 * a));
+        float velocity = Mathf.Sqrt(distance * Physics2D.gravity.magnitude * rigid_body.gravityScale/ Mathf.Sin(2 * a));
         return velocity * direction.normalized;
     }
 

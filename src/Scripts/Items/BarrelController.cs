@@ -30,7 +30,7 @@ public class BarrelController : Item
 
         PauseDelegate = (bool pause) =>
         {
-            rigid_body.simulated = !pause;
+            rigid_body.simulated = !pause && !blow;
         };
 
         GameUIController.PauseDelegate += PauseDelegate;

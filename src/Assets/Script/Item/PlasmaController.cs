@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using UnityEngine;
 
 public class PlasmaController : Item {
@@ -9,6 +10,7 @@ public class PlasmaController : Item {
     private Color plasma_color = new Color(52.0f / 256, 197.0f / 256, 41.0f / 256);
     private ParticleSystem line, bubble;
     private Action<bool> PauseDelegate;
+    private List<CharacterController> debuffed = new List<CharacterController>();
     
     public override void OnAwake() {
         line = transform.Find("lines").GetComponent<ParticleSystem>();
@@ -57,6 +59,7 @@ public class PlasmaController : Item {
                                 cc.SetDamageReduction(VampireC1Magician.plasma_debuff[cc.Settings.index], 0f);
                                 cc.SetChangeColor(plasma_color);
                                 cc.SetTrigger(Tools.GREEN_PLASMA, true);
+                                debuffed.Add(cc);
                             }
                             if (damage_timer > VampireC1Magician.plasma_damage_interval) {
                                 int value = VampireC1Magician.plasma_damage[cc.Settings.index];
@@ -91,6 +94,13 @@ public class PlasmaController : Item {
 
         if (duration_timer < 0) {
             if (!stop) {
+                foreach (CharacterController cc in debuffed) {
+                    if (cc != null && cc.GetTrigger(Tools.GREEN_PLASMA)) {
+                        cc.SetDamageReduction(0, 0);
+                        cc.SetChangeColor(Color.white, 0.5f);
+                        cc.SetTrigger(Tools.GREEN_PLASMA, false);
+                    }
+                }
                 line.Stop();
                 bubble.Stop();
                 stop = true;

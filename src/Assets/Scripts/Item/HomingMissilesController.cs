@@ -161,7 +161,6 @@ public class HomingMissilesController : Item
 					int damage = BearC2Katiusha.settings.damage[unit.Settings.index] + BearC2Katiusha.value_upgrade_damage;
 					unit.Hit(damage);
 				}
-				break;
 			}
 			else if (hit.collider.gameObject.layer == (int)CharacterController.Layers.VAMPIRE_BASE)
 			{
@@ -171,7 +170,6 @@ public class HomingMissilesController : Item
 					int damage = BearC2Katiusha.settings.damage[BearC2Katiusha.settings.damage.Length - 1] + BearC2Katiusha.value_upgrade_damage;
 					unit.Hit(damage);
 				}
-				break;
 			}
 		}
 	}

@@ -117,7 +117,6 @@ public class MineController : Item
 							int damage = blow_damage[unit.Settings.index];
 							damage += extra_damage;
 							unit.Hit(damage);
-							break;
                         }
 					}
 					else if(hit.collider.GetType() == typeof(PolygonCollider2D))
@@ -128,7 +127,6 @@ public class MineController : Item
 							int damage = blow_damage[blow_damage.Length - 1];
 							damage += extra_damage;
 							unit.Hit(damage);
-							break;
 						}
 					}
 				}
@@ -151,6 +149,10 @@ public class MineController : Item
 	{
 		get
 		{
+			if(destory)
+            {
+				return null;
+            }
 			byte[] mass = null;
 			Tools.set(ref mass, 0, blow_damage[0]);
 			Tools.set(ref mass, 1, blow_damage[1]);

@@ -50,7 +50,7 @@ public class BulletController : Item {
 		}
 
 		if (!blow) {
-			if (transform.position.y < 0) Blow();
+			if (transform.position.y < 0) { Blow(); return; }
 			pos = transform.position;
 			transform.position = (Vector2)transform.position + velocity * Time.deltaTime;
 			UpdateHit();

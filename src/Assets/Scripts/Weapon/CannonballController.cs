@@ -32,7 +32,7 @@ public class CannonballController : Item {
 		fly = false;
 		circle_collider.enabled = false;
 
-		PauseDelegate = (bool pause) => rigid_body.simulated = !pause;
+		PauseDelegate = (bool pause) => rigid_body.simulated = !pause && fly;
 		GameUIController.PauseDelegate += PauseDelegate;
 	}
 	
@@ -102,7 +102,7 @@ public class CannonballController : Item {
 					controller.Hit(BearC1Cannon.settings.damage[controller.Settings.index] + additional_damage);
 				}
 			} else if (hit.collider.gameObject.layer == 11) {
-				Base bControl = hit.collider.transform.GetComponent<Base>();
+				Base bControl = hit.collider.transform.parent.GetComponent<Base>();
 				if (bControl != null) {
 					bControl.Hit(BearC1Cannon.settings.damage[BearC1Cannon.settings.damage.Length-1] + additional_damage);
 				}
@@ -134,6 +134,7 @@ public class CannonballController : Item {
 		} set {
 			rigid_body.simulated = true;
 			circle_collider.enabled = true;
+			fly = true;
 
 			transform.position = new Vector2(
 				Tools.getF(value, 0),

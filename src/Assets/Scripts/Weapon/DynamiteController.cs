@@ -61,7 +61,6 @@ public class DynamiteController : Item {
 					{
 						int damage = BearC2Deserter.dynamite_damage[controller.Settings.index] + VampireC2Officer.extra_damage + BearC2Deserter.upgrade_damage_value;
 						controller.Hit(damage);
-						break;
                     }
 				} 
 				else if (hit.collider.GetType() == typeof(PolygonCollider2D) && hit.collider.gameObject.layer == 10)
@@ -70,7 +69,6 @@ public class DynamiteController : Item {
                     if (bControl != null)
                     {
                         bControl.Hit(BearC2Deserter.dynamite_damage[BearC2Deserter.dynamite_damage.Length - 1] + VampireC2Officer.extra_damage + BearC2Deserter.upgrade_damage_value);
-                        break;
                     }
                 }
             }
@@ -91,6 +89,7 @@ public class DynamiteController : Item {
 	// Восстановить сохранённое состояние
 	public override byte[] SetupState { 
 		get {
+			if (destory) return null;
 			byte[] ret = new byte[4];
 
 			Tools.set(ref ret, 0, transform.position.x);

@@ -32,7 +32,7 @@ public class RocketRPGController : Item {
         // Если Пауза, то не обсчитывать коллизии ракеты
         PauseDelegate = (pause) =>
         {
-            rigid_body.simulated = !pause;
+            rigid_body.simulated = !pause && !blow;
         };
 
         GameUIController.PauseDelegate += PauseDelegate;
@@ -113,7 +113,7 @@ public class RocketRPGController : Item {
             Tools.set(ref bytes, 4, rigid_body.velocity.y);
             Tools.set(ref bytes, 5, transform.up.x);
             Tools.set(ref bytes, 6, transform.up.y);
-            Tools.set(ref bytes, 7, transform.gameObject.GetInstanceID());
+            Tools.set(ref bytes, 7, target != null ? target.gameObject.GetInstanceID() : 0);
 
             return bytes;
         }

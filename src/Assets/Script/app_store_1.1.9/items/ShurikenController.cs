@@ -24,7 +24,7 @@ public class ShurikenController : Item
 
         PauseDelegate = pause =>
         {
-            rigid_body.simulated = !pause;
+            rigid_body.simulated = !pause && !destory;
         };
         GameUIController.PauseDelegate += PauseDelegate;
     }
@@ -51,7 +51,7 @@ public class ShurikenController : Item
 
         rigid_body.simulated = true;
         float error_angle = (1f - (UnityEngine.Random.value - 0.5f) * 0.2f);
-        float angle = Tools.CalcAngle(true, rigid_body.gravityScale, BearC2Pitcher.shuriken_throwing_power, source, target) + error_angle;
+        float angle = Tools.CalcAngle(true, rigid_body.gravityScale, BearC2Pitcher.shuriken_throwing_power, source, target) * error_angle;
 
         Vector3 vec = (Quaternion.Euler(0, 0, angle) * Vector3.right).normalized;
 

@@ -31,7 +31,7 @@ public class StoneController : Item
 
         PauseDelegate = pause =>
         {
-            rigid_body.simulated = !pause;
+            rigid_body.simulated = !pause && run && !blow;
         };
         GameUIController.PauseDelegate += PauseDelegate;
     }
@@ -157,6 +157,7 @@ public class StoneController : Item
 
             Tools.set(ref bytes, 3, rigid_body.velocity.x);
             Tools.set(ref bytes, 4, rigid_body.velocity.y);
+            Tools.set(ref bytes, 5, additional_damage);
 
             return bytes;
         }
@@ -168,6 +169,7 @@ public class StoneController : Item
             transform.position = new Vector2(Tools.getF(value, 1), Tools.getF(value, 2));
 
             rigid_body.velocity = new Vector2(Tools.getF(value, 3), Tools.getF(value, 4));
+            additional_damage = Tools.getI(value, 5);
 
             circle_collider.enabled = true;
             rigid_body.simulated = true;
