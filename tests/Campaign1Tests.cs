@@ -193,4 +193,36 @@ public class Campaign1Tests : Game
         Assert.True(RunUntil(() => box == null, 2f), "the bear is gone");
         Assert.Equal(hp, VampireC1Wolf.characters[0].HP);
     }
+
+    [Fact]
+    public void A_plasma_debuff_ends_with_the_plasma_for_a_bear_that_walked_out_of_it()
+    {
+        LevelManager lm = Battle(1);
+        CharacterController box = Spawn(lm, SIDE.BEAR, 0);
+        Wait(2f);
+        GameObject obj = UnityEngine.Object.Instantiate(lm.prefabs_dict_item["Plasma"]);   // as the magician casts it
+        obj.SetActive(true);
+        obj.GetComponent<PlasmaController>().start(box.transform.position.x - 4f, 0);
+        Wait(0.5f);
+        Assert.True(box.GetTrigger(Tools.GREEN_PLASMA));
+        Wait(VampireC1Magician.plasma_injury_duration);                    // the box walks on, out of it, before it ends
+        Assert.False(box.GetTrigger(Tools.GREEN_PLASMA), "the debuff ends");
+    }
+
+    [Fact]
+    public void A_restored_flying_cannonball_goes_off_on_the_ground()
+    {
+        LevelManager lm = Battle(1);
+        byte[] state = null;                                                // a ball in the air, as saved: x, y, velocity, timer
+        Tools.set(ref state, 0, 0f);
+        Tools.set(ref state, 1, 2f);
+        Tools.set(ref state, 2, 0f);
+        Tools.set(ref state, 3, -5f);
+        Tools.set(ref state, 4, 0f);
+        GameObject obj = UnityEngine.Object.Instantiate(lm.prefabs_dict_item["Cannonball"]);
+        obj.SetActive(true);
+        obj.GetComponent<CannonballController>().SetupState = state;
+        Wait(1.5f);
+        Assert.True(obj != null && obj.transform.position.y > -1f, "it goes off and stops on the ground");
+    }
 }

@@ -22,6 +22,14 @@ public class Campaign2Tests : Game
         return t.GetComponent<CharacterController>();
     }
 
+    // An item made from its prefab, as the save's restore makes it (LevelManager.prefabs_dict_item).
+    private static T Make<T>(LevelManager lm, string name) where T : Item
+    {
+        GameObject obj = UnityEngine.Object.Instantiate(lm.prefabs_dict_item[name]);
+        obj.SetActive(true);
+        return obj.GetComponent<T>();
+    }
+
     private static void WaitUntil(Func<bool> done, float seconds)
     {
         for (float t = 0; t < seconds && !done(); t += 0.1f) Wait(0.1f);
@@ -169,5 +177,45 @@ public class Campaign2Tests : Game
         WaitUntil(() => lm.BASE_BEAR.HP < hp, 4f);
         int[] dynamite = BearC2Deserter.dynamite_damage;
         Assert.Equal(hp - dynamite[dynamite.Length - 1] - VampireC2Officer.extra_damage - BearC2Deserter.upgrade_damage_value, lm.BASE_BEAR.HP);
+    }
+
+    [Fact]
+    public void C2_a_katiusha_rocket_and_a_mine_hurt_every_unit_in_their_blast()
+    {
+        LevelManager lm = Battle();
+        CharacterController v1 = Spawn(lm, CharacterController.SIDE.VAMPIRE, 0);
+        CharacterController v2 = Spawn(lm, CharacterController.SIDE.VAMPIRE, 0);
+        Wait(3f);
+        HomingMissilesController rocket = Make<HomingMissilesController>(lm, "HomingMissile");
+        rocket.transform.position = v1.transform.position + new Vector3(0f, 6f, 0f);
+        rocket.Launch(v1.transform, Vector2.down);
+        Wait(1f);
+        Assert.True(v1.HP < v1.MAX_HP && v2.HP < v2.MAX_HP, "both vampires in the blast");
+
+        CharacterController b1 = Spawn(lm, CharacterController.SIDE.BEAR, 0);
+        CharacterController b2 = Spawn(lm, CharacterController.SIDE.BEAR, 0);
+        Wait(2f);
+        MineController mine = Make<MineController>(lm, "Mine");
+        mine.transform.position = new Vector3(b1.transform.position.x + 3f, 0f, 0f);
+        mine.Setup(CharacterController.Layers.BEAR, VampireC2Sniper.mine_damage, 0);   // a vampire sniper's mine
+        WaitUntil(() => b1.HP < b1.MAX_HP || b2.HP < b2.MAX_HP, 10f);
+        Assert.True(b1.HP < b1.MAX_HP && b2.HP < b2.MAX_HP, "both bears in the blast");
+    }
+
+    [Fact]
+    public void C2_a_gas_grenade_that_went_off_stays_on_the_ground_across_a_pause()
+    {
+        LevelManager lm = Battle();
+        CharacterController syringes = Spawn(lm, CharacterController.SIDE.VAMPIRE, 0);
+        Wait(2f);
+        GasGrenadeController grenade = Make<GasGrenadeController>(lm, "GasGrenade");
+        Vector3 at = syringes.transform.position;
+        grenade.drop(at + new Vector3(-6f, 3f, 0f), at);                 // as the Pitcher throws it
+        WaitUntil(() => syringes.HP < syringes.MAX_HP, 5f);              // it went off by the vampire
+        Click("GameUI/pause_panel/play");
+        Wait(1f);
+        Click("GameUI/pause_panel/play");
+        Wait(1f);
+        Assert.Equal(0f, grenade.transform.position.y);
     }
 }

@@ -167,4 +167,34 @@ public class SaveTests : Game
         Assert.Equal(items, Items());
         Assert.Equal(items.Count, Item.all_items.Count(i => i != null));
     }
+
+    [Fact]
+    public void A_saved_rpg_rocket_keeps_its_bear_and_a_dynamite_that_went_off_is_not_saved()
+    {
+        LevelManager lm = StartLevel(11);
+        AI.enable = false;
+        CharacterController shield = lm.SpawnBear(LevelManager.GetName(4, CharacterController.SIDE.BEAR), false).GetComponent<CharacterController>();
+        GameObject dynamite = UnityEngine.Object.Instantiate(lm.prefabs_dict_item["Dynamite"], lm.BASE_BEAR.transform.position, Quaternion.identity);
+        dynamite.SetActive(true);                                        // planted at the bear base, as the deserter does
+        float hp = lm.BASE_BEAR.HP;
+        for (int f = 0; f < 300 && lm.BASE_BEAR.HP == hp; f++) Wait(HostSetup.Step);
+        hp = lm.BASE_BEAR.HP;
+        Assert.True(hp < lm.BASE_BEAR.MAX_HP, "the dynamite went off");
+        GameObject rpg = UnityEngine.Object.Instantiate(lm.prefabs_dict_item["RocketRPG"], shield.transform.position + new Vector3(20f, 12f, 0f), Quaternion.identity);
+        rpg.SetActive(true);
+        rpg.GetComponent<RocketRPGController>().Shoot(shield.transform, Vector2.left);   // as the assault fires it: it homes in
+        Click("GameUI/pause_panel/play");
+        Click("GameUI/pause_panel/background/save");                     // before the spent dynamite is gone
+        Wait(2f);
+
+        lm = Relaunch("MenuGUI/levels_panel/C2/bars_panel/level_I_II/icon_1", Yes);
+        Wait(HostSetup.Step);
+        Assert.Empty(Item.all_items.OfType<DynamiteController>());
+        Assert.Single(Item.all_items.OfType<RocketRPGController>());
+        shield = LevelManager.list_bears.Single();
+        float shield_hp = shield.HP;
+        Wait(3f);
+        Assert.Equal(hp, lm.BASE_BEAR.HP);                               // no second blast
+        Assert.Equal(shield_hp - VampireC2Assault.rocket_damage - VampireC2Assault.upgrade_damage_value - VampireC2Officer.extra_damage, shield.HP);
+    }
 }
