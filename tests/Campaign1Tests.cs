@@ -210,11 +210,12 @@ public class Campaign1Tests : Game
     }
 
     [Fact]
-    public void A_restored_flying_cannonball_goes_off_on_the_ground()
+    public void A_restored_flying_cannonball_goes_off_on_the_ground_and_its_shock_wave_hits_the_vampire_base()
     {
         LevelManager lm = Battle(1);
-        byte[] state = null;                                                // a ball in the air, as saved: x, y, velocity, timer
-        Tools.set(ref state, 0, 0f);
+        float hp = lm.BASE_VAMPIRE.HP;
+        byte[] state = null;                                                // a ball in the air by the base, as saved: x, y, velocity, timer
+        Tools.set(ref state, 0, lm.BASE_VAMPIRE.transform.position.x - 3f);
         Tools.set(ref state, 1, 2f);
         Tools.set(ref state, 2, 0f);
         Tools.set(ref state, 3, -5f);
@@ -224,5 +225,7 @@ public class Campaign1Tests : Game
         obj.GetComponent<CannonballController>().SetupState = state;
         Wait(1.5f);
         Assert.True(obj != null && obj.transform.position.y > -1f, "it goes off and stops on the ground");
+        int[] table = BearC1Cannon.settings.damage;
+        Assert.Equal(hp - table[table.Length - 1], lm.BASE_VAMPIRE.HP);
     }
 }

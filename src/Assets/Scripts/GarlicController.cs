@@ -186,7 +186,7 @@ public class GarlicController : Item {
 		sprite_renderer = transform.GetComponent<SpriteRenderer> ();
 
 		PauseDelegate = (bool pause) => {
-			rigid_body.simulated = !pause;
+			rigid_body.simulated = !pause && fly;
 		};
 
 		GameUIController.PauseDelegate += PauseDelegate;

@@ -35,7 +35,7 @@ public class BoltController : Item
 
         PauseDelegate = (bool pause) =>
         {
-            rigid_body.simulated = !pause;
+            rigid_body.simulated = !pause && fly;
         };
 
         GameUIController.PauseDelegate += PauseDelegate;

@@ -25,7 +25,7 @@ public class MolotovController : Item {
         circle_collider = transform.GetComponent<CircleCollider2D>();
         sprite_renderer = transform.GetComponent<SpriteRenderer>();
 
-        PauseDelegate = (bool pause) => { rigid_body.simulated = !pause; };
+        PauseDelegate = (bool pause) => { rigid_body.simulated = !pause && !blow; };
         GameUIController.PauseDelegate += PauseDelegate;
     }
 

@@ -20,7 +20,7 @@ public class NuclearBombController : Item {
 
         rigid_body.angularVelocity = -50;
 
-        PauseDelegate = (bool pause) => { rigid_body.simulated = !pause; };
+        PauseDelegate = (bool pause) => { rigid_body.simulated = !pause && !blow; };
         GameUIController.PauseDelegate += PauseDelegate;
     }
 

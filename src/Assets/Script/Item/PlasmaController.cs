@@ -137,6 +137,7 @@ public class PlasmaController : Item {
             Tools.set(ref stream, 1, transform.position.y);
             Tools.set(ref stream, 2, duration_timer);
             Tools.set(ref stream, 3, damage_timer);
+            Tools.set(ref stream, 4, additional_damage);
             return stream;
         }
 
@@ -149,6 +150,7 @@ public class PlasmaController : Item {
             
             duration_timer = Tools.getF(value, 2);
             damage_timer = Tools.getF(value, 3);
+            additional_damage = Tools.getI(value, 4);
         }
     }
 }

@@ -28,7 +28,7 @@ public class MeteorController : Item
 		rigid_body.velocity = new Vector3(0, -VampireC1Magician.meteor_velocity, 0);
 
 		PauseDelegate = delegate (bool pause) {
-			rigid_body.simulated = !pause;
+			rigid_body.simulated = !pause && fall;
 		};
 
 		GameUIController.PauseDelegate += PauseDelegate;

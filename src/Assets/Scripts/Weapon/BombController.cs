@@ -29,7 +29,7 @@ public class BombController : Item {
 		sprite_renderer = transform.GetComponent<SpriteRenderer>();
 		run = false;
 
-		PauseDelegate = (bool pause) => rigid_body.simulated = !pause;
+		PauseDelegate = (bool pause) => rigid_body.simulated = !pause && run;
 		GameUIController.PauseDelegate += PauseDelegate;
 	}
 	

@@ -90,7 +90,7 @@ public class CannonballController : Item {
 
 	void ShockWave() {
 		RaycastHit2D[] raycastHit = Tools.hitsVector(
-			new Vector2(transform.position.x - BearC1Cannon.cannonball_injury_radius , transform.position.y),
+			new Vector2(transform.position.x - BearC1Cannon.cannonball_injury_radius , transform.position.y + 1.75f),
 			Vector2.right,
 			BearC1Cannon.cannonball_injury_radius * 2f, 1 << 9 | 1 << 11
 		);
@@ -129,6 +129,7 @@ public class CannonballController : Item {
 			Tools.set(ref s, 2, rigid_body.velocity.x);
 			Tools.set(ref s, 3, rigid_body.velocity.y);
 			Tools.set(ref s, 4, timer);
+			Tools.set(ref s, 5, additional_damage);
 			
 			return s;
 		} set {
@@ -147,6 +148,7 @@ public class CannonballController : Item {
 			);
 
 			timer = Tools.getF(value, 4);
+			additional_damage = Tools.getI(value, 5);
 		}
 	}
 }

@@ -47,7 +47,7 @@ public class RabbitController : Item {
 
         PauseDelegate = (pause) =>
         {
-            rigid_body.simulated = !pause;
+            rigid_body.simulated = !pause && state_stage == 1;
         };
 
         GameUIController.PauseDelegate += PauseDelegate;

@@ -30,7 +30,7 @@ public class RocketController : Item {
         // Если Пауза, то не обсчитывать коллизии ракеты
         PauseDelegate = (pause) =>
         {
-            rigid_body.simulated = !pause;
+            rigid_body.simulated = !pause && !blow;
         };
 
         GameUIController.PauseDelegate += PauseDelegate;

@@ -30,7 +30,7 @@ public class ShellController : Item {
         // Если Пауза, то не обсчитывать коллизии снаряда
         PauseDelegate = (pause) =>
         {
-            rigid_body.simulated = !pause;
+            rigid_body.simulated = !pause && !blow;
         };
 
         GameUIController.PauseDelegate += PauseDelegate;
