@@ -214,18 +214,19 @@ public class Campaign1Tests : Game
     {
         LevelManager lm = Battle(1);
         float hp = lm.BASE_VAMPIRE.HP;
-        byte[] state = null;                                                // a ball in the air by the base, as saved: x, y, velocity, timer
+        byte[] state = null;                                                // a ball in the air by the base, as saved: x, y, velocity, timer, bonus
         Tools.set(ref state, 0, lm.BASE_VAMPIRE.transform.position.x - 3f);
         Tools.set(ref state, 1, 2f);
         Tools.set(ref state, 2, 0f);
         Tools.set(ref state, 3, -5f);
         Tools.set(ref state, 4, 0f);
+        Tools.set(ref state, 5, 10);                                        // the Mace upgrade's bonus (the table's base entry is 0)
         GameObject obj = UnityEngine.Object.Instantiate(lm.prefabs_dict_item["Cannonball"]);
         obj.SetActive(true);
         obj.GetComponent<CannonballController>().SetupState = state;
         Wait(1.5f);
         Assert.True(obj != null && obj.transform.position.y > -1f, "it goes off and stops on the ground");
         int[] table = BearC1Cannon.settings.damage;
-        Assert.Equal(hp - table[table.Length - 1], lm.BASE_VAMPIRE.HP);
+        Assert.Equal(hp - table[table.Length - 1] - 10, lm.BASE_VAMPIRE.HP);
     }
 }
