@@ -223,4 +223,40 @@ public class Campaign1Tests : Game
         Assert.True(RunUntil(() => box == null, 2f), "the bear is gone");
         Assert.Equal(hp, VampireC1Wolf.characters[0].HP);
     }
+
+    [Fact]
+    public void A_plasma_debuff_ends_with_the_plasma_for_a_bear_that_walked_out_of_it()
+    {
+        LevelManager lm = Battle(1);
+        CharacterController box = Spawn(lm, SIDE.BEAR, 0);
+        Wait(2f);
+        GameObject obj = UnityEngine.Object.Instantiate(lm.prefabs_dict_item["Plasma"]);   // as the magician casts it
+        obj.SetActive(true);
+        obj.GetComponent<PlasmaController>().start(box.transform.position.x - 4f, 0);
+        Wait(0.5f);
+        Assert.True(box.GetTrigger(Tools.GREEN_PLASMA));
+        Wait(VampireC1Magician.plasma_injury_duration);                    // the box walks on, out of it, before it ends
+        Assert.False(box.GetTrigger(Tools.GREEN_PLASMA), "the debuff ends");
+    }
+
+    [Fact]
+    public void A_restored_flying_cannonball_goes_off_on_the_ground_and_its_shock_wave_hits_the_vampire_base()
+    {
+        LevelManager lm = Battle(1);
+        float hp = lm.BASE_VAMPIRE.HP;
+        byte[] state = null;                                                // a ball in the air by the base, as saved: x, y, velocity, timer, bonus
+        Tools.set(ref state, 0, lm.BASE_VAMPIRE.transform.position.x - 3f);
+        Tools.set(ref state, 1, 2f);
+        Tools.set(ref state, 2, 0f);
+        Tools.set(ref state, 3, -5f);
+        Tools.set(ref state, 4, 0f);
+        Tools.set(ref state, 5, 10);                                        // the Mace upgrade's bonus (the table's base entry is 0)
+        GameObject obj = UnityEngine.Object.Instantiate(lm.prefabs_dict_item["Cannonball"]);
+        obj.SetActive(true);
+        obj.GetComponent<CannonballController>().SetupState = state;
+        Wait(1.5f);
+        Assert.True(obj != null && obj.transform.position.y > -1f, "it goes off and stops on the ground");
+        int[] table = BearC1Cannon.settings.damage;
+        Assert.Equal(hp - table[table.Length - 1] - 10, lm.BASE_VAMPIRE.HP);
+    }
 }

@@ -32,7 +32,7 @@ public class CannonballController : Item {
 		fly = false;
 		circle_collider.enabled = false;
 
-		PauseDelegate = (bool pause) => rigid_body.simulated = !pause;
+		PauseDelegate = (bool pause) => rigid_body.simulated = !pause && fly;
 		GameUIController.PauseDelegate += PauseDelegate;
 	}
 	
@@ -90,7 +90,7 @@ public class CannonballController : Item {
 
 	void ShockWave() {
 		RaycastHit2D[] raycastHit = Tools.hitsVector(
-			new Vector2(transform.position.x - BearC1Cannon.cannonball_injury_radius , transform.position.y),
+			new Vector2(transform.position.x - BearC1Cannon.cannonball_injury_radius , transform.position.y + 1.75f),
 			Vector2.right,
 			BearC1Cannon.cannonball_injury_radius * 2f, 1 << 9 | 1 << 11
 		);
@@ -102,7 +102,7 @@ public class CannonballController : Item {
 					controller.Hit(BearC1Cannon.settings.damage[controller.Settings.index] + additional_damage);
 				}
 			} else if (hit.collider.gameObject.layer == 11) {
-				Base bControl = hit.collider.transform.GetComponent<Base>();
+				Base bControl = hit.collider.transform.parent.GetComponent<Base>();
 				if (bControl != null) {
 					bControl.Hit(BearC1Cannon.settings.damage[BearC1Cannon.settings.damage.Length-1] + additional_damage);
 				}
@@ -129,11 +129,13 @@ public class CannonballController : Item {
 			Tools.set(ref s, 2, rigid_body.velocity.x);
 			Tools.set(ref s, 3, rigid_body.velocity.y);
 			Tools.set(ref s, 4, timer);
+			Tools.set(ref s, 5, additional_damage);
 			
 			return s;
 		} set {
 			rigid_body.simulated = true;
 			circle_collider.enabled = true;
+			fly = true;
 
 			transform.position = new Vector2(
 				Tools.getF(value, 0),
@@ -146,6 +148,7 @@ public class CannonballController : Item {
 			);
 
 			timer = Tools.getF(value, 4);
+			additional_damage = Tools.getI(value, 5);
 		}
 	}
 }
