@@ -230,9 +230,7 @@ public class Campaign1Tests : Game
         LevelManager lm = Battle(1);
         CharacterController box = Spawn(lm, SIDE.BEAR, 0);
         Wait(2f);
-        GameObject obj = UnityEngine.Object.Instantiate(lm.prefabs_dict_item["Plasma"]);   // as the magician casts it
-        obj.SetActive(true);
-        obj.GetComponent<PlasmaController>().start(box.transform.position.x - 4f, 0);
+        Make<PlasmaController>(lm, "Plasma").start(box.transform.position.x - 4f, 0);   // as the magician casts it
         Wait(0.5f);
         Assert.True(box.GetTrigger(Tools.GREEN_PLASMA));
         Wait(VampireC1Magician.plasma_injury_duration);                    // the box walks on, out of it, before it ends
@@ -251,11 +249,10 @@ public class Campaign1Tests : Game
         Tools.set(ref state, 3, -5f);
         Tools.set(ref state, 4, 0f);
         Tools.set(ref state, 5, 10);                                        // the Mace upgrade's bonus (the table's base entry is 0)
-        GameObject obj = UnityEngine.Object.Instantiate(lm.prefabs_dict_item["Cannonball"]);
-        obj.SetActive(true);
-        obj.GetComponent<CannonballController>().SetupState = state;
+        CannonballController ball = Make<CannonballController>(lm, "Cannonball");
+        ball.SetupState = state;
         Wait(1.5f);
-        Assert.True(obj != null && obj.transform.position.y > -1f, "it goes off and stops on the ground");
+        Assert.True(ball != null && ball.transform.position.y > -1f, "it goes off and stops on the ground");
         int[] table = BearC1Cannon.settings.damage;
         Assert.Equal(hp - table[table.Length - 1] - 10, lm.BASE_VAMPIRE.HP);
     }

@@ -22,12 +22,19 @@ public class Campaign2Tests : Game
         return t.GetComponent<CharacterController>();
     }
 
-    // An item made from its prefab, as the save's restore makes it (LevelManager.prefabs_dict_item).
-    private static T Make<T>(LevelManager lm, string name) where T : Item
+    // A captain beside a Syringes and an Assault calls the commando, as AbilityManager sends it, and the player taps the
+    // target over the Assault.
+    private static CharacterController CommandoOnAssault(LevelManager lm)
     {
-        GameObject obj = UnityEngine.Object.Instantiate(lm.prefabs_dict_item[name]);
-        obj.SetActive(true);
-        return obj.GetComponent<T>();
+        CharacterController captain = Spawn(lm, CharacterController.SIDE.BEAR, 2);
+        Wait(2f);
+        Spawn(lm, CharacterController.SIDE.VAMPIRE, 0);
+        CharacterController assault = Spawn(lm, CharacterController.SIDE.VAMPIRE, 1);
+        Wait(14f);
+        captain.CommandListener(CharacterController.COMMAND.MSG, "b1");
+        Wait(1f);
+        Click("VC2_Assault(Clone)/commando_target(Clone)");
+        return assault;
     }
 
     private static void WaitUntil(Func<bool> done, float seconds)
@@ -169,15 +176,7 @@ public class Campaign2Tests : Game
     [Fact]
     public void C2_captain_commando_button_drops_a_bunny_on_its_target()
     {
-        LevelManager lm = Battle();
-        CharacterController captain = Spawn(lm, CharacterController.SIDE.BEAR, 2);
-        Wait(2f);
-        Spawn(lm, CharacterController.SIDE.VAMPIRE, 0);
-        CharacterController assault = Spawn(lm, CharacterController.SIDE.VAMPIRE, 1);
-        Wait(14f);
-        captain.CommandListener(CharacterController.COMMAND.MSG, "b1");   // the commando ability, as AbilityManager sends it
-        Wait(1f);
-        Click("VC2_Assault(Clone)/commando_target(Clone)");
+        CharacterController assault = CommandoOnAssault(Battle());
         Assert.Single(BearC2Bunny.characters.Distinct());
         WaitUntil(() => assault == null, 15f);
         WaitUntil(() => BearC2Bunny.characters.Count == 0, 15f);   // on duty, drills a mine and goes
@@ -205,14 +204,7 @@ public class Campaign2Tests : Game
     public void C2_a_continued_bunny_on_the_ground_kills_no_vampire_by_touch()
     {
         LevelManager lm = Battle();
-        CharacterController captain = Spawn(lm, CharacterController.SIDE.BEAR, 2);
-        Wait(2f);
-        Spawn(lm, CharacterController.SIDE.VAMPIRE, 0);
-        Spawn(lm, CharacterController.SIDE.VAMPIRE, 1);
-        Wait(14f);
-        captain.CommandListener(CharacterController.COMMAND.MSG, "b1");
-        Wait(1f);
-        Click("VC2_Assault(Clone)/commando_target(Clone)");
+        CommandoOnAssault(lm);
         Spawn(lm, CharacterController.SIDE.VAMPIRE, 0);            // walks in while the bunny drops
         WaitUntil(() => BearC2Bunny.characters[0].transform.position.y <= 0f, 10f);   // landed
         Click("GameUI/pause_panel/play");

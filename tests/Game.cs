@@ -61,6 +61,14 @@ public abstract class Game : IDisposable
 
     protected static void Wait(float seconds) { HostSetup.Run(seconds); }
 
+    // An item made from its prefab, as the save's restore or a unit makes it (LevelManager.prefabs_dict_item).
+    protected static T Make<T>(LevelManager lm, string name) where T : Item
+    {
+        GameObject obj = UnityEngine.Object.Instantiate(lm.prefabs_dict_item[name]);
+        obj.SetActive(true);
+        return obj.GetComponent<T>();
+    }
+
     protected static void Click(string path)
     {
         string said = Commands.Click(path);
