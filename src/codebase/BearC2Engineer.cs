@@ -597,7 +597,7 @@ public class BearC2Engineer : CharacterController
                 if (status == STATUS.WALK)
                 {
                     // Mine collide?
-                    RaycastHit2D hit = Tools.hitVector(new Vector2(transform.position.x, 0.18f), Vector2.right, 2.3f, (int)Layers.BUILD_ONLY_AS_MINERAL, Color.cyan);
+                    RaycastHit2D hit = Tools.hitVector(new Vector2(transform.position.x, 0.18f), Vector2.right, 2.3f, (int)Layers.BEAR_MINE_MASK, Color.cyan);
                     if (hit)
                     {
                         MineController mc = hit.collider.gameObject.GetComponent<MineController>();

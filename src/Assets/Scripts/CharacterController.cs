@@ -45,7 +45,7 @@ public abstract class CharacterController : MonoBehaviour {
         HIDDEN = 15,
         TEARGET = 16, // Цели для бомб
         STEEL_WALL = 17, BEAR_MINE = 18, VAMPIRE_MINE = 19, // wall that stops the Captain's gun; mines aimed at bears / at vampires
-        BUILD_ONLY_AS_MINERAL = 1 << BEAR_MINE, // mask: the mines the Engineer clears
+        BEAR_MINE_MASK = 1 << BEAR_MINE, // mask: the mines the Engineer clears
     }
 
     public const int BEAR_LAYER = 1 << (int)Layers.BEAR, VAMPIRE_LAYER = 1 << (int)Layers.VAMPIRE; // masks
@@ -309,7 +309,7 @@ public abstract class CharacterController : MonoBehaviour {
             Tools.set(ref trigger, 9, damage_reduction_enable);
             Tools.set(ref trigger, 10, debug);
             Tools.set(ref trigger, 11, FAR_ATTACK);
-            Tools.set(ref trigger, 12, side == (SIDE)0x00 ? true : false);
+            Tools.set(ref trigger, 12, side == SIDE.BEAR ? true : false);
             Tools.set(ref trigger, 13, pause);
             cd.trigger = trigger;
             cd.HP = HP;
@@ -343,7 +343,7 @@ public abstract class CharacterController : MonoBehaviour {
             damage_reduction_enable =  Tools.getB(value.trigger, 9);
             debug =  Tools.getB(value.trigger, 10);
             FAR_ATTACK =  Tools.getB(value.trigger, 11);
-            side = (SIDE)(Tools.getB(value.trigger, 12) ? 0x00 : 0x01);
+            side = Tools.getB(value.trigger, 12) ? SIDE.BEAR : SIDE.VAMPIRE;
             pause = Tools.getB(value.trigger, 13);
             color_time = value.color_time;
             color_timer = value.color_timer;
@@ -628,12 +628,12 @@ public abstract class CharacterController : MonoBehaviour {
             action_hit();
         }
 
-        HP -= (float)damage;
+        HP -= damage;
         InstanceHealPoints(damage.ToString(), Color.red); 
 
-        if(this.transform.gameObject.layer == 9) {
+        if(this.transform.gameObject.layer == (int)Layers.VAMPIRE) {
             createEffectBlood(-90.0f);
-        } else if(this.transform.gameObject.layer == 8) {
+        } else if(this.transform.gameObject.layer == (int)Layers.BEAR) {
             createEffectBlood(90.0f);
         }
 
@@ -642,10 +642,10 @@ public abstract class CharacterController : MonoBehaviour {
             DIE = true;
             HP = 0;
 
-            if(this.transform.gameObject.layer == 9) {
+            if(this.transform.gameObject.layer == (int)Layers.VAMPIRE) {
                 float gills = Settings.mana_price * 0.1f;
                 level_manger.addGold((int)gills);
-            } else if(this.transform.gameObject.layer == 8) {
+            } else if(this.transform.gameObject.layer == (int)Layers.BEAR) {
                 float gills = Settings.mana_price * 0.1f;
                 ai.AddGold((int)gills);
             }
@@ -689,10 +689,10 @@ public abstract class CharacterController : MonoBehaviour {
         DIE = true;
         HP = 0;
                    
-        if(this.transform.gameObject.layer == 9) {
+        if(this.transform.gameObject.layer == (int)Layers.VAMPIRE) {
             float gills = Settings.mana_price * 0.1f;
             level_manger.addGold((int)gills);
-        } else if(this.transform.gameObject.layer == 8) {
+        } else if(this.transform.gameObject.layer == (int)Layers.BEAR) {
             float gills = Settings.mana_price * 0.1f;
             ai.AddGold((int)gills);
         }
@@ -724,7 +724,7 @@ public abstract class CharacterController : MonoBehaviour {
 
         int h = (int)(percent * MAX_HP);
 
-        HP += (float)h;
+        HP += h;
 
         InstanceHealPoints(h.ToString(), Color.green); 
 
@@ -820,17 +820,17 @@ public abstract class CharacterController : MonoBehaviour {
         }
 
         if(update_speed) {
-            Transform lsg = FriendFront;
-            if(lsg != null) {
+            Transform front = FriendFront;
+            if(front != null) {
 
-                CharacterController chm = lsg.GetComponent<CharacterController>();
+                CharacterController front_character = front.GetComponent<CharacterController>();
                 
-                if(gameObject.layer == lsg.gameObject.layer) {
+                if(gameObject.layer == front.gameObject.layer) {
                     
-                    if(chm.TELEPORTING) {
+                    if(front_character.TELEPORTING) {
                         SPEED = 0.0f;
-                    } else if(chm != null && this.SPEED >= chm.GetSpeed) {
-                        this.SPEED = chm.GetSpeed;
+                    } else if(front_character != null && this.SPEED >= front_character.GetSpeed) {
+                        this.SPEED = front_character.GetSpeed;
                     } 
 
                     if(this.SPEED == 0.0f) {
@@ -841,10 +841,10 @@ public abstract class CharacterController : MonoBehaviour {
                     }
                     
                     return;
-                } else if(lsg.gameObject.layer == 14) {
+                } else if(front.gameObject.layer == (int)Layers.OBJECT) {
                     
-                    if(chm != null && this.SPEED >= chm.GetSpeed) {
-                        this.SPEED = chm.GetSpeed;
+                    if(front_character != null && this.SPEED >= front_character.GetSpeed) {
+                        this.SPEED = front_character.GetSpeed;
                     } else if(this.SPEED > 0.0f) {
                         this.SPEED = 0.0f;
                     } 
@@ -856,12 +856,12 @@ public abstract class CharacterController : MonoBehaviour {
                         moving = true;
                     }
                     return;
-                } else if(gameObject.layer == 14) {
+                } else if(gameObject.layer == (int)Layers.OBJECT) {
                     
-                    if(chm.TELEPORTING) {
+                    if(front_character.TELEPORTING) {
                         SPEED = 0.0f;
-                    } else if(chm != null && this.SPEED >= chm.GetSpeed) {
-                        this.SPEED = chm.GetSpeed;
+                    } else if(front_character != null && this.SPEED >= front_character.GetSpeed) {
+                        this.SPEED = front_character.GetSpeed;
                     } 
 
                     if(this.SPEED == 0.0f) {
@@ -905,13 +905,13 @@ public abstract class CharacterController : MonoBehaviour {
 
     public Transform FriendFront {
         get { 
-            if(gameObject.layer == 8) { // Bear
+            if(gameObject.layer == (int)Layers.BEAR) { // Bear
                 return character_right;
             }
-            else if(gameObject.layer == 9) { //Vampire
+            else if(gameObject.layer == (int)Layers.VAMPIRE) { //Vampire
                 return character_left;
             }
-            else if(gameObject.layer == 14) { // Object
+            else if(gameObject.layer == (int)Layers.OBJECT) { // Object
                 if(gameObject.tag.Equals("Bear")) {
                     return character_right;
                 }
@@ -926,13 +926,13 @@ public abstract class CharacterController : MonoBehaviour {
 
     public Transform FriendBack {
         get { 
-           if(gameObject.layer == 8) { // Bear
+           if(gameObject.layer == (int)Layers.BEAR) { // Bear
                 return character_left;
             }
-            else if(gameObject.layer == 9) { //Vampire
+            else if(gameObject.layer == (int)Layers.VAMPIRE) { //Vampire
                 return character_right;
             }
-            else if(gameObject.layer == 14) { // Object
+            else if(gameObject.layer == (int)Layers.OBJECT) { // Object
                 if(gameObject.tag.Equals("Bear")) {
                     return character_left;
                 }
@@ -1098,11 +1098,11 @@ public abstract class CharacterController : MonoBehaviour {
 
         Vector3 pos = this.transform.position;
         pos.y += 5.25f;
-        GameObject obj = (GameObject)Instantiate(objHealthPoint);
-        HealthPointController hpotr = obj.GetComponent<HealthPointController>();
-        if(hpotr != null) {
-            hpotr.start(value, color, pos, this.hpc);
+        GameObject obj = Instantiate(objHealthPoint);
+        HealthPointController health_point = obj.GetComponent<HealthPointController>();
+        if(health_point != null) {
+            health_point.start(value, color, pos, this.hpc);
         }
-        hpc = hpotr;
+        hpc = health_point;
     }
 }
