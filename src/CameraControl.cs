@@ -52,7 +52,7 @@ public class CameraControl : MonoBehaviour
 		screen_high_half = Screen.height/2f;
 		
 		max_size = horizontal_offset/main_camera.aspect;
-		min_size = 10f;
+		min_size = min_orthographic_size;
 		main_camera.orthographicSize = start_orthographic_size = min_orthographic_size;
 		top_offset = max_size*2f - max_size*2*bottom_panel_size;
 		camera_point = new Vector2();
@@ -68,7 +68,7 @@ public class CameraControl : MonoBehaviour
 		Vector3 pos = transform.position;
 		pos.x = horizontal_offset - w_half;
 		transform.position = pos;
-		Move(new Vector2(-50+w_half,0));
+		Move(new Vector2(-horizontal_offset+w_half,0));
 		fight=false;
 	}
 
@@ -292,14 +292,14 @@ public class CameraControl : MonoBehaviour
 
 	private Vector2 checkBorder(Vector2 vector, float size)
 	{
-		float aspect = size * main_camera.aspect;
+		float width = size * main_camera.aspect;
 		float height = size;
-		if (vector.x - aspect < -horizontal_offset) {
-			vector.x = -horizontal_offset+aspect;
+		if (vector.x - width < -horizontal_offset) {
+			vector.x = -horizontal_offset+width;
 		}
-		if(vector.x + aspect > horizontal_offset)
+		if(vector.x + width > horizontal_offset)
 		{
-			vector.x = horizontal_offset-aspect;
+			vector.x = horizontal_offset-width;
 		}
 		if (vector.y + height > top_offset) {
 			vector.y = top_offset - height;

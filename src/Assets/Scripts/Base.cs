@@ -68,12 +68,12 @@ public class Base : MonoBehaviour {
 			bear_artillery = obj_arty.GetComponent<BearC2Artillery>();
 		}
 		//instance character
-		if(this.transform.gameObject.layer == 10) {
+		if(this.transform.gameObject.layer == (int)CharacterController.Layers.BEAR_BASE) {
 			Instantiate(BEAR, chcaracter_position.position, Quaternion.identity); 
 			int hp_base = SettingsObject.GetCampaignSettings.Get<int[]>("bear_base_hp_level")[LevelManager.LEVEL_RELATIVE];
 			hp_base += SettingsObject.campaign_settings_2.Get<int>("upgrade_base_life_value") * StepLife;
 			setHealthPoint( hp_base );
-		} else if(this.transform.gameObject.layer == 11) {
+		} else if(this.transform.gameObject.layer == (int)CharacterController.Layers.VAMPIRE_BASE) {
 			Instantiate(VAMPIRE, chcaracter_position.position, Quaternion.identity);
 			setHealthPoint( SettingsObject.GetCampaignSettings.Get<int[]>("vampire_base_hp_level")[LevelManager.LEVEL_RELATIVE] );
 		}
@@ -101,12 +101,12 @@ public class Base : MonoBehaviour {
 
 	public void Restart() {
 		//instance character
-		if(transform.gameObject.layer == 10) {
+		if(transform.gameObject.layer == (int)CharacterController.Layers.BEAR_BASE) {
 			int hp_base = SettingsObject.GetCampaignSettings.Get<int[]>("bear_base_hp_level")[LevelManager.LEVEL_RELATIVE];
 			hp_base += SettingsObject.campaign_settings_2.Get<int>("upgrade_base_life_value") * StepLife;
 			setHealthPoint( hp_base ); 
 			Debug.Log("BASE HEALTH");
-		} else if(transform.gameObject.layer == 11) {
+		} else if(transform.gameObject.layer == (int)CharacterController.Layers.VAMPIRE_BASE) {
 			setHealthPoint( SettingsObject.GetCampaignSettings.Get<int[]>("vampire_base_hp_level")[LevelManager.LEVEL_RELATIVE] );
 		}
 
@@ -180,7 +180,7 @@ public class Base : MonoBehaviour {
 					sr_base.sprite = sprite_50;
 	            	  status = DAMAGED._50;
 	            }
-	        } else if (status != 0){
+	        } else if (status != DAMAGED._100){
 	        	sr_base.sprite = sprite_100;                //иначе если полностью обновление основания на 100% сруктуру
 				  status = DAMAGED._100;
 			}

@@ -293,7 +293,7 @@ public static RaycastHit2D hitVector(Vector2 position, Vector2 direction, float 
 			int total_count = 0;
 			foreach (RaycastHit2D hit in hits) {
 				
-				if (hit.collider.GetType () == typeof(BoxCollider2D) && hit.collider.gameObject.layer != 10){
+				if (hit.collider.GetType () == typeof(BoxCollider2D) && hit.collider.gameObject.layer != (int)CharacterController.Layers.BEAR_BASE){
 					continue;
 				}
 				
@@ -301,10 +301,10 @@ public static RaycastHit2D hitVector(Vector2 position, Vector2 direction, float 
 					continue;
 				}
 				
-				if (hit.collider.gameObject.layer == 9) {
+				if (hit.collider.gameObject.layer == (int)CharacterController.Layers.VAMPIRE) {
 					friend_count++;
 				}
-				if (hit.collider.gameObject.layer == 8) {
+				if (hit.collider.gameObject.layer == (int)CharacterController.Layers.BEAR) {
 					enemy_count++;
 				}
 
@@ -595,7 +595,7 @@ public static RaycastHit2D hitVector(Vector2 position, Vector2 direction, float 
 		int[] levels = null;
 		for(byte i = 0; i < 30; i++){
 			if(getB(allowed_level, i))
-				addToArray(ref levels, (int)i+1);
+				addToArray(ref levels, i+1);
 		}
 		return levels;
 	}
@@ -622,7 +622,7 @@ public static RaycastHit2D hitVector(Vector2 position, Vector2 direction, float 
 		for (byte i = 0; i < 30; i++)
 		{
 			if (getB(allowed_level, i))
-				addToArray(ref levels, (int)i + 1);
+				addToArray(ref levels, i + 1);
 		}
 		if (levels == null)
 		{
@@ -655,7 +655,7 @@ public static RaycastHit2D hitVector(Vector2 position, Vector2 direction, float 
 		for (byte i = 0; i < 30; i++)
 		{
 			if (getB(allowed_level, i))
-				addToArray(ref levels, (int)i + 1);
+				addToArray(ref levels, i + 1);
 		}
 		if (levels == null)
 		{
@@ -691,7 +691,7 @@ public static RaycastHit2D hitVector(Vector2 position, Vector2 direction, float 
 		memStream.Write(arrBytes, 0, arrBytes.Length);
 		memStream.Seek(0, SeekOrigin.Begin);
 
-		System.Object obj =  (System.Object) binForm.Deserialize(memStream);
+		System.Object obj =  binForm.Deserialize(memStream);
 
 		return obj;
 	}

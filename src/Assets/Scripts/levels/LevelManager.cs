@@ -298,51 +298,51 @@ public class LevelManager : MonoBehaviour
             case 1:
             case 2:
             case 3:
-                GameObject bear_base1 = Instantiate(Resources.Load<GameObject>("base/C1/BearBase_1_3")) as GameObject;
+                GameObject bear_base1 = Instantiate(Resources.Load<GameObject>("base/C1/BearBase_1_3"));
                 BASE_BEAR = bear_base1.GetComponent<Base>();
-                GameObject vampire_base1 = Instantiate(Resources.Load<GameObject>("base/C1/VampireBase_1_3")) as GameObject;
+                GameObject vampire_base1 = Instantiate(Resources.Load<GameObject>("base/C1/VampireBase_1_3"));
                 BASE_VAMPIRE = vampire_base1.GetComponent<Base>();
                 break;
             case 4:
             case 5:
             case 6:
             case 7:
-                GameObject bear_base2 = Instantiate(Resources.Load<GameObject>("base/C1/BearBase_4_7")) as GameObject;
+                GameObject bear_base2 = Instantiate(Resources.Load<GameObject>("base/C1/BearBase_4_7"));
                 BASE_BEAR = bear_base2.GetComponent<Base>();
-                GameObject vampire_base2 = Instantiate(Resources.Load<GameObject>("base/C1/VampireBase_4_7")) as GameObject;
+                GameObject vampire_base2 = Instantiate(Resources.Load<GameObject>("base/C1/VampireBase_4_7"));
                 BASE_VAMPIRE = vampire_base2.GetComponent<Base>();
                 break;
             case 8:
             case 9:
             case 10:
-                GameObject bear_base3 = Instantiate(Resources.Load<GameObject>("base/C1/BearBase_8_10")) as GameObject;
+                GameObject bear_base3 = Instantiate(Resources.Load<GameObject>("base/C1/BearBase_8_10"));
                 BASE_BEAR = bear_base3.GetComponent<Base>();
-                GameObject vampire_base3 = Instantiate(Resources.Load<GameObject>("base/C1/VampireBase_8_10")) as GameObject;
+                GameObject vampire_base3 = Instantiate(Resources.Load<GameObject>("base/C1/VampireBase_8_10"));
                 BASE_VAMPIRE = vampire_base3.GetComponent<Base>();
                 break;
             case 11:
             case 12:
             case 13:
-                GameObject bear_base4 = Instantiate(Resources.Load<GameObject>("base/C2/BearBase_1_3")) as GameObject;
+                GameObject bear_base4 = Instantiate(Resources.Load<GameObject>("base/C2/BearBase_1_3"));
                 BASE_BEAR = bear_base4.GetComponent<Base>();
-                GameObject vampire_base4 = Instantiate(Resources.Load<GameObject>("base/C2/VampireBase_1_3")) as GameObject;
+                GameObject vampire_base4 = Instantiate(Resources.Load<GameObject>("base/C2/VampireBase_1_3"));
                 BASE_VAMPIRE = vampire_base4.GetComponent<Base>();
                 break;
             case 14:
             case 15:
             case 16:
             case 17:
-                GameObject bear_base5 = Instantiate(Resources.Load<GameObject>("base/C2/BearBase_4_7")) as GameObject;
+                GameObject bear_base5 = Instantiate(Resources.Load<GameObject>("base/C2/BearBase_4_7"));
                 BASE_BEAR = bear_base5.GetComponent<Base>();
-                GameObject vampire_base5 = Instantiate(Resources.Load<GameObject>("base/C2/VampireBase_4_7")) as GameObject;
+                GameObject vampire_base5 = Instantiate(Resources.Load<GameObject>("base/C2/VampireBase_4_7"));
                 BASE_VAMPIRE = vampire_base5.GetComponent<Base>();
                 break;
             case 18:
             case 19:
             case 20:
-                GameObject bear_base6 = Instantiate(Resources.Load<GameObject>("base/C2/BearBase_8_10")) as GameObject;
+                GameObject bear_base6 = Instantiate(Resources.Load<GameObject>("base/C2/BearBase_8_10"));
                 BASE_BEAR = bear_base6.GetComponent<Base>();
-                GameObject vampire_base6 = Instantiate(Resources.Load<GameObject>("base/C2/VampireBase_8_10")) as GameObject;
+                GameObject vampire_base6 = Instantiate(Resources.Load<GameObject>("base/C2/VampireBase_8_10"));
                 BASE_VAMPIRE = vampire_base6.GetComponent<Base>();
                 break;
             case 21:
@@ -697,9 +697,9 @@ public class LevelManager : MonoBehaviour
     {
         if (first_bear != null)
         {
-            CharacterController character_last = first_bear.GetComponent<CharacterController>();
-            Debug.Log("character_first ID[" + character_last.GetInstanceID() + "] NAME[" + character_last.name + "] FLYING["+character_last.FLYING+"] DIE[" + character_last.DIE + "] TELEPORTING[" + character_last.TELEPORTING + "]");
-            if (character_last.FLYING || character_last.DIE || character_last.TELEPORTING || character_last.BUSY) return false;
+            CharacterController character_first = first_bear.GetComponent<CharacterController>();
+            Debug.Log("character_first ID[" + character_first.GetInstanceID() + "] NAME[" + character_first.name + "] FLYING["+character_first.FLYING+"] DIE[" + character_first.DIE + "] TELEPORTING[" + character_first.TELEPORTING + "]");
+            if (character_first.FLYING || character_first.DIE || character_first.TELEPORTING || character_first.BUSY) return false;
             List<CharacterController> list = getBears(first_bear.transform);
 
             if (list.Count == 0) return false;
@@ -707,12 +707,12 @@ public class LevelManager : MonoBehaviour
             for (int i = 0; i < list.Count; i++)
             {
                 CharacterController cur_character = list[i];
-                if (cur_character.GetInstanceID() == character_last.GetInstanceID()) continue;
+                if (cur_character.GetInstanceID() == character_first.GetInstanceID()) continue;
                 if (cur_character.FLYING || cur_character.DIE || cur_character.TELEPORTING) continue;
                 float new_position = first_bear.transform.position.x - 4.1f * (i + 1);
                 if (cur_character.transform.position.x != new_position)
                 {
-                    RaycastHit2D hitr = Physics2D.Raycast(new Vector2(new_position + 2f, 1.75f), Vector2.left, 4, 256);
+                    RaycastHit2D hitr = Physics2D.Raycast(new Vector2(new_position + 2f, CharacterController.character_height_half), Vector2.left, 4, CharacterController.BEAR_LAYER);
                     if (hitr) continue;
                     cur_character.Teleporting(new Vector2(new_position, 0), true, true);
                     isTrue = true;
@@ -725,8 +725,8 @@ public class LevelManager : MonoBehaviour
 
     List<CharacterController> getBears(Transform bear)
     {
-        Vector2 position = new Vector2(bear.position.x, 1.75f);
-        RaycastHit2D[] hitr = Tools.hitsVector(position, Vector2.left, 80, 256);
+        Vector2 position = new Vector2(bear.position.x, CharacterController.character_height_half);
+        RaycastHit2D[] hitr = Tools.hitsVector(position, Vector2.left, 80, CharacterController.BEAR_LAYER);
         List<CharacterController> list = new List<CharacterController>();
         foreach (RaycastHit2D hit in hitr)
         {
