@@ -738,13 +738,13 @@ public class CampaignSettingsController
         return JsonUtility.ToJson(game_config_data);
     }
 
-    public static CampaignSettings PreloadCampaign(string сampaign_settings_file_name)
+    public static CampaignSettings PreloadCampaign(string campaign_settings_file_name)
     {
-        string settings_data = Tools.loadFile( сampaign_settings_file_name );
+        string settings_data = Tools.loadFile( campaign_settings_file_name );
         if(settings_data == null)
         {
-            CampaignSettings settings = Load(сampaign_settings_file_name);
-            Tools.saveFile(сampaign_settings_file_name, CreateJSON(settings));
+            CampaignSettings settings = Load(campaign_settings_file_name);
+            Tools.saveFile(campaign_settings_file_name, CreateJSON(settings));
             return settings;
         }
         return CreateFromJSON(settings_data);

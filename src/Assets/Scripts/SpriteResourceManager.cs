@@ -12,7 +12,6 @@ public class SpriteResourceManager {
         if (src == null) return null;
 
         if (level <= 0) {
-            Sprite sp;
             Texture2D t = new Texture2D(src.width, src.height, src.format, false);
             t.wrapMode = src.wrapMode;
             t.filterMode = src.filterMode;
@@ -20,8 +19,7 @@ public class SpriteResourceManager {
             t.name = src.name + "_reduced";
             t.Compress(false);
             t.Apply(false);
-            sp = CreateSprite(t, pixel_per_unit, pivot);
-            return sp;
+            return CreateSprite(t, pixel_per_unit, pivot);
         }  
 
         int xx = src.width;
@@ -33,7 +31,6 @@ public class SpriteResourceManager {
         }
 
         {
-            Sprite sp;
             Texture2D t = new Texture2D(xx, yy, src.format, false);
             t.wrapMode = src.wrapMode;
             t.filterMode = src.filterMode;
@@ -41,8 +38,7 @@ public class SpriteResourceManager {
             t.name = src.name + "_reduced";
             t.Compress(false);
             t.Apply(false);
-            sp = CreateSprite(t, pixel_per_unit, pivot);
-            return sp;
+            return CreateSprite(t, pixel_per_unit, pivot);
         }
     }
 
@@ -132,7 +128,6 @@ public class SpriteResourceManager {
         Debug.Log("src texture2D format[" + src.format + "]");
 
         if (level <= 0) {
-            Sprite sp;
             Texture2D t = new Texture2D(src.width, src.height, src.format, false);
             t.wrapMode = src.wrapMode;
             t.filterMode = src.filterMode;
@@ -143,9 +138,7 @@ public class SpriteResourceManager {
             t.Apply(false);
 
 
-            sp = CreateSprite(t, pixel_per_unit, pivot);
-
-            return sp;
+            return CreateSprite(t, pixel_per_unit, pivot);
         } else {
             int xx = src.width;
             int yy = src.height;
@@ -156,7 +149,6 @@ public class SpriteResourceManager {
             }
 
             {
-                Sprite sp;
                 Texture2D t = new Texture2D(xx, yy, src.format, false);
                 t.wrapMode = src.wrapMode;
                 t.filterMode = src.filterMode;
@@ -166,9 +158,7 @@ public class SpriteResourceManager {
                 t.Compress(false);
                 t.Apply(false);
 
-                sp = CreateSprite(t, pixel_per_unit, pivot);
-
-                return sp;
+                return CreateSprite(t, pixel_per_unit, pivot);
             }
         }
     }
