@@ -34,8 +34,8 @@ public class TipModulArrow : MonoBehaviour, TipControl
 			anim_timer_arrow -= TipModul.PI2;
 		}
 		
-		float f = (Mathf.Sin(anim_timer_arrow) + 1f) * 10f;
-		rt_image_arrow.anchoredPosition = new Vector2(arrow_anchored_position.x + f, rt_image_arrow.anchoredPosition.y);
+		float offset = (Mathf.Sin(anim_timer_arrow) + 1f) * 10f;
+		rt_image_arrow.anchoredPosition = new Vector2(arrow_anchored_position.x + offset, rt_image_arrow.anchoredPosition.y);
 	}
 
 	public void Visibility(float value)

@@ -38,9 +38,9 @@ public class TipModulFrame: MonoBehaviour, TipControl {
         anim_timer_frame += Time.deltaTime*TipModul.PI2 * 0.76f;
         if (anim_timer_frame > TipModul.PI2) anim_timer_frame -= TipModul.PI2;
          
-        float tennor = (Mathf.Sin (anim_timer_frame) + 1.0f)*10.0f;
+        float offset = (Mathf.Sin (anim_timer_frame) + 1.0f)*10.0f;
 
-        rect_transform.sizeDelta = new Vector2 (frame_size_delta.x + tennor, frame_size_delta.y + tennor);
+        rect_transform.sizeDelta = new Vector2 (frame_size_delta.x + offset, frame_size_delta.y + offset);
     }
 
     public void Visibility(float value) {
@@ -74,8 +74,8 @@ public class TipModulFrame: MonoBehaviour, TipControl {
         anim_timer_frame += Time.deltaTime*TipModul.PI2 * 0.76f;
         if (anim_timer_frame > TipModul.PI2) anim_timer_frame -= TipModul.PI2;
          
-        float tennor = (Mathf.Sin (anim_timer_frame) + 1.0f)*10.0f;
+        float offset = (Mathf.Sin (anim_timer_frame) + 1.0f)*10.0f;
 
-        rect_transform.sizeDelta = new Vector2 (frame_size_delta.x + tennor, frame_size_delta.y + tennor);
+        rect_transform.sizeDelta = new Vector2 (frame_size_delta.x + offset, frame_size_delta.y + offset);
     }
 }
