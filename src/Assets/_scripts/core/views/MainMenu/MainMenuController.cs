@@ -690,21 +690,21 @@ public class MainMenuController : MonoBehaviour {
 
     private void setLevelAccess()
     {
-        int cl = SettingsObject.CompletedLevel;
+        int completed_level = SettingsObject.CompletedLevel;
 
-        Image image_c2_s51 = this.button_c2.gameObject.GetComponent<Image>();
-        Image image_c3_s51 = this.button_c3.gameObject.GetComponent<Image>();
+        Image image_c2 = this.button_c2.gameObject.GetComponent<Image>();
+        Image image_c3 = this.button_c3.gameObject.GetComponent<Image>();
 
-        Debug.Log("cl = " + cl);
+        Debug.Log("cl = " + completed_level);
 
-        if (cl < 20)
+        if (completed_level < 20)
         {
-            image_c3_s51.sprite = this.sprites[0];
+            image_c3.sprite = this.sprites[0];
         }
 
-        if (cl < 10)
+        if (completed_level < 10)
         {
-            image_c2_s51.sprite = this.sprites[0];
+            image_c2.sprite = this.sprites[0];
         }
 
         for (int i = 0; i < 10; i++)
@@ -716,7 +716,7 @@ public class MainMenuController : MonoBehaviour {
 
         for (int i = 0; i < 30; i++)
         {
-            if (i > cl)
+            if (i > completed_level)
             {
                 break;
             }
