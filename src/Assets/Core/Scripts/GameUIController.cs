@@ -835,9 +835,7 @@ public class GameUIController : MonoBehaviour
     void Start ()
     {
 
-        string ls           = LevelManager.LEVEL.ToString();
-
-        Fabric.Answers.Answers.LogLevelStart( ls );
+        Fabric.Answers.Answers.LogLevelStart( LevelManager.LEVEL.ToString() );
 
         if (SettingsObject.Sound)
         {
@@ -848,29 +846,29 @@ public class GameUIController : MonoBehaviour
             image_sound_button.sprite = image_handler_sound.GetButtonDisable;
         }
                 
-        AudioClip m_1 = null, m_2 = null, m_3 = null;
+        AudioClip clip_bears_losing = null, clip_vampires_losing = null, clip_battle = null;
 
         switch ( LevelManager.COMPANY )
         {
             case 1:
-                m_1 = musicClipC1[0];
-                m_2 = musicClipC1[1];
-                m_3 = musicClipC1[2];
+                clip_bears_losing = musicClipC1[0];
+                clip_vampires_losing = musicClipC1[1];
+                clip_battle = musicClipC1[2];
                 break;
 
             case 2:
-                m_1 = musicClipC2[0];
-                m_2 = musicClipC2[1];
-                m_3 = musicClipC2[2];
+                clip_bears_losing = musicClipC2[0];
+                clip_vampires_losing = musicClipC2[1];
+                clip_battle = musicClipC2[2];
                 break;
             case 3:
-                m_1 = musicClipC3[0];
-                m_2 = musicClipC3[1];
-                m_3 = musicClipC3[2];
+                clip_bears_losing = musicClipC3[0];
+                clip_vampires_losing = musicClipC3[1];
+                clip_battle = musicClipC3[2];
                 break;
         }
 
-        music_controller = new MusicGamePlayController( audio_source_one , audio_source_two , new AudioClip[] { m_1 , m_2 , m_3 } );
+        music_controller = new MusicGamePlayController( audio_source_one , audio_source_two , new AudioClip[] { clip_bears_losing , clip_vampires_losing , clip_battle } );
 
         AI.enable = true;
 
@@ -1252,11 +1250,7 @@ public class GameUIController : MonoBehaviour
 
         music_controller.SetMusic( MusicGamePlayController.MUSIC.NONE , 0.0f );
 
-        string ls = LevelManager.LEVEL.ToString();
-         
-       double gphigh = level_manager.Gold;
-       
-        Fabric.Answers.Answers.LogLevelEnd ( ls, gphigh, win );
+        Fabric.Answers.Answers.LogLevelEnd ( LevelManager.LEVEL.ToString(), level_manager.Gold, win );
 
         
 
@@ -1394,21 +1388,19 @@ public class GameUIController : MonoBehaviour
         if ( PAUSE == true )
             return;
 
-        bool built = false;
-
         switch ( num )
         {
             case 1:
-                built = bear_build_buttons[ 0 ].Building();
+                bear_build_buttons[ 0 ].Building();
                 break;
             case 2:
-                built = bear_build_buttons[ 1 ].Building();
+                bear_build_buttons[ 1 ].Building();
                 break;
             case 3:
-                built = bear_build_buttons[ 2 ].Building();
+                bear_build_buttons[ 2 ].Building();
                 break;            
             case 4:
-                built = bear_build_buttons[ 3 ].Building();
+                bear_build_buttons[ 3 ].Building();
                 break;            
         }
     }
