@@ -420,7 +420,7 @@ public class FTUManager {
 																	});
 																};
 																if (cc_chinese.IN_BATTLE) action_chinese(); else {
-																	cc_chinese.attack = (bool able1)=>{
+																	cc_chinese.attack = (bool able)=>{
 																		action_chinese();
 																	};
 																}
@@ -553,7 +553,7 @@ public class FTUManager {
 										camera_control.Move(cc_mace_1.transform.position);
 										action_strategy();
 									} else {
-										cc_mace_1.attack = (bool a)=>{
+										cc_mace_1.attack = (bool able)=>{
 											camera_control.Move(cc_mace_1.transform.position);
 											action_strategy();
 										};
