@@ -37,7 +37,7 @@ public class AbilityManager
         this.abilitys = new Ability[8];
 
         RectTransform group_abilities = (GameObject.Find("GameUI/bear_abilities").transform as RectTransform);
-        var transform_icon = (group_abilities.transform as RectTransform).Find("icon");
+        var transform_icon = group_abilities.Find("icon");
         button_icon = transform_icon.GetComponent<Button>();
         image_icon = transform_icon.GetComponent<Image>();
 
@@ -215,12 +215,12 @@ public class AbilityManager
                 }
                 break;
         }
-        var spriteState1 = button_ability_right.spriteState;
-        spriteState1.disabledSprite = ability_right.sprite_inactive;
-        button_ability_right.spriteState = spriteState1;
-        var spriteState2 = button_ability_left.spriteState;
-        spriteState2.disabledSprite = ability_left.sprite_inactive;
-        button_ability_left.spriteState = spriteState2;
+        var spriteStateRight = button_ability_right.spriteState;
+        spriteStateRight.disabledSprite = ability_right.sprite_inactive;
+        button_ability_right.spriteState = spriteStateRight;
+        var spriteStateLeft = button_ability_left.spriteState;
+        spriteStateLeft.disabledSprite = ability_left.sprite_inactive;
+        button_ability_left.spriteState = spriteStateLeft;
 	    
         image_icon.sprite = sprite_menu_button_active;
         var spriteState = new SpriteState();
