@@ -130,20 +130,20 @@ public class GarlicController : Item {
 
 			int flags = 0;
 			Tools.set (ref flags, 0, fly);	//	bool for flag fly
-			byte[] res = null;
+			byte[] state = null;
 
-			Tools.set (ref res, 0, flags);	//	состояния полёта
+			Tools.set (ref state, 0, flags);	//	состояния полёта
 
-			Tools.set (ref res, 1, transform.position.x);	//	position
-			Tools.set (ref res, 2, transform.position.y);
+			Tools.set (ref state, 1, transform.position.x);	//	position
+			Tools.set (ref state, 2, transform.position.y);
 
-			Tools.set (ref res, 3, rigid_body.velocity.x);
-			Tools.set (ref res, 4, rigid_body.velocity.y);
-			Tools.set (ref res, 5, fire_timer);
-			Tools.set (ref res, 6, damage_timer);
+			Tools.set (ref state, 3, rigid_body.velocity.x);
+			Tools.set (ref state, 4, rigid_body.velocity.y);
+			Tools.set (ref state, 5, fire_timer);
+			Tools.set (ref state, 6, damage_timer);
 
 
-			return res;
+			return state;
 		}
 
 		set {

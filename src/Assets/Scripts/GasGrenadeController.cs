@@ -124,19 +124,19 @@ public class GasGrenadeController : Item {
 			int flags = 0;
 
 			Tools.set (ref flags, 0, blow);
-			byte[] res = null;
+			byte[] state = null;
 
-			Tools.set (ref res, 0, transform.position.x);
-			Tools.set (ref res, 1, transform.position.y);
+			Tools.set (ref state, 0, transform.position.x);
+			Tools.set (ref state, 1, transform.position.y);
 
-			Tools.set (ref res, 2, rigid_body.velocity.x);
-			Tools.set (ref res, 3, rigid_body.velocity.y);
+			Tools.set (ref state, 2, rigid_body.velocity.x);
+			Tools.set (ref state, 3, rigid_body.velocity.y);
 
-			Tools.set (ref res, 4, gas_duration_timer);
-			Tools.set (ref res, 5, flags);
+			Tools.set (ref state, 4, gas_duration_timer);
+			Tools.set (ref state, 5, flags);
 
 
-			return res;
+			return state;
 		}
 
 		set {

@@ -92,15 +92,15 @@ public class HandGrenadeController : Item {
 				return null;
 			}
 
-			byte[] res = new byte[4];
+			byte[] state = new byte[4];
 
-			Tools.set (ref res, 0, transform.position.x);
-			Tools.set (ref res, 1, transform.position.y);
+			Tools.set (ref state, 0, transform.position.x);
+			Tools.set (ref state, 1, transform.position.y);
 
-			Tools.set (ref res, 2, rigid_body.velocity.x);
-			Tools.set (ref res, 3, rigid_body.velocity.y);
+			Tools.set (ref state, 2, rigid_body.velocity.x);
+			Tools.set (ref state, 3, rigid_body.velocity.y);
 
-			return res;
+			return state;
 		}
 
 		set {

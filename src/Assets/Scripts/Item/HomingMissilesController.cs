@@ -196,40 +196,40 @@ public class HomingMissilesController : Item
 				return null;
             }
 
-			byte[] mass = null;
+			byte[] state = null;
 
-			int arg0 = 0;
-			Tools.set(ref arg0, 0, fuel_end);
+			int flags = 0;
+			Tools.set(ref flags, 0, fuel_end);
 
-			Tools.set(ref mass, 0, arg0);
-			Tools.set(ref mass, 1, transform.position.x);
-			Tools.set(ref mass, 2, transform.position.y);
-			Tools.set(ref mass, 3, velocity);
+			Tools.set(ref state, 0, flags);
+			Tools.set(ref state, 1, transform.position.x);
+			Tools.set(ref state, 2, transform.position.y);
+			Tools.set(ref state, 3, velocity);
 			if(target != null)
             {
-				Tools.set(ref mass, 4, target.gameObject.GetInstanceID());
+				Tools.set(ref state, 4, target.gameObject.GetInstanceID());
             }
 			else
             {
-				Tools.set(ref mass, 4, 0);
+				Tools.set(ref state, 4, 0);
 			}
-			Tools.set(ref mass, 5, pos.x);
-			Tools.set(ref mass, 6, pos.y);
-			Tools.set(ref mass, 7, fuel_volume);
-			Tools.set(ref mass, 8, transform.up.x);
-			Tools.set(ref mass, 9, transform.up.y);
-			Tools.set(ref mass, 10, angular_velocity);
-			Tools.set(ref mass, 11, direction_velocity.x);
-			Tools.set(ref mass, 12, direction_velocity.y);
+			Tools.set(ref state, 5, pos.x);
+			Tools.set(ref state, 6, pos.y);
+			Tools.set(ref state, 7, fuel_volume);
+			Tools.set(ref state, 8, transform.up.x);
+			Tools.set(ref state, 9, transform.up.y);
+			Tools.set(ref state, 10, angular_velocity);
+			Tools.set(ref state, 11, direction_velocity.x);
+			Tools.set(ref state, 12, direction_velocity.y);
 
-			return mass;
+			return state;
 		}
 
 		set
 		{
 			//data
-			int arg0 = Tools.getI(value, 0);
-			fuel_end = Tools.getB(arg0, 0);
+			int flags = Tools.getI(value, 0);
+			fuel_end = Tools.getB(flags, 0);
 			if(fuel_end)
             {
 				exhaust.Stop();

@@ -96,25 +96,25 @@ public class LifeCapsuleController : Item
 	{
 		get
 		{
-			int mask = 0;
-			Tools.set(ref mask, 0, lies);
-			byte[] mass = null;
-			Tools.set(ref mass, 0, mask);
-			Tools.set(ref mass, 1, transform.position.x);
-			Tools.set(ref mass, 2, transform.position.y);
-			Tools.set(ref mass, 3, rigid_body.velocity.x);
-			Tools.set(ref mass, 4, rigid_body.velocity.y);
-			Tools.set(ref mass, 5, transform.rotation.eulerAngles.z);
-			Tools.set(ref mass, 6, vampire_id);
+			int flags = 0;
+			Tools.set(ref flags, 0, lies);
+			byte[] state = null;
+			Tools.set(ref state, 0, flags);
+			Tools.set(ref state, 1, transform.position.x);
+			Tools.set(ref state, 2, transform.position.y);
+			Tools.set(ref state, 3, rigid_body.velocity.x);
+			Tools.set(ref state, 4, rigid_body.velocity.y);
+			Tools.set(ref state, 5, transform.rotation.eulerAngles.z);
+			Tools.set(ref state, 6, vampire_id);
 
-			return mass;
+			return state;
 		}
 
 		set
 		{
 			//save data
-			int mask = Tools.getI(value, 0);
-			lies = Tools.getB(mask, 0);
+			int flags = Tools.getI(value, 0);
+			lies = Tools.getB(flags, 0);
 			transform.position = new Vector2(Tools.getF(value, 1), Tools.getF(value, 2));
 			//update vampire's owner 
 			int id = Tools.getI(value, 6);

@@ -144,22 +144,22 @@ public class MeteorController : Item
 				return null;
             }
 
-			int mask = 0;
-			Tools.set(ref mask, 0, fall);
+			int flags = 0;
+			Tools.set(ref flags, 0, fall);
 
-			byte[] mass = new byte[4];
-			Tools.set(ref mass, 0, mask);
-			Tools.set(ref mass, 1, transform.position.x);
-			Tools.set(ref mass, 2, transform.position.y);
-			Tools.set(ref mass, 3, rigid_body.velocity.y);
-			Tools.set(ref mass, 4, additional_damage_value);
-			return mass;
+			byte[] state = new byte[4];
+			Tools.set(ref state, 0, flags);
+			Tools.set(ref state, 1, transform.position.x);
+			Tools.set(ref state, 2, transform.position.y);
+			Tools.set(ref state, 3, rigid_body.velocity.y);
+			Tools.set(ref state, 4, additional_damage_value);
+			return state;
 		}
 
 		set
 		{
-			int mask = Tools.getI(value, 0);
-			fall = Tools.getB(mask, 0);
+			int flags = Tools.getI(value, 0);
+			fall = Tools.getB(flags, 0);
 			rigid_body.simulated = true;
 			circle_collider.enabled = true;
 			Vector2 pos = transform.position;

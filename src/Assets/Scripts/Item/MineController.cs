@@ -153,23 +153,23 @@ public class MineController : Item
             {
 				return null;
             }
-			byte[] mass = null;
-			Tools.set(ref mass, 0, blow_damage[0]);
-			Tools.set(ref mass, 1, blow_damage[1]);
-			Tools.set(ref mass, 2, blow_damage[2]);
-			Tools.set(ref mass, 3, blow_damage[3]);
-			Tools.set(ref mass, 4, blow_damage[4]);
-			Tools.set(ref mass, 5, blow_damage[5]);
-			Tools.set(ref mass, 6, blow_damage[6]);
-			Tools.set(ref mass, 7, blow_damage[7]);
-			Tools.set(ref mass, 8, blow_damage[8]);
-			Tools.set(ref mass, 9, transform.position.x);
-			Tools.set(ref mass, 10, transform.position.y);
-			Tools.set(ref mass, 11, blow_layers);
-			Tools.set(ref mass, 12, layer_mask);
-			Tools.set(ref mass, 13, transform.gameObject.layer);
-			Tools.set(ref mass, 14, extra_damage);
-			return mass;
+			byte[] state = null;
+			Tools.set(ref state, 0, blow_damage[0]);
+			Tools.set(ref state, 1, blow_damage[1]);
+			Tools.set(ref state, 2, blow_damage[2]);
+			Tools.set(ref state, 3, blow_damage[3]);
+			Tools.set(ref state, 4, blow_damage[4]);
+			Tools.set(ref state, 5, blow_damage[5]);
+			Tools.set(ref state, 6, blow_damage[6]);
+			Tools.set(ref state, 7, blow_damage[7]);
+			Tools.set(ref state, 8, blow_damage[8]);
+			Tools.set(ref state, 9, transform.position.x);
+			Tools.set(ref state, 10, transform.position.y);
+			Tools.set(ref state, 11, blow_layers);
+			Tools.set(ref state, 12, layer_mask);
+			Tools.set(ref state, 13, transform.gameObject.layer);
+			Tools.set(ref state, 14, extra_damage);
+			return state;
 		}
 
 		set

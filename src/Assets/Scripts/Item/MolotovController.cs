@@ -133,21 +133,21 @@ public class MolotovController : Item {
                 return null;
             }
             
-            int values = 0;
-            Tools.set(ref values, 0, blow);
+            int flags = 0;
+            Tools.set(ref flags, 0, blow);
 
-            byte[] stream = null;
+            byte[] state = null;
 
-            Tools.set(ref stream, 0, transform.position.x);
-            Tools.set(ref stream, 1, transform.position.y);
+            Tools.set(ref state, 0, transform.position.x);
+            Tools.set(ref state, 1, transform.position.y);
 
-            Tools.set(ref stream, 2, rigid_body.velocity.x);
-            Tools.set(ref stream, 3, rigid_body.velocity.y);
+            Tools.set(ref state, 2, rigid_body.velocity.x);
+            Tools.set(ref state, 3, rigid_body.velocity.y);
 
-            Tools.set(ref stream, 4, injury_duration_timer);
-            Tools.set(ref stream, 5, values);
+            Tools.set(ref state, 4, injury_duration_timer);
+            Tools.set(ref state, 5, flags);
 
-            return stream;
+            return state;
         }
 
         set {
@@ -159,9 +159,9 @@ public class MolotovController : Item {
             rigid_body.velocity = new Vector2(Tools.getF(value, 2), Tools.getF(value, 3));
             injury_duration_timer = Tools.getF(value, 4);
             
-            int values = Tools.getI(value, 5);
+            int flags = Tools.getI(value, 5);
 
-            blow = Tools.getB(values, 0);
+            blow = Tools.getB(flags, 0);
 
             if (blow) {
                 fire_effect = Instantiate(wall_of_fire, new Vector3(transform.position.x, 0, 0), Quaternion.identity);

@@ -105,15 +105,15 @@ public class NuclearBombController : Item {
                 return null;
             }
             
-            byte[] stream = new byte[4];
+            byte[] state = new byte[4];
             
-            Tools.set(ref stream, 0, transform.position.x);
-            Tools.set(ref stream, 1, transform.position.y);
-            Tools.set(ref stream, 2, transform.eulerAngles.z);
-            Tools.set(ref stream, 3, rigid_body.velocity.y);
-            Tools.set(ref stream, 4, blow_timer);
+            Tools.set(ref state, 0, transform.position.x);
+            Tools.set(ref state, 1, transform.position.y);
+            Tools.set(ref state, 2, transform.eulerAngles.z);
+            Tools.set(ref state, 3, rigid_body.velocity.y);
+            Tools.set(ref state, 4, blow_timer);
             
-            return stream;
+            return state;
         }
 
         set {

@@ -132,13 +132,13 @@ public class PlasmaController : Item {
     // ITEM
     public override byte[] SetupState {
         get {
-            byte[] stream = new byte[4];
-            Tools.set(ref stream, 0, transform.position.x);
-            Tools.set(ref stream, 1, transform.position.y);
-            Tools.set(ref stream, 2, duration_timer);
-            Tools.set(ref stream, 3, damage_timer);
-            Tools.set(ref stream, 4, additional_damage);
-            return stream;
+            byte[] state = new byte[4];
+            Tools.set(ref state, 0, transform.position.x);
+            Tools.set(ref state, 1, transform.position.y);
+            Tools.set(ref state, 2, duration_timer);
+            Tools.set(ref state, 3, damage_timer);
+            Tools.set(ref state, 4, additional_damage);
+            return state;
         }
 
         set {

@@ -260,24 +260,24 @@ public class RabbitController : Item {
                 return null;
             }
 
-            int check_run = 0;
-            Tools.set(ref check_run, 0, run);
+            int flags = 0;
+            Tools.set(ref flags, 0, run);
 
-            byte[] bytes = new byte[4];
-            Tools.set(ref bytes, 0, check_run);
-            Tools.set(ref bytes, 1, transform.position.x);
-            Tools.set(ref bytes, 2, transform.position.y);
-            Tools.set(ref bytes, 3, (int)rabbit_type);
-            Tools.set(ref bytes, 4, radius_attack);
-            Tools.set(ref bytes, 5, rigid_body.velocity.x);
-            Tools.set(ref bytes, 6, rigid_body.velocity.y);
-            Tools.set(ref bytes, 7, frame);
-            Tools.set(ref bytes, 8, state_stage);
-            return bytes;
+            byte[] state = new byte[4];
+            Tools.set(ref state, 0, flags);
+            Tools.set(ref state, 1, transform.position.x);
+            Tools.set(ref state, 2, transform.position.y);
+            Tools.set(ref state, 3, (int)rabbit_type);
+            Tools.set(ref state, 4, radius_attack);
+            Tools.set(ref state, 5, rigid_body.velocity.x);
+            Tools.set(ref state, 6, rigid_body.velocity.y);
+            Tools.set(ref state, 7, frame);
+            Tools.set(ref state, 8, state_stage);
+            return state;
         }
         set {
-            int check_run = Tools.getI(value, 0);
-            run = Tools.getB(check_run, 0);
+            int flags = Tools.getI(value, 0);
+            run = Tools.getB(flags, 0);
             Vector2 position = transform.position;
             position.x = Tools.getF(value, 1);
             position.y = Tools.getF(value, 2);

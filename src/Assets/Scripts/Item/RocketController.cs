@@ -100,12 +100,12 @@ public class RocketController : Item {
     //--------------------//
     public override byte[] SetupState {
         get {
-            byte[] bytes = new byte[4];
+            byte[] state = new byte[4];
 
-            Tools.set(ref bytes, 0, transform.position.x);
-            Tools.set(ref bytes, 1, transform.position.y);
+            Tools.set(ref state, 0, transform.position.x);
+            Tools.set(ref state, 1, transform.position.y);
 
-            return bytes;
+            return state;
         }
         set {
             transform.position = new Vector2(Tools.getF(value, 0), Tools.getF(value, 1));

@@ -104,18 +104,18 @@ public class RocketRPGController : Item {
             if (blow) {
                 return null;
             }
-            byte[] bytes = new byte[4];
+            byte[] state = new byte[4];
 
-            Tools.set(ref bytes, 0, transform.position.x);
-            Tools.set(ref bytes, 1, transform.position.y);
-            Tools.set(ref bytes, 2, life_timer);
-            Tools.set(ref bytes, 3, rigid_body.velocity.x);
-            Tools.set(ref bytes, 4, rigid_body.velocity.y);
-            Tools.set(ref bytes, 5, transform.up.x);
-            Tools.set(ref bytes, 6, transform.up.y);
-            Tools.set(ref bytes, 7, target != null ? target.gameObject.GetInstanceID() : 0);
+            Tools.set(ref state, 0, transform.position.x);
+            Tools.set(ref state, 1, transform.position.y);
+            Tools.set(ref state, 2, life_timer);
+            Tools.set(ref state, 3, rigid_body.velocity.x);
+            Tools.set(ref state, 4, rigid_body.velocity.y);
+            Tools.set(ref state, 5, transform.up.x);
+            Tools.set(ref state, 6, transform.up.y);
+            Tools.set(ref state, 7, target != null ? target.gameObject.GetInstanceID() : 0);
 
-            return bytes;
+            return state;
         }
         set {
             life_timer = Tools.getF(value, 2);

@@ -95,14 +95,14 @@ public class ShellController : Item {
             if (blow) {
                 return null;
             }
-            byte[] bytes = new byte[4];
+            byte[] state = new byte[4];
 
-            Tools.set(ref bytes, 0, transform.position.x);
-            Tools.set(ref bytes, 1, transform.position.y);
-            Tools.set(ref bytes, 2, rigid_body.velocity.x);
-            Tools.set(ref bytes, 3, rigid_body.velocity.y);
+            Tools.set(ref state, 0, transform.position.x);
+            Tools.set(ref state, 1, transform.position.y);
+            Tools.set(ref state, 2, rigid_body.velocity.x);
+            Tools.set(ref state, 3, rigid_body.velocity.y);
 
-            return bytes;
+            return state;
         }
         set {
             transform.position = new Vector2(Tools.getF(value, 0), Tools.getF(value, 1));

@@ -146,25 +146,25 @@ public class StoneController : Item
         {
             if (blow) return null;
 
-            int val = 0;
-            Tools.set(ref val, 0, run);
+            int flags = 0;
+            Tools.set(ref flags, 0, run);
 
-            byte[] bytes = null;
+            byte[] state = null;
 
-            Tools.set(ref bytes, 0, val);
-            Tools.set(ref bytes, 1, transform.position.x);
-            Tools.set(ref bytes, 2, transform.position.y);
+            Tools.set(ref state, 0, flags);
+            Tools.set(ref state, 1, transform.position.x);
+            Tools.set(ref state, 2, transform.position.y);
 
-            Tools.set(ref bytes, 3, rigid_body.velocity.x);
-            Tools.set(ref bytes, 4, rigid_body.velocity.y);
-            Tools.set(ref bytes, 5, additional_damage);
+            Tools.set(ref state, 3, rigid_body.velocity.x);
+            Tools.set(ref state, 4, rigid_body.velocity.y);
+            Tools.set(ref state, 5, additional_damage);
 
-            return bytes;
+            return state;
         }
         set
         {
-            int val = Tools.getI(value, 0);
-            run = Tools.getB(val, 0);
+            int flags = Tools.getI(value, 0);
+            run = Tools.getB(flags, 0);
 
             transform.position = new Vector2(Tools.getF(value, 1), Tools.getF(value, 2));
 

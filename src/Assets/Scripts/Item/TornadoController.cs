@@ -81,17 +81,17 @@ public class TornadoController : Item
         {
             if (duration < 0f) return null;
 
-            byte[] bytes = new byte[4];
+            byte[] state = new byte[4];
 
-            Tools.set(ref bytes, 0, transform.position.x);
-            Tools.set(ref bytes, 1, transform.position.y);
+            Tools.set(ref state, 0, transform.position.x);
+            Tools.set(ref state, 1, transform.position.y);
 
-            Tools.set(ref bytes, 2, duration);
-            Tools.set(ref bytes, 3, interval_timer);
+            Tools.set(ref state, 2, duration);
+            Tools.set(ref state, 3, interval_timer);
 
-            Tools.set(ref bytes, 4, additional_damage);
+            Tools.set(ref state, 4, additional_damage);
 
-            return bytes;
+            return state;
         }
         set
         {

@@ -127,22 +127,22 @@ public class BombController : Item {
 			//Ничего не сохраняем если взорвался
 			if (blow) return null;
 
-			int z0 = 0;
-			Tools.set(ref z0, 0, run);
+			int flags = 0;
+			Tools.set(ref flags, 0, run);
 			
-			byte[] s = null;
+			byte[] state = null;
 
-			Tools.set(ref s, 0, z0);
-			Tools.set(ref s, 1, transform.position.x);
-			Tools.set(ref s, 2, transform.position.y);
-			Tools.set(ref s, 3, rigid_body.velocity.x);
-			Tools.set(ref s, 4, rigid_body.velocity.y);
+			Tools.set(ref state, 0, flags);
+			Tools.set(ref state, 1, transform.position.x);
+			Tools.set(ref state, 2, transform.position.y);
+			Tools.set(ref state, 3, rigid_body.velocity.x);
+			Tools.set(ref state, 4, rigid_body.velocity.y);
 
-			return s;
+			return state;
 		} set {
 
-			int z0 = Tools.getI(value, 0);
-			run = Tools.getB(z0, 0);
+			int flags = Tools.getI(value, 0);
+			run = Tools.getB(flags, 0);
 			transform.position = new Vector2(
 				Tools.getF(value, 1),
 				Tools.getF(value, 2)

@@ -155,40 +155,40 @@ public class BulletController : Item {
 			//Ничего не сохраняем если взорвался
 			if (blow) return null;
 
-			int z0 = 0;
-			Tools.set(ref z0, 0, run);
-			Tools.set(ref z0, 1, blow);
+			int flags = 0;
+			Tools.set(ref flags, 0, run);
+			Tools.set(ref flags, 1, blow);
 
-			byte[] s = null;
+			byte[] state = null;
 
-			Tools.set(ref s, 0, transform.position.x);
-			Tools.set(ref s, 1, transform.position.y);
-			Tools.set(ref s, 2, lifeitimer);
-			Tools.set(ref s, 3, timer);
-			Tools.set(ref s, 4, mask);
-			Tools.set(ref s, 5, z0);
+			Tools.set(ref state, 0, transform.position.x);
+			Tools.set(ref state, 1, transform.position.y);
+			Tools.set(ref state, 2, lifeitimer);
+			Tools.set(ref state, 3, timer);
+			Tools.set(ref state, 4, mask);
+			Tools.set(ref state, 5, flags);
 
-			Tools.set(ref s, 6, velocity.x);
-			Tools.set(ref s, 7, velocity.y);
-			Tools.set(ref s, 8, pos.x);
-			Tools.set(ref s, 9, pos.y);
+			Tools.set(ref state, 6, velocity.x);
+			Tools.set(ref state, 7, velocity.y);
+			Tools.set(ref state, 8, pos.x);
+			Tools.set(ref state, 9, pos.y);
 
-			Tools.set(ref s, 10, collider_id);
-			Tools.set(ref s, 11, extra_damage);
+			Tools.set(ref state, 10, collider_id);
+			Tools.set(ref state, 11, extra_damage);
 
 
 			if (damage != null && damage.Length >= 0x9) {
-				Tools.set(ref s, 12, damage[0x0]);
-				Tools.set(ref s, 13, damage[0x1]);
-				Tools.set(ref s, 14, damage[0x2]);
-				Tools.set(ref s, 15, damage[0x3]);
-				Tools.set(ref s, 16, damage[0x4]);
-				Tools.set(ref s, 17, damage[0x5]);
-				Tools.set(ref s, 18, damage[0x6]);
-				Tools.set(ref s, 19, damage[0x7]);
-				Tools.set(ref s, 20, damage[0x8]);
+				Tools.set(ref state, 12, damage[0x0]);
+				Tools.set(ref state, 13, damage[0x1]);
+				Tools.set(ref state, 14, damage[0x2]);
+				Tools.set(ref state, 15, damage[0x3]);
+				Tools.set(ref state, 16, damage[0x4]);
+				Tools.set(ref state, 17, damage[0x5]);
+				Tools.set(ref state, 18, damage[0x6]);
+				Tools.set(ref state, 19, damage[0x7]);
+				Tools.set(ref state, 20, damage[0x8]);
 			}
-			return s;
+			return state;
 		} set {
 			//Если при восстановлении объект уже взорвался то эта функция не будет вызвана
 
@@ -200,7 +200,7 @@ public class BulletController : Item {
 			lifeitimer = Tools.getF(value, 2);
 			timer = Tools.getF(value, 3);
 			mask = Tools.getI(value, 4);
-			int z0 = Tools.getI(value, 5);
+			int flags = Tools.getI(value, 5);
 
 			velocity = new Vector2(
 				Tools.getF(value, 6),
@@ -217,8 +217,8 @@ public class BulletController : Item {
 
 			if (particle_controller != null) particle_controller.Play (0, 0);
 
-			run = Tools.getB(z0, 0);
-			blow = Tools.getB(z0, 1);
+			run = Tools.getB(flags, 0);
+			blow = Tools.getB(flags, 1);
 
 			damage = new int[9];
 			damage[0x0] = Tools.getI(value, 12);

@@ -122,16 +122,16 @@ public class CannonballController : Item {
 			//Ничего не сохраняем если взорвался
 			if (!fly) return null;
 			
-			byte[] s = null;
+			byte[] state = null;
 
-			Tools.set(ref s, 0, transform.position.x);
-			Tools.set(ref s, 1, transform.position.y);
-			Tools.set(ref s, 2, rigid_body.velocity.x);
-			Tools.set(ref s, 3, rigid_body.velocity.y);
-			Tools.set(ref s, 4, timer);
-			Tools.set(ref s, 5, additional_damage);
+			Tools.set(ref state, 0, transform.position.x);
+			Tools.set(ref state, 1, transform.position.y);
+			Tools.set(ref state, 2, rigid_body.velocity.x);
+			Tools.set(ref state, 3, rigid_body.velocity.y);
+			Tools.set(ref state, 4, timer);
+			Tools.set(ref state, 5, additional_damage);
 			
-			return s;
+			return state;
 		} set {
 			rigid_body.simulated = true;
 			circle_collider.enabled = true;

@@ -90,13 +90,13 @@ public class DynamiteController : Item {
 	public override byte[] SetupState { 
 		get {
 			if (destory) return null;
-			byte[] ret = new byte[4];
+			byte[] state = new byte[4];
 
-			Tools.set(ref ret, 0, transform.position.x);
-			Tools.set(ref ret, 1, transform.position.y);
-			Tools.set(ref ret, 2, explode_timer);
+			Tools.set(ref state, 0, transform.position.x);
+			Tools.set(ref state, 1, transform.position.y);
+			Tools.set(ref state, 2, explode_timer);
 			
-			return ret;
+			return state;
         } set {
 			//Если при восстановлении объект уже взорвался то эта функция не будет вызвана
 
