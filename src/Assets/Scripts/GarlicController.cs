@@ -267,24 +267,24 @@ public class GarlicController : Item {
 			}
 
 			// Враги на отрезке шириной 2 * BearC1Chinese.garlic_injury_radius
-			RaycastHit2D[] array_garlic_hits = Tools.hitsVector(new Vector2 (transform.position.x - BearC1Chinese.garlic_injury_radius,
+			RaycastHit2D[] hits = Tools.hitsVector(new Vector2 (transform.position.x - BearC1Chinese.garlic_injury_radius,
 				transform.position.y + 1.75f), Vector2.right, (BearC1Chinese.garlic_injury_radius * 2), (1 << 9));
-			foreach (RaycastHit2D hit in array_garlic_hits) {
+			foreach (RaycastHit2D hit in hits) {
 				if (hit.collider.GetType () == typeof(CapsuleCollider2D)) {
 					CharacterController enemy_character = hit.collider.transform.GetComponent<CharacterController> ();
 					if (enemy_character != null) {
 
 						// Урон раз в интервал
 						if (damage_timer == 0) {
-							int damage_value = BearC1Chinese.garlic_damage [enemy_character.Settings.index];
-							if (damage_value > 0) {
-								damage_value += additional_damage;
+							int damage = BearC1Chinese.garlic_damage [enemy_character.Settings.index];
+							if (damage > 0) {
+								damage += additional_damage;
 
 								if (BearC1Mace.ability_bears_damage) { // урон медведя
-									damage_value += BearC1Mace.value_upgrade_bears_damage;
+									damage += BearC1Mace.value_upgrade_bears_damage;
 								}
 
-								enemy_character.Hit (damage_value);
+								enemy_character.Hit (damage);
 							}
 						}
 
@@ -421,16 +421,16 @@ public class GarlicController : Item {
 			CharacterController enemy_character = enemy.transform.GetComponent<CharacterController> ();
 			if (enemy_character != null) {
 
-				int damage_value = BearC1Chinese.garlic_damage[enemy_character.Settings.index];
-				Debug.Log ("GarlicController damage_value = " + damage_value);
-				if (damage_value > 0) {
-					damage_value += additional_damage;
+				int damage = BearC1Chinese.garlic_damage[enemy_character.Settings.index];
+				Debug.Log ("GarlicController damage_value = " + damage);
+				if (damage > 0) {
+					damage += additional_damage;
 
 					if (BearC1Mace.ability_bears_damage) { // урон медведя
-						damage_value += BearC1Mace.value_upgrade_bears_damage;
+						damage += BearC1Mace.value_upgrade_bears_damage;
 					}
 
-					enemy_character.Hit (damage_value);
+					enemy_character.Hit (damage);
 
 				}
 
@@ -445,15 +445,15 @@ public class GarlicController : Item {
 		// Чеснок сталкивается с базой
 		else if (enemy.gameObject.layer == 11) {
 
-			Base target_base = enemy.transform.parent.GetComponent<Base> ();
+			Base enemy_base = enemy.transform.parent.GetComponent<Base> ();
 
-			int target_damage_value = BearC1Chinese.garlic_damage [BearC1Chinese.garlic_damage.Length - 1];
-			target_damage_value += additional_damage;
+			int damage = BearC1Chinese.garlic_damage [BearC1Chinese.garlic_damage.Length - 1];
+			damage += additional_damage;
 			if (BearC1Mace.ability_bears_damage) { // урон медведя
-				target_damage_value += BearC1Mace.value_upgrade_bears_damage;
+				damage += BearC1Mace.value_upgrade_bears_damage;
 			}
-			if (target_base != null) {
-				target_base.Hit (target_damage_value);
+			if (enemy_base != null) {
+				enemy_base.Hit (damage);
 			}
 		}
 	}

@@ -255,17 +255,17 @@ public class GasGrenadeController : Item {
 					// Враги на отрезке шириной 2 * grenade_gas_injury_radius
 					Vector2 origin_point = new Vector2 (transform.position.x - BearC2Pitcher.grenade_gas_injury_radius, 
 						transform.position.y + 1.75f);
-					RaycastHit2D[] array_hits = Tools.hitsVector (origin_point, Vector2.right,
+					RaycastHit2D[] hits = Tools.hitsVector (origin_point, Vector2.right,
 						BearC2Pitcher.grenade_gas_injury_radius * 2, (1 << 9));
-					foreach (RaycastHit2D hit in array_hits) {
+					foreach (RaycastHit2D hit in hits) {
 						if (hit.collider.GetType () == typeof(CapsuleCollider2D)) {
 
 							CharacterController enemy_character = hit.collider.transform.GetComponent<CharacterController>();
 							if (enemy_character != null) {
 								
-								int target_damage_value = BearC2Pitcher.grenade_damage [enemy_character.Settings.index]
+								int damage = BearC2Pitcher.grenade_damage [enemy_character.Settings.index]
 									+ BearC2Pitcher.value_upgrade_damage_grenade;
-								enemy_character.Hit (target_damage_value);
+								enemy_character.Hit (damage);
 							}
 						}
 					}
@@ -312,13 +312,13 @@ public class GasGrenadeController : Item {
 
 		if (collider.gameObject.layer == 11) {
 
-			Base target_base = collider.transform.parent.GetComponent<Base> ();
-			if (target_base != null) {
+			Base enemy_base = collider.transform.parent.GetComponent<Base> ();
+			if (enemy_base != null) {
 
-				int target_damage_value = BearC2Pitcher.grenade_damage [BearC2Pitcher.grenade_damage.Length - 1]
+				int damage = BearC2Pitcher.grenade_damage [BearC2Pitcher.grenade_damage.Length - 1]
 					+ BearC2Pitcher.value_upgrade_damage_grenade;
                 
-				target_base.Hit (target_damage_value);
+				enemy_base.Hit (damage);
 
 				rigid_body.simulated = false;
 

@@ -170,30 +170,30 @@ public class HandGrenadeController : Item {
 
 				sprite_renderer.sprite = null;
 
-				RaycastHit2D[] array_grenade_hits = Tools.hitsVector (new Vector2 (transform.position.x - VampireC2Assault.grenade_injury_radius,
+				RaycastHit2D[] hits = Tools.hitsVector (new Vector2 (transform.position.x - VampireC2Assault.grenade_injury_radius,
 					transform.position.y + 1.75f), Vector2.right, (VampireC2Assault.grenade_injury_radius * 2), (1 << 8) | (1 << 10));
-				foreach (RaycastHit2D hit in array_grenade_hits) {
+				foreach (RaycastHit2D hit in hits) {
 					if (hit.collider.GetType () == typeof(CapsuleCollider2D)) {
 						
 						CharacterController enemy_character = hit.collider.transform.GetComponent<CharacterController>();
 
-						int target_damage_value = VampireC2Assault.grenade_damage [enemy_character.Settings.index]
+						int damage = VampireC2Assault.grenade_damage [enemy_character.Settings.index]
 							+ VampireC2Assault.upgrade_damage_value ;
 
-						target_damage_value += VampireC2Officer.extra_damage;
+						damage += VampireC2Officer.extra_damage;
 
-						enemy_character.Hit (target_damage_value);
+						enemy_character.Hit (damage);
 
 
 					} else if (hit.collider.GetType () == typeof(PolygonCollider2D)) {
 
-						Base target_base = hit.collider.transform.parent.GetComponent<Base> ();
-						int target_damage_value = VampireC2Assault.grenade_damage [VampireC2Assault.grenade_damage.Length - 1]
+						Base enemy_base = hit.collider.transform.parent.GetComponent<Base> ();
+						int damage = VampireC2Assault.grenade_damage [VampireC2Assault.grenade_damage.Length - 1]
 							+ VampireC2Assault.upgrade_damage_value;
 
-						target_damage_value += VampireC2Officer.extra_damage;
+						damage += VampireC2Officer.extra_damage;
 
-						target_base.Hit (target_damage_value);
+						enemy_base.Hit (damage);
 
 					}
 				}

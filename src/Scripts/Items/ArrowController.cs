@@ -160,11 +160,11 @@ public class ArrowController : Item
         {
             if (collider.GetType() == typeof(CapsuleCollider2D))
             {
-                CharacterController controller = collider.transform.GetComponent<CharacterController>();
+                CharacterController enemy_character = collider.transform.GetComponent<CharacterController>();
 
-                if (controller != null)
+                if (enemy_character != null)
                 {
-                    int damage = BearC1Archer.arrow_damage[controller.Settings.index];
+                    int damage = BearC1Archer.arrow_damage[enemy_character.Settings.index];
 
                     if(damage > 0)
                     {
@@ -175,7 +175,7 @@ public class ArrowController : Item
                             damage += BearC1Mace.value_upgrade_bears_damage;
                         }
 
-                        controller.Hit(damage);
+                        enemy_character.Hit(damage);
                     }
 
                     
@@ -186,7 +186,7 @@ public class ArrowController : Item
         }
         else if (collider.gameObject.layer == 11)
         {
-            Base controller = collider.transform.parent.GetComponent<Base>();
+            Base enemy_base = collider.transform.parent.GetComponent<Base>();
 
             int damage = BearC1Archer.arrow_damage[BearC1Archer.arrow_damage.Length - 1];
 
@@ -197,9 +197,9 @@ public class ArrowController : Item
                 damage += BearC1Mace.value_upgrade_bears_damage;
             }
 
-            if (controller != null)
+            if (enemy_base != null)
             {
-                controller.Hit(damage);
+                enemy_base.Hit(damage);
             }
 
             Remove();

@@ -76,34 +76,34 @@ public class BarrelController : Item
 
     private void Hit()
     {
-        RaycastHit2D[] raycastHit2D = Tools.hitsVector(new Vector2(transform.position.x - BearC1Fly.barrel_injury_radius, transform.position.y + 1.75f), Vector2.right, BearC1Fly.barrel_injury_radius * 2f, (1 << 9) | (1 << 11));
+        RaycastHit2D[] hits = Tools.hitsVector(new Vector2(transform.position.x - BearC1Fly.barrel_injury_radius, transform.position.y + 1.75f), Vector2.right, BearC1Fly.barrel_injury_radius * 2f, (1 << 9) | (1 << 11));
 
-        foreach (RaycastHit2D hit in raycastHit2D)
+        foreach (RaycastHit2D hit in hits)
         {
             if (hit.collider.gameObject.layer == 9)
             {
                 if (hit.collider.GetType() == typeof(CapsuleCollider2D))
                 {
-                    CharacterController controller = hit.collider.transform.GetComponent<CharacterController>();
+                    CharacterController enemy_character = hit.collider.transform.GetComponent<CharacterController>();
 
-                    if (controller != null)
+                    if (enemy_character != null)
                     {
-                        int damage = BearC1Fly.barrel_damage[controller.Settings.index];
+                        int damage = BearC1Fly.barrel_damage[enemy_character.Settings.index];
 
                         if (BearC1Mace.ability_bears_damage)
                         {
                             damage += BearC1Mace.value_upgrade_bears_damage;
                         }
 
-                        controller.Hit(damage);
+                        enemy_character.Hit(damage);
                     }
                 }
             }
             else if (hit.collider.transform.gameObject.layer == 11)
             {
-                Base controller = hit.collider.transform.parent.GetComponent<Base>();
+                Base enemy_base = hit.collider.transform.parent.GetComponent<Base>();
 
-                if (controller != null)
+                if (enemy_base != null)
                 {
                     float distance = Mathf.Abs(hit.collider.transform.position.x - transform.position.x);
 
@@ -120,7 +120,7 @@ public class BarrelController : Item
 
                         damage = (int)(damage * percent);
 
-                        controller.Hit(damage);
+                        enemy_base.Hit(damage);
                     }
                 }
             }

@@ -88,11 +88,11 @@ public class BoltController : Item
         {
             if (collider.GetType() == typeof(CapsuleCollider2D))
             {
-                CharacterController controller = collider.transform.GetComponent<CharacterController>();
+                CharacterController enemy_character = collider.transform.GetComponent<CharacterController>();
 
-                if(controller != null)
+                if(enemy_character != null)
                 {
-                    controller.Hit(damage[controller.Settings.index] + additional_damage);
+                    enemy_character.Hit(damage[enemy_character.Settings.index] + additional_damage);
                 }
 
                 Delete();
@@ -100,11 +100,11 @@ public class BoltController : Item
         }
         else if (collider.gameObject.layer == 10)
         {
-            Base controller = collider.transform.parent.GetComponent<Base>();
+            Base enemy_base = collider.transform.parent.GetComponent<Base>();
 
-            if (controller != null)
+            if (enemy_base != null)
             {
-                controller.Hit(damage[damage.Length - 1] + additional_damage);
+                enemy_base.Hit(damage[damage.Length - 1] + additional_damage);
             }
 
             Delete();

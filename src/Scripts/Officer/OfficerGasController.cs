@@ -39,16 +39,16 @@ public class OfficerGasController : MonoBehaviour
 					foreach (RaycastHit2D hit in hits) {
 
 						if (hit.collider.GetType () == typeof(CapsuleCollider2D) && hit.collider.gameObject.layer == 8) {
-							CharacterController character = hit.collider.transform.GetComponent<CharacterController> ();
-							if (character != null) {
-								int damage = VampireC2Officer.die_gas_damage [character.Settings.index];
-								character.Hit (damage);
+							CharacterController enemy_character = hit.collider.transform.GetComponent<CharacterController> ();
+							if (enemy_character != null) {
+								int damage = VampireC2Officer.die_gas_damage [enemy_character.Settings.index];
+								enemy_character.Hit (damage);
 								break;
 							}
 						} else if (hit.collider.GetType () == typeof(PolygonCollider2D) && hit.collider.gameObject.layer == 10) {
-							Base b = hit.collider.transform.parent.GetComponent<Base> ();
-							if (b != null) {
-								b.Hit (VampireC2Officer.die_gas_damage [VampireC2Officer.die_gas_damage.Length - 1]);
+							Base enemy_base = hit.collider.transform.parent.GetComponent<Base> ();
+							if (enemy_base != null) {
+								enemy_base.Hit (VampireC2Officer.die_gas_damage [VampireC2Officer.die_gas_damage.Length - 1]);
 								break;
 							}
 						}

@@ -145,8 +145,8 @@ public class HomingMissilesController : Item
 		SoundManager.PlaySound(audio_source, blowClip, 0.1f);
 		blow = true;
 		sprite_renderer.sprite = null;
-		var prefab = Instantiate(effect_blow, new Vector3(transform.position.x, transform.position.y, 0), Quaternion.identity);
-		prefab.GetComponent<ParticleController>().Play(0, 3);
+		var effect = Instantiate(effect_blow, new Vector3(transform.position.x, transform.position.y, 0), Quaternion.identity);
+		effect.GetComponent<ParticleController>().Play(0, 3);
 		exhaust.Stop();
 		Destroy(transform.gameObject, 3);
 		//damage
@@ -155,20 +155,20 @@ public class HomingMissilesController : Item
         {
 			if (hit.collider.gameObject.layer == (int)CharacterController.Layers.VAMPIRE && hit.collider.GetType() == typeof(CapsuleCollider2D))
 			{
-				CharacterController unit = hit.collider.transform.GetComponent<CharacterController>();
-				if (unit != null)
+				CharacterController enemy_character = hit.collider.transform.GetComponent<CharacterController>();
+				if (enemy_character != null)
 				{
-					int damage = BearC2Katiusha.settings.damage[unit.Settings.index] + BearC2Katiusha.value_upgrade_damage;
-					unit.Hit(damage);
+					int damage = BearC2Katiusha.settings.damage[enemy_character.Settings.index] + BearC2Katiusha.value_upgrade_damage;
+					enemy_character.Hit(damage);
 				}
 			}
 			else if (hit.collider.gameObject.layer == (int)CharacterController.Layers.VAMPIRE_BASE)
 			{
-				Base unit = hit.collider.transform.parent.GetComponent<Base>();
-				if (unit != null)
+				Base enemy_base = hit.collider.transform.parent.GetComponent<Base>();
+				if (enemy_base != null)
 				{
 					int damage = BearC2Katiusha.settings.damage[BearC2Katiusha.settings.damage.Length - 1] + BearC2Katiusha.value_upgrade_damage;
-					unit.Hit(damage);
+					enemy_base.Hit(damage);
 				}
 			}
 		}
@@ -243,12 +243,12 @@ public class HomingMissilesController : Item
 			direction_velocity = new Vector2(Tools.getF(value, 11), Tools.getF(value, 12));
 
 			//find tank from list
-			int au = Tools.getI(value, 4);
-			foreach (var obj in LevelManager.list_vampires)
+			int target_id = Tools.getI(value, 4);
+			foreach (var unit in LevelManager.list_vampires)
             {
-				if(obj.gameObjectIdOld == au)
+				if(unit.gameObjectIdOld == target_id)
                 {
-					target = obj.transform;
+					target = unit.transform;
 					break;
                 }
             }

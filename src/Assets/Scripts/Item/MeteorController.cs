@@ -111,12 +111,12 @@ public class MeteorController : Item
 			{
 				if (hit.collider.GetType() == typeof(CapsuleCollider2D))
 				{
-					CharacterController unit = hit.collider.transform.GetComponent<CharacterController>();
-					if (unit != null)
+					CharacterController enemy_character = hit.collider.transform.GetComponent<CharacterController>();
+					if (enemy_character != null)
 					{
-						int damage = VampireC1Magician.meteor_damage[unit.Settings.index];
+						int damage = VampireC1Magician.meteor_damage[enemy_character.Settings.index];
 						damage += additional_damage_value;
-						unit.Hit(damage);
+						enemy_character.Hit(damage);
 					}
 				}
 			}

@@ -103,30 +103,30 @@ public class MineController : Item
 			if(col.GetType() == typeof(CapsuleCollider2D))
             {
 				//effect damage radius
-				var prefab = Instantiate(blow, transform.position, Quaternion.identity);
-				prefab.GetComponent<ParticleController>().Play(3, 1);
+				var effect = Instantiate(blow, transform.position, Quaternion.identity);
+				effect.GetComponent<ParticleController>().Play(3, 1);
 				//hits damege
 				var hits = Tools.hitsVector(new Vector2(transform.position.x - VampireC2Sniper.mine_explode_radius, 1.75f), Vector2.right, VampireC2Sniper.mine_explode_radius * 2, blow_layers);
 				foreach(var hit in hits)
                 {
 					if(hit.collider.GetType() == typeof(CapsuleCollider2D))
                     {
-						CharacterController unit = hit.collider.transform.GetComponent<CharacterController>();
-						if(unit != null)
+						CharacterController enemy_character = hit.collider.transform.GetComponent<CharacterController>();
+						if(enemy_character != null)
                         {
-							int damage = blow_damage[unit.Settings.index];
+							int damage = blow_damage[enemy_character.Settings.index];
 							damage += extra_damage;
-							unit.Hit(damage);
+							enemy_character.Hit(damage);
                         }
 					}
 					else if(hit.collider.GetType() == typeof(PolygonCollider2D))
                     {
-						Base unit = hit.collider.transform.parent.GetComponent<Base>();
-						if (unit != null)
+						Base enemy_base = hit.collider.transform.parent.GetComponent<Base>();
+						if (enemy_base != null)
 						{
 							int damage = blow_damage[blow_damage.Length - 1];
 							damage += extra_damage;
-							unit.Hit(damage);
+							enemy_base.Hit(damage);
 						}
 					}
 				}

@@ -70,16 +70,16 @@ public class MolotovController : Item {
 
                         foreach(RaycastHit2D hit in hits) {
                             if(hit.collider.gameObject.layer == Tools.LAYER_CHARACTER && hit.collider.GetType() == typeof(CapsuleCollider2D)) {
-                                CharacterController cc = hit.collider.transform.GetComponent<CharacterController>();
-                                if(cc != null) {
-                                    int value = BearC2Pitcher.molotov_damage[cc.Settings.index] + BearC2Pitcher.value_upgrade_damage_molotov;
-                                    cc.Hit(value);
+                                CharacterController enemy_character = hit.collider.transform.GetComponent<CharacterController>();
+                                if(enemy_character != null) {
+                                    int damage = BearC2Pitcher.molotov_damage[enemy_character.Settings.index] + BearC2Pitcher.value_upgrade_damage_molotov;
+                                    enemy_character.Hit(damage);
                                 }
                             } else if (hit.collider.gameObject.layer == Tools.LAYER_BASE) {
-                                Base b = hit.collider.transform.parent.GetComponent<Base>();
-                                if(b != null) {
-                                    int value = BearC2Pitcher.molotov_damage[BearC2Pitcher.molotov_damage.Length-1] + BearC2Pitcher.value_upgrade_damage_molotov;
-                                    b.Hit(value);
+                                Base enemy_base = hit.collider.transform.parent.GetComponent<Base>();
+                                if(enemy_base != null) {
+                                    int damage = BearC2Pitcher.molotov_damage[BearC2Pitcher.molotov_damage.Length-1] + BearC2Pitcher.value_upgrade_damage_molotov;
+                                    enemy_base.Hit(damage);
                                 }
                             }
                         }
@@ -111,16 +111,16 @@ public class MolotovController : Item {
     
     void OnTriggerEnter2D(Collider2D collider) {
         if (collider.gameObject.layer == Tools.LAYER_BASE) {
-            Base b = collider.transform.parent.GetComponent<Base>();
-            if (b != null) {
+            Base enemy_base = collider.transform.parent.GetComponent<Base>();
+            if (enemy_base != null) {
                 Destroy(particle_system);
-                int value = BearC2Pitcher.molotov_damage[BearC2Pitcher.molotov_damage.Length-1] + BearC2Pitcher.value_upgrade_damage_molotov;
-                b.Hit(value);
+                int damage = BearC2Pitcher.molotov_damage[BearC2Pitcher.molotov_damage.Length-1] + BearC2Pitcher.value_upgrade_damage_molotov;
+                enemy_base.Hit(damage);
                 
                 sprite_renderer.sprite = null;
                 circle_collider.enabled = false;
-                GameObject blow = Instantiate(blow_effect, transform.position, Quaternion.identity);
-                blow.GetComponent<ParticleController>().Play(2, 0);
+                GameObject effect = Instantiate(blow_effect, transform.position, Quaternion.identity);
+                effect.GetComponent<ParticleController>().Play(2, 0);
                 rigid_body.velocity = Vector3.zero;
             }
         }

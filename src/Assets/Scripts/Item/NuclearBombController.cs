@@ -46,8 +46,8 @@ public class NuclearBombController : Item {
 
                 blow = true;
 
-                GameObject obj = Instantiate(effect_blow, new Vector2(transform.position.x, 0), Quaternion.identity);
-                obj.GetComponent<ParticleController>().Play(0, 1);
+                GameObject effect = Instantiate(effect_blow, new Vector2(transform.position.x, 0), Quaternion.identity);
+                effect.GetComponent<ParticleController>().Play(0, 1);
                 
                 SoundManager.PlaySound(audio_source, clipBlow);
 
@@ -73,22 +73,22 @@ public class NuclearBombController : Item {
 
         foreach(RaycastHit2D hit in hits) {
             if(hit.collider.gameObject.layer == Tools.LAYER_CHARACTER && hit.collider.GetType() == typeof(CapsuleCollider2D)) {
-                CharacterController cc = hit.collider.transform.GetComponent<CharacterController>();
-                if(cc != null) {
-                    int value = BearC2Plane.nuclear_bomb_damage[cc.Settings.index];
+                CharacterController enemy_character = hit.collider.transform.GetComponent<CharacterController>();
+                if(enemy_character != null) {
+                    int damage = BearC2Plane.nuclear_bomb_damage[enemy_character.Settings.index];
                     
-                    cc.Hit(value);
+                    enemy_character.Hit(damage);
                 }
             } else if (hit.collider.transform.gameObject.layer == Tools.LAYER_BASE) {
-                Base b = hit.collider.transform.parent.GetComponent<Base>();
-                if(b != null) {
+                Base enemy_base = hit.collider.transform.parent.GetComponent<Base>();
+                if(enemy_base != null) {
                     float distance = Mathf.Abs(hit.collider.transform.position.x - transform.position.x);
                     if (distance < BearC2Plane.nuclear_bomb_injury_radius) {
-                        float r = (1 - distance / BearC2Plane.nuclear_bomb_injury_radius);
-                        int final = (int)(float)BearC2Plane.nuclear_bomb_damage[BearC2Plane.nuclear_bomb_damage.Length-1];
-                        final = (int)(final * r);
+                        float percent = (1 - distance / BearC2Plane.nuclear_bomb_injury_radius);
+                        int damage = (int)(float)BearC2Plane.nuclear_bomb_damage[BearC2Plane.nuclear_bomb_damage.Length-1];
+                        damage = (int)(damage * percent);
                     
-                        b.Hit(final);
+                        enemy_base.Hit(damage);
                     }
                 }
             }

@@ -51,38 +51,38 @@ public class PlasmaController : Item {
             
             foreach(RaycastHit2D hit in hits) {
                 if(hit.collider.gameObject.layer == Tools.LAYER_ENEMY && hit.collider.GetType() == typeof(CapsuleCollider2D)) {
-                    CharacterController cc = hit.collider.transform.GetComponent<CharacterController>();
-                    if(cc != null) {
+                    CharacterController enemy_character = hit.collider.transform.GetComponent<CharacterController>();
+                    if(enemy_character != null) {
                         if (duration_timer > 0) {
-                            if (!cc.GetTrigger(Tools.GREEN_PLASMA)) {
+                            if (!enemy_character.GetTrigger(Tools.GREEN_PLASMA)) {
                                 Debug.Log("GREEN_PLASMA true ID[" + transform.GetInstanceID() + "]");
-                                cc.SetDamageReduction(VampireC1Magician.plasma_debuff[cc.Settings.index], 0f);
-                                cc.SetChangeColor(plasma_color);
-                                cc.SetTrigger(Tools.GREEN_PLASMA, true);
-                                debuffed.Add(cc);
+                                enemy_character.SetDamageReduction(VampireC1Magician.plasma_debuff[enemy_character.Settings.index], 0f);
+                                enemy_character.SetChangeColor(plasma_color);
+                                enemy_character.SetTrigger(Tools.GREEN_PLASMA, true);
+                                debuffed.Add(enemy_character);
                             }
                             if (damage_timer > VampireC1Magician.plasma_damage_interval) {
-                                int value = VampireC1Magician.plasma_damage[cc.Settings.index];
-                                value += VampireC1Lance.willtowin_damage;
-                                value += additional_damage;
-                                cc.Hit(value);
+                                int damage = VampireC1Magician.plasma_damage[enemy_character.Settings.index];
+                                damage += VampireC1Lance.willtowin_damage;
+                                damage += additional_damage;
+                                enemy_character.Hit(damage);
                             }
                         } else {
-                            if (cc.GetTrigger(Tools.GREEN_PLASMA)) {
+                            if (enemy_character.GetTrigger(Tools.GREEN_PLASMA)) {
                                 Debug.Log("GREEN_PLASMA false ID[" + transform.GetInstanceID() + "]");
-                                cc.SetDamageReduction(0, 0);
-                                cc.SetChangeColor(Color.white, 0.5f);
-                                cc.SetTrigger(Tools.GREEN_PLASMA, false);
+                                enemy_character.SetDamageReduction(0, 0);
+                                enemy_character.SetChangeColor(Color.white, 0.5f);
+                                enemy_character.SetTrigger(Tools.GREEN_PLASMA, false);
                             }
                         }
                     }
                 } else if(hit.collider.gameObject.layer == Tools.LAYER_ENEMY_BASE && damage_timer > VampireC1Magician.plasma_damage_interval) {
-                    Base b = hit.collider.transform.parent.GetComponent<Base>();
-                    int value = VampireC1Magician.plasma_damage[VampireC1Magician.plasma_damage.Length-1];
-                    value += VampireC1Lance.willtowin_damage;
-                    value += additional_damage;
-                    if(b != null) {
-                        b.Hit(value);
+                    Base enemy_base = hit.collider.transform.parent.GetComponent<Base>();
+                    int damage = VampireC1Magician.plasma_damage[VampireC1Magician.plasma_damage.Length-1];
+                    damage += VampireC1Lance.willtowin_damage;
+                    damage += additional_damage;
+                    if(enemy_base != null) {
+                        enemy_base.Hit(damage);
                     }
                 }
             }
@@ -94,11 +94,11 @@ public class PlasmaController : Item {
 
         if (duration_timer < 0) {
             if (!stop) {
-                foreach (CharacterController cc in debuffed) {
-                    if (cc != null && cc.GetTrigger(Tools.GREEN_PLASMA)) {
-                        cc.SetDamageReduction(0, 0);
-                        cc.SetChangeColor(Color.white, 0.5f);
-                        cc.SetTrigger(Tools.GREEN_PLASMA, false);
+                foreach (CharacterController enemy_character in debuffed) {
+                    if (enemy_character != null && enemy_character.GetTrigger(Tools.GREEN_PLASMA)) {
+                        enemy_character.SetDamageReduction(0, 0);
+                        enemy_character.SetChangeColor(Color.white, 0.5f);
+                        enemy_character.SetTrigger(Tools.GREEN_PLASMA, false);
                     }
                 }
                 line.Stop();

@@ -110,30 +110,30 @@ public class RabbitController : Item {
                         sendMsg(enemy_character);
                         enemy_character.Hit(damage);
 
-                        int value = BearC1Gun.debuff_rabbit_garlic[enemy_character.Settings.index];
-                        if (rabbit_type == RABBIT.GARLIC && value > 0) {
-                            enemy_character.SetDamageReduction(value, BearC1Gun.rabbit_debuff_duration, () => {
+                        int debuff = BearC1Gun.debuff_rabbit_garlic[enemy_character.Settings.index];
+                        if (rabbit_type == RABBIT.GARLIC && debuff > 0) {
+                            enemy_character.SetDamageReduction(debuff, BearC1Gun.rabbit_debuff_duration, () => {
                                 enemy_character.SetChangeColor(Color.white, 0.5f);
                             });
                             enemy_character.SetChangeColor(garlic_color, 0.5f);
                         }
                     }
                 } else if (hit.collider.gameObject.layer == 11) {
-                    Base character_base = hit.collider.transform.parent.GetComponent<Base>();
-                    if (character_base != null) {
+                    Base enemy_base = hit.collider.transform.parent.GetComponent<Base>();
+                    if (enemy_base != null) {
                         int damage = this.damage[this.damage.Length - 1];
                         damage += damage_reduced;       // <- Damage To Base
                         if (BearC1Mace.ability_bears_damage) {
                             damage += BearC1Mace.value_upgrade_bears_damage;
                         }
-                        character_base.Hit(damage);
+                        enemy_base.Hit(damage);
                     }
                 }
             }
             blow = true;
             sprite_renderer.sprite = null;
-            GameObject go = Instantiate(effectExplosion, transform.position, Quaternion.identity);
-            go.GetComponent<ParticleController>().Play(0, 3);
+            GameObject effect = Instantiate(effectExplosion, transform.position, Quaternion.identity);
+            effect.GetComponent<ParticleController>().Play(0, 3);
             Destroy(transform.gameObject, 3f);
 
             switch (rabbit_type) {

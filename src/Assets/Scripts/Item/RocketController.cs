@@ -58,8 +58,8 @@ public class RocketController : Item {
             transform.up = rigid_body.velocity.normalized;
             if (transform.position.y < 0) {
                 blow = true;
-                GameObject go = Instantiate(effect_blow, new Vector3(transform.position.x, 0, 0), Quaternion.identity);
-                go.GetComponent<ParticleController>().Play(0f, 5f);
+                GameObject effect = Instantiate(effect_blow, new Vector3(transform.position.x, 0, 0), Quaternion.identity);
+                effect.GetComponent<ParticleController>().Play(0f, 5f);
                 transform.position = new Vector3(transform.position.x, 0, 0);
                 rigid_body.velocity = Vector3.zero;
                 rigid_body.simulated = false;
@@ -84,10 +84,10 @@ public class RocketController : Item {
                 }
             }else if (hit.collider.gameObject.layer == 11) {
                 // Если ракета попала в базу врага
-                Base character_base = hit.collider.transform.parent.GetComponent<Base>();      // Взяли ссылку на компонент Base
-                if (character_base != null) {      // Если есть, то отправляем ему урон
+                Base enemy_base = hit.collider.transform.parent.GetComponent<Base>();      // Взяли ссылку на компонент Base
+                if (enemy_base != null) {      // Если есть, то отправляем ему урон
                     int damage = BearC2Katiusha.settings.damage[BearC2Katiusha.settings.damage.Length - 1] + BearC2Katiusha.value_upgrade_damage;      // <- Нанесение урона ракетой по вражеской базе
-                    character_base.Hit(damage);     // Отправляем базе урон
+                    enemy_base.Hit(damage);     // Отправляем базе урон
                 }
             }
         }

@@ -68,8 +68,8 @@ public class RocketRPGController : Item {
     private void Blow() {
         blow = true;
         Destroy(transform.gameObject, 2f);
-        GameObject go = Instantiate(effect_blow, new Vector3(transform.position.x, transform.position.y, 0), Quaternion.identity);
-        go.GetComponent<ParticleController>().Play(0f, 5f);
+        GameObject effect = Instantiate(effect_blow, new Vector3(transform.position.x, transform.position.y, 0), Quaternion.identity);
+        effect.GetComponent<ParticleController>().Play(0f, 5f);
         rigid_body.velocity = Vector3.zero;
         rigid_body.simulated = false;
         box_collider.enabled = false;
@@ -88,9 +88,9 @@ public class RocketRPGController : Item {
     private void OnTriggerEnter2D(Collider2D collision) {
         Blow();
         if (collision.gameObject.layer == 8) {
-            CharacterController cc = collision.transform.GetComponent<CharacterController>();      // Получили компонент CharacterController
-            if (cc != null && cc != null) {      // Если было попадание в CharacterController
-                cc.Hit(VampireC2Assault.rocket_damage + VampireC2Assault.upgrade_damage_value + VampireC2Officer.extra_damage);   // Наносим урон
+            CharacterController enemy_character = collision.transform.GetComponent<CharacterController>();      // Получили компонент CharacterController
+            if (enemy_character != null && enemy_character != null) {      // Если было попадание в CharacterController
+                enemy_character.Hit(VampireC2Assault.rocket_damage + VampireC2Assault.upgrade_damage_value + VampireC2Officer.extra_damage);   // Наносим урон
             }
         }
     }
@@ -125,9 +125,9 @@ public class RocketRPGController : Item {
             rigid_body.simulated = true;
             box_collider.enabled = true;
             int target_id = Tools.getI(value, 7);
-            foreach (CharacterController cc in LevelManager.list_bears) {
-                if (cc.gameObjectIdOld == target_id) {
-                    target = cc.transform;
+            foreach (CharacterController unit in LevelManager.list_bears) {
+                if (unit.gameObjectIdOld == target_id) {
+                    target = unit.transform;
                     break;
                 }
             }

@@ -44,8 +44,8 @@ public class ShellController : Item {
             transform.right = rigid_body.velocity.normalized;
             if (transform.position.y < 0) {     // При дотрагивании до земли взрывать снаряд
                 blow = true;
-                GameObject go = Instantiate(effect_blow, new Vector3(transform.position.x, 0, 0), Quaternion.identity);
-                go.GetComponent<ParticleController>().Play(0f, 5f);
+                GameObject effect = Instantiate(effect_blow, new Vector3(transform.position.x, 0, 0), Quaternion.identity);
+                effect.GetComponent<ParticleController>().Play(0f, 5f);
                 transform.position = new Vector3(transform.position.x, 0, 0);
                 rigid_body.velocity = Vector3.zero;
                 rigid_body.simulated = false;
@@ -68,10 +68,10 @@ public class ShellController : Item {
                     enemy_character.Hit(damage);    // Отправляем урон для врага
                 }
             } else if (hit.collider.gameObject.layer == 11) {
-                Base character_base = hit.collider.transform.parent.GetComponent<Base>();      // Получаем компонент Base
-                if (character_base != null) {      // Если был получен. То отправляем ему урон
+                Base enemy_base = hit.collider.transform.parent.GetComponent<Base>();      // Получаем компонент Base
+                if (enemy_base != null) {      // Если был получен. То отправляем ему урон
                     int damage = BearC2Captain.damage_shell[BearC2Captain.damage_shell.Length - 1] + BearC2Captain.value_upgrade_damage_shell;      // <- Нанесение урона снаряда по вражеской базе
-                    character_base.Hit(damage);     // Отправляем базе урон
+                    enemy_base.Hit(damage);     // Отправляем базе урон
                 }
             }
         }

@@ -61,24 +61,24 @@ public class ShurikenController : Item
     {
         if (collider.gameObject.layer == 9 && collider.GetType() == typeof(CapsuleCollider2D))
         {
-            CharacterController cc = collider.transform.GetComponent<CharacterController>();
-            if (cc != null)
+            CharacterController enemy_character = collider.transform.GetComponent<CharacterController>();
+            if (enemy_character != null)
             {
-                int damage = BearC2Pitcher.settings.damage[cc.Settings.index] + BearC2Pitcher.value_upgrade_damage_shuriken;
+                int damage = BearC2Pitcher.settings.damage[enemy_character.Settings.index] + BearC2Pitcher.value_upgrade_damage_shuriken;
                 
-                cc.Hit(damage);
+                enemy_character.Hit(damage);
 
                 destroy();
             }
         }
         else if (collider.gameObject.layer == 11)
         {
-            Base b = collider.transform.parent.GetComponent<Base>();
-            if (b != null)
+            Base enemy_base = collider.transform.parent.GetComponent<Base>();
+            if (enemy_base != null)
             {
                 int damage = BearC2Pitcher.settings.damage[BearC2Pitcher.settings.damage.Length - 1] + BearC2Pitcher.value_upgrade_damage_shuriken;
                 
-                b.Hit(damage);
+                enemy_base.Hit(damage);
 
                 destroy();
             }

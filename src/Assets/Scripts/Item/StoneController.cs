@@ -95,10 +95,10 @@ public class StoneController : Item
 
         if (collider.gameObject.layer == 9 && collider.GetType() == typeof(CapsuleCollider2D))
         {
-            CharacterController cc = collider.transform.GetComponent<CharacterController>();
-            if (cc != null)
+            CharacterController enemy_character = collider.transform.GetComponent<CharacterController>();
+            if (enemy_character != null)
             {
-                int damage = BearC1Chinese.stone_damage[cc.Settings.index];
+                int damage = BearC1Chinese.stone_damage[enemy_character.Settings.index];
                 if (damage > 0)
                 {
                     damage += additional_damage;
@@ -106,23 +106,23 @@ public class StoneController : Item
                     {
                         damage += BearC1Mace.value_upgrade_bears_damage;
                     }
-                    cc.Hit(damage);
+                    enemy_character.Hit(damage);
                 }
             }
             Blow();
         }
         else if (collider.gameObject.layer == 11)
         {
-            Base b = collider.transform.parent.GetComponent<Base>();
+            Base enemy_base = collider.transform.parent.GetComponent<Base>();
             int damage = BearC1Chinese.stone_damage[BearC1Chinese.stone_damage.Length - 1];
             damage += additional_damage;
             if (BearC1Mace.ability_bears_damage)
             {
                 damage += BearC1Mace.value_upgrade_bears_damage;
             }
-            if (b != null)
+            if (enemy_base != null)
             {
-                b.Hit(damage);
+                enemy_base.Hit(damage);
             }
             Blow();
         }

@@ -42,12 +42,12 @@ public class TornadoController : Item
             {
                 if(hit.collider.transform.gameObject.layer == 8 && hit.collider.GetType() == typeof(CapsuleCollider2D))
                 {
-                    CharacterController cc = hit.collider.transform.GetComponent<CharacterController>();
-                    if(cc != null)
+                    CharacterController enemy_character = hit.collider.transform.GetComponent<CharacterController>();
+                    if(enemy_character != null)
                     {
-                        int damage = VampireC1Magician.tornado_damage[cc.Settings.index];
+                        int damage = VampireC1Magician.tornado_damage[enemy_character.Settings.index];
                         damage += additional_damage;
-                        cc.Hit(damage);
+                        enemy_character.Hit(damage);
                     }
                 }
                 else if (hit.collider.transform.gameObject.layer == 10)

@@ -75,30 +75,30 @@ public class BombController : Item {
 			Quaternion.identity
 		).GetComponent<ParticleController>().Play(0, 2);
 
-		RaycastHit2D[] raycastHit = Tools.hitsVector(
+		RaycastHit2D[] hits = Tools.hitsVector(
 			new Vector2(transform.position.x - BearC1Chinese.bomb_injury_radius , transform.position.y + 1.75f),
 			Vector2.right,
 			BearC1Chinese.bomb_injury_radius * 2f, 1 << 9 | 1 << 11
 		);
 
-		foreach (RaycastHit2D hit in raycastHit) {
+		foreach (RaycastHit2D hit in hits) {
 			if (hit.collider.gameObject.layer == 9 && hit.collider.GetType() == typeof(CapsuleCollider2D)) {
-				var controller = hit.collider.transform.GetComponent<CharacterController> ();
-				if (controller != null) {
-					int damage = BearC1Chinese.bomb_damage [controller.Settings.index];
+				var enemy_character = hit.collider.transform.GetComponent<CharacterController> ();
+				if (enemy_character != null) {
+					int damage = BearC1Chinese.bomb_damage [enemy_character.Settings.index];
 					if (damage > 0) {
 						if (BearC1Mace.ability_bears_damage) damage += BearC1Mace.value_upgrade_bears_damage;
 						damage += additional_damage;
-						controller.Hit(damage);
+						enemy_character.Hit(damage);
 					}
 				}
 			} else if (hit.collider.gameObject.layer == 11) {
-				Base bControl = hit.collider.transform.parent.GetComponent<Base>();
-				if (bControl != null) {
+				Base enemy_base = hit.collider.transform.parent.GetComponent<Base>();
+				if (enemy_base != null) {
 					int damage = BearC1Chinese.bomb_damage[BearC1Chinese.bomb_damage.Length - 1];
 					if (BearC1Mace.ability_bears_damage) damage += BearC1Mace.value_upgrade_bears_damage;
 					damage += additional_damage;
-					bControl.Hit(damage);
+					enemy_base.Hit(damage);
 				}
 			}
 		}

@@ -73,40 +73,40 @@ public class BulletController : Item {
 		foreach( var hit in hits) {
 			if (collider_id == 0) {
 				if (hit.collider.GetType() == typeof(CapsuleCollider2D)) {
-					var controller = hit.collider.transform.GetComponent<CharacterController> ();
-					if (controller != null) {
+					var enemy_character = hit.collider.transform.GetComponent<CharacterController> ();
+					if (enemy_character != null) {
 						int damage_ = extra_damage;
-						if (damage != null && controller.Settings.index < damage.Length) damage_ += damage [controller.Settings.index];
-						controller.Hit (damage_);
+						if (damage != null && enemy_character.Settings.index < damage.Length) damage_ += damage [enemy_character.Settings.index];
+						enemy_character.Hit (damage_);
 						Blow ();
 						return;
 					}
 				} else if (hit.collider.GetType() == typeof(PolygonCollider2D)) {
-					Base baseControl = hit.collider.transform.parent.GetComponent<Base> ();
-					if (baseControl != null) {
+					Base enemy_base = hit.collider.transform.parent.GetComponent<Base> ();
+					if (enemy_base != null) {
 						int damage_ = extra_damage;
 						if (damage != null && damage.Length > 0) damage_ += damage [damage.Length - 1];
-						baseControl.Hit (damage_);
+						enemy_base.Hit (damage_);
 						Blow ();
 						return;
 					}
 				}
 			} else if (hit.collider.GetInstanceID () == collider_id) {
 				if (hit.collider.GetType() == typeof(PolygonCollider2D)) {
-					Base baseControl = hit.collider.transform.parent.GetComponent<Base> ();
-					if (baseControl != null) {
+					Base enemy_base = hit.collider.transform.parent.GetComponent<Base> ();
+					if (enemy_base != null) {
 						int damage_ = extra_damage;
 						if (damage != null && damage.Length > 0) damage_ += damage [damage.Length - 1];
-						baseControl.Hit (damage_);
+						enemy_base.Hit (damage_);
 						Blow ();
 						return;
 					}
 				} else {
-					var controller = hit.collider.transform.GetComponent<CharacterController> ();
-					if (controller != null) {
+					var enemy_character = hit.collider.transform.GetComponent<CharacterController> ();
+					if (enemy_character != null) {
 						int damage_ = extra_damage;
-						if (damage != null && controller.Settings.index < damage.Length) damage_ += damage [controller.Settings.index];
-						controller.Hit (damage_);
+						if (damage != null && enemy_character.Settings.index < damage.Length) damage_ += damage [enemy_character.Settings.index];
+						enemy_character.Hit (damage_);
 						Blow ();
 						return;
 					}

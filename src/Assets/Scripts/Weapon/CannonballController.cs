@@ -63,9 +63,9 @@ public class CannonballController : Item {
 
 	void OnTriggerEnter2D(Collider2D collider) {
 		if (collider.GetType () == typeof(CapsuleCollider2D)) {
-			var controller = collider.transform.GetComponent<CharacterController> ();
-			if (controller != null) {
-				controller.Hit(BearC1Cannon.settings.damage [controller.Settings.index] + additional_damage);
+			var enemy_character = collider.transform.GetComponent<CharacterController> ();
+			if (enemy_character != null) {
+				enemy_character.Hit(BearC1Cannon.settings.damage [enemy_character.Settings.index] + additional_damage);
 			}
 			Blow();
 		}
@@ -89,22 +89,22 @@ public class CannonballController : Item {
 	}
 
 	void ShockWave() {
-		RaycastHit2D[] raycastHit = Tools.hitsVector(
+		RaycastHit2D[] hits = Tools.hitsVector(
 			new Vector2(transform.position.x - BearC1Cannon.cannonball_injury_radius , transform.position.y + 1.75f),
 			Vector2.right,
 			BearC1Cannon.cannonball_injury_radius * 2f, 1 << 9 | 1 << 11
 		);
 
-		foreach (RaycastHit2D hit in raycastHit) {
+		foreach (RaycastHit2D hit in hits) {
 			if (hit.collider.gameObject.layer == 9 && hit.collider.GetType() == typeof(CapsuleCollider2D)) {
-				var controller = hit.collider.transform.GetComponent<CharacterController> ();
-				if (controller != null) {
-					controller.Hit(BearC1Cannon.settings.damage[controller.Settings.index] + additional_damage);
+				var enemy_character = hit.collider.transform.GetComponent<CharacterController> ();
+				if (enemy_character != null) {
+					enemy_character.Hit(BearC1Cannon.settings.damage[enemy_character.Settings.index] + additional_damage);
 				}
 			} else if (hit.collider.gameObject.layer == 11) {
-				Base bControl = hit.collider.transform.parent.GetComponent<Base>();
-				if (bControl != null) {
-					bControl.Hit(BearC1Cannon.settings.damage[BearC1Cannon.settings.damage.Length-1] + additional_damage);
+				Base enemy_base = hit.collider.transform.parent.GetComponent<Base>();
+				if (enemy_base != null) {
+					enemy_base.Hit(BearC1Cannon.settings.damage[BearC1Cannon.settings.damage.Length-1] + additional_damage);
 				}
 			}
 		}

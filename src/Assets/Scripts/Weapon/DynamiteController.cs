@@ -44,31 +44,31 @@ public class DynamiteController : Item {
         if (explode_timer <= 0) {
 			SoundManager.PlaySound(audio_source, clipBlow, 1, 0);
 
-            GameObject particle = Instantiate(blow, transform.position, Quaternion.identity);
-            particle.GetComponent<ParticleController>().Play(3, 1f);
+            GameObject effect = Instantiate(blow, transform.position, Quaternion.identity);
+            effect.GetComponent<ParticleController>().Play(3, 1f);
 
-            RaycastHit2D[] raycastHit = Tools.hitsVector(
+            RaycastHit2D[] hits = Tools.hitsVector(
                 new Vector2(transform.position.x - BearC2Deserter.dynamite_explode_radius, 1.75f),
                 Vector2.right,
                 BearC2Deserter.dynamite_explode_radius * 2f, 1 << 8 | 1 << 10
             );
 
-            foreach (RaycastHit2D hit in raycastHit) {
+            foreach (RaycastHit2D hit in hits) {
                 if (hit.collider.GetType() == typeof(CapsuleCollider2D) && hit.collider.gameObject.layer == 8)
                 {
-                    var controller = hit.collider.transform.GetComponent<CharacterController>();
-                    if (controller != null)
+                    var enemy_character = hit.collider.transform.GetComponent<CharacterController>();
+                    if (enemy_character != null)
 					{
-						int damage = BearC2Deserter.dynamite_damage[controller.Settings.index] + VampireC2Officer.extra_damage + BearC2Deserter.upgrade_damage_value;
-						controller.Hit(damage);
+						int damage = BearC2Deserter.dynamite_damage[enemy_character.Settings.index] + VampireC2Officer.extra_damage + BearC2Deserter.upgrade_damage_value;
+						enemy_character.Hit(damage);
                     }
 				} 
 				else if (hit.collider.GetType() == typeof(PolygonCollider2D) && hit.collider.gameObject.layer == 10)
                 {
-                    Base bControl = hit.collider.transform.parent.GetComponent<Base>();
-                    if (bControl != null)
+                    Base enemy_base = hit.collider.transform.parent.GetComponent<Base>();
+                    if (enemy_base != null)
                     {
-                        bControl.Hit(BearC2Deserter.dynamite_damage[BearC2Deserter.dynamite_damage.Length - 1] + VampireC2Officer.extra_damage + BearC2Deserter.upgrade_damage_value);
+                        enemy_base.Hit(BearC2Deserter.dynamite_damage[BearC2Deserter.dynamite_damage.Length - 1] + VampireC2Officer.extra_damage + BearC2Deserter.upgrade_damage_value);
                     }
                 }
             }
