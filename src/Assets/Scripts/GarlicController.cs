@@ -268,7 +268,7 @@ public class GarlicController : Item {
 
 			// Враги на отрезке шириной 2 * BearC1Chinese.garlic_injury_radius
 			RaycastHit2D[] hits = Tools.hitsVector(new Vector2 (transform.position.x - BearC1Chinese.garlic_injury_radius,
-				transform.position.y + 1.75f), Vector2.right, (BearC1Chinese.garlic_injury_radius * 2), (1 << 9));
+				transform.position.y + 1.75f), Vector2.right, (BearC1Chinese.garlic_injury_radius * 2), CharacterController.VAMPIRE_LAYER);
 			foreach (RaycastHit2D hit in hits) {
 				if (hit.collider.GetType () == typeof(CapsuleCollider2D)) {
 					CharacterController enemy_character = hit.collider.transform.GetComponent<CharacterController> ();
@@ -394,7 +394,7 @@ public class GarlicController : Item {
 		Debug.Log ("GarlicController collider(" + enemy.GetType () + ").gameObject.layer = " + enemy.gameObject.layer);
 
 		// Чеснок сталкивается с врагом
-		if (enemy.gameObject.layer == 9
+		if (enemy.gameObject.layer == Tools.LAYER_CHARACTER
 			&& enemy.GetType () == typeof(CapsuleCollider2D)) {
 
 			// Прекращается движение в воздухе
@@ -443,7 +443,7 @@ public class GarlicController : Item {
 
 		} 
 		// Чеснок сталкивается с базой
-		else if (enemy.gameObject.layer == 11) {
+		else if (enemy.gameObject.layer == Tools.LAYER_BASE) {
 
 			Base enemy_base = enemy.transform.parent.GetComponent<Base> ();
 

@@ -256,7 +256,7 @@ public class GasGrenadeController : Item {
 					Vector2 origin_point = new Vector2 (transform.position.x - BearC2Pitcher.grenade_gas_injury_radius, 
 						transform.position.y + 1.75f);
 					RaycastHit2D[] hits = Tools.hitsVector (origin_point, Vector2.right,
-						BearC2Pitcher.grenade_gas_injury_radius * 2, (1 << 9));
+						BearC2Pitcher.grenade_gas_injury_radius * 2, CharacterController.VAMPIRE_LAYER);
 					foreach (RaycastHit2D hit in hits) {
 						if (hit.collider.GetType () == typeof(CapsuleCollider2D)) {
 
@@ -310,7 +310,7 @@ public class GasGrenadeController : Item {
 	/// <param name="collider">collider игрового объекта в этом действии.</param>
 	private void OnTriggerEnter2D(Collider2D collider) {
 
-		if (collider.gameObject.layer == 11) {
+		if (collider.gameObject.layer == Tools.LAYER_BASE) {
 
 			Base enemy_base = collider.transform.parent.GetComponent<Base> ();
 			if (enemy_base != null) {

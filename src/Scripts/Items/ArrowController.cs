@@ -156,7 +156,7 @@ public class ArrowController : Item
 
     private void OnTriggerEnter2D(Collider2D collider)
     {
-        if (collider.gameObject.layer == 9)
+        if (collider.gameObject.layer == Tools.LAYER_CHARACTER)
         {
             if (collider.GetType() == typeof(CapsuleCollider2D))
             {
@@ -184,7 +184,7 @@ public class ArrowController : Item
                 Remove();
             }
         }
-        else if (collider.gameObject.layer == 11)
+        else if (collider.gameObject.layer == Tools.LAYER_BASE)
         {
             Base enemy_base = collider.transform.parent.GetComponent<Base>();
 

@@ -76,11 +76,11 @@ public class BarrelController : Item
 
     private void Hit()
     {
-        RaycastHit2D[] hits = Tools.hitsVector(new Vector2(transform.position.x - BearC1Fly.barrel_injury_radius, transform.position.y + 1.75f), Vector2.right, BearC1Fly.barrel_injury_radius * 2f, (1 << 9) | (1 << 11));
+        RaycastHit2D[] hits = Tools.hitsVector(new Vector2(transform.position.x - BearC1Fly.barrel_injury_radius, transform.position.y + 1.75f), Vector2.right, BearC1Fly.barrel_injury_radius * 2f, CharacterController.BASE_LAYER);
 
         foreach (RaycastHit2D hit in hits)
         {
-            if (hit.collider.gameObject.layer == 9)
+            if (hit.collider.gameObject.layer == Tools.LAYER_CHARACTER)
             {
                 if (hit.collider.GetType() == typeof(CapsuleCollider2D))
                 {
@@ -99,7 +99,7 @@ public class BarrelController : Item
                     }
                 }
             }
-            else if (hit.collider.transform.gameObject.layer == 11)
+            else if (hit.collider.transform.gameObject.layer == Tools.LAYER_BASE)
             {
                 Base enemy_base = hit.collider.transform.parent.GetComponent<Base>();
 

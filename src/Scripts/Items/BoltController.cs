@@ -84,7 +84,7 @@ public class BoltController : Item
 
     private void OnTriggerEnter2D(Collider2D collider)
     {
-        if (collider.gameObject.layer == 8)
+        if (collider.gameObject.layer == Tools.LAYER_ENEMY)
         {
             if (collider.GetType() == typeof(CapsuleCollider2D))
             {
@@ -98,7 +98,7 @@ public class BoltController : Item
                 Delete();
             }
         }
-        else if (collider.gameObject.layer == 10)
+        else if (collider.gameObject.layer == Tools.LAYER_ENEMY_BASE)
         {
             Base enemy_base = collider.transform.parent.GetComponent<Base>();
 

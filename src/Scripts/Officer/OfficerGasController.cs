@@ -35,17 +35,17 @@ public class OfficerGasController : MonoBehaviour
 				if (gas_frequencyn_timer <= 0) {
 					gas_frequencyn_timer = VampireC2Officer.die_gas_damage_frequency;
 					
-					RaycastHit2D[] hits = Tools.hitsVector (new Vector2 (transform.position.x - VampireC2Officer.die_gas_damage_radius, 1.75f), Vector2.right, VampireC2Officer.die_gas_damage_radius*2, (1 << 10) + (1 << 8));
+					RaycastHit2D[] hits = Tools.hitsVector (new Vector2 (transform.position.x - VampireC2Officer.die_gas_damage_radius, 1.75f), Vector2.right, VampireC2Officer.die_gas_damage_radius*2, CharacterController.SIDE_ENEMY_IMPACT);
 					foreach (RaycastHit2D hit in hits) {
 
-						if (hit.collider.GetType () == typeof(CapsuleCollider2D) && hit.collider.gameObject.layer == 8) {
+						if (hit.collider.GetType () == typeof(CapsuleCollider2D) && hit.collider.gameObject.layer == Tools.LAYER_ENEMY) {
 							CharacterController enemy_character = hit.collider.transform.GetComponent<CharacterController> ();
 							if (enemy_character != null) {
 								int damage = VampireC2Officer.die_gas_damage [enemy_character.Settings.index];
 								enemy_character.Hit (damage);
 								break;
 							}
-						} else if (hit.collider.GetType () == typeof(PolygonCollider2D) && hit.collider.gameObject.layer == 10) {
+						} else if (hit.collider.GetType () == typeof(PolygonCollider2D) && hit.collider.gameObject.layer == Tools.LAYER_ENEMY_BASE) {
 							Base enemy_base = hit.collider.transform.parent.GetComponent<Base> ();
 							if (enemy_base != null) {
 								enemy_base.Hit (VampireC2Officer.die_gas_damage [VampireC2Officer.die_gas_damage.Length - 1]);

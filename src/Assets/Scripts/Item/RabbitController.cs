@@ -97,9 +97,9 @@ public class RabbitController : Item {
     //--------------------//
     private void stage_BLOW() {
         if (!blow) {
-            RaycastHit2D[] hits = Tools.hitsVector(new Vector2(transform.position.x - radius_attack, transform.position.y + 1.75f), Vector2.right, radius_attack * 2, 2560);
+            RaycastHit2D[] hits = Tools.hitsVector(new Vector2(transform.position.x - radius_attack, transform.position.y + 1.75f), Vector2.right, radius_attack * 2, CharacterController.BASE_LAYER);
             foreach (RaycastHit2D hit in hits) {
-                if (hit.collider.gameObject.layer == 9 && hit.collider.GetType() == typeof(CapsuleCollider2D)) {
+                if (hit.collider.gameObject.layer == Tools.LAYER_CHARACTER && hit.collider.GetType() == typeof(CapsuleCollider2D)) {
                     CharacterController enemy_character = hit.collider.transform.GetComponent<CharacterController>();
                     if (enemy_character != null) {
                         int damage = this.damage[enemy_character.Settings.index];
@@ -118,7 +118,7 @@ public class RabbitController : Item {
                             enemy_character.SetChangeColor(garlic_color, 0.5f);
                         }
                     }
-                } else if (hit.collider.gameObject.layer == 11) {
+                } else if (hit.collider.gameObject.layer == Tools.LAYER_BASE) {
                     Base enemy_base = hit.collider.transform.parent.GetComponent<Base>();
                     if (enemy_base != null) {
                         int damage = this.damage[this.damage.Length - 1];

@@ -74,15 +74,15 @@ public class RocketController : Item {
     }
     //--------------------//
     private void Blow () {
-        RaycastHit2D[] hits = Tools.hitsVector(new Vector2(transform.position.x - BearC2Katiusha.rocket_damage_radius, transform.position.y + 2f), Vector2.right, BearC2Katiusha.rocket_damage_radius * 2, 2560);
+        RaycastHit2D[] hits = Tools.hitsVector(new Vector2(transform.position.x - BearC2Katiusha.rocket_damage_radius, transform.position.y + 2f), Vector2.right, BearC2Katiusha.rocket_damage_radius * 2, CharacterController.BASE_LAYER);
         foreach (RaycastHit2D hit in hits) {
-            if (hit.collider.gameObject.layer == 9 && hit.collider.GetType() == typeof(CapsuleCollider2D)) {
+            if (hit.collider.gameObject.layer == Tools.LAYER_CHARACTER && hit.collider.GetType() == typeof(CapsuleCollider2D)) {
                 CharacterController enemy_character = hit.collider.transform.GetComponent<CharacterController>();      // Получили компонент CharacterController
                 if (enemy_character != null) {
                     int damage = BearC2Katiusha.settings.damage[enemy_character.Settings.index] + BearC2Katiusha.value_upgrade_damage;      // Считаем урон
                     enemy_character.Hit(damage);    // Отправляем урон для врага
                 }
-            }else if (hit.collider.gameObject.layer == 11) {
+            }else if (hit.collider.gameObject.layer == Tools.LAYER_BASE) {
                 // Если ракета попала в базу врага
                 Base enemy_base = hit.collider.transform.parent.GetComponent<Base>();      // Взяли ссылку на компонент Base
                 if (enemy_base != null) {      // Если есть, то отправляем ему урон

@@ -87,7 +87,7 @@ public class RocketRPGController : Item {
     //--------------------//
     private void OnTriggerEnter2D(Collider2D collision) {
         Blow();
-        if (collision.gameObject.layer == 8) {
+        if (collision.gameObject.layer == Tools.LAYER_ENEMY) {
             CharacterController enemy_character = collision.transform.GetComponent<CharacterController>();      // Получили компонент CharacterController
             if (enemy_character != null && enemy_character != null) {      // Если было попадание в CharacterController
                 enemy_character.Hit(VampireC2Assault.rocket_damage + VampireC2Assault.upgrade_damage_value + VampireC2Officer.extra_damage);   // Наносим урон

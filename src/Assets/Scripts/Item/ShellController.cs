@@ -59,15 +59,15 @@ public class ShellController : Item {
     //--------------------//
     private void Blow() {
         Destroy(transform.gameObject, 2f);
-        RaycastHit2D[] hits = Tools.hitsVector(new Vector2(transform.position.x - BearC2Captain.damage_shell_radius, 1.75f), Vector2.right, BearC2Captain.damage_shell_radius * 2, 2560);
+        RaycastHit2D[] hits = Tools.hitsVector(new Vector2(transform.position.x - BearC2Captain.damage_shell_radius, 1.75f), Vector2.right, BearC2Captain.damage_shell_radius * 2, CharacterController.BASE_LAYER);
         foreach (RaycastHit2D hit in hits) {
-            if (hit.collider.gameObject.layer == 9 && hit.collider.GetType() == typeof(CapsuleCollider2D)) {
+            if (hit.collider.gameObject.layer == Tools.LAYER_CHARACTER && hit.collider.GetType() == typeof(CapsuleCollider2D)) {
                 CharacterController enemy_character = hit.collider.transform.GetComponent<CharacterController>();      // Получення компоненту CharacterController
                 if (enemy_character != null) {      // Если компонент получен. То отправляем урон
                     int damage = BearC2Captain.damage_shell[enemy_character.Settings.index] + BearC2Captain.value_upgrade_damage_shell;      // Считаем урон
                     enemy_character.Hit(damage);    // Отправляем урон для врага
                 }
-            } else if (hit.collider.gameObject.layer == 11) {
+            } else if (hit.collider.gameObject.layer == Tools.LAYER_BASE) {
                 Base enemy_base = hit.collider.transform.parent.GetComponent<Base>();      // Получаем компонент Base
                 if (enemy_base != null) {      // Если был получен. То отправляем ему урон
                     int damage = BearC2Captain.damage_shell[BearC2Captain.damage_shell.Length - 1] + BearC2Captain.value_upgrade_damage_shell;      // <- Нанесение урона снаряда по вражеской базе

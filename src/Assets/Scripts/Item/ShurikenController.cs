@@ -59,7 +59,7 @@ public class ShurikenController : Item
     }
     void OnTriggerEnter2D(Collider2D collider)
     {
-        if (collider.gameObject.layer == 9 && collider.GetType() == typeof(CapsuleCollider2D))
+        if (collider.gameObject.layer == Tools.LAYER_CHARACTER && collider.GetType() == typeof(CapsuleCollider2D))
         {
             CharacterController enemy_character = collider.transform.GetComponent<CharacterController>();
             if (enemy_character != null)
@@ -71,7 +71,7 @@ public class ShurikenController : Item
                 destroy();
             }
         }
-        else if (collider.gameObject.layer == 11)
+        else if (collider.gameObject.layer == Tools.LAYER_BASE)
         {
             Base enemy_base = collider.transform.parent.GetComponent<Base>();
             if (enemy_base != null)

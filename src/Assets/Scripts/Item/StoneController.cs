@@ -93,7 +93,7 @@ public class StoneController : Item
         if (!run) return;
         if (blow) return;
 
-        if (collider.gameObject.layer == 9 && collider.GetType() == typeof(CapsuleCollider2D))
+        if (collider.gameObject.layer == Tools.LAYER_CHARACTER && collider.GetType() == typeof(CapsuleCollider2D))
         {
             CharacterController enemy_character = collider.transform.GetComponent<CharacterController>();
             if (enemy_character != null)
@@ -111,7 +111,7 @@ public class StoneController : Item
             }
             Blow();
         }
-        else if (collider.gameObject.layer == 11)
+        else if (collider.gameObject.layer == Tools.LAYER_BASE)
         {
             Base enemy_base = collider.transform.parent.GetComponent<Base>();
             int damage = BearC1Chinese.stone_damage[BearC1Chinese.stone_damage.Length - 1];

@@ -36,11 +36,11 @@ public class TornadoController : Item
 
             RaycastHit2D[] hits = Tools.hitsVector(new Vector2(transform.position.x - VampireC1Magician.tornado_injury_radius, transform.position.y + 2f),
                 Vector2.right, VampireC1Magician.tornado_injury_radius * 2f,
-                (1 << 10) + (1 << 8));
+                CharacterController.SIDE_ENEMY_IMPACT);
 
             foreach (RaycastHit2D hit in hits)
             {
-                if(hit.collider.transform.gameObject.layer == 8 && hit.collider.GetType() == typeof(CapsuleCollider2D))
+                if(hit.collider.transform.gameObject.layer == Tools.LAYER_ENEMY && hit.collider.GetType() == typeof(CapsuleCollider2D))
                 {
                     CharacterController enemy_character = hit.collider.transform.GetComponent<CharacterController>();
                     if(enemy_character != null)
@@ -50,7 +50,7 @@ public class TornadoController : Item
                         enemy_character.Hit(damage);
                     }
                 }
-                else if (hit.collider.transform.gameObject.layer == 10)
+                else if (hit.collider.transform.gameObject.layer == Tools.LAYER_ENEMY_BASE)
                 {
                     int damage = VampireC1Magician.tornado_damage[VampireC1Magician.tornado_damage.Length - 1];
                     damage += additional_damage;

@@ -78,11 +78,11 @@ public class BombController : Item {
 		RaycastHit2D[] hits = Tools.hitsVector(
 			new Vector2(transform.position.x - BearC1Chinese.bomb_injury_radius , transform.position.y + 1.75f),
 			Vector2.right,
-			BearC1Chinese.bomb_injury_radius * 2f, 1 << 9 | 1 << 11
+			BearC1Chinese.bomb_injury_radius * 2f, CharacterController.BASE_LAYER
 		);
 
 		foreach (RaycastHit2D hit in hits) {
-			if (hit.collider.gameObject.layer == 9 && hit.collider.GetType() == typeof(CapsuleCollider2D)) {
+			if (hit.collider.gameObject.layer == Tools.LAYER_CHARACTER && hit.collider.GetType() == typeof(CapsuleCollider2D)) {
 				var enemy_character = hit.collider.transform.GetComponent<CharacterController> ();
 				if (enemy_character != null) {
 					int damage = BearC1Chinese.bomb_damage [enemy_character.Settings.index];
@@ -92,7 +92,7 @@ public class BombController : Item {
 						enemy_character.Hit(damage);
 					}
 				}
-			} else if (hit.collider.gameObject.layer == 11) {
+			} else if (hit.collider.gameObject.layer == Tools.LAYER_BASE) {
 				Base enemy_base = hit.collider.transform.parent.GetComponent<Base>();
 				if (enemy_base != null) {
 					int damage = BearC1Chinese.bomb_damage[BearC1Chinese.bomb_damage.Length - 1];

@@ -92,16 +92,16 @@ public class CannonballController : Item {
 		RaycastHit2D[] hits = Tools.hitsVector(
 			new Vector2(transform.position.x - BearC1Cannon.cannonball_injury_radius , transform.position.y + 1.75f),
 			Vector2.right,
-			BearC1Cannon.cannonball_injury_radius * 2f, 1 << 9 | 1 << 11
+			BearC1Cannon.cannonball_injury_radius * 2f, CharacterController.BASE_LAYER
 		);
 
 		foreach (RaycastHit2D hit in hits) {
-			if (hit.collider.gameObject.layer == 9 && hit.collider.GetType() == typeof(CapsuleCollider2D)) {
+			if (hit.collider.gameObject.layer == Tools.LAYER_CHARACTER && hit.collider.GetType() == typeof(CapsuleCollider2D)) {
 				var enemy_character = hit.collider.transform.GetComponent<CharacterController> ();
 				if (enemy_character != null) {
 					enemy_character.Hit(BearC1Cannon.settings.damage[enemy_character.Settings.index] + additional_damage);
 				}
-			} else if (hit.collider.gameObject.layer == 11) {
+			} else if (hit.collider.gameObject.layer == Tools.LAYER_BASE) {
 				Base enemy_base = hit.collider.transform.parent.GetComponent<Base>();
 				if (enemy_base != null) {
 					enemy_base.Hit(BearC1Cannon.settings.damage[BearC1Cannon.settings.damage.Length-1] + additional_damage);

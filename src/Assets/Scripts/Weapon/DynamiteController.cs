@@ -25,7 +25,7 @@ public class DynamiteController : Item {
 		sprite_renderer = transform.Find ("Sprite").GetComponent<SpriteRenderer> ();
 		contact_filter = new ContactFilter2D();
 		contact_filter.useTriggers = true;
-		contact_filter.SetLayerMask (1 << 8);
+		contact_filter.SetLayerMask (CharacterController.BEAR_LAYER);
 		explode_timer = BearC2Deserter.dinamite_explode_time;
 
         audio_source = GetComponent<AudioSource>();
@@ -50,11 +50,11 @@ public class DynamiteController : Item {
             RaycastHit2D[] hits = Tools.hitsVector(
                 new Vector2(transform.position.x - BearC2Deserter.dynamite_explode_radius, 1.75f),
                 Vector2.right,
-                BearC2Deserter.dynamite_explode_radius * 2f, 1 << 8 | 1 << 10
+                BearC2Deserter.dynamite_explode_radius * 2f, CharacterController.SIDE_ENEMY_IMPACT
             );
 
             foreach (RaycastHit2D hit in hits) {
-                if (hit.collider.GetType() == typeof(CapsuleCollider2D) && hit.collider.gameObject.layer == 8)
+                if (hit.collider.GetType() == typeof(CapsuleCollider2D) && hit.collider.gameObject.layer == Tools.LAYER_ENEMY)
                 {
                     var enemy_character = hit.collider.transform.GetComponent<CharacterController>();
                     if (enemy_character != null)
@@ -63,7 +63,7 @@ public class DynamiteController : Item {
 						enemy_character.Hit(damage);
                     }
 				} 
-				else if (hit.collider.GetType() == typeof(PolygonCollider2D) && hit.collider.gameObject.layer == 10)
+				else if (hit.collider.GetType() == typeof(PolygonCollider2D) && hit.collider.gameObject.layer == Tools.LAYER_ENEMY_BASE)
                 {
                     Base enemy_base = hit.collider.transform.parent.GetComponent<Base>();
                     if (enemy_base != null)
