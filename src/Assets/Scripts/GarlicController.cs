@@ -164,7 +164,7 @@ public class GarlicController : Item {
 			else {
 				circle_collider.enabled = false;
 				rigid_body.simulated = false;
-				СreateGarlicSmoke (transform.position.x);
+				CreateGarlicSmoke (transform.position.x);
 				active_animation = ActionFire;
 			}
 
@@ -222,7 +222,7 @@ public class GarlicController : Item {
 
 				active_animation = ActionFire;
 
-				СreateGarlicSmoke (transform.position.x);
+				CreateGarlicSmoke (transform.position.x);
 
 				FTUAction ();
 			}
@@ -240,7 +240,7 @@ public class GarlicController : Item {
 	/// Запуск дыма из чеснока на уровне земли.
 	/// </summary>
 	/// <param name="x">The x coordinate.</param>
-	private void СreateGarlicSmoke(float x ) {
+	private void CreateGarlicSmoke(float x ) {
 		Vector2 position = new Vector2 (x, 0);
 
 		effect_particles.position = position;
@@ -377,9 +377,9 @@ public class GarlicController : Item {
 		circle_collider.enabled = true;
 
 		// Погрешность 20% URL: http://docs.unity3d.com/ScriptReference/Random-value.html controlling Variance
-		float var = 1 - (UnityEngine.Random.value - 0.5f) * 0.2f;
+		float error_velocity = 1 - (UnityEngine.Random.value - 0.5f) * 0.2f;
 
-		rigid_body.velocity = (Vector2)(Tools.calcBallisticVelocityVector(rigid_body.gravityScale, source, target) * var);
+		rigid_body.velocity = Tools.calcBallisticVelocityVector(rigid_body.gravityScale, source, target) * error_velocity;
 		this.additional_damage = additional_damage;
 	}
 

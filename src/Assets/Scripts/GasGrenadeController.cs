@@ -291,10 +291,10 @@ public class GasGrenadeController : Item {
 		rigid_body.simulated = true;
 
 		// Погрешность 20% URL: http://docs.unity3d.com/ScriptReference/Random-value.html controlling Variance
-		float var = 1 - (UnityEngine.Random.value - 0.5f) * 0.2f;
+		float error_angle = 1 - (UnityEngine.Random.value - 0.5f) * 0.2f;
 
 		// Угол броска
-		float grenade_angle = Tools.CalcAngle(true,  rigid_body.gravityScale, BearC2Pitcher.grenade_throwing_power, source, target) * var;
+		float grenade_angle = Tools.CalcAngle(true,  rigid_body.gravityScale, BearC2Pitcher.grenade_throwing_power, source, target) * error_angle;
 
 		Vector3 grenade_velocity = (Quaternion.Euler (0, 0, grenade_angle) * Vector3.right).normalized * BearC2Pitcher.grenade_throwing_power;
 

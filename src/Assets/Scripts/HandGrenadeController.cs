@@ -219,11 +219,11 @@ public class HandGrenadeController : Item {
 		rigid_body.simulated = true;
 
 		// Погрешность 20% URL: http://docs.unity3d.com/ScriptReference/Random-value.html controlling Variance
-		float var = 1 - (UnityEngine.Random.value - 0.5f) * 0.2f;
+		float error_angle = 1 - (UnityEngine.Random.value - 0.5f) * 0.2f;
 
 
 		float grenade_angle = Tools.CalcAngle(true, rigid_body.gravityScale, VampireC2Assault.grenade_throwing_power, source, target)
-			* var;
+			* error_angle;
 
 		Vector3 grenade_velocity = (Quaternion.Euler (0, 0, grenade_angle) * Vector3.left).normalized * VampireC2Assault.grenade_throwing_power;
 

@@ -82,7 +82,7 @@ public class ArrowController : Item
 
         Vector2 delta = ((Vector2)transform.position - old_pos).normalized;
 
-        old_pos = (Vector2)transform.position;
+        old_pos = transform.position;
 
         if(delta != Vector2.zero)
         {
@@ -107,7 +107,7 @@ public class ArrowController : Item
 
     private void LateUpdate()
     {
-        old_pos = (Vector2)transform.position;
+        old_pos = transform.position;
     }
 
     public void Shoot(Vector3 source, Vector3 target, int additional_damage, float angle)

@@ -19,7 +19,7 @@ public class HomingMissilesController : Item
 	ParticleController exhaust;
 
 	Transform target;
-    Vector2 pos;
+    Vector2 old_pos;
     Vector2 direction_velocity;
 
     public AudioClip blowClip;
@@ -47,7 +47,7 @@ public class HomingMissilesController : Item
 			if(fuel_end)
             {
 				//курс
-				pos = transform.position;
+				old_pos = transform.position;
 				direction_velocity += Vector2.down * 9.8f * Time.deltaTime;
 				if(direction_velocity.magnitude > 15)
                 {
@@ -55,8 +55,8 @@ public class HomingMissilesController : Item
 				}
 				transform.position += (Vector3)direction_velocity * Time.deltaTime;
 				//скорость поворота
-				Vector2 f = Quaternion.Euler(0f, 0f, angular_velocity * Time.deltaTime) * transform.up;
-				transform.up = f;
+				Vector2 direction = Quaternion.Euler(0f, 0f, angular_velocity * Time.deltaTime) * transform.up;
+				transform.up = direction;
 
                 if(transform.position.y < 0)
                 {
@@ -75,8 +75,8 @@ public class HomingMissilesController : Item
                 }
 
 				//start update update направления полета
-				pos = transform.position;
-				Vector2 dir1 = transform.up;
+				old_pos = transform.position;
+				Vector2 direction = transform.up;
 				if (target != null)
                 {
 					random_timer -= Time.deltaTime;
@@ -87,8 +87,8 @@ public class HomingMissilesController : Item
                     }
 
 					//курс
-					Vector2 dir0 = (target.position - transform.position).normalized;
-					float angle = Vector2.SignedAngle(transform.up, dir0) + random_angle;
+					Vector2 target_direction = (target.position - transform.position).normalized;
+					float angle = Vector2.SignedAngle(transform.up, target_direction) + random_angle;
 					float k = Mathf.Abs(angle) / 30;
 					angular_velocity = 50 * k;
 					if(angle < -1)
@@ -100,10 +100,10 @@ public class HomingMissilesController : Item
 						angular_velocity = 50 * k;
                     }
 					//скорость поворота
-					dir1 = Quaternion.Euler(0f, 0f, angular_velocity * Time.deltaTime) * transform.up;
-					transform.up = dir1;
+					direction = Quaternion.Euler(0f, 0f, angular_velocity * Time.deltaTime) * transform.up;
+					transform.up = direction;
 
-                    direction_velocity = dir1 * velocity;
+                    direction_velocity = direction * velocity;
                 }
 				else
                 {
@@ -123,9 +123,9 @@ public class HomingMissilesController : Item
 
 	void UpdateHit()
     {
-		Vector2 dir0 = (Vector2)transform.position - pos;
-		RaycastHit2D[] hits = Physics2D.RaycastAll(pos, dir0, dir0.magnitude, CharacterController.BASE_LAYER);
-		Debug.DrawLine(pos, transform.position, Color.green);
+		Vector2 dir = (Vector2)transform.position - old_pos;
+		RaycastHit2D[] hits = Physics2D.RaycastAll(old_pos, dir, dir.magnitude, CharacterController.BASE_LAYER);
+		Debug.DrawLine(old_pos, transform.position, Color.green);
 		foreach(RaycastHit2D hit in hits)
         {
 			if(hit.collider.gameObject.layer == (int)CharacterController.Layers.VAMPIRE && hit.collider.GetType() == typeof(CapsuleCollider2D))
@@ -174,9 +174,9 @@ public class HomingMissilesController : Item
 		}
 	}
 
-	public void Launch(Transform transform, Vector2 direction)
+	public void Launch(Transform target, Vector2 direction)
     {
-		this.target = transform;
+		this.target = target;
 		this.transform.up = direction;
 
 		velocity = 15 + UnityEngine.Random.value * 7;
@@ -213,8 +213,8 @@ public class HomingMissilesController : Item
             {
 				Tools.set(ref state, 4, 0);
 			}
-			Tools.set(ref state, 5, pos.x);
-			Tools.set(ref state, 6, pos.y);
+			Tools.set(ref state, 5, old_pos.x);
+			Tools.set(ref state, 6, old_pos.y);
 			Tools.set(ref state, 7, fuel_volume);
 			Tools.set(ref state, 8, transform.up.x);
 			Tools.set(ref state, 9, transform.up.y);
@@ -236,7 +236,7 @@ public class HomingMissilesController : Item
 			}
 			velocity = Tools.getF(value, 3);
 			transform.position = new Vector2(Tools.getF(value, 1), Tools.getF(value, 2));
-			pos = new Vector2(Tools.getF(value, 5), Tools.getF(value, 6));
+			old_pos = new Vector2(Tools.getF(value, 5), Tools.getF(value, 6));
 			fuel_volume = Tools.getF(value, 7);
 			transform.up = new Vector3(Tools.getF(value, 8), Tools.getF(value, 9), 0);
 			angular_velocity = Tools.getF(value, 10);

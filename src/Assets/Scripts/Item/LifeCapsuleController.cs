@@ -83,8 +83,8 @@ public class LifeCapsuleController : Item
 		//закрутка по часовой матрице
 		rigid_body.AddTorque(200 * (UnityEngine.Random.value - 0.5f));
 		//направление падения
-		Vector2 d = new Vector2(Mathf.Cos(90 * Mathf.Deg2Rad), Mathf.Sign(90 * Mathf.Deg2Rad));
-		rigid_body.velocity = d * (6 + UnityEngine.Random.value * 4);
+		Vector2 direction = new Vector2(Mathf.Cos(90 * Mathf.Deg2Rad), Mathf.Sign(90 * Mathf.Deg2Rad));
+		rigid_body.velocity = direction * (6 + UnityEngine.Random.value * 4);
 	}
 
 	public override void Destroy()

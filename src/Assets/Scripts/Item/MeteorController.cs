@@ -5,7 +5,7 @@ public class MeteorController : Item
 {
 	public Sprite[] sprites_fall;
 	public Sprite[] sprite_blow;
-	SpriteRenderer sprite_render;
+	SpriteRenderer sprite_renderer;
 	CircleCollider2D circle_collider;
 
 	Rigidbody2D rigid_body;
@@ -20,7 +20,7 @@ public class MeteorController : Item
 
 	public override void OnAwake()
     {
-		sprite_render = transform.GetComponent<SpriteRenderer>();
+		sprite_renderer = transform.GetComponent<SpriteRenderer>();
 		circle_collider = transform.GetComponent<CircleCollider2D>();
 		rigid_body = transform.GetComponent<Rigidbody2D>();
 		rigid_body.simulated = false;
@@ -60,12 +60,12 @@ public class MeteorController : Item
 					frame_index = 0;
 				}
 
-				sprite_render.sprite = sprites_fall[frame_index];
+				sprite_renderer.sprite = sprites_fall[frame_index];
 				frame_index++;
 
 				if(transform.position.y < 0)
                 {
-					BLOW();
+					Blow();
                 }
 			}
 			
@@ -84,13 +84,13 @@ public class MeteorController : Item
 					return;
 				}
 
-				sprite_render.sprite = sprite_blow[frame_index];
+				sprite_renderer.sprite = sprite_blow[frame_index];
 				frame_index++;
 			}
 		}
 	}
 
-	void BLOW()
+	void Blow()
     {
 		transform.position = new Vector3(transform.position.x, 0, 0);
 		fall = false;

@@ -94,8 +94,8 @@ public class MolotovController : Item {
 
         rigid_body.simulated = true;
         
-        float plus = 1 - (UnityEngine.Random.value - 0.5f) * 5;
-        float degree = Tools.CalcAngle(true, rigid_body.gravityScale, BearC2Pitcher.molotov_throwing_power, source, target) + plus;
+        float error_angle = 1 - (UnityEngine.Random.value - 0.5f) * 5;
+        float degree = Tools.CalcAngle(true, rigid_body.gravityScale, BearC2Pitcher.molotov_throwing_power, source, target) + error_angle;
         Vector3 direction = ((Quaternion.Euler(0, 0, degree) * Vector3.right).normalized);
         
         rigid_body.velocity = direction * BearC2Pitcher.molotov_throwing_power;

@@ -85,7 +85,7 @@ public class NuclearBombController : Item {
                     float distance = Mathf.Abs(hit.collider.transform.position.x - transform.position.x);
                     if (distance < BearC2Plane.nuclear_bomb_injury_radius) {
                         float percent = (1 - distance / BearC2Plane.nuclear_bomb_injury_radius);
-                        int damage = (int)(float)BearC2Plane.nuclear_bomb_damage[BearC2Plane.nuclear_bomb_damage.Length-1];
+                        int damage = BearC2Plane.nuclear_bomb_damage[BearC2Plane.nuclear_bomb_damage.Length-1];
                         damage = (int)(damage * percent);
                     
                         enemy_base.Hit(damage);

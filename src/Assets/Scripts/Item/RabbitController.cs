@@ -185,7 +185,7 @@ public class RabbitController : Item {
     //--------------------// Метод запускает анимацию для зайца чеснока
     //source - Начальная позиция
     //target - Цель
-    public void shootRabbitGrlic(Vector3 source, Vector3 target, int additional_damage) {
+    public void shootRabbitGrlic(Vector3 source, Vector3 target, int damage_reduced) {
         rabbit_type = RABBIT.GARLIC;
         radius_attack = BearC1Gun.rabbit_garlic_injury_radius;
         active_prepare = AnimGarlic;
@@ -193,14 +193,14 @@ public class RabbitController : Item {
         effectExplosion = effectExplosionGarlic;
         damage = BearC1Gun.rabbit_garlic_damage;
         shoot(source, target);
-        this.damage_reduced = additional_damage;
+        this.damage_reduced = damage_reduced;
 
         SoundManager.PlaySound(audio_source, clipFly);
     }
     //--------------------// Метод запускает анимацию для зайца бомбы
     //source - Начальная позиция
     //target - Цель
-    public void shootRabbitBomb(Vector3 source, Vector3 target, int additional_damage) {
+    public void shootRabbitBomb(Vector3 source, Vector3 target, int damage_reduced) {
         rabbit_type = RABBIT.BOMB;
         radius_attack = BearC1Gun.rabbit_bomb_injury_radius;
         active_prepare = AnimBomb;
@@ -208,13 +208,13 @@ public class RabbitController : Item {
         effectExplosion = effectExplosionBomb;
         damage = BearC1Gun.rabbit_bomb_damage;
         shoot(source, target);
-        this.damage_reduced = additional_damage;
+        this.damage_reduced = damage_reduced;
         SoundManager.PlaySound(audio_source, clipFly);
     }
     //--------------------// Метод запускает анимацию для зайца святости
     //source - Начальная позиция
     //target - Цель
-    public void shootRabbitHoly(Vector3 source, Vector3 target, int additional_damage) {
+    public void shootRabbitHoly(Vector3 source, Vector3 target, int damage_reduced) {
         rabbit_type = RABBIT.HOLY;
         radius_attack = BearC1Gun.rabbit_holy_injury_radius;
         active_prepare = AnimHoly;
@@ -222,7 +222,7 @@ public class RabbitController : Item {
         effectExplosion = effectExplosionHoly;
         damage = BearC1Gun.rabbit_holy_damage;
         shoot(source, target);
-        this.damage_reduced = additional_damage;
+        this.damage_reduced = damage_reduced;
         SoundManager.PlaySound(audio_source, clipFly);
     }
     //--------------------// Метод запускает анимацию в общем

@@ -46,8 +46,7 @@ public class RocketController : Item {
         target.x += offset_x;
         float velocity = Tools.GetMaxVelocity((target - source).magnitude);
         float angle = Tools.CalcAngle(false, rigid_body.gravityScale, velocity, source, target);
-        Vector3 v = (Quaternion.Euler(0, 0, angle) * Vector3.right).normalized * velocity;
-        rigid_body.velocity = v;
+        rigid_body.velocity = (Quaternion.Euler(0, 0, angle) * Vector3.right).normalized * velocity;
     }
     //--------------------//
     private void Update() {

@@ -77,8 +77,8 @@ public class RocketRPGController : Item {
         SoundManager.PlaySound(audio_source, blowClip, 0.5f, 0f, false, true);
     }
     //--------------------//
-    public void Shoot(Transform transform, Vector2 direction) {
-        target = transform;
+    public void Shoot(Transform target, Vector2 direction) {
+        this.target = target;
         this.transform.up = direction;
         rigid_body.simulated = true;
         box_collider.enabled = true;
@@ -89,7 +89,7 @@ public class RocketRPGController : Item {
         Blow();
         if (collision.gameObject.layer == Tools.LAYER_ENEMY) {
             CharacterController enemy_character = collision.transform.GetComponent<CharacterController>();      // Получили компонент CharacterController
-            if (enemy_character != null && enemy_character != null) {      // Если было попадание в CharacterController
+            if (enemy_character != null) {      // Если было попадание в CharacterController
                 enemy_character.Hit(VampireC2Assault.rocket_damage + VampireC2Assault.upgrade_damage_value + VampireC2Officer.extra_damage);   // Наносим урон
             }
         }

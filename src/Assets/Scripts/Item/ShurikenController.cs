@@ -53,9 +53,9 @@ public class ShurikenController : Item
         float error_angle = (1f - (UnityEngine.Random.value - 0.5f) * 0.2f);
         float angle = Tools.CalcAngle(true, rigid_body.gravityScale, BearC2Pitcher.shuriken_throwing_power, source, target) * error_angle;
 
-        Vector3 vec = (Quaternion.Euler(0, 0, angle) * Vector3.right).normalized;
+        Vector3 direction = (Quaternion.Euler(0, 0, angle) * Vector3.right).normalized;
 
-        rigid_body.velocity = vec * BearC2Pitcher.shuriken_throwing_power;
+        rigid_body.velocity = direction * BearC2Pitcher.shuriken_throwing_power;
     }
     void OnTriggerEnter2D(Collider2D collider)
     {

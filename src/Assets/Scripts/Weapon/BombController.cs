@@ -53,10 +53,10 @@ public class BombController : Item {
 
 		transform.position = source;
 		rigid_body.simulated = true;
-		float vect = 1 - (Random.value - 0.5f) * 0.2f;
-		rigid_body.velocity = (Vector2)Tools.calcBallisticVelocityVector(
+		float error_velocity = 1 - (Random.value - 0.5f) * 0.2f;
+		rigid_body.velocity = Tools.calcBallisticVelocityVector(
 			rigid_body.gravityScale, source, target
-		) * vect;
+		) * error_velocity;
 		this.additional_damage = additional_damage;
 		run = true;
 		circle_collider.enabled = false;
@@ -67,11 +67,11 @@ public class BombController : Item {
 		transform.rotation = Quaternion.identity;
 
 		/* Урон по юнитам*/
-		var p = new Vector2(transform.position.x, 0);
+		var position = new Vector2(transform.position.x, 0);
 
 		Instantiate(
 			effectBlow,
-			p,
+			position,
 			Quaternion.identity
 		).GetComponent<ParticleController>().Play(0, 2);
 

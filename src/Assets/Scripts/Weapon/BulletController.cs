@@ -19,7 +19,7 @@ public class BulletController : Item {
 
 	private float lifeitimer;
 
-	private Vector2 pos;
+	private Vector2 old_pos;
 	private Vector2 velocity;
 
 	private int extra_damage;
@@ -51,7 +51,7 @@ public class BulletController : Item {
 
 		if (!blow) {
 			if (transform.position.y < 0) { Blow(); return; }
-			pos = transform.position;
+			old_pos = transform.position;
 			transform.position = (Vector2)transform.position + velocity * Time.deltaTime;
 			UpdateHit();
 
@@ -65,11 +65,10 @@ public class BulletController : Item {
 	}
 
 	void UpdateHit() {
-		Vector2 pos2 = transform.position;
-		Vector2 dir = pos2 - pos;
+		Vector2 dir = (Vector2)transform.position - old_pos;
 
-		var hits = Physics2D.RaycastAll(pos, dir, dir.magnitude, mask);
-		Debug.DrawLine (pos, pos + dir * dir.magnitude, Color.green);
+		var hits = Physics2D.RaycastAll(old_pos, dir, dir.magnitude, mask);
+		Debug.DrawLine (old_pos, old_pos + dir * dir.magnitude, Color.green);
 		foreach( var hit in hits) {
 			if (collider_id == 0) {
 				if (hit.collider.GetType() == typeof(CapsuleCollider2D)) {
@@ -134,7 +133,7 @@ public class BulletController : Item {
 	}
 
 	public void Shoot(Vector2 velocity, int mask, int[] damage, int extra_damage) {
-		Shoot (velocity, mask, damage, extra_damage, 0x0);
+		Shoot (velocity, mask, damage, extra_damage, 0);
 	}
 
 	void Blow() {
@@ -170,23 +169,23 @@ public class BulletController : Item {
 
 			Tools.set(ref state, 6, velocity.x);
 			Tools.set(ref state, 7, velocity.y);
-			Tools.set(ref state, 8, pos.x);
-			Tools.set(ref state, 9, pos.y);
+			Tools.set(ref state, 8, old_pos.x);
+			Tools.set(ref state, 9, old_pos.y);
 
 			Tools.set(ref state, 10, collider_id);
 			Tools.set(ref state, 11, extra_damage);
 
 
-			if (damage != null && damage.Length >= 0x9) {
-				Tools.set(ref state, 12, damage[0x0]);
-				Tools.set(ref state, 13, damage[0x1]);
-				Tools.set(ref state, 14, damage[0x2]);
-				Tools.set(ref state, 15, damage[0x3]);
-				Tools.set(ref state, 16, damage[0x4]);
-				Tools.set(ref state, 17, damage[0x5]);
-				Tools.set(ref state, 18, damage[0x6]);
-				Tools.set(ref state, 19, damage[0x7]);
-				Tools.set(ref state, 20, damage[0x8]);
+			if (damage != null && damage.Length >= 9) {
+				Tools.set(ref state, 12, damage[0]);
+				Tools.set(ref state, 13, damage[1]);
+				Tools.set(ref state, 14, damage[2]);
+				Tools.set(ref state, 15, damage[3]);
+				Tools.set(ref state, 16, damage[4]);
+				Tools.set(ref state, 17, damage[5]);
+				Tools.set(ref state, 18, damage[6]);
+				Tools.set(ref state, 19, damage[7]);
+				Tools.set(ref state, 20, damage[8]);
 			}
 			return state;
 		} set {
@@ -207,7 +206,7 @@ public class BulletController : Item {
 				Tools.getF(value, 7)
 			);
 
-			pos = new Vector2(
+			old_pos = new Vector2(
 				Tools.getF(value, 8),
 				Tools.getF(value, 9)
 			);
@@ -221,15 +220,15 @@ public class BulletController : Item {
 			blow = Tools.getB(flags, 1);
 
 			damage = new int[9];
-			damage[0x0] = Tools.getI(value, 12);
-			damage[0x1] = Tools.getI(value, 13);
-			damage[0x2] = Tools.getI(value, 14);
-			damage[0x3] = Tools.getI(value, 15);
-			damage[0x4] = Tools.getI(value, 16);
-			damage[0x5] = Tools.getI(value, 17);
-			damage[0x6] = Tools.getI(value, 18);
-			damage[0x7] = Tools.getI(value, 19);
-			damage[0x8] = Tools.getI(value, 20);
+			damage[0] = Tools.getI(value, 12);
+			damage[1] = Tools.getI(value, 13);
+			damage[2] = Tools.getI(value, 14);
+			damage[3] = Tools.getI(value, 15);
+			damage[4] = Tools.getI(value, 16);
+			damage[5] = Tools.getI(value, 17);
+			damage[6] = Tools.getI(value, 18);
+			damage[7] = Tools.getI(value, 19);
+			damage[8] = Tools.getI(value, 20);
 			if (velocity.x < 0) transform.localScale = new Vector3(
 				-1, 1, 1
 			);

@@ -50,10 +50,10 @@ public class CannonballController : Item {
 		}
 	}
 
-	public void Shoot(Vector3 vector) {
+	public void Shoot(Vector3 velocity) {
 		rigid_body.simulated = true;
 		circle_collider.enabled = true;
-		rigid_body.velocity = vector;
+		rigid_body.velocity = velocity;
 		fly = true;
 		additional_damage = BearC1Mace.value_upgrade_bears_damage;
 		timer = 0;
