@@ -130,20 +130,20 @@ public class GarlicController : Item {
 
 			int flags = 0;
 			Tools.set (ref flags, 0, fly);	//	bool for flag fly
-			byte[] res = null;
+			byte[] state = null;
 
-			Tools.set (ref res, 0, flags);	//	состояния полёта
+			Tools.set (ref state, 0, flags);	//	состояния полёта
 
-			Tools.set (ref res, 1, transform.position.x);	//	position
-			Tools.set (ref res, 2, transform.position.y);
+			Tools.set (ref state, 1, transform.position.x);	//	position
+			Tools.set (ref state, 2, transform.position.y);
 
-			Tools.set (ref res, 3, rigid_body.velocity.x);
-			Tools.set (ref res, 4, rigid_body.velocity.y);
-			Tools.set (ref res, 5, fire_timer);
-			Tools.set (ref res, 6, damage_timer);
+			Tools.set (ref state, 3, rigid_body.velocity.x);
+			Tools.set (ref state, 4, rigid_body.velocity.y);
+			Tools.set (ref state, 5, fire_timer);
+			Tools.set (ref state, 6, damage_timer);
 
 
-			return res;
+			return state;
 		}
 
 		set {
@@ -164,7 +164,7 @@ public class GarlicController : Item {
 			else {
 				circle_collider.enabled = false;
 				rigid_body.simulated = false;
-				СreateGarlicSmoke (transform.position.x);
+				CreateGarlicSmoke (transform.position.x);
 				active_animation = ActionFire;
 			}
 
@@ -222,7 +222,7 @@ public class GarlicController : Item {
 
 				active_animation = ActionFire;
 
-				СreateGarlicSmoke (transform.position.x);
+				CreateGarlicSmoke (transform.position.x);
 
 				FTUAction ();
 			}
@@ -240,7 +240,7 @@ public class GarlicController : Item {
 	/// Запуск дыма из чеснока на уровне земли.
 	/// </summary>
 	/// <param name="x">The x coordinate.</param>
-	private void СreateGarlicSmoke(float x ) {
+	private void CreateGarlicSmoke(float x ) {
 		Vector2 position = new Vector2 (x, 0);
 
 		effect_particles.position = position;
@@ -267,24 +267,24 @@ public class GarlicController : Item {
 			}
 
 			// Враги на отрезке шириной 2 * BearC1Chinese.garlic_injury_radius
-			RaycastHit2D[] array_garlic_hits = Tools.hitsVector(new Vector2 (transform.position.x - BearC1Chinese.garlic_injury_radius,
-				transform.position.y + 1.75f), Vector2.right, (BearC1Chinese.garlic_injury_radius * 2), (1 << 9));
-			foreach (RaycastHit2D hit in array_garlic_hits) {
+			RaycastHit2D[] hits = Tools.hitsVector(new Vector2 (transform.position.x - BearC1Chinese.garlic_injury_radius,
+				transform.position.y + 1.75f), Vector2.right, (BearC1Chinese.garlic_injury_radius * 2), CharacterController.VAMPIRE_LAYER);
+			foreach (RaycastHit2D hit in hits) {
 				if (hit.collider.GetType () == typeof(CapsuleCollider2D)) {
 					CharacterController enemy_character = hit.collider.transform.GetComponent<CharacterController> ();
 					if (enemy_character != null) {
 
 						// Урон раз в интервал
 						if (damage_timer == 0) {
-							int damage_value = BearC1Chinese.garlic_damage [enemy_character.Settings.index];
-							if (damage_value > 0) {
-								damage_value += additional_damage;
+							int damage = BearC1Chinese.garlic_damage [enemy_character.Settings.index];
+							if (damage > 0) {
+								damage += additional_damage;
 
 								if (BearC1Mace.ability_bears_damage) { // урон медведя
-									damage_value += BearC1Mace.value_upgrade_bears_damage;
+									damage += BearC1Mace.value_upgrade_bears_damage;
 								}
 
-								enemy_character.Hit (damage_value);
+								enemy_character.Hit (damage);
 							}
 						}
 
@@ -377,9 +377,9 @@ public class GarlicController : Item {
 		circle_collider.enabled = true;
 
 		// Погрешность 20% URL: http://docs.unity3d.com/ScriptReference/Random-value.html controlling Variance
-		float var = 1 - (UnityEngine.Random.value - 0.5f) * 0.2f;
+		float error_velocity = 1 - (UnityEngine.Random.value - 0.5f) * 0.2f;
 
-		rigid_body.velocity = (Vector2)(Tools.calcBallisticVelocityVector(rigid_body.gravityScale, source, target) * var);
+		rigid_body.velocity = Tools.calcBallisticVelocityVector(rigid_body.gravityScale, source, target) * error_velocity;
 		this.additional_damage = additional_damage;
 	}
 
@@ -394,7 +394,7 @@ public class GarlicController : Item {
 		Debug.Log ("GarlicController collider(" + enemy.GetType () + ").gameObject.layer = " + enemy.gameObject.layer);
 
 		// Чеснок сталкивается с врагом
-		if (enemy.gameObject.layer == 9
+		if (enemy.gameObject.layer == Tools.LAYER_CHARACTER
 			&& enemy.GetType () == typeof(CapsuleCollider2D)) {
 
 			// Прекращается движение в воздухе
@@ -421,16 +421,16 @@ public class GarlicController : Item {
 			CharacterController enemy_character = enemy.transform.GetComponent<CharacterController> ();
 			if (enemy_character != null) {
 
-				int damage_value = BearC1Chinese.garlic_damage[enemy_character.Settings.index];
-				Debug.Log ("GarlicController damage_value = " + damage_value);
-				if (damage_value > 0) {
-					damage_value += additional_damage;
+				int damage = BearC1Chinese.garlic_damage[enemy_character.Settings.index];
+				Debug.Log ("GarlicController damage_value = " + damage);
+				if (damage > 0) {
+					damage += additional_damage;
 
 					if (BearC1Mace.ability_bears_damage) { // урон медведя
-						damage_value += BearC1Mace.value_upgrade_bears_damage;
+						damage += BearC1Mace.value_upgrade_bears_damage;
 					}
 
-					enemy_character.Hit (damage_value);
+					enemy_character.Hit (damage);
 
 				}
 
@@ -443,17 +443,17 @@ public class GarlicController : Item {
 
 		} 
 		// Чеснок сталкивается с базой
-		else if (enemy.gameObject.layer == 11) {
+		else if (enemy.gameObject.layer == Tools.LAYER_BASE) {
 
-			Base target_base = enemy.transform.parent.GetComponent<Base> ();
+			Base enemy_base = enemy.transform.parent.GetComponent<Base> ();
 
-			int target_damage_value = BearC1Chinese.garlic_damage [BearC1Chinese.garlic_damage.Length - 1];
-			target_damage_value += additional_damage;
+			int damage = BearC1Chinese.garlic_damage [BearC1Chinese.garlic_damage.Length - 1];
+			damage += additional_damage;
 			if (BearC1Mace.ability_bears_damage) { // урон медведя
-				target_damage_value += BearC1Mace.value_upgrade_bears_damage;
+				damage += BearC1Mace.value_upgrade_bears_damage;
 			}
-			if (target_base != null) {
-				target_base.Hit (target_damage_value);
+			if (enemy_base != null) {
+				enemy_base.Hit (damage);
 			}
 		}
 	}

@@ -124,19 +124,19 @@ public class GasGrenadeController : Item {
 			int flags = 0;
 
 			Tools.set (ref flags, 0, blow);
-			byte[] res = null;
+			byte[] state = null;
 
-			Tools.set (ref res, 0, transform.position.x);
-			Tools.set (ref res, 1, transform.position.y);
+			Tools.set (ref state, 0, transform.position.x);
+			Tools.set (ref state, 1, transform.position.y);
 
-			Tools.set (ref res, 2, rigid_body.velocity.x);
-			Tools.set (ref res, 3, rigid_body.velocity.y);
+			Tools.set (ref state, 2, rigid_body.velocity.x);
+			Tools.set (ref state, 3, rigid_body.velocity.y);
 
-			Tools.set (ref res, 4, gas_duration_timer);
-			Tools.set (ref res, 5, flags);
+			Tools.set (ref state, 4, gas_duration_timer);
+			Tools.set (ref state, 5, flags);
 
 
-			return res;
+			return state;
 		}
 
 		set {
@@ -255,17 +255,17 @@ public class GasGrenadeController : Item {
 					// Враги на отрезке шириной 2 * grenade_gas_injury_radius
 					Vector2 origin_point = new Vector2 (transform.position.x - BearC2Pitcher.grenade_gas_injury_radius, 
 						transform.position.y + 1.75f);
-					RaycastHit2D[] array_hits = Tools.hitsVector (origin_point, Vector2.right,
-						BearC2Pitcher.grenade_gas_injury_radius * 2, (1 << 9));
-					foreach (RaycastHit2D hit in array_hits) {
+					RaycastHit2D[] hits = Tools.hitsVector (origin_point, Vector2.right,
+						BearC2Pitcher.grenade_gas_injury_radius * 2, CharacterController.VAMPIRE_LAYER);
+					foreach (RaycastHit2D hit in hits) {
 						if (hit.collider.GetType () == typeof(CapsuleCollider2D)) {
 
 							CharacterController enemy_character = hit.collider.transform.GetComponent<CharacterController>();
 							if (enemy_character != null) {
 								
-								int target_damage_value = BearC2Pitcher.grenade_damage [enemy_character.Settings.index]
+								int damage = BearC2Pitcher.grenade_damage [enemy_character.Settings.index]
 									+ BearC2Pitcher.value_upgrade_damage_grenade;
-								enemy_character.Hit (target_damage_value);
+								enemy_character.Hit (damage);
 							}
 						}
 					}
@@ -291,10 +291,10 @@ public class GasGrenadeController : Item {
 		rigid_body.simulated = true;
 
 		// Погрешность 20% URL: http://docs.unity3d.com/ScriptReference/Random-value.html controlling Variance
-		float var = 1 - (UnityEngine.Random.value - 0.5f) * 0.2f;
+		float error_angle = 1 - (UnityEngine.Random.value - 0.5f) * 0.2f;
 
 		// Угол броска
-		float grenade_angle = Tools.CalcAngle(true,  rigid_body.gravityScale, BearC2Pitcher.grenade_throwing_power, source, target) * var;
+		float grenade_angle = Tools.CalcAngle(true,  rigid_body.gravityScale, BearC2Pitcher.grenade_throwing_power, source, target) * error_angle;
 
 		Vector3 grenade_velocity = (Quaternion.Euler (0, 0, grenade_angle) * Vector3.right).normalized * BearC2Pitcher.grenade_throwing_power;
 
@@ -310,15 +310,15 @@ public class GasGrenadeController : Item {
 	/// <param name="collider">collider игрового объекта в этом действии.</param>
 	private void OnTriggerEnter2D(Collider2D collider) {
 
-		if (collider.gameObject.layer == 11) {
+		if (collider.gameObject.layer == Tools.LAYER_BASE) {
 
-			Base target_base = collider.transform.parent.GetComponent<Base> ();
-			if (target_base != null) {
+			Base enemy_base = collider.transform.parent.GetComponent<Base> ();
+			if (enemy_base != null) {
 
-				int target_damage_value = BearC2Pitcher.grenade_damage [BearC2Pitcher.grenade_damage.Length - 1]
+				int damage = BearC2Pitcher.grenade_damage [BearC2Pitcher.grenade_damage.Length - 1]
 					+ BearC2Pitcher.value_upgrade_damage_grenade;
                 
-				target_base.Hit (target_damage_value);
+				enemy_base.Hit (damage);
 
 				rigid_body.simulated = false;
 

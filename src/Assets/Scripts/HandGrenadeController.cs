@@ -92,15 +92,15 @@ public class HandGrenadeController : Item {
 				return null;
 			}
 
-			byte[] res = new byte[4];
+			byte[] state = new byte[4];
 
-			Tools.set (ref res, 0, transform.position.x);
-			Tools.set (ref res, 1, transform.position.y);
+			Tools.set (ref state, 0, transform.position.x);
+			Tools.set (ref state, 1, transform.position.y);
 
-			Tools.set (ref res, 2, rigid_body.velocity.x);
-			Tools.set (ref res, 3, rigid_body.velocity.y);
+			Tools.set (ref state, 2, rigid_body.velocity.x);
+			Tools.set (ref state, 3, rigid_body.velocity.y);
 
-			return res;
+			return state;
 		}
 
 		set {
@@ -170,30 +170,30 @@ public class HandGrenadeController : Item {
 
 				sprite_renderer.sprite = null;
 
-				RaycastHit2D[] array_grenade_hits = Tools.hitsVector (new Vector2 (transform.position.x - VampireC2Assault.grenade_injury_radius,
-					transform.position.y + 1.75f), Vector2.right, (VampireC2Assault.grenade_injury_radius * 2), (1 << 8) | (1 << 10));
-				foreach (RaycastHit2D hit in array_grenade_hits) {
+				RaycastHit2D[] hits = Tools.hitsVector (new Vector2 (transform.position.x - VampireC2Assault.grenade_injury_radius,
+					transform.position.y + 1.75f), Vector2.right, (VampireC2Assault.grenade_injury_radius * 2), CharacterController.SIDE_ENEMY_IMPACT);
+				foreach (RaycastHit2D hit in hits) {
 					if (hit.collider.GetType () == typeof(CapsuleCollider2D)) {
 						
 						CharacterController enemy_character = hit.collider.transform.GetComponent<CharacterController>();
 
-						int target_damage_value = VampireC2Assault.grenade_damage [enemy_character.Settings.index]
+						int damage = VampireC2Assault.grenade_damage [enemy_character.Settings.index]
 							+ VampireC2Assault.upgrade_damage_value ;
 
-						target_damage_value += VampireC2Officer.extra_damage;
+						damage += VampireC2Officer.extra_damage;
 
-						enemy_character.Hit (target_damage_value);
+						enemy_character.Hit (damage);
 
 
 					} else if (hit.collider.GetType () == typeof(PolygonCollider2D)) {
 
-						Base target_base = hit.collider.transform.parent.GetComponent<Base> ();
-						int target_damage_value = VampireC2Assault.grenade_damage [VampireC2Assault.grenade_damage.Length - 1]
+						Base enemy_base = hit.collider.transform.parent.GetComponent<Base> ();
+						int damage = VampireC2Assault.grenade_damage [VampireC2Assault.grenade_damage.Length - 1]
 							+ VampireC2Assault.upgrade_damage_value;
 
-						target_damage_value += VampireC2Officer.extra_damage;
+						damage += VampireC2Officer.extra_damage;
 
-						target_base.Hit (target_damage_value);
+						enemy_base.Hit (damage);
 
 					}
 				}
@@ -219,11 +219,11 @@ public class HandGrenadeController : Item {
 		rigid_body.simulated = true;
 
 		// Погрешность 20% URL: http://docs.unity3d.com/ScriptReference/Random-value.html controlling Variance
-		float var = 1 - (UnityEngine.Random.value - 0.5f) * 0.2f;
+		float error_angle = 1 - (UnityEngine.Random.value - 0.5f) * 0.2f;
 
 
 		float grenade_angle = Tools.CalcAngle(true, rigid_body.gravityScale, VampireC2Assault.grenade_throwing_power, source, target)
-			* var;
+			* error_angle;
 
 		Vector3 grenade_velocity = (Quaternion.Euler (0, 0, grenade_angle) * Vector3.left).normalized * VampireC2Assault.grenade_throwing_power;
 

@@ -82,7 +82,7 @@ public class ArrowController : Item
 
         Vector2 delta = ((Vector2)transform.position - old_pos).normalized;
 
-        old_pos = (Vector2)transform.position;
+        old_pos = transform.position;
 
         if(delta != Vector2.zero)
         {
@@ -107,7 +107,7 @@ public class ArrowController : Item
 
     private void LateUpdate()
     {
-        old_pos = (Vector2)transform.position;
+        old_pos = transform.position;
     }
 
     public void Shoot(Vector3 source, Vector3 target, int additional_damage, float angle)
@@ -156,15 +156,15 @@ public class ArrowController : Item
 
     private void OnTriggerEnter2D(Collider2D collider)
     {
-        if (collider.gameObject.layer == 9)
+        if (collider.gameObject.layer == Tools.LAYER_CHARACTER)
         {
             if (collider.GetType() == typeof(CapsuleCollider2D))
             {
-                CharacterController controller = collider.transform.GetComponent<CharacterController>();
+                CharacterController enemy_character = collider.transform.GetComponent<CharacterController>();
 
-                if (controller != null)
+                if (enemy_character != null)
                 {
-                    int damage = BearC1Archer.arrow_damage[controller.Settings.index];
+                    int damage = BearC1Archer.arrow_damage[enemy_character.Settings.index];
 
                     if(damage > 0)
                     {
@@ -175,7 +175,7 @@ public class ArrowController : Item
                             damage += BearC1Mace.value_upgrade_bears_damage;
                         }
 
-                        controller.Hit(damage);
+                        enemy_character.Hit(damage);
                     }
 
                     
@@ -184,9 +184,9 @@ public class ArrowController : Item
                 Remove();
             }
         }
-        else if (collider.gameObject.layer == 11)
+        else if (collider.gameObject.layer == Tools.LAYER_BASE)
         {
-            Base controller = collider.transform.parent.GetComponent<Base>();
+            Base enemy_base = collider.transform.parent.GetComponent<Base>();
 
             int damage = BearC1Archer.arrow_damage[BearC1Archer.arrow_damage.Length - 1];
 
@@ -197,9 +197,9 @@ public class ArrowController : Item
                 damage += BearC1Mace.value_upgrade_bears_damage;
             }
 
-            if (controller != null)
+            if (enemy_base != null)
             {
-                controller.Hit(damage);
+                enemy_base.Hit(damage);
             }
 
             Remove();

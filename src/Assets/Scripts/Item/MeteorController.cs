@@ -5,7 +5,7 @@ public class MeteorController : Item
 {
 	public Sprite[] sprites_fall;
 	public Sprite[] sprite_blow;
-	SpriteRenderer sprite_render;
+	SpriteRenderer sprite_renderer;
 	CircleCollider2D circle_collider;
 
 	Rigidbody2D rigid_body;
@@ -20,7 +20,7 @@ public class MeteorController : Item
 
 	public override void OnAwake()
     {
-		sprite_render = transform.GetComponent<SpriteRenderer>();
+		sprite_renderer = transform.GetComponent<SpriteRenderer>();
 		circle_collider = transform.GetComponent<CircleCollider2D>();
 		rigid_body = transform.GetComponent<Rigidbody2D>();
 		rigid_body.simulated = false;
@@ -60,12 +60,12 @@ public class MeteorController : Item
 					frame_index = 0;
 				}
 
-				sprite_render.sprite = sprites_fall[frame_index];
+				sprite_renderer.sprite = sprites_fall[frame_index];
 				frame_index++;
 
 				if(transform.position.y < 0)
                 {
-					BLOW();
+					Blow();
                 }
 			}
 			
@@ -84,13 +84,13 @@ public class MeteorController : Item
 					return;
 				}
 
-				sprite_render.sprite = sprite_blow[frame_index];
+				sprite_renderer.sprite = sprite_blow[frame_index];
 				frame_index++;
 			}
 		}
 	}
 
-	void BLOW()
+	void Blow()
     {
 		transform.position = new Vector3(transform.position.x, 0, 0);
 		fall = false;
@@ -111,12 +111,12 @@ public class MeteorController : Item
 			{
 				if (hit.collider.GetType() == typeof(CapsuleCollider2D))
 				{
-					CharacterController unit = hit.collider.transform.GetComponent<CharacterController>();
-					if (unit != null)
+					CharacterController enemy_character = hit.collider.transform.GetComponent<CharacterController>();
+					if (enemy_character != null)
 					{
-						int damage = VampireC1Magician.meteor_damage[unit.Settings.index];
+						int damage = VampireC1Magician.meteor_damage[enemy_character.Settings.index];
 						damage += additional_damage_value;
-						unit.Hit(damage);
+						enemy_character.Hit(damage);
 					}
 				}
 			}
@@ -144,22 +144,22 @@ public class MeteorController : Item
 				return null;
             }
 
-			int mask = 0;
-			Tools.set(ref mask, 0, fall);
+			int flags = 0;
+			Tools.set(ref flags, 0, fall);
 
-			byte[] mass = new byte[4];
-			Tools.set(ref mass, 0, mask);
-			Tools.set(ref mass, 1, transform.position.x);
-			Tools.set(ref mass, 2, transform.position.y);
-			Tools.set(ref mass, 3, rigid_body.velocity.y);
-			Tools.set(ref mass, 4, additional_damage_value);
-			return mass;
+			byte[] state = new byte[4];
+			Tools.set(ref state, 0, flags);
+			Tools.set(ref state, 1, transform.position.x);
+			Tools.set(ref state, 2, transform.position.y);
+			Tools.set(ref state, 3, rigid_body.velocity.y);
+			Tools.set(ref state, 4, additional_damage_value);
+			return state;
 		}
 
 		set
 		{
-			int mask = Tools.getI(value, 0);
-			fall = Tools.getB(mask, 0);
+			int flags = Tools.getI(value, 0);
+			fall = Tools.getB(flags, 0);
 			rigid_body.simulated = true;
 			circle_collider.enabled = true;
 			Vector2 pos = transform.position;

@@ -103,30 +103,30 @@ public class MineController : Item
 			if(col.GetType() == typeof(CapsuleCollider2D))
             {
 				//effect damage radius
-				var prefab = Instantiate(blow, transform.position, Quaternion.identity);
-				prefab.GetComponent<ParticleController>().Play(3, 1);
+				var effect = Instantiate(blow, transform.position, Quaternion.identity);
+				effect.GetComponent<ParticleController>().Play(3, 1);
 				//hits damege
 				var hits = Tools.hitsVector(new Vector2(transform.position.x - VampireC2Sniper.mine_explode_radius, 1.75f), Vector2.right, VampireC2Sniper.mine_explode_radius * 2, blow_layers);
 				foreach(var hit in hits)
                 {
 					if(hit.collider.GetType() == typeof(CapsuleCollider2D))
                     {
-						CharacterController unit = hit.collider.transform.GetComponent<CharacterController>();
-						if(unit != null)
+						CharacterController enemy_character = hit.collider.transform.GetComponent<CharacterController>();
+						if(enemy_character != null)
                         {
-							int damage = blow_damage[unit.Settings.index];
+							int damage = blow_damage[enemy_character.Settings.index];
 							damage += extra_damage;
-							unit.Hit(damage);
+							enemy_character.Hit(damage);
                         }
 					}
 					else if(hit.collider.GetType() == typeof(PolygonCollider2D))
                     {
-						Base unit = hit.collider.transform.parent.GetComponent<Base>();
-						if (unit != null)
+						Base enemy_base = hit.collider.transform.parent.GetComponent<Base>();
+						if (enemy_base != null)
 						{
 							int damage = blow_damage[blow_damage.Length - 1];
 							damage += extra_damage;
-							unit.Hit(damage);
+							enemy_base.Hit(damage);
 						}
 					}
 				}
@@ -153,23 +153,23 @@ public class MineController : Item
             {
 				return null;
             }
-			byte[] mass = null;
-			Tools.set(ref mass, 0, blow_damage[0]);
-			Tools.set(ref mass, 1, blow_damage[1]);
-			Tools.set(ref mass, 2, blow_damage[2]);
-			Tools.set(ref mass, 3, blow_damage[3]);
-			Tools.set(ref mass, 4, blow_damage[4]);
-			Tools.set(ref mass, 5, blow_damage[5]);
-			Tools.set(ref mass, 6, blow_damage[6]);
-			Tools.set(ref mass, 7, blow_damage[7]);
-			Tools.set(ref mass, 8, blow_damage[8]);
-			Tools.set(ref mass, 9, transform.position.x);
-			Tools.set(ref mass, 10, transform.position.y);
-			Tools.set(ref mass, 11, blow_layers);
-			Tools.set(ref mass, 12, layer_mask);
-			Tools.set(ref mass, 13, transform.gameObject.layer);
-			Tools.set(ref mass, 14, extra_damage);
-			return mass;
+			byte[] state = null;
+			Tools.set(ref state, 0, blow_damage[0]);
+			Tools.set(ref state, 1, blow_damage[1]);
+			Tools.set(ref state, 2, blow_damage[2]);
+			Tools.set(ref state, 3, blow_damage[3]);
+			Tools.set(ref state, 4, blow_damage[4]);
+			Tools.set(ref state, 5, blow_damage[5]);
+			Tools.set(ref state, 6, blow_damage[6]);
+			Tools.set(ref state, 7, blow_damage[7]);
+			Tools.set(ref state, 8, blow_damage[8]);
+			Tools.set(ref state, 9, transform.position.x);
+			Tools.set(ref state, 10, transform.position.y);
+			Tools.set(ref state, 11, blow_layers);
+			Tools.set(ref state, 12, layer_mask);
+			Tools.set(ref state, 13, transform.gameObject.layer);
+			Tools.set(ref state, 14, extra_damage);
+			return state;
 		}
 
 		set

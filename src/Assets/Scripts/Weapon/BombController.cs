@@ -53,10 +53,10 @@ public class BombController : Item {
 
 		transform.position = source;
 		rigid_body.simulated = true;
-		float vect = 1 - (Random.value - 0.5f) * 0.2f;
-		rigid_body.velocity = (Vector2)Tools.calcBallisticVelocityVector(
+		float error_velocity = 1 - (Random.value - 0.5f) * 0.2f;
+		rigid_body.velocity = Tools.calcBallisticVelocityVector(
 			rigid_body.gravityScale, source, target
-		) * vect;
+		) * error_velocity;
 		this.additional_damage = additional_damage;
 		run = true;
 		circle_collider.enabled = false;
@@ -67,38 +67,38 @@ public class BombController : Item {
 		transform.rotation = Quaternion.identity;
 
 		/* Урон по юнитам*/
-		var p = new Vector2(transform.position.x, 0);
+		var position = new Vector2(transform.position.x, 0);
 
 		Instantiate(
 			effectBlow,
-			p,
+			position,
 			Quaternion.identity
 		).GetComponent<ParticleController>().Play(0, 2);
 
-		RaycastHit2D[] raycastHit = Tools.hitsVector(
+		RaycastHit2D[] hits = Tools.hitsVector(
 			new Vector2(transform.position.x - BearC1Chinese.bomb_injury_radius , transform.position.y + 1.75f),
 			Vector2.right,
-			BearC1Chinese.bomb_injury_radius * 2f, 1 << 9 | 1 << 11
+			BearC1Chinese.bomb_injury_radius * 2f, CharacterController.BASE_LAYER
 		);
 
-		foreach (RaycastHit2D hit in raycastHit) {
-			if (hit.collider.gameObject.layer == 9 && hit.collider.GetType() == typeof(CapsuleCollider2D)) {
-				var controller = hit.collider.transform.GetComponent<CharacterController> ();
-				if (controller != null) {
-					int damage = BearC1Chinese.bomb_damage [controller.Settings.index];
+		foreach (RaycastHit2D hit in hits) {
+			if (hit.collider.gameObject.layer == Tools.LAYER_CHARACTER && hit.collider.GetType() == typeof(CapsuleCollider2D)) {
+				var enemy_character = hit.collider.transform.GetComponent<CharacterController> ();
+				if (enemy_character != null) {
+					int damage = BearC1Chinese.bomb_damage [enemy_character.Settings.index];
 					if (damage > 0) {
 						if (BearC1Mace.ability_bears_damage) damage += BearC1Mace.value_upgrade_bears_damage;
 						damage += additional_damage;
-						controller.Hit(damage);
+						enemy_character.Hit(damage);
 					}
 				}
-			} else if (hit.collider.gameObject.layer == 11) {
-				Base bControl = hit.collider.transform.parent.GetComponent<Base>();
-				if (bControl != null) {
+			} else if (hit.collider.gameObject.layer == Tools.LAYER_BASE) {
+				Base enemy_base = hit.collider.transform.parent.GetComponent<Base>();
+				if (enemy_base != null) {
 					int damage = BearC1Chinese.bomb_damage[BearC1Chinese.bomb_damage.Length - 1];
 					if (BearC1Mace.ability_bears_damage) damage += BearC1Mace.value_upgrade_bears_damage;
 					damage += additional_damage;
-					bControl.Hit(damage);
+					enemy_base.Hit(damage);
 				}
 			}
 		}
@@ -127,22 +127,22 @@ public class BombController : Item {
 			//Ничего не сохраняем если взорвался
 			if (blow) return null;
 
-			int z0 = 0;
-			Tools.set(ref z0, 0, run);
+			int flags = 0;
+			Tools.set(ref flags, 0, run);
 			
-			byte[] s = null;
+			byte[] state = null;
 
-			Tools.set(ref s, 0, z0);
-			Tools.set(ref s, 1, transform.position.x);
-			Tools.set(ref s, 2, transform.position.y);
-			Tools.set(ref s, 3, rigid_body.velocity.x);
-			Tools.set(ref s, 4, rigid_body.velocity.y);
+			Tools.set(ref state, 0, flags);
+			Tools.set(ref state, 1, transform.position.x);
+			Tools.set(ref state, 2, transform.position.y);
+			Tools.set(ref state, 3, rigid_body.velocity.x);
+			Tools.set(ref state, 4, rigid_body.velocity.y);
 
-			return s;
+			return state;
 		} set {
 
-			int z0 = Tools.getI(value, 0);
-			run = Tools.getB(z0, 0);
+			int flags = Tools.getI(value, 0);
+			run = Tools.getB(flags, 0);
 			transform.position = new Vector2(
 				Tools.getF(value, 1),
 				Tools.getF(value, 2)

@@ -19,7 +19,7 @@ public class BulletController : Item {
 
 	private float lifeitimer;
 
-	private Vector2 pos;
+	private Vector2 old_pos;
 	private Vector2 velocity;
 
 	private int extra_damage;
@@ -51,7 +51,7 @@ public class BulletController : Item {
 
 		if (!blow) {
 			if (transform.position.y < 0) { Blow(); return; }
-			pos = transform.position;
+			old_pos = transform.position;
 			transform.position = (Vector2)transform.position + velocity * Time.deltaTime;
 			UpdateHit();
 
@@ -65,48 +65,47 @@ public class BulletController : Item {
 	}
 
 	void UpdateHit() {
-		Vector2 pos2 = transform.position;
-		Vector2 dir = pos2 - pos;
+		Vector2 dir = (Vector2)transform.position - old_pos;
 
-		var hits = Physics2D.RaycastAll(pos, dir, dir.magnitude, mask);
-		Debug.DrawLine (pos, pos + dir * dir.magnitude, Color.green);
+		var hits = Physics2D.RaycastAll(old_pos, dir, dir.magnitude, mask);
+		Debug.DrawLine (old_pos, old_pos + dir * dir.magnitude, Color.green);
 		foreach( var hit in hits) {
 			if (collider_id == 0) {
 				if (hit.collider.GetType() == typeof(CapsuleCollider2D)) {
-					var controller = hit.collider.transform.GetComponent<CharacterController> ();
-					if (controller != null) {
+					var enemy_character = hit.collider.transform.GetComponent<CharacterController> ();
+					if (enemy_character != null) {
 						int damage_ = extra_damage;
-						if (damage != null && controller.Settings.index < damage.Length) damage_ += damage [controller.Settings.index];
-						controller.Hit (damage_);
+						if (damage != null && enemy_character.Settings.index < damage.Length) damage_ += damage [enemy_character.Settings.index];
+						enemy_character.Hit (damage_);
 						Blow ();
 						return;
 					}
 				} else if (hit.collider.GetType() == typeof(PolygonCollider2D)) {
-					Base baseControl = hit.collider.transform.parent.GetComponent<Base> ();
-					if (baseControl != null) {
+					Base enemy_base = hit.collider.transform.parent.GetComponent<Base> ();
+					if (enemy_base != null) {
 						int damage_ = extra_damage;
 						if (damage != null && damage.Length > 0) damage_ += damage [damage.Length - 1];
-						baseControl.Hit (damage_);
+						enemy_base.Hit (damage_);
 						Blow ();
 						return;
 					}
 				}
 			} else if (hit.collider.GetInstanceID () == collider_id) {
 				if (hit.collider.GetType() == typeof(PolygonCollider2D)) {
-					Base baseControl = hit.collider.transform.parent.GetComponent<Base> ();
-					if (baseControl != null) {
+					Base enemy_base = hit.collider.transform.parent.GetComponent<Base> ();
+					if (enemy_base != null) {
 						int damage_ = extra_damage;
 						if (damage != null && damage.Length > 0) damage_ += damage [damage.Length - 1];
-						baseControl.Hit (damage_);
+						enemy_base.Hit (damage_);
 						Blow ();
 						return;
 					}
 				} else {
-					var controller = hit.collider.transform.GetComponent<CharacterController> ();
-					if (controller != null) {
+					var enemy_character = hit.collider.transform.GetComponent<CharacterController> ();
+					if (enemy_character != null) {
 						int damage_ = extra_damage;
-						if (damage != null && controller.Settings.index < damage.Length) damage_ += damage [controller.Settings.index];
-						controller.Hit (damage_);
+						if (damage != null && enemy_character.Settings.index < damage.Length) damage_ += damage [enemy_character.Settings.index];
+						enemy_character.Hit (damage_);
 						Blow ();
 						return;
 					}
@@ -134,7 +133,7 @@ public class BulletController : Item {
 	}
 
 	public void Shoot(Vector2 velocity, int mask, int[] damage, int extra_damage) {
-		Shoot (velocity, mask, damage, extra_damage, 0x0);
+		Shoot (velocity, mask, damage, extra_damage, 0);
 	}
 
 	void Blow() {
@@ -155,40 +154,40 @@ public class BulletController : Item {
 			//Ничего не сохраняем если взорвался
 			if (blow) return null;
 
-			int z0 = 0;
-			Tools.set(ref z0, 0, run);
-			Tools.set(ref z0, 1, blow);
+			int flags = 0;
+			Tools.set(ref flags, 0, run);
+			Tools.set(ref flags, 1, blow);
 
-			byte[] s = null;
+			byte[] state = null;
 
-			Tools.set(ref s, 0, transform.position.x);
-			Tools.set(ref s, 1, transform.position.y);
-			Tools.set(ref s, 2, lifeitimer);
-			Tools.set(ref s, 3, timer);
-			Tools.set(ref s, 4, mask);
-			Tools.set(ref s, 5, z0);
+			Tools.set(ref state, 0, transform.position.x);
+			Tools.set(ref state, 1, transform.position.y);
+			Tools.set(ref state, 2, lifeitimer);
+			Tools.set(ref state, 3, timer);
+			Tools.set(ref state, 4, mask);
+			Tools.set(ref state, 5, flags);
 
-			Tools.set(ref s, 6, velocity.x);
-			Tools.set(ref s, 7, velocity.y);
-			Tools.set(ref s, 8, pos.x);
-			Tools.set(ref s, 9, pos.y);
+			Tools.set(ref state, 6, velocity.x);
+			Tools.set(ref state, 7, velocity.y);
+			Tools.set(ref state, 8, old_pos.x);
+			Tools.set(ref state, 9, old_pos.y);
 
-			Tools.set(ref s, 10, collider_id);
-			Tools.set(ref s, 11, extra_damage);
+			Tools.set(ref state, 10, collider_id);
+			Tools.set(ref state, 11, extra_damage);
 
 
-			if (damage != null && damage.Length >= 0x9) {
-				Tools.set(ref s, 12, damage[0x0]);
-				Tools.set(ref s, 13, damage[0x1]);
-				Tools.set(ref s, 14, damage[0x2]);
-				Tools.set(ref s, 15, damage[0x3]);
-				Tools.set(ref s, 16, damage[0x4]);
-				Tools.set(ref s, 17, damage[0x5]);
-				Tools.set(ref s, 18, damage[0x6]);
-				Tools.set(ref s, 19, damage[0x7]);
-				Tools.set(ref s, 20, damage[0x8]);
+			if (damage != null && damage.Length >= 9) {
+				Tools.set(ref state, 12, damage[0]);
+				Tools.set(ref state, 13, damage[1]);
+				Tools.set(ref state, 14, damage[2]);
+				Tools.set(ref state, 15, damage[3]);
+				Tools.set(ref state, 16, damage[4]);
+				Tools.set(ref state, 17, damage[5]);
+				Tools.set(ref state, 18, damage[6]);
+				Tools.set(ref state, 19, damage[7]);
+				Tools.set(ref state, 20, damage[8]);
 			}
-			return s;
+			return state;
 		} set {
 			//Если при восстановлении объект уже взорвался то эта функция не будет вызвана
 
@@ -200,14 +199,14 @@ public class BulletController : Item {
 			lifeitimer = Tools.getF(value, 2);
 			timer = Tools.getF(value, 3);
 			mask = Tools.getI(value, 4);
-			int z0 = Tools.getI(value, 5);
+			int flags = Tools.getI(value, 5);
 
 			velocity = new Vector2(
 				Tools.getF(value, 6),
 				Tools.getF(value, 7)
 			);
 
-			pos = new Vector2(
+			old_pos = new Vector2(
 				Tools.getF(value, 8),
 				Tools.getF(value, 9)
 			);
@@ -217,19 +216,19 @@ public class BulletController : Item {
 
 			if (particle_controller != null) particle_controller.Play (0, 0);
 
-			run = Tools.getB(z0, 0);
-			blow = Tools.getB(z0, 1);
+			run = Tools.getB(flags, 0);
+			blow = Tools.getB(flags, 1);
 
 			damage = new int[9];
-			damage[0x0] = Tools.getI(value, 12);
-			damage[0x1] = Tools.getI(value, 13);
-			damage[0x2] = Tools.getI(value, 14);
-			damage[0x3] = Tools.getI(value, 15);
-			damage[0x4] = Tools.getI(value, 16);
-			damage[0x5] = Tools.getI(value, 17);
-			damage[0x6] = Tools.getI(value, 18);
-			damage[0x7] = Tools.getI(value, 19);
-			damage[0x8] = Tools.getI(value, 20);
+			damage[0] = Tools.getI(value, 12);
+			damage[1] = Tools.getI(value, 13);
+			damage[2] = Tools.getI(value, 14);
+			damage[3] = Tools.getI(value, 15);
+			damage[4] = Tools.getI(value, 16);
+			damage[5] = Tools.getI(value, 17);
+			damage[6] = Tools.getI(value, 18);
+			damage[7] = Tools.getI(value, 19);
+			damage[8] = Tools.getI(value, 20);
 			if (velocity.x < 0) transform.localScale = new Vector3(
 				-1, 1, 1
 			);

@@ -50,10 +50,10 @@ public class CannonballController : Item {
 		}
 	}
 
-	public void Shoot(Vector3 vector) {
+	public void Shoot(Vector3 velocity) {
 		rigid_body.simulated = true;
 		circle_collider.enabled = true;
-		rigid_body.velocity = vector;
+		rigid_body.velocity = velocity;
 		fly = true;
 		additional_damage = BearC1Mace.value_upgrade_bears_damage;
 		timer = 0;
@@ -63,9 +63,9 @@ public class CannonballController : Item {
 
 	void OnTriggerEnter2D(Collider2D collider) {
 		if (collider.GetType () == typeof(CapsuleCollider2D)) {
-			var controller = collider.transform.GetComponent<CharacterController> ();
-			if (controller != null) {
-				controller.Hit(BearC1Cannon.settings.damage [controller.Settings.index] + additional_damage);
+			var enemy_character = collider.transform.GetComponent<CharacterController> ();
+			if (enemy_character != null) {
+				enemy_character.Hit(BearC1Cannon.settings.damage [enemy_character.Settings.index] + additional_damage);
 			}
 			Blow();
 		}
@@ -89,22 +89,22 @@ public class CannonballController : Item {
 	}
 
 	void ShockWave() {
-		RaycastHit2D[] raycastHit = Tools.hitsVector(
+		RaycastHit2D[] hits = Tools.hitsVector(
 			new Vector2(transform.position.x - BearC1Cannon.cannonball_injury_radius , transform.position.y + 1.75f),
 			Vector2.right,
-			BearC1Cannon.cannonball_injury_radius * 2f, 1 << 9 | 1 << 11
+			BearC1Cannon.cannonball_injury_radius * 2f, CharacterController.BASE_LAYER
 		);
 
-		foreach (RaycastHit2D hit in raycastHit) {
-			if (hit.collider.gameObject.layer == 9 && hit.collider.GetType() == typeof(CapsuleCollider2D)) {
-				var controller = hit.collider.transform.GetComponent<CharacterController> ();
-				if (controller != null) {
-					controller.Hit(BearC1Cannon.settings.damage[controller.Settings.index] + additional_damage);
+		foreach (RaycastHit2D hit in hits) {
+			if (hit.collider.gameObject.layer == Tools.LAYER_CHARACTER && hit.collider.GetType() == typeof(CapsuleCollider2D)) {
+				var enemy_character = hit.collider.transform.GetComponent<CharacterController> ();
+				if (enemy_character != null) {
+					enemy_character.Hit(BearC1Cannon.settings.damage[enemy_character.Settings.index] + additional_damage);
 				}
-			} else if (hit.collider.gameObject.layer == 11) {
-				Base bControl = hit.collider.transform.parent.GetComponent<Base>();
-				if (bControl != null) {
-					bControl.Hit(BearC1Cannon.settings.damage[BearC1Cannon.settings.damage.Length-1] + additional_damage);
+			} else if (hit.collider.gameObject.layer == Tools.LAYER_BASE) {
+				Base enemy_base = hit.collider.transform.parent.GetComponent<Base>();
+				if (enemy_base != null) {
+					enemy_base.Hit(BearC1Cannon.settings.damage[BearC1Cannon.settings.damage.Length-1] + additional_damage);
 				}
 			}
 		}
@@ -122,16 +122,16 @@ public class CannonballController : Item {
 			//Ничего не сохраняем если взорвался
 			if (!fly) return null;
 			
-			byte[] s = null;
+			byte[] state = null;
 
-			Tools.set(ref s, 0, transform.position.x);
-			Tools.set(ref s, 1, transform.position.y);
-			Tools.set(ref s, 2, rigid_body.velocity.x);
-			Tools.set(ref s, 3, rigid_body.velocity.y);
-			Tools.set(ref s, 4, timer);
-			Tools.set(ref s, 5, additional_damage);
+			Tools.set(ref state, 0, transform.position.x);
+			Tools.set(ref state, 1, transform.position.y);
+			Tools.set(ref state, 2, rigid_body.velocity.x);
+			Tools.set(ref state, 3, rigid_body.velocity.y);
+			Tools.set(ref state, 4, timer);
+			Tools.set(ref state, 5, additional_damage);
 			
-			return s;
+			return state;
 		} set {
 			rigid_body.simulated = true;
 			circle_collider.enabled = true;

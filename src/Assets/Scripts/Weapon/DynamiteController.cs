@@ -25,7 +25,7 @@ public class DynamiteController : Item {
 		sprite_renderer = transform.Find ("Sprite").GetComponent<SpriteRenderer> ();
 		contact_filter = new ContactFilter2D();
 		contact_filter.useTriggers = true;
-		contact_filter.SetLayerMask (1 << 8);
+		contact_filter.SetLayerMask (CharacterController.BEAR_LAYER);
 		explode_timer = BearC2Deserter.dinamite_explode_time;
 
         audio_source = GetComponent<AudioSource>();
@@ -44,31 +44,31 @@ public class DynamiteController : Item {
         if (explode_timer <= 0) {
 			SoundManager.PlaySound(audio_source, clipBlow, 1, 0);
 
-            GameObject particle = Instantiate(blow, transform.position, Quaternion.identity);
-            particle.GetComponent<ParticleController>().Play(3, 1f);
+            GameObject effect = Instantiate(blow, transform.position, Quaternion.identity);
+            effect.GetComponent<ParticleController>().Play(3, 1f);
 
-            RaycastHit2D[] raycastHit = Tools.hitsVector(
+            RaycastHit2D[] hits = Tools.hitsVector(
                 new Vector2(transform.position.x - BearC2Deserter.dynamite_explode_radius, 1.75f),
                 Vector2.right,
-                BearC2Deserter.dynamite_explode_radius * 2f, 1 << 8 | 1 << 10
+                BearC2Deserter.dynamite_explode_radius * 2f, CharacterController.SIDE_ENEMY_IMPACT
             );
 
-            foreach (RaycastHit2D hit in raycastHit) {
-                if (hit.collider.GetType() == typeof(CapsuleCollider2D) && hit.collider.gameObject.layer == 8)
+            foreach (RaycastHit2D hit in hits) {
+                if (hit.collider.GetType() == typeof(CapsuleCollider2D) && hit.collider.gameObject.layer == Tools.LAYER_ENEMY)
                 {
-                    var controller = hit.collider.transform.GetComponent<CharacterController>();
-                    if (controller != null)
+                    var enemy_character = hit.collider.transform.GetComponent<CharacterController>();
+                    if (enemy_character != null)
 					{
-						int damage = BearC2Deserter.dynamite_damage[controller.Settings.index] + VampireC2Officer.extra_damage + BearC2Deserter.upgrade_damage_value;
-						controller.Hit(damage);
+						int damage = BearC2Deserter.dynamite_damage[enemy_character.Settings.index] + VampireC2Officer.extra_damage + BearC2Deserter.upgrade_damage_value;
+						enemy_character.Hit(damage);
                     }
 				} 
-				else if (hit.collider.GetType() == typeof(PolygonCollider2D) && hit.collider.gameObject.layer == 10)
+				else if (hit.collider.GetType() == typeof(PolygonCollider2D) && hit.collider.gameObject.layer == Tools.LAYER_ENEMY_BASE)
                 {
-                    Base bControl = hit.collider.transform.parent.GetComponent<Base>();
-                    if (bControl != null)
+                    Base enemy_base = hit.collider.transform.parent.GetComponent<Base>();
+                    if (enemy_base != null)
                     {
-                        bControl.Hit(BearC2Deserter.dynamite_damage[BearC2Deserter.dynamite_damage.Length - 1] + VampireC2Officer.extra_damage + BearC2Deserter.upgrade_damage_value);
+                        enemy_base.Hit(BearC2Deserter.dynamite_damage[BearC2Deserter.dynamite_damage.Length - 1] + VampireC2Officer.extra_damage + BearC2Deserter.upgrade_damage_value);
                     }
                 }
             }
@@ -90,13 +90,13 @@ public class DynamiteController : Item {
 	public override byte[] SetupState { 
 		get {
 			if (destory) return null;
-			byte[] ret = new byte[4];
+			byte[] state = new byte[4];
 
-			Tools.set(ref ret, 0, transform.position.x);
-			Tools.set(ref ret, 1, transform.position.y);
-			Tools.set(ref ret, 2, explode_timer);
+			Tools.set(ref state, 0, transform.position.x);
+			Tools.set(ref state, 1, transform.position.y);
+			Tools.set(ref state, 2, explode_timer);
 			
-			return ret;
+			return state;
         } set {
 			//Если при восстановлении объект уже взорвался то эта функция не будет вызвана
 

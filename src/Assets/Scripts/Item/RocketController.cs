@@ -46,8 +46,7 @@ public class RocketController : Item {
         target.x += offset_x;
         float velocity = Tools.GetMaxVelocity((target - source).magnitude);
         float angle = Tools.CalcAngle(false, rigid_body.gravityScale, velocity, source, target);
-        Vector3 v = (Quaternion.Euler(0, 0, angle) * Vector3.right).normalized * velocity;
-        rigid_body.velocity = v;
+        rigid_body.velocity = (Quaternion.Euler(0, 0, angle) * Vector3.right).normalized * velocity;
     }
     //--------------------//
     private void Update() {
@@ -58,8 +57,8 @@ public class RocketController : Item {
             transform.up = rigid_body.velocity.normalized;
             if (transform.position.y < 0) {
                 blow = true;
-                GameObject go = Instantiate(effect_blow, new Vector3(transform.position.x, 0, 0), Quaternion.identity);
-                go.GetComponent<ParticleController>().Play(0f, 5f);
+                GameObject effect = Instantiate(effect_blow, new Vector3(transform.position.x, 0, 0), Quaternion.identity);
+                effect.GetComponent<ParticleController>().Play(0f, 5f);
                 transform.position = new Vector3(transform.position.x, 0, 0);
                 rigid_body.velocity = Vector3.zero;
                 rigid_body.simulated = false;
@@ -74,20 +73,20 @@ public class RocketController : Item {
     }
     //--------------------//
     private void Blow () {
-        RaycastHit2D[] hits = Tools.hitsVector(new Vector2(transform.position.x - BearC2Katiusha.rocket_damage_radius, transform.position.y + 2f), Vector2.right, BearC2Katiusha.rocket_damage_radius * 2, 2560);
+        RaycastHit2D[] hits = Tools.hitsVector(new Vector2(transform.position.x - BearC2Katiusha.rocket_damage_radius, transform.position.y + 2f), Vector2.right, BearC2Katiusha.rocket_damage_radius * 2, CharacterController.BASE_LAYER);
         foreach (RaycastHit2D hit in hits) {
-            if (hit.collider.gameObject.layer == 9 && hit.collider.GetType() == typeof(CapsuleCollider2D)) {
+            if (hit.collider.gameObject.layer == Tools.LAYER_CHARACTER && hit.collider.GetType() == typeof(CapsuleCollider2D)) {
                 CharacterController enemy_character = hit.collider.transform.GetComponent<CharacterController>();      // Получили компонент CharacterController
                 if (enemy_character != null) {
                     int damage = BearC2Katiusha.settings.damage[enemy_character.Settings.index] + BearC2Katiusha.value_upgrade_damage;      // Считаем урон
                     enemy_character.Hit(damage);    // Отправляем урон для врага
                 }
-            }else if (hit.collider.gameObject.layer == 11) {
+            }else if (hit.collider.gameObject.layer == Tools.LAYER_BASE) {
                 // Если ракета попала в базу врага
-                Base character_base = hit.collider.transform.parent.GetComponent<Base>();      // Взяли ссылку на компонент Base
-                if (character_base != null) {      // Если есть, то отправляем ему урон
+                Base enemy_base = hit.collider.transform.parent.GetComponent<Base>();      // Взяли ссылку на компонент Base
+                if (enemy_base != null) {      // Если есть, то отправляем ему урон
                     int damage = BearC2Katiusha.settings.damage[BearC2Katiusha.settings.damage.Length - 1] + BearC2Katiusha.value_upgrade_damage;      // <- Нанесение урона ракетой по вражеской базе
-                    character_base.Hit(damage);     // Отправляем базе урон
+                    enemy_base.Hit(damage);     // Отправляем базе урон
                 }
             }
         }
@@ -100,12 +99,12 @@ public class RocketController : Item {
     //--------------------//
     public override byte[] SetupState {
         get {
-            byte[] bytes = new byte[4];
+            byte[] state = new byte[4];
 
-            Tools.set(ref bytes, 0, transform.position.x);
-            Tools.set(ref bytes, 1, transform.position.y);
+            Tools.set(ref state, 0, transform.position.x);
+            Tools.set(ref state, 1, transform.position.y);
 
-            return bytes;
+            return state;
         }
         set {
             transform.position = new Vector2(Tools.getF(value, 0), Tools.getF(value, 1));

@@ -84,27 +84,27 @@ public class BoltController : Item
 
     private void OnTriggerEnter2D(Collider2D collider)
     {
-        if (collider.gameObject.layer == 8)
+        if (collider.gameObject.layer == Tools.LAYER_ENEMY)
         {
             if (collider.GetType() == typeof(CapsuleCollider2D))
             {
-                CharacterController controller = collider.transform.GetComponent<CharacterController>();
+                CharacterController enemy_character = collider.transform.GetComponent<CharacterController>();
 
-                if(controller != null)
+                if(enemy_character != null)
                 {
-                    controller.Hit(damage[controller.Settings.index] + additional_damage);
+                    enemy_character.Hit(damage[enemy_character.Settings.index] + additional_damage);
                 }
 
                 Delete();
             }
         }
-        else if (collider.gameObject.layer == 10)
+        else if (collider.gameObject.layer == Tools.LAYER_ENEMY_BASE)
         {
-            Base controller = collider.transform.parent.GetComponent<Base>();
+            Base enemy_base = collider.transform.parent.GetComponent<Base>();
 
-            if (controller != null)
+            if (enemy_base != null)
             {
-                controller.Hit(damage[damage.Length - 1] + additional_damage);
+                enemy_base.Hit(damage[damage.Length - 1] + additional_damage);
             }
 
             Delete();

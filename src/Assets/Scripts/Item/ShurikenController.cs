@@ -53,32 +53,32 @@ public class ShurikenController : Item
         float error_angle = (1f - (UnityEngine.Random.value - 0.5f) * 0.2f);
         float angle = Tools.CalcAngle(true, rigid_body.gravityScale, BearC2Pitcher.shuriken_throwing_power, source, target) * error_angle;
 
-        Vector3 vec = (Quaternion.Euler(0, 0, angle) * Vector3.right).normalized;
+        Vector3 direction = (Quaternion.Euler(0, 0, angle) * Vector3.right).normalized;
 
-        rigid_body.velocity = vec * BearC2Pitcher.shuriken_throwing_power;
+        rigid_body.velocity = direction * BearC2Pitcher.shuriken_throwing_power;
     }
     void OnTriggerEnter2D(Collider2D collider)
     {
-        if (collider.gameObject.layer == 9 && collider.GetType() == typeof(CapsuleCollider2D))
+        if (collider.gameObject.layer == Tools.LAYER_CHARACTER && collider.GetType() == typeof(CapsuleCollider2D))
         {
-            CharacterController cc = collider.transform.GetComponent<CharacterController>();
-            if (cc != null)
+            CharacterController enemy_character = collider.transform.GetComponent<CharacterController>();
+            if (enemy_character != null)
             {
-                int damage = BearC2Pitcher.settings.damage[cc.Settings.index] + BearC2Pitcher.value_upgrade_damage_shuriken;
+                int damage = BearC2Pitcher.settings.damage[enemy_character.Settings.index] + BearC2Pitcher.value_upgrade_damage_shuriken;
                 
-                cc.Hit(damage);
+                enemy_character.Hit(damage);
 
                 destroy();
             }
         }
-        else if (collider.gameObject.layer == 11)
+        else if (collider.gameObject.layer == Tools.LAYER_BASE)
         {
-            Base b = collider.transform.parent.GetComponent<Base>();
-            if (b != null)
+            Base enemy_base = collider.transform.parent.GetComponent<Base>();
+            if (enemy_base != null)
             {
                 int damage = BearC2Pitcher.settings.damage[BearC2Pitcher.settings.damage.Length - 1] + BearC2Pitcher.value_upgrade_damage_shuriken;
                 
-                b.Hit(damage);
+                enemy_base.Hit(damage);
 
                 destroy();
             }
@@ -107,15 +107,15 @@ public class ShurikenController : Item
         {
             if (destory) return null;
 
-            byte[] bytes = new byte[4];
+            byte[] state = new byte[4];
 
-            Tools.set(ref bytes, 0, transform.position.x);
-            Tools.set(ref bytes, 1, transform.position.y);
+            Tools.set(ref state, 0, transform.position.x);
+            Tools.set(ref state, 1, transform.position.y);
 
-            Tools.set(ref bytes, 2, rigid_body.velocity.x);
-            Tools.set(ref bytes, 3, rigid_body.velocity.y);
+            Tools.set(ref state, 2, rigid_body.velocity.x);
+            Tools.set(ref state, 3, rigid_body.velocity.y);
 
-            return bytes;
+            return state;
         }
         set
         {

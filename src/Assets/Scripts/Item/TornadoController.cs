@@ -36,21 +36,21 @@ public class TornadoController : Item
 
             RaycastHit2D[] hits = Tools.hitsVector(new Vector2(transform.position.x - VampireC1Magician.tornado_injury_radius, transform.position.y + 2f),
                 Vector2.right, VampireC1Magician.tornado_injury_radius * 2f,
-                (1 << 10) + (1 << 8));
+                CharacterController.SIDE_ENEMY_IMPACT);
 
             foreach (RaycastHit2D hit in hits)
             {
-                if(hit.collider.transform.gameObject.layer == 8 && hit.collider.GetType() == typeof(CapsuleCollider2D))
+                if(hit.collider.transform.gameObject.layer == Tools.LAYER_ENEMY && hit.collider.GetType() == typeof(CapsuleCollider2D))
                 {
-                    CharacterController cc = hit.collider.transform.GetComponent<CharacterController>();
-                    if(cc != null)
+                    CharacterController enemy_character = hit.collider.transform.GetComponent<CharacterController>();
+                    if(enemy_character != null)
                     {
-                        int damage = VampireC1Magician.tornado_damage[cc.Settings.index];
+                        int damage = VampireC1Magician.tornado_damage[enemy_character.Settings.index];
                         damage += additional_damage;
-                        cc.Hit(damage);
+                        enemy_character.Hit(damage);
                     }
                 }
-                else if (hit.collider.transform.gameObject.layer == 10)
+                else if (hit.collider.transform.gameObject.layer == Tools.LAYER_ENEMY_BASE)
                 {
                     int damage = VampireC1Magician.tornado_damage[VampireC1Magician.tornado_damage.Length - 1];
                     damage += additional_damage;
@@ -81,17 +81,17 @@ public class TornadoController : Item
         {
             if (duration < 0f) return null;
 
-            byte[] bytes = new byte[4];
+            byte[] state = new byte[4];
 
-            Tools.set(ref bytes, 0, transform.position.x);
-            Tools.set(ref bytes, 1, transform.position.y);
+            Tools.set(ref state, 0, transform.position.x);
+            Tools.set(ref state, 1, transform.position.y);
 
-            Tools.set(ref bytes, 2, duration);
-            Tools.set(ref bytes, 3, interval_timer);
+            Tools.set(ref state, 2, duration);
+            Tools.set(ref state, 3, interval_timer);
 
-            Tools.set(ref bytes, 4, additional_damage);
+            Tools.set(ref state, 4, additional_damage);
 
-            return bytes;
+            return state;
         }
         set
         {

@@ -68,8 +68,8 @@ public class RocketRPGController : Item {
     private void Blow() {
         blow = true;
         Destroy(transform.gameObject, 2f);
-        GameObject go = Instantiate(effect_blow, new Vector3(transform.position.x, transform.position.y, 0), Quaternion.identity);
-        go.GetComponent<ParticleController>().Play(0f, 5f);
+        GameObject effect = Instantiate(effect_blow, new Vector3(transform.position.x, transform.position.y, 0), Quaternion.identity);
+        effect.GetComponent<ParticleController>().Play(0f, 5f);
         rigid_body.velocity = Vector3.zero;
         rigid_body.simulated = false;
         box_collider.enabled = false;
@@ -77,8 +77,8 @@ public class RocketRPGController : Item {
         SoundManager.PlaySound(audio_source, blowClip, 0.5f, 0f, false, true);
     }
     //--------------------//
-    public void Shoot(Transform transform, Vector2 direction) {
-        target = transform;
+    public void Shoot(Transform target, Vector2 direction) {
+        this.target = target;
         this.transform.up = direction;
         rigid_body.simulated = true;
         box_collider.enabled = true;
@@ -87,10 +87,10 @@ public class RocketRPGController : Item {
     //--------------------//
     private void OnTriggerEnter2D(Collider2D collision) {
         Blow();
-        if (collision.gameObject.layer == 8) {
-            CharacterController cc = collision.transform.GetComponent<CharacterController>();      // Получили компонент CharacterController
-            if (cc != null && cc != null) {      // Если было попадание в CharacterController
-                cc.Hit(VampireC2Assault.rocket_damage + VampireC2Assault.upgrade_damage_value + VampireC2Officer.extra_damage);   // Наносим урон
+        if (collision.gameObject.layer == Tools.LAYER_ENEMY) {
+            CharacterController enemy_character = collision.transform.GetComponent<CharacterController>();      // Получили компонент CharacterController
+            if (enemy_character != null) {      // Если было попадание в CharacterController
+                enemy_character.Hit(VampireC2Assault.rocket_damage + VampireC2Assault.upgrade_damage_value + VampireC2Officer.extra_damage);   // Наносим урон
             }
         }
     }
@@ -104,18 +104,18 @@ public class RocketRPGController : Item {
             if (blow) {
                 return null;
             }
-            byte[] bytes = new byte[4];
+            byte[] state = new byte[4];
 
-            Tools.set(ref bytes, 0, transform.position.x);
-            Tools.set(ref bytes, 1, transform.position.y);
-            Tools.set(ref bytes, 2, life_timer);
-            Tools.set(ref bytes, 3, rigid_body.velocity.x);
-            Tools.set(ref bytes, 4, rigid_body.velocity.y);
-            Tools.set(ref bytes, 5, transform.up.x);
-            Tools.set(ref bytes, 6, transform.up.y);
-            Tools.set(ref bytes, 7, target != null ? target.gameObject.GetInstanceID() : 0);
+            Tools.set(ref state, 0, transform.position.x);
+            Tools.set(ref state, 1, transform.position.y);
+            Tools.set(ref state, 2, life_timer);
+            Tools.set(ref state, 3, rigid_body.velocity.x);
+            Tools.set(ref state, 4, rigid_body.velocity.y);
+            Tools.set(ref state, 5, transform.up.x);
+            Tools.set(ref state, 6, transform.up.y);
+            Tools.set(ref state, 7, target != null ? target.gameObject.GetInstanceID() : 0);
 
-            return bytes;
+            return state;
         }
         set {
             life_timer = Tools.getF(value, 2);
@@ -125,9 +125,9 @@ public class RocketRPGController : Item {
             rigid_body.simulated = true;
             box_collider.enabled = true;
             int target_id = Tools.getI(value, 7);
-            foreach (CharacterController cc in LevelManager.list_bears) {
-                if (cc.gameObjectIdOld == target_id) {
-                    target = cc.transform;
+            foreach (CharacterController unit in LevelManager.list_bears) {
+                if (unit.gameObjectIdOld == target_id) {
+                    target = unit.transform;
                     break;
                 }
             }

@@ -70,16 +70,16 @@ public class MolotovController : Item {
 
                         foreach(RaycastHit2D hit in hits) {
                             if(hit.collider.gameObject.layer == Tools.LAYER_CHARACTER && hit.collider.GetType() == typeof(CapsuleCollider2D)) {
-                                CharacterController cc = hit.collider.transform.GetComponent<CharacterController>();
-                                if(cc != null) {
-                                    int value = BearC2Pitcher.molotov_damage[cc.Settings.index] + BearC2Pitcher.value_upgrade_damage_molotov;
-                                    cc.Hit(value);
+                                CharacterController enemy_character = hit.collider.transform.GetComponent<CharacterController>();
+                                if(enemy_character != null) {
+                                    int damage = BearC2Pitcher.molotov_damage[enemy_character.Settings.index] + BearC2Pitcher.value_upgrade_damage_molotov;
+                                    enemy_character.Hit(damage);
                                 }
                             } else if (hit.collider.gameObject.layer == Tools.LAYER_BASE) {
-                                Base b = hit.collider.transform.parent.GetComponent<Base>();
-                                if(b != null) {
-                                    int value = BearC2Pitcher.molotov_damage[BearC2Pitcher.molotov_damage.Length-1] + BearC2Pitcher.value_upgrade_damage_molotov;
-                                    b.Hit(value);
+                                Base enemy_base = hit.collider.transform.parent.GetComponent<Base>();
+                                if(enemy_base != null) {
+                                    int damage = BearC2Pitcher.molotov_damage[BearC2Pitcher.molotov_damage.Length-1] + BearC2Pitcher.value_upgrade_damage_molotov;
+                                    enemy_base.Hit(damage);
                                 }
                             }
                         }
@@ -94,8 +94,8 @@ public class MolotovController : Item {
 
         rigid_body.simulated = true;
         
-        float plus = 1 - (UnityEngine.Random.value - 0.5f) * 5;
-        float degree = Tools.CalcAngle(true, rigid_body.gravityScale, BearC2Pitcher.molotov_throwing_power, source, target) + plus;
+        float error_angle = 1 - (UnityEngine.Random.value - 0.5f) * 5;
+        float degree = Tools.CalcAngle(true, rigid_body.gravityScale, BearC2Pitcher.molotov_throwing_power, source, target) + error_angle;
         Vector3 direction = ((Quaternion.Euler(0, 0, degree) * Vector3.right).normalized);
         
         rigid_body.velocity = direction * BearC2Pitcher.molotov_throwing_power;
@@ -111,16 +111,16 @@ public class MolotovController : Item {
     
     void OnTriggerEnter2D(Collider2D collider) {
         if (collider.gameObject.layer == Tools.LAYER_BASE) {
-            Base b = collider.transform.parent.GetComponent<Base>();
-            if (b != null) {
+            Base enemy_base = collider.transform.parent.GetComponent<Base>();
+            if (enemy_base != null) {
                 Destroy(particle_system);
-                int value = BearC2Pitcher.molotov_damage[BearC2Pitcher.molotov_damage.Length-1] + BearC2Pitcher.value_upgrade_damage_molotov;
-                b.Hit(value);
+                int damage = BearC2Pitcher.molotov_damage[BearC2Pitcher.molotov_damage.Length-1] + BearC2Pitcher.value_upgrade_damage_molotov;
+                enemy_base.Hit(damage);
                 
                 sprite_renderer.sprite = null;
                 circle_collider.enabled = false;
-                GameObject blow = Instantiate(blow_effect, transform.position, Quaternion.identity);
-                blow.GetComponent<ParticleController>().Play(2, 0);
+                GameObject effect = Instantiate(blow_effect, transform.position, Quaternion.identity);
+                effect.GetComponent<ParticleController>().Play(2, 0);
                 rigid_body.velocity = Vector3.zero;
             }
         }
@@ -133,21 +133,21 @@ public class MolotovController : Item {
                 return null;
             }
             
-            int values = 0;
-            Tools.set(ref values, 0, blow);
+            int flags = 0;
+            Tools.set(ref flags, 0, blow);
 
-            byte[] stream = null;
+            byte[] state = null;
 
-            Tools.set(ref stream, 0, transform.position.x);
-            Tools.set(ref stream, 1, transform.position.y);
+            Tools.set(ref state, 0, transform.position.x);
+            Tools.set(ref state, 1, transform.position.y);
 
-            Tools.set(ref stream, 2, rigid_body.velocity.x);
-            Tools.set(ref stream, 3, rigid_body.velocity.y);
+            Tools.set(ref state, 2, rigid_body.velocity.x);
+            Tools.set(ref state, 3, rigid_body.velocity.y);
 
-            Tools.set(ref stream, 4, injury_duration_timer);
-            Tools.set(ref stream, 5, values);
+            Tools.set(ref state, 4, injury_duration_timer);
+            Tools.set(ref state, 5, flags);
 
-            return stream;
+            return state;
         }
 
         set {
@@ -159,9 +159,9 @@ public class MolotovController : Item {
             rigid_body.velocity = new Vector2(Tools.getF(value, 2), Tools.getF(value, 3));
             injury_duration_timer = Tools.getF(value, 4);
             
-            int values = Tools.getI(value, 5);
+            int flags = Tools.getI(value, 5);
 
-            blow = Tools.getB(values, 0);
+            blow = Tools.getB(flags, 0);
 
             if (blow) {
                 fire_effect = Instantiate(wall_of_fire, new Vector3(transform.position.x, 0, 0), Quaternion.identity);

@@ -93,12 +93,12 @@ public class StoneController : Item
         if (!run) return;
         if (blow) return;
 
-        if (collider.gameObject.layer == 9 && collider.GetType() == typeof(CapsuleCollider2D))
+        if (collider.gameObject.layer == Tools.LAYER_CHARACTER && collider.GetType() == typeof(CapsuleCollider2D))
         {
-            CharacterController cc = collider.transform.GetComponent<CharacterController>();
-            if (cc != null)
+            CharacterController enemy_character = collider.transform.GetComponent<CharacterController>();
+            if (enemy_character != null)
             {
-                int damage = BearC1Chinese.stone_damage[cc.Settings.index];
+                int damage = BearC1Chinese.stone_damage[enemy_character.Settings.index];
                 if (damage > 0)
                 {
                     damage += additional_damage;
@@ -106,23 +106,23 @@ public class StoneController : Item
                     {
                         damage += BearC1Mace.value_upgrade_bears_damage;
                     }
-                    cc.Hit(damage);
+                    enemy_character.Hit(damage);
                 }
             }
             Blow();
         }
-        else if (collider.gameObject.layer == 11)
+        else if (collider.gameObject.layer == Tools.LAYER_BASE)
         {
-            Base b = collider.transform.parent.GetComponent<Base>();
+            Base enemy_base = collider.transform.parent.GetComponent<Base>();
             int damage = BearC1Chinese.stone_damage[BearC1Chinese.stone_damage.Length - 1];
             damage += additional_damage;
             if (BearC1Mace.ability_bears_damage)
             {
                 damage += BearC1Mace.value_upgrade_bears_damage;
             }
-            if (b != null)
+            if (enemy_base != null)
             {
-                b.Hit(damage);
+                enemy_base.Hit(damage);
             }
             Blow();
         }
@@ -146,25 +146,25 @@ public class StoneController : Item
         {
             if (blow) return null;
 
-            int val = 0;
-            Tools.set(ref val, 0, run);
+            int flags = 0;
+            Tools.set(ref flags, 0, run);
 
-            byte[] bytes = null;
+            byte[] state = null;
 
-            Tools.set(ref bytes, 0, val);
-            Tools.set(ref bytes, 1, transform.position.x);
-            Tools.set(ref bytes, 2, transform.position.y);
+            Tools.set(ref state, 0, flags);
+            Tools.set(ref state, 1, transform.position.x);
+            Tools.set(ref state, 2, transform.position.y);
 
-            Tools.set(ref bytes, 3, rigid_body.velocity.x);
-            Tools.set(ref bytes, 4, rigid_body.velocity.y);
-            Tools.set(ref bytes, 5, additional_damage);
+            Tools.set(ref state, 3, rigid_body.velocity.x);
+            Tools.set(ref state, 4, rigid_body.velocity.y);
+            Tools.set(ref state, 5, additional_damage);
 
-            return bytes;
+            return state;
         }
         set
         {
-            int val = Tools.getI(value, 0);
-            run = Tools.getB(val, 0);
+            int flags = Tools.getI(value, 0);
+            run = Tools.getB(flags, 0);
 
             transform.position = new Vector2(Tools.getF(value, 1), Tools.getF(value, 2));
 

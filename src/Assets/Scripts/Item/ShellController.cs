@@ -44,8 +44,8 @@ public class ShellController : Item {
             transform.right = rigid_body.velocity.normalized;
             if (transform.position.y < 0) {     // При дотрагивании до земли взрывать снаряд
                 blow = true;
-                GameObject go = Instantiate(effect_blow, new Vector3(transform.position.x, 0, 0), Quaternion.identity);
-                go.GetComponent<ParticleController>().Play(0f, 5f);
+                GameObject effect = Instantiate(effect_blow, new Vector3(transform.position.x, 0, 0), Quaternion.identity);
+                effect.GetComponent<ParticleController>().Play(0f, 5f);
                 transform.position = new Vector3(transform.position.x, 0, 0);
                 rigid_body.velocity = Vector3.zero;
                 rigid_body.simulated = false;
@@ -59,19 +59,19 @@ public class ShellController : Item {
     //--------------------//
     private void Blow() {
         Destroy(transform.gameObject, 2f);
-        RaycastHit2D[] hits = Tools.hitsVector(new Vector2(transform.position.x - BearC2Captain.damage_shell_radius, 1.75f), Vector2.right, BearC2Captain.damage_shell_radius * 2, 2560);
+        RaycastHit2D[] hits = Tools.hitsVector(new Vector2(transform.position.x - BearC2Captain.damage_shell_radius, 1.75f), Vector2.right, BearC2Captain.damage_shell_radius * 2, CharacterController.BASE_LAYER);
         foreach (RaycastHit2D hit in hits) {
-            if (hit.collider.gameObject.layer == 9 && hit.collider.GetType() == typeof(CapsuleCollider2D)) {
+            if (hit.collider.gameObject.layer == Tools.LAYER_CHARACTER && hit.collider.GetType() == typeof(CapsuleCollider2D)) {
                 CharacterController enemy_character = hit.collider.transform.GetComponent<CharacterController>();      // Получення компоненту CharacterController
                 if (enemy_character != null) {      // Если компонент получен. То отправляем урон
                     int damage = BearC2Captain.damage_shell[enemy_character.Settings.index] + BearC2Captain.value_upgrade_damage_shell;      // Считаем урон
                     enemy_character.Hit(damage);    // Отправляем урон для врага
                 }
-            } else if (hit.collider.gameObject.layer == 11) {
-                Base character_base = hit.collider.transform.parent.GetComponent<Base>();      // Получаем компонент Base
-                if (character_base != null) {      // Если был получен. То отправляем ему урон
+            } else if (hit.collider.gameObject.layer == Tools.LAYER_BASE) {
+                Base enemy_base = hit.collider.transform.parent.GetComponent<Base>();      // Получаем компонент Base
+                if (enemy_base != null) {      // Если был получен. То отправляем ему урон
                     int damage = BearC2Captain.damage_shell[BearC2Captain.damage_shell.Length - 1] + BearC2Captain.value_upgrade_damage_shell;      // <- Нанесение урона снаряда по вражеской базе
-                    character_base.Hit(damage);     // Отправляем базе урон
+                    enemy_base.Hit(damage);     // Отправляем базе урон
                 }
             }
         }
@@ -95,14 +95,14 @@ public class ShellController : Item {
             if (blow) {
                 return null;
             }
-            byte[] bytes = new byte[4];
+            byte[] state = new byte[4];
 
-            Tools.set(ref bytes, 0, transform.position.x);
-            Tools.set(ref bytes, 1, transform.position.y);
-            Tools.set(ref bytes, 2, rigid_body.velocity.x);
-            Tools.set(ref bytes, 3, rigid_body.velocity.y);
+            Tools.set(ref state, 0, transform.position.x);
+            Tools.set(ref state, 1, transform.position.y);
+            Tools.set(ref state, 2, rigid_body.velocity.x);
+            Tools.set(ref state, 3, rigid_body.velocity.y);
 
-            return bytes;
+            return state;
         }
         set {
             transform.position = new Vector2(Tools.getF(value, 0), Tools.getF(value, 1));

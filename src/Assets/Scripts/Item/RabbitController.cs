@@ -97,9 +97,9 @@ public class RabbitController : Item {
     //--------------------//
     private void stage_BLOW() {
         if (!blow) {
-            RaycastHit2D[] hits = Tools.hitsVector(new Vector2(transform.position.x - radius_attack, transform.position.y + 1.75f), Vector2.right, radius_attack * 2, 2560);
+            RaycastHit2D[] hits = Tools.hitsVector(new Vector2(transform.position.x - radius_attack, transform.position.y + 1.75f), Vector2.right, radius_attack * 2, CharacterController.BASE_LAYER);
             foreach (RaycastHit2D hit in hits) {
-                if (hit.collider.gameObject.layer == 9 && hit.collider.GetType() == typeof(CapsuleCollider2D)) {
+                if (hit.collider.gameObject.layer == Tools.LAYER_CHARACTER && hit.collider.GetType() == typeof(CapsuleCollider2D)) {
                     CharacterController enemy_character = hit.collider.transform.GetComponent<CharacterController>();
                     if (enemy_character != null) {
                         int damage = this.damage[enemy_character.Settings.index];
@@ -110,30 +110,30 @@ public class RabbitController : Item {
                         sendMsg(enemy_character);
                         enemy_character.Hit(damage);
 
-                        int value = BearC1Gun.debuff_rabbit_garlic[enemy_character.Settings.index];
-                        if (rabbit_type == RABBIT.GARLIC && value > 0) {
-                            enemy_character.SetDamageReduction(value, BearC1Gun.rabbit_debuff_duration, () => {
+                        int debuff = BearC1Gun.debuff_rabbit_garlic[enemy_character.Settings.index];
+                        if (rabbit_type == RABBIT.GARLIC && debuff > 0) {
+                            enemy_character.SetDamageReduction(debuff, BearC1Gun.rabbit_debuff_duration, () => {
                                 enemy_character.SetChangeColor(Color.white, 0.5f);
                             });
                             enemy_character.SetChangeColor(garlic_color, 0.5f);
                         }
                     }
-                } else if (hit.collider.gameObject.layer == 11) {
-                    Base character_base = hit.collider.transform.parent.GetComponent<Base>();
-                    if (character_base != null) {
+                } else if (hit.collider.gameObject.layer == Tools.LAYER_BASE) {
+                    Base enemy_base = hit.collider.transform.parent.GetComponent<Base>();
+                    if (enemy_base != null) {
                         int damage = this.damage[this.damage.Length - 1];
                         damage += damage_reduced;       // <- Damage To Base
                         if (BearC1Mace.ability_bears_damage) {
                             damage += BearC1Mace.value_upgrade_bears_damage;
                         }
-                        character_base.Hit(damage);
+                        enemy_base.Hit(damage);
                     }
                 }
             }
             blow = true;
             sprite_renderer.sprite = null;
-            GameObject go = Instantiate(effectExplosion, transform.position, Quaternion.identity);
-            go.GetComponent<ParticleController>().Play(0, 3);
+            GameObject effect = Instantiate(effectExplosion, transform.position, Quaternion.identity);
+            effect.GetComponent<ParticleController>().Play(0, 3);
             Destroy(transform.gameObject, 3f);
 
             switch (rabbit_type) {
@@ -185,7 +185,7 @@ public class RabbitController : Item {
     //--------------------// Метод запускает анимацию для зайца чеснока
     //source - Начальная позиция
     //target - Цель
-    public void shootRabbitGrlic(Vector3 source, Vector3 target, int additional_damage) {
+    public void shootRabbitGrlic(Vector3 source, Vector3 target, int damage_reduced) {
         rabbit_type = RABBIT.GARLIC;
         radius_attack = BearC1Gun.rabbit_garlic_injury_radius;
         active_prepare = AnimGarlic;
@@ -193,14 +193,14 @@ public class RabbitController : Item {
         effectExplosion = effectExplosionGarlic;
         damage = BearC1Gun.rabbit_garlic_damage;
         shoot(source, target);
-        this.damage_reduced = additional_damage;
+        this.damage_reduced = damage_reduced;
 
         SoundManager.PlaySound(audio_source, clipFly);
     }
     //--------------------// Метод запускает анимацию для зайца бомбы
     //source - Начальная позиция
     //target - Цель
-    public void shootRabbitBomb(Vector3 source, Vector3 target, int additional_damage) {
+    public void shootRabbitBomb(Vector3 source, Vector3 target, int damage_reduced) {
         rabbit_type = RABBIT.BOMB;
         radius_attack = BearC1Gun.rabbit_bomb_injury_radius;
         active_prepare = AnimBomb;
@@ -208,13 +208,13 @@ public class RabbitController : Item {
         effectExplosion = effectExplosionBomb;
         damage = BearC1Gun.rabbit_bomb_damage;
         shoot(source, target);
-        this.damage_reduced = additional_damage;
+        this.damage_reduced = damage_reduced;
         SoundManager.PlaySound(audio_source, clipFly);
     }
     //--------------------// Метод запускает анимацию для зайца святости
     //source - Начальная позиция
     //target - Цель
-    public void shootRabbitHoly(Vector3 source, Vector3 target, int additional_damage) {
+    public void shootRabbitHoly(Vector3 source, Vector3 target, int damage_reduced) {
         rabbit_type = RABBIT.HOLY;
         radius_attack = BearC1Gun.rabbit_holy_injury_radius;
         active_prepare = AnimHoly;
@@ -222,7 +222,7 @@ public class RabbitController : Item {
         effectExplosion = effectExplosionHoly;
         damage = BearC1Gun.rabbit_holy_damage;
         shoot(source, target);
-        this.damage_reduced = additional_damage;
+        this.damage_reduced = damage_reduced;
         SoundManager.PlaySound(audio_source, clipFly);
     }
     //--------------------// Метод запускает анимацию в общем
@@ -260,24 +260,24 @@ public class RabbitController : Item {
                 return null;
             }
 
-            int check_run = 0;
-            Tools.set(ref check_run, 0, run);
+            int flags = 0;
+            Tools.set(ref flags, 0, run);
 
-            byte[] bytes = new byte[4];
-            Tools.set(ref bytes, 0, check_run);
-            Tools.set(ref bytes, 1, transform.position.x);
-            Tools.set(ref bytes, 2, transform.position.y);
-            Tools.set(ref bytes, 3, (int)rabbit_type);
-            Tools.set(ref bytes, 4, radius_attack);
-            Tools.set(ref bytes, 5, rigid_body.velocity.x);
-            Tools.set(ref bytes, 6, rigid_body.velocity.y);
-            Tools.set(ref bytes, 7, frame);
-            Tools.set(ref bytes, 8, state_stage);
-            return bytes;
+            byte[] state = new byte[4];
+            Tools.set(ref state, 0, flags);
+            Tools.set(ref state, 1, transform.position.x);
+            Tools.set(ref state, 2, transform.position.y);
+            Tools.set(ref state, 3, (int)rabbit_type);
+            Tools.set(ref state, 4, radius_attack);
+            Tools.set(ref state, 5, rigid_body.velocity.x);
+            Tools.set(ref state, 6, rigid_body.velocity.y);
+            Tools.set(ref state, 7, frame);
+            Tools.set(ref state, 8, state_stage);
+            return state;
         }
         set {
-            int check_run = Tools.getI(value, 0);
-            run = Tools.getB(check_run, 0);
+            int flags = Tools.getI(value, 0);
+            run = Tools.getB(flags, 0);
             Vector2 position = transform.position;
             position.x = Tools.getF(value, 1);
             position.y = Tools.getF(value, 2);
