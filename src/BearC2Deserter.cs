@@ -208,7 +208,7 @@ public class BearC2Deserter : CharacterController
         if (!mining)
         {
             RaycastHit2D castHitBase = Tools.hitVector(new Vector3(transform.position.x + 2, transform.position.y + character_height_half), Vector2.left, 3, 1024);
-            if (castHitBase && castHitBase.collider.gameObject.layer == 10)
+            if (castHitBase && castHitBase.collider.gameObject.layer == (int)Layers.BEAR_BASE)
             {
                 mining = true;
                 status = STATUS.MINING;
@@ -232,7 +232,7 @@ public class BearC2Deserter : CharacterController
 
             collider_manager.prepareCollidersList(transform.position.x, transform.position.y + character_height_half);
             foreach(RaycastHit2D h in collider_manager.hit_list)
-                if (h.collider.gameObject.layer == 8)
+                if (h.collider.gameObject.layer == (int)Layers.BEAR)
                 {
                     bool bo = h.collider.transform.GetComponent<CharacterController>().Settings.index == BearC2Sniper.settings.index;
                     if (bo && h.distance <= settings.attack_radius)

@@ -397,7 +397,7 @@ public class BearC1Chinese : CharacterController
                 
                 if (current.distance > minimal_shoot_dist)
                 {
-                    if (current.collider.gameObject.layer == 9)
+                    if (current.collider.gameObject.layer == (int)Layers.VAMPIRE)
                     {
                         status = STATUS.ATTACK;
                         SetSpeed(0, false);
@@ -407,7 +407,7 @@ public class BearC1Chinese : CharacterController
                         IN_BATTLE = true;
                         break;
                     }
-                    else if (current.collider.gameObject.layer == 11)
+                    else if (current.collider.gameObject.layer == (int)Layers.VAMPIRE_BASE)
                     {
                         status = STATUS.ATTACK;
                         SetSpeed(0, false);
@@ -430,14 +430,14 @@ public class BearC1Chinese : CharacterController
         while (iterator.MoveNext())
         {
             var current = iterator.Current;
-            if (current.collider.gameObject.layer == 9)
+            if (current.collider.gameObject.layer == (int)Layers.VAMPIRE)
             {
                 status = STATUS.IDLE;
                 SetSpeed(0, false);
                 StartAnimation(0, anim_time_idle, true);
                 return;
             }
-            else if (current.collider.gameObject.layer == 11)
+            else if (current.collider.gameObject.layer == (int)Layers.VAMPIRE_BASE)
             {
                 status = STATUS.IDLE;
                 SetSpeed(0, false);
@@ -464,7 +464,7 @@ public class BearC1Chinese : CharacterController
             var current = iterator.Current;
             if (current.distance > minimal_shoot_dist)
             {
-                if (current.collider.gameObject.layer == 9)
+                if (current.collider.gameObject.layer == (int)Layers.VAMPIRE)
                 {
                     float x = current.transform.position.x - current.collider.bounds.size.x / 2;
                     Vector3 target = new Vector3(x, drop_point.position.y, 0.0f); 
@@ -504,7 +504,7 @@ public class BearC1Chinese : CharacterController
                     PlaySound(1);
                     return;
                 }
-                else if (current.collider.gameObject.layer == 11)
+                else if (current.collider.gameObject.layer == (int)Layers.VAMPIRE_BASE)
                 {
                     Vector3 target = new Vector3(current.transform.position.x, drop_point.position.y, 0.0f);
                     if(ability_garlic)

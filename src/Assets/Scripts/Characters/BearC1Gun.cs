@@ -322,7 +322,7 @@ public class BearC1Gun : CharacterController
         RaycastHit2D[] hits = Tools.hitsVector(new Vector2(transform.position.x - radius_attack, transform.position.y + character_height_half), Vector2.right, radius_attack * 2f, 3840);
         foreach (var h in hits)
         {
-            if (h.collider.gameObject.layer == 9 && h.collider.GetType() == typeof(CapsuleCollider2D))
+            if (h.collider.gameObject.layer == (int)Layers.VAMPIRE && h.collider.GetType() == typeof(CapsuleCollider2D))
             {
                 CharacterController c = h.collider.transform.GetComponent<CharacterController>();
                 if (c != null)
@@ -332,7 +332,7 @@ public class BearC1Gun : CharacterController
                     c.Hit(damage);
                 }
             }
-            if (h.collider.gameObject.layer == 8 && h.collider.GetType() == typeof(CapsuleCollider2D))
+            if (h.collider.gameObject.layer == (int)Layers.BEAR && h.collider.GetType() == typeof(CapsuleCollider2D))
             {
                 CharacterController c = h.collider.transform.GetComponent<CharacterController>();
                 if (c != null)
@@ -342,7 +342,7 @@ public class BearC1Gun : CharacterController
                     c.Hit(damage);
                 }
             }
-            else if (h.collider.gameObject.layer == 11)
+            else if (h.collider.gameObject.layer == (int)Layers.VAMPIRE_BASE)
             {
                 Base c = h.collider.transform.parent.GetComponent<Base>();
                 
@@ -354,7 +354,7 @@ public class BearC1Gun : CharacterController
                     c.Hit(damage);
                 }
             }
-            else if (h.collider.gameObject.layer == 10)
+            else if (h.collider.gameObject.layer == (int)Layers.BEAR_BASE)
             {
                 Base c2 = h.collider.transform.parent.GetComponent<Base>();
                 int damage = damage_explode[damage_explode.Length - 1];
@@ -372,7 +372,7 @@ public class BearC1Gun : CharacterController
         collider_manager.prepareCollidersList(transform.position.x, transform.position.y + character_height_half);
         foreach (RaycastHit2D h in collider_manager.hit_list)
         {
-            if (h.collider.gameObject.layer == 9)
+            if (h.collider.gameObject.layer == (int)Layers.VAMPIRE)
             {
                 if (h.distance > 4f && h.distance <= settings.attack_radius)
                 {
@@ -382,7 +382,7 @@ public class BearC1Gun : CharacterController
                     break;
                 }
             }
-            else if (h.collider.gameObject.layer == 11)
+            else if (h.collider.gameObject.layer == (int)Layers.VAMPIRE_BASE)
             {
                 if (h.distance <= settings.attack_radius)
                 {
@@ -400,7 +400,7 @@ public class BearC1Gun : CharacterController
         collider_manager.prepareCollidersList(transform.position.x, transform.position.y + character_height_half);
         foreach (RaycastHit2D h in collider_manager.hit_list)
         {
-            if (h.collider.gameObject.layer == 9 && h.collider.GetType() == typeof(CapsuleCollider2D))
+            if (h.collider.gameObject.layer == (int)Layers.VAMPIRE && h.collider.GetType() == typeof(CapsuleCollider2D))
             {
                 if (h.distance <= settings.attack_radius)
                 {
@@ -410,7 +410,7 @@ public class BearC1Gun : CharacterController
                     return;
                 }
             }
-            else if (h.collider.gameObject.layer == 11)
+            else if (h.collider.gameObject.layer == (int)Layers.VAMPIRE_BASE)
             {
                 if (h.distance <= settings.attack_radius)
                 {
@@ -459,8 +459,8 @@ public class BearC1Gun : CharacterController
         IN_BATTLE = false;
         foreach (RaycastHit2D h in collider_manager.hit_list)
         {
-            if (h.collider.gameObject.layer == 9 &&
-                h.distance >= 4f || h.collider.gameObject.layer == 11)
+            if (h.collider.gameObject.layer == (int)Layers.VAMPIRE &&
+                h.distance >= 4f || h.collider.gameObject.layer == (int)Layers.VAMPIRE_BASE)
             {
                 IN_BATTLE = true;
                 if (shoot_pause <= 0f)

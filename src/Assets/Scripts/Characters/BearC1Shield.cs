@@ -150,7 +150,7 @@ public class BearC1Shield : CharacterController
         collider_manager.prepareCollidersList(transform.position.x, transform.position.y + character_height_half);
 
         foreach (var hit in collider_manager.hit_list)
-            if (hit.collider.gameObject.layer == 9 && hit.distance <= settings.attack_radius)//9 - ENEMY layer
+            if (hit.collider.gameObject.layer == (int)Layers.VAMPIRE && hit.distance <= settings.attack_radius)//9 - ENEMY layer
             {
                 status = STATUS.ATTACK;
                 StartAnimation(3, anim_time_attack, true);
@@ -158,7 +158,7 @@ public class BearC1Shield : CharacterController
                 PlaySound(0);
                 return;
             }
-            else if (hit.collider.gameObject.layer == 11 && hit.distance <= settings.attack_radius)//11 - ENEMY SUMMON layer
+            else if (hit.collider.gameObject.layer == (int)Layers.VAMPIRE_BASE && hit.distance <= settings.attack_radius)//11 - ENEMY SUMMON layer
             {
                 status = STATUS.ATTACK;
                 StartAnimation(3, anim_time_attack, true);

@@ -409,10 +409,10 @@ public class BearC2Box : CharacterController {
 		int[] ids = new int[5];
 		int i_ids = 0;
 
-		if (CharacterLeft != null && CharacterLeft.transform.gameObject.layer == 9)
+		if (CharacterLeft != null && CharacterLeft.transform.gameObject.layer == (int)Layers.VAMPIRE)
 			CharacterLeft.Kill ();
 		
-		if (CharacterRight != null && CharacterRight.transform.gameObject.layer == 9)
+		if (CharacterRight != null && CharacterRight.transform.gameObject.layer == (int)Layers.VAMPIRE)
 			CharacterRight.Kill ();
 
 		while (timer < 1) {
@@ -435,7 +435,7 @@ public class BearC2Box : CharacterController {
 					if (already_hit)
 						continue;
 
-					if (hit.collider.gameObject.layer == 9 && (hit.collider.GetType() == typeof(CapsuleCollider2D))) {
+					if (hit.collider.gameObject.layer == (int)Layers.VAMPIRE && (hit.collider.GetType() == typeof(CapsuleCollider2D))) {
 
 						CharacterController character = hit.collider.transform.GetComponent<CharacterController>();
 						
@@ -449,7 +449,7 @@ public class BearC2Box : CharacterController {
 							}
 						}
 						
-					} else if (hit.collider.gameObject.layer == 11) {
+					} else if (hit.collider.gameObject.layer == (int)Layers.VAMPIRE_BASE) {
 						int value = shock_wave_damage[settings.damage.Length-1] + value_upgrade_ability_wave_damage;
 						hit.collider.transform.parent.GetComponent<Base> ().Hit (value);
 
@@ -487,7 +487,7 @@ public class BearC2Box : CharacterController {
 		List<RaycastHit2D> list = collider_manager.hit_list; 
 
 		foreach (RaycastHit2D hit in list) {
-			if (hit.collider.gameObject.layer == 9) {
+			if (hit.collider.gameObject.layer == (int)Layers.VAMPIRE) {
 				if (hit.distance <= settings.attack_radius) {
 					status = STATUS.ATTACK;
 					SetSpeed (0);
@@ -498,7 +498,7 @@ public class BearC2Box : CharacterController {
 					animation_handler.AddActionInTime (0.91f, () => ActionAttack());
 					return;
 				}
-			} else if (hit.collider.gameObject.layer == 11) {
+			} else if (hit.collider.gameObject.layer == (int)Layers.VAMPIRE_BASE) {
 				if (hit.distance <= settings.attack_radius) {
 					status = STATUS.ATTACK;
 
@@ -521,7 +521,7 @@ public class BearC2Box : CharacterController {
 
 	void ActionAttack() {
 		foreach (RaycastHit2D hit in collider_manager.hit_list) {
-			if (hit.collider.gameObject.layer == 9) {
+			if (hit.collider.gameObject.layer == (int)Layers.VAMPIRE) {
 				{
 					CharacterController character = hit.collider.transform.GetComponent<CharacterController> ();
 					if (character != null) {
@@ -535,7 +535,7 @@ public class BearC2Box : CharacterController {
 						return;
 					}
 				}
-			} else if (hit.collider.gameObject.layer == 11) {
+			} else if (hit.collider.gameObject.layer == (int)Layers.VAMPIRE_BASE) {
 				{
 					int value = settings.damage[settings.damage.Length-1];
 					value += value_upgrade_damage;

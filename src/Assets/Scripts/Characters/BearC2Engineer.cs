@@ -171,8 +171,8 @@ public class BearC2Engineer : CharacterController
         StartAnimation((int)ANIMATION.WALK, frame_time_ms_walk, true);
 
         // Collider (soldier and base layers)
-        collider_manager = new Tools.ColliderManager(transform.GetInstanceID(), 4, Vector2.right, (1 << 9) | (1 << 11), Layers.BEAR);
-        collide_sunrise = new Tools.ColliderManager(transform.GetInstanceID(), settings.attack_radius + value_upgrade_sunrise_range, Vector2.right, (1 << 9) | (1 << 11), Layers.BEAR);
+        collider_manager = new Tools.ColliderManager(transform.GetInstanceID(), 4, Vector2.right, (1 << (int)Layers.VAMPIRE) | (1 << (int)Layers.VAMPIRE_BASE), Layers.BEAR);
+        collide_sunrise = new Tools.ColliderManager(transform.GetInstanceID(), settings.attack_radius + value_upgrade_sunrise_range, Vector2.right, (1 << (int)Layers.VAMPIRE) | (1 << (int)Layers.VAMPIRE_BASE), Layers.BEAR);
 
         //Effect
         transform_effect_sunrise_0 = GameObject.Instantiate(GetGameObject((int)GAMEOBJECT.SUNRISE)).transform;
@@ -245,7 +245,7 @@ public class BearC2Engineer : CharacterController
                 foreach (RaycastHit2D hit in collide_sunrise.hit_list)
                 {
                     if (max_count > 2) break;
-                    if (hit.collider.gameObject.layer == 9) // Soldier
+                    if (hit.collider.gameObject.layer == (int)Layers.VAMPIRE) // Soldier
                     {
                         CharacterController soldier = hit.collider.transform.GetComponent<CharacterController>();
                         if (soldier != null)
@@ -275,7 +275,7 @@ public class BearC2Engineer : CharacterController
                             }
                         }
                     }
-                    else if (hit.collider.gameObject.layer == 11) // BASE
+                    else if (hit.collider.gameObject.layer == (int)Layers.VAMPIRE_BASE) // BASE
                     {
                         Base b = hit.collider.transform.parent.GetComponent<Base>();
                         if (b != null)
@@ -351,11 +351,11 @@ public class BearC2Engineer : CharacterController
                 {
                     ability_frequency_timer = 0;
 
-                    RaycastHit2D[] hits = Tools.hitsVector(new Vector2(transform.position.x - (treats_radius + value_upgrade_treats_range), transform.position.y + character_height_half), Vector2.right, (treats_radius + value_upgrade_treats_range) * 2, 1 << 8);
+                    RaycastHit2D[] hits = Tools.hitsVector(new Vector2(transform.position.x - (treats_radius + value_upgrade_treats_range), transform.position.y + character_height_half), Vector2.right, (treats_radius + value_upgrade_treats_range) * 2, 1 << (int)Layers.BEAR);
 
                     foreach (RaycastHit2D hit in hits)
                     {
-                        if (hit.collider.gameObject.layer == 8 && hit.collider.GetType() == typeof(CapsuleCollider2D))
+                        if (hit.collider.gameObject.layer == (int)Layers.BEAR && hit.collider.GetType() == typeof(CapsuleCollider2D))
                         {
                             CharacterController cc = hit.collider.transform.GetComponent<CharacterController>();
                             ParticleController pc = cc.GetEffect(CharacterController.Effect.HEAL);
@@ -507,7 +507,7 @@ public class BearC2Engineer : CharacterController
     {
         SetTrigger(0, false);
 
-        RaycastHit2D[] hits = Tools.hitsVector(new Vector2(transform.position.x - (treats_radius + value_upgrade_treats_range), transform.position.y + character_height_half), Vector2.right, (treats_radius + value_upgrade_treats_range) * 2, 1 << 8);
+        RaycastHit2D[] hits = Tools.hitsVector(new Vector2(transform.position.x - (treats_radius + value_upgrade_treats_range), transform.position.y + character_height_half), Vector2.right, (treats_radius + value_upgrade_treats_range) * 2, 1 << (int)Layers.BEAR);
 
         foreach (RaycastHit2D hit in hits)
         {
@@ -577,14 +577,14 @@ public class BearC2Engineer : CharacterController
 
                 foreach (RaycastHit2D hit in collider_manager.hit_list)
                 {
-                    if (hit.collider.gameObject.layer == 9) // Soldier ahead
+                    if (hit.collider.gameObject.layer == (int)Layers.VAMPIRE) // Soldier ahead
                     {
                         status = STATUS.IDLE;
                         StartAnimation((int)ANIMATION.IDLE, anim_time_idle, true);
                         SetSpeed(0);
                         break;
                     }
-                    else if (hit.collider.gameObject.layer == 11) // Base ahead
+                    else if (hit.collider.gameObject.layer == (int)Layers.VAMPIRE_BASE) // Base ahead
                     {
                         status = STATUS.IDLE;
                         StartAnimation((int)ANIMATION.IDLE, anim_time_idle, true);

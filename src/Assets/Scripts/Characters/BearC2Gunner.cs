@@ -195,7 +195,7 @@ public class BearC2Gunner : MonoBehaviour {
     {
         bool bLowHP = (bear_base.HP/bear_base.MAX_HP) < value_min_base_life_detection;
 
-        RaycastHit2D[] hit_list = Tools.hitsVector(new Vector2(-40,1.75f), Vector2.right /* dir */, settings.attack_radius + value_upgrade_range, (deserter_detect && bLowHP) ? ((1 << 9) | (1 << 11) | (1 << 14) | (1 << 15)) : (1 << 9));
+        RaycastHit2D[] hit_list = Tools.hitsVector(new Vector2(-40,1.75f), Vector2.right /* dir */, settings.attack_radius + value_upgrade_range, (deserter_detect && bLowHP) ? ((1 << (int)CharacterController.Layers.VAMPIRE) | (1 << (int)CharacterController.Layers.VAMPIRE_BASE) | (1 << (int)CharacterController.Layers.OBJECT) | (1 << (int)CharacterController.Layers.HIDDEN)) : (1 << (int)CharacterController.Layers.VAMPIRE));
 
         if (hit_list.Length > 0) {
 
@@ -219,7 +219,7 @@ public class BearC2Gunner : MonoBehaviour {
     {
         bool bLowHP = (bear_base.HP / bear_base.MAX_HP) < value_min_base_life_detection;
 
-        RaycastHit2D[] hit_list = Tools.hitsVector(new Vector2(-40,1.75f), Vector2.right /* dir */, settings.attack_radius + value_upgrade_range, (deserter_detect && bLowHP) ? ((1 << 9) | (1 << 11) | (1 << 14) | (1 << 15)) : (1 << 9));
+        RaycastHit2D[] hit_list = Tools.hitsVector(new Vector2(-40,1.75f), Vector2.right /* dir */, settings.attack_radius + value_upgrade_range, (deserter_detect && bLowHP) ? ((1 << (int)CharacterController.Layers.VAMPIRE) | (1 << (int)CharacterController.Layers.VAMPIRE_BASE) | (1 << (int)CharacterController.Layers.OBJECT) | (1 << (int)CharacterController.Layers.HIDDEN)) : (1 << (int)CharacterController.Layers.VAMPIRE));
         
         if (hit_list.Length > 0) {
 
@@ -248,7 +248,7 @@ public class BearC2Gunner : MonoBehaviour {
                             BulletController bullet_CONTROLLER = bullet_GO.GetComponent<BulletController>();
 
                             Vector2 dir = Quaternion.Euler(0, 0, -angle) * Vector2.right;
-                            bullet_CONTROLLER.Shoot(dir * 50, (deserter_detect && bLowHP) ? ((1 << 9) | (1 << 11) | (1 << 14) | (1 << 15)) : (1 << 9), settings.damage, value_upgrade_damage);
+                            bullet_CONTROLLER.Shoot(dir * 50, (deserter_detect && bLowHP) ? ((1 << (int)CharacterController.Layers.VAMPIRE) | (1 << (int)CharacterController.Layers.VAMPIRE_BASE) | (1 << (int)CharacterController.Layers.OBJECT) | (1 << (int)CharacterController.Layers.HIDDEN)) : (1 << (int)CharacterController.Layers.VAMPIRE), settings.damage, value_upgrade_damage);
 
                             SoundManager.PlaySound(audio_source, audio_source.clip);
                         }

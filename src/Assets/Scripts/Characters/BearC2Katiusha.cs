@@ -101,7 +101,7 @@ public class BearC2Katiusha : CharacterController {
         status = STATUS.WALK;
         StartAnimation(1, frame_time_ms_walk, true, true);
 
-        collider_manager = new Tools.ColliderManager(transform.GetInstanceID(), settings.attack_radius, Vector2.right, (1 << 9) | (1 << 11), Layers.BEAR);
+        collider_manager = new Tools.ColliderManager(transform.GetInstanceID(), settings.attack_radius, Vector2.right, (1 << (int)Layers.VAMPIRE) | (1 << (int)Layers.VAMPIRE_BASE), Layers.BEAR);
     }
     Tools.ColliderManager collider_manager;
 
@@ -138,7 +138,7 @@ public class BearC2Katiusha : CharacterController {
         foreach (RaycastHit2D hit in collider_manager.hit_list) {
             if (hit.distance > minimal_shoot_dist)
             {
-                if (hit.collider.gameObject.layer == 9 || hit.collider.gameObject.layer == 11)
+                if (hit.collider.gameObject.layer == (int)Layers.VAMPIRE || hit.collider.gameObject.layer == (int)Layers.VAMPIRE_BASE)
                 { 
                     SetSpeed(0);
                     status = STATUS.ATTACK;
@@ -255,12 +255,12 @@ public class BearC2Katiusha : CharacterController {
         }
 
         foreach (RaycastHit2D hit in collider_manager.hit_list) {
-            if (hit.collider.gameObject.layer == 9) {
+            if (hit.collider.gameObject.layer == (int)Layers.VAMPIRE) {
                 status = STATUS.IDLE;
                 SetSpeed(0);
                 StartAnimation((int)STATUS.IDLE, anim_time_idle, true, true);
                 return;
-            } else if (hit.collider.gameObject.layer == 11) {
+            } else if (hit.collider.gameObject.layer == (int)Layers.VAMPIRE_BASE) {
                 status = STATUS.IDLE;
                 SetSpeed(0);
                 StartAnimation((int)STATUS.IDLE, anim_time_idle, true, true);

@@ -236,14 +236,14 @@ public class BearC2Pitcher : CharacterController {
         }
         foreach (var hit in collider_manager.hit_list) {
             if (hit.distance > minimal_shoot_dist) {
-                if (hit.collider.gameObject.layer == 9) {
+                if (hit.collider.gameObject.layer == (int)Layers.VAMPIRE) {
                     status = STATUS.ATTACK;
                     SetSpeed(0);
                     StartAnimation(3, anim_time_attack, anim_time_attack_delay, true, true);
                     animation_handler.AddActionInTime(0.32f, UpdateAttack);
                     IN_BATTLE = true;
                     return;
-                } else if (hit.collider.gameObject.layer == 11) {
+                } else if (hit.collider.gameObject.layer == (int)Layers.VAMPIRE_BASE) {
                     status = STATUS.ATTACK;
                     SetSpeed(0);
                     StartAnimation(3, anim_time_attack, anim_time_attack_delay, true, true);
@@ -257,13 +257,13 @@ public class BearC2Pitcher : CharacterController {
     private void updateWalk() {
         collider_manager.prepareCollidersList(this.transform.position.x, this.transform.position.y + character_height_half);
         foreach (var hit in collider_manager.hit_list) {
-            if (hit.collider.gameObject.layer == 9) {
+            if (hit.collider.gameObject.layer == (int)Layers.VAMPIRE) {
                 status = STATUS.IDLE;
                 SetSpeed(0);
                 StartAnimation(0, anim_time_idle, true, true);
                 return;
             }
-            if (hit.collider.gameObject.layer == 11) {
+            if (hit.collider.gameObject.layer == (int)Layers.VAMPIRE_BASE) {
                 status = STATUS.IDLE;
                 SetSpeed(0);
                 StartAnimation(0, anim_time_idle, true, true);
@@ -281,7 +281,7 @@ public class BearC2Pitcher : CharacterController {
     private void UpdateAttack() {
         foreach (var hit in collider_manager.hit_list) {
             if (hit.distance > minimal_shoot_dist) {
-                if (hit.collider.gameObject.layer == 9) {
+                if (hit.collider.gameObject.layer == (int)Layers.VAMPIRE) {
                     float x = hit.transform.position.x - hit.collider.bounds.size.x / 2;
                     Vector3 target = new Vector3(x, character_height_half, 0);
                     if (select_granade)
@@ -295,7 +295,7 @@ public class BearC2Pitcher : CharacterController {
                             .drop(drop_point.position, target);
                     PlaySound(1);
                     return;
-                } else if (hit.collider.gameObject.layer == 11) {
+                } else if (hit.collider.gameObject.layer == (int)Layers.VAMPIRE_BASE) {
                     Vector3 target = new Vector3(hit.transform.position.x, drop_point.position.y, 0);
                     if (select_granade)
                         Instantiate(GetGameObject(1)).GetComponent<GasGrenadeController>()

@@ -207,7 +207,7 @@ public class BearC2Plane : CharacterController
                         {
                             foreach (var hit in hits)
                             {
-                                if (hit.collider.gameObject.layer == 9 && hit.collider.GetType() == typeof(CapsuleCollider2D))
+                                if (hit.collider.gameObject.layer == (int)Layers.VAMPIRE && hit.collider.GetType() == typeof(CapsuleCollider2D))
                                 {
 
                                     CharacterController С = hit.collider.transform.GetComponent<CharacterController>();
@@ -217,7 +217,7 @@ public class BearC2Plane : CharacterController
                                         С.Hit(damage);
                                     }
                                 }
-                                else if (hit.collider.gameObject.layer == 11)
+                                else if (hit.collider.gameObject.layer == (int)Layers.VAMPIRE_BASE)
                                 {
                                     Base B = hit.collider.transform.parent.GetComponent<Base>();
                                     var damage = settings.damage[settings.damage.Length - 1];
@@ -378,7 +378,7 @@ public class BearC2Plane : CharacterController
 
         foreach (var hit in hits)
         {
-            if (hit.collider.gameObject.layer == 9 && hit.collider.GetType() == typeof(CapsuleCollider2D))
+            if (hit.collider.gameObject.layer == (int)Layers.VAMPIRE && hit.collider.GetType() == typeof(CapsuleCollider2D))
             {
                 CharacterController С = hit.collider.transform.GetComponent<CharacterController>();
                 if (С != null)
@@ -387,7 +387,7 @@ public class BearC2Plane : CharacterController
                     С.Hit(damage);
                 }
             }
-            if (hit.collider.gameObject.layer == 8 && hit.collider.GetType() == typeof(CapsuleCollider2D))
+            if (hit.collider.gameObject.layer == (int)Layers.BEAR && hit.collider.GetType() == typeof(CapsuleCollider2D))
             {
                 CharacterController С = hit.collider.transform.GetComponent<CharacterController>();
                 if (С != null)
@@ -396,7 +396,7 @@ public class BearC2Plane : CharacterController
                     С.Hit(damage);
                 }
             }
-            else if (hit.collider.gameObject.layer == 11)
+            else if (hit.collider.gameObject.layer == (int)Layers.VAMPIRE_BASE)
             {
                 Base B = hit.collider.transform.parent.GetComponent<Base>();
                 var damage = damage_explode[damage_explode.Length - 1];
@@ -406,7 +406,7 @@ public class BearC2Plane : CharacterController
                     B.Hit(damage);
                 }
             }
-            else if (hit.collider.gameObject.layer == 10)
+            else if (hit.collider.gameObject.layer == (int)Layers.BEAR_BASE)
             {
                 Base B = hit.collider.transform.parent.GetComponent<Base>();
                 var damage = damage_explode[damage_explode.Length - 1];

@@ -154,7 +154,7 @@ public class BearC2Shield : CharacterController
 
             foreach (var hit in enemy_rays.hit_list)
             {
-                if (hit.collider.gameObject.layer == 9)
+                if (hit.collider.gameObject.layer == (int)Layers.VAMPIRE)
                 {
                     if (hit.distance <= settings.attack_radius)
                     {
@@ -171,7 +171,7 @@ public class BearC2Shield : CharacterController
                         return;
                     }
                 }
-                else if (hit.collider.gameObject.layer == 11)
+                else if (hit.collider.gameObject.layer == (int)Layers.VAMPIRE_BASE)
                 {
                     if (hit.distance <= settings.attack_radius)
                     {

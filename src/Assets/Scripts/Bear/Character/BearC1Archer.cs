@@ -241,7 +241,7 @@ public class BearC1Archer : CharacterController {
             switch (r.collider.gameObject.layer) {
                 default:
                     break;
-                case 9: {
+                case (int)Layers.VAMPIRE: {
                         attack_ark = false;
                         attack_hor = false;
 
@@ -249,7 +249,7 @@ public class BearC1Archer : CharacterController {
                         status = CharacterController.STATUS.ATTACK;
                         SetSpeed(0f, false);
                     } return;
-                case 11: {
+                case (int)Layers.VAMPIRE_BASE: {
                         attack_ark = false;
                         attack_hor = false;
                         setupAttack(collider_manager.friend_count);
@@ -266,14 +266,14 @@ public class BearC1Archer : CharacterController {
             switch (r.collider.gameObject.layer) {
                 default:
                     break;
-                case 9: {
+                case (int)Layers.VAMPIRE: {
                         attack_ark = false;
                         attack_hor = false;
                         setupAttack(collider_manager.friend_count);
                         status = CharacterController.STATUS.ATTACK;
                         SetSpeed(0f, false);
                     } return;
-                case 11: {
+                case (int)Layers.VAMPIRE_BASE: {
                         attack_ark = false;
                         attack_hor = false;
                         setupAttack(collider_manager.friend_count);
@@ -294,7 +294,7 @@ public class BearC1Archer : CharacterController {
     void attack() {
         foreach (RaycastHit2D r in collider_manager.hit_list) {
             switch (r.collider.gameObject.layer) {
-                case 9: {
+                case (int)Layers.VAMPIRE: {
                         Vector2 origin = ap_horisontal.position; 
                         float start_height = 0;
                         if (collider_manager.friend_count > 0) {
@@ -319,7 +319,7 @@ public class BearC1Archer : CharacterController {
                             );
 
                     } return;
-                case 11: {
+                case (int)Layers.VAMPIRE_BASE: {
                         Vector2 origin = ap_horisontal.position; 
                         float start_height = 0;
                         if (collider_manager.friend_count > 0) {
