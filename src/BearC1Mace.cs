@@ -6,24 +6,24 @@ public class BearC1Mace : CharacterController {
 
 
     #region upgrades
-    new public static int StepBuildTime {
+    public static int StepBuildTime {
         get { return PlayerPrefs.GetInt(settings.name + "upgrade_build_time_step", 0); }
         set { PlayerPrefs.SetInt(settings.name + "upgrade_build_time_step", value); }
     }
-    new public static int StepLife {
+    public static int StepLife {
         get { return PlayerPrefs.GetInt(settings.name + "upgrade_life_step", 0); }
         set { PlayerPrefs.SetInt(settings.name + "upgrade_life_step", value); }
     }
-    new public static int StepDamage {
+    public static int StepDamage {
         get { return PlayerPrefs.GetInt(settings.name + "upgrade_damage_step", 0); }
         set { PlayerPrefs.SetInt(settings.name + "upgrade_damage_step", value); }
     }
 
-    new public static int StepAbilityDamageBears {
+    public static int StepAbilityDamageBears {
         get { return PlayerPrefs.GetInt(settings.name + "upgrade_bears_damage_step", 0); }
         set { PlayerPrefs.SetInt(settings.name + "upgrade_bears_damage_step", value); }
     }
-    new public static int StepAbilityDamagePersonal {
+    public static int StepAbilityDamagePersonal {
         get { return PlayerPrefs.GetInt(settings.name + "upgrade_personal_damage_step", 0); }
         set { PlayerPrefs.SetInt(settings.name + "upgrade_personal_damage_step", value); }
     }

@@ -48,7 +48,7 @@ public class BearC1Chinese : CharacterController
             PlayerPrefs.SetInt(settings.name + "upgrade_stone_step", value);
         }
     }
-    public static int StepGralic
+    public static int StepGarlic
     {
         get
         {
@@ -119,11 +119,11 @@ public class BearC1Chinese : CharacterController
             settings.Get<int>("upgrade_damage_garlic_price"),
             delegate
             {
-                return StepGralic;
+                return StepGarlic;
             },
             delegate(int step)
             {
-                StepGralic = step;
+                StepGarlic = step;
             });
 
         umm.CreateBar(12,
@@ -164,7 +164,7 @@ public class BearC1Chinese : CharacterController
         value_upgrade_life = StepLife * settings.Get<int>("upgrade_life_value");
         build_time_value = settings.build_time - StepBuildTime * settings.Get<float>("upgrade_build_time_value");
         value_upgrade_stone = StepStone * settings.Get<int>("upgrade_damage_stone_value");
-        value_upgrade_garlic = StepGralic * settings.Get<int>("upgrade_damage_garlic_value");
+        value_upgrade_garlic = StepGarlic * settings.Get<int>("upgrade_damage_garlic_value");
         value_upgrade_bomb = StepBomb * settings.Get<int>("upgrade_damage_bomb_value");
         
         bomb_damage = settings.Get<int[]>("bomb_damage");

@@ -14,7 +14,7 @@ public class BearC1Fly : CharacterController
         }
     }
 
-    public static int StepDamae
+    public static int StepDamage
     {
         get
         {
@@ -35,11 +35,11 @@ public class BearC1Fly : CharacterController
             settings.Get<int>("upgrade_barrel_damage_price"),
             delegate
             {
-                return StepDamae;
+                return StepDamage;
             },
             delegate(int step)
             {
-                StepDamae = step;
+                StepDamage = step;
             });
     }
 
@@ -52,7 +52,7 @@ public class BearC1Fly : CharacterController
     {
         characters.Clear();
 
-        value_upgrade_base_damage = 1 + StepDamae * settings.Get<float>("upgrade_barrel_base_damage_value");
+        value_upgrade_base_damage = 1 + StepDamage * settings.Get<float>("upgrade_barrel_base_damage_value");
         barrel_damage = settings.Get<int[]>("barrel_damage");
         barrel_injury_radius = settings.Get<float>("barrel_injury_radius");
     }
@@ -81,7 +81,7 @@ public class BearC1Fly : CharacterController
     private bool destroy_base = false;
     private bool drop = false;
 
-    private System.Action barrle_drop;
+    private System.Action barrel_drop;
 
     public override void OnAwake()
     {
@@ -143,9 +143,7 @@ public class BearC1Fly : CharacterController
             {
                 angle_rad -= PI2;
             }
-            float val = Mathf.Cos(angle_rad) * 0.3f;
-
-            barrel.eulerAngles = new Vector3(0f, 0f, val * Mathf.Rad2Deg);
+            barrel.eulerAngles = new Vector3(0f, 0f, Mathf.Cos(angle_rad) * 0.3f * Mathf.Rad2Deg);
 
             if (color_trigger)
             {
@@ -223,9 +221,9 @@ public class BearC1Fly : CharacterController
                         {
                             tip_modul.Hide();
                         }
-                        if (barrle_drop != null)
+                        if (barrel_drop != null)
                         {
-                            barrle_drop();
+                            barrel_drop();
                         }
                         tip_modul = null;
                     }
@@ -239,10 +237,10 @@ public class BearC1Fly : CharacterController
         button_image.enabled = enable;
     }
 
-    public void showFTU(System.Action barrle_drop)
+    public void showFTU(System.Action barrel_drop)
     {
         tip_modul = transform.Find("Canvas/Button/ftu_modul").GetComponent<TipModul>();
-        this.barrle_drop = barrle_drop;
+        this.barrel_drop = barrel_drop;
         tip_modul.Show();
     }
 

@@ -115,8 +115,7 @@ public class BearC1Magus : CharacterController {
         setupHP = settings.heal_point + value_upgrade_life;
         status = STATUS.WALK;
         StartAnimation(1, frame_time_ms_walk, true, true);
-        var temp_transform = transform.Find("staff");
-        sr_staff = temp_transform.GetComponent<SpriteRenderer>();
+        sr_staff = transform.Find("staff").GetComponent<SpriteRenderer>();
 
         collider_manager = new ColliderManager(transform.GetInstanceID(), 4, Vector2.right, 2560, Layers.BEAR);
         collide_sunrise = new ColliderManager(transform.GetInstanceID(), settings.attack_radius, Vector2.right, 2560, Layers.BEAR);

@@ -120,7 +120,7 @@ public class ArrowController : Item
         {
             rigid_body.gravityScale = 0f;
 
-            rigid_body.velocity = new Vector2(BearC1Archer.arrow_vleocity, 0);
+            rigid_body.velocity = new Vector2(BearC1Archer.arrow_velocity, 0);
         }
         else
         {

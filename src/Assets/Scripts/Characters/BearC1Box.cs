@@ -287,17 +287,17 @@ public class BearC1Box : CharacterController
 
                 if (enemy != null)
                 {
-                    int val = settings.damage[enemy.Settings.index];
+                    int damage = settings.damage[enemy.Settings.index];
 
-                    val += value_upgrade_damage;
-                    val -= damage_reduction_value;
+                    damage += value_upgrade_damage;
+                    damage -= damage_reduction_value;
 
-                    if (val > 0)
+                    if (damage > 0)
                     {
                         if (BearC1Mace.ability_bears_damage)
-                            val += BearC1Mace.value_upgrade_bears_damage;
+                            damage += BearC1Mace.value_upgrade_bears_damage;
 
-                        enemy.Hit(val);
+                        enemy.Hit(damage);
                         PlaySound(0);
                     }
 
@@ -306,19 +306,19 @@ public class BearC1Box : CharacterController
             }
             else if(hit.collider.gameObject.layer == (int)Layers.VAMPIRE_BASE)
             {
-                int val = settings.damage[settings.damage.Length - 1];
+                int damage = settings.damage[settings.damage.Length - 1];
 
-                val += value_upgrade_damage;
-                val -= damage_reduction_value;
+                damage += value_upgrade_damage;
+                damage -= damage_reduction_value;
 
                 Base base_vamp = hit.collider.transform.parent.GetComponent<Base>();
 
                 if (base_vamp != null)
                 {
                     if (BearC1Mace.ability_bears_damage)
-                        val += BearC1Mace.value_upgrade_bears_damage;
+                        damage += BearC1Mace.value_upgrade_bears_damage;
 
-                    base_vamp.Hit(val);
+                    base_vamp.Hit(damage);
                     PlaySound(0);
                 }
 

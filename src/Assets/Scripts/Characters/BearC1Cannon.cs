@@ -20,7 +20,7 @@ public class BearC1Cannon : MonoBehaviour
 
     private SpriteRenderer sprite_renderer;
 
-    private float farame_timer = 0;
+    private float frame_timer = 0;
     private float angle_deg = 0;
     private float blend = 0;
     private int frame = 0;
@@ -120,14 +120,14 @@ public class BearC1Cannon : MonoBehaviour
 
     private void setAngle(float angle, bool shoot)
     {
-        float val = 0;
+        float percent_angle = 0;
         if (angle >= 0)
         {
-            val = 1f - ((angle + 70) / 96f);
+            percent_angle = 1f - ((angle + 70) / 96f);
         }
         else
         {
-            val = 1f - ((70 + angle) / 96f);
+            percent_angle = 1f - ((70 + angle) / 96f);
         }
 
         if (shoot)
@@ -149,8 +149,8 @@ public class BearC1Cannon : MonoBehaviour
             }
         }
 
-        animation_state_aim.time = val;
-        animation_state_shoot.time = val;
+        animation_state_aim.time = percent_angle;
+        animation_state_shoot.time = percent_angle;
 
         animation_state_aim.weight = blend;
         animation_state_shoot.weight = 1f - blend;
@@ -158,17 +158,17 @@ public class BearC1Cannon : MonoBehaviour
 
     private void WaitUpdateStart()
     {
-        farame_timer += Time.deltaTime;
+        frame_timer += Time.deltaTime;
 
-        if(farame_timer > 0.16f)
+        if(frame_timer > 0.16f)
         {
-            farame_timer -= 0.16f;
+            frame_timer -= 0.16f;
             sprite_renderer.sprite = AnimStart[frame];
             frame++;
 
             if(frame >= AnimStart.Length)
             {
-                farame_timer = 0f;
+                frame_timer = 0f;
                 frame = 0;
                 anim_event = WaitUpdateLoop;
             }
@@ -176,11 +176,11 @@ public class BearC1Cannon : MonoBehaviour
     }
     private void WaitUpdateLoop()
     {
-        farame_timer += Time.deltaTime;
+        frame_timer += Time.deltaTime;
 
-        if (farame_timer > 0.16f)
+        if (frame_timer > 0.16f)
         {
-            farame_timer -= 0.16f;
+            frame_timer -= 0.16f;
 
             if (frame >= AnimLoop.Length)
                 frame = 0;
@@ -224,7 +224,7 @@ public class BearC1Cannon : MonoBehaviour
                     {
                         anim_event = null;
                         wait = false;
-                        farame_timer = attack_interval - Time.deltaTime;
+                        frame_timer = attack_interval - Time.deltaTime;
 
                         Sceletal(true);
                     }
@@ -241,11 +241,11 @@ public class BearC1Cannon : MonoBehaviour
             Debug.DrawLine(tr_muzzle.position, tr_muzzle.position + (direction * velocityBall), Color.red);
             Debug.DrawLine(tr_muzzle.position, position, Color.white);
 
-            farame_timer += Time.deltaTime;
-            if(farame_timer > attack_interval)
+            frame_timer += Time.deltaTime;
+            if(frame_timer > attack_interval)
             {
                 setAngle(angle,true);
-                farame_timer -= attack_interval;
+                frame_timer -= attack_interval;
                 GameObject go = Instantiate(cannonball, tr_muzzle.position, Quaternion.identity);
                 CannonballController cc = go.GetComponent<CannonballController>();
                 cc.Shoot(direction.normalized * velocityBall);
@@ -274,21 +274,21 @@ public class BearC1Cannon : MonoBehaviour
     float CalcAngle(bool directFire, float velocity, Vector2 source, Vector2 target)
     {
         Vector2 dir = target - source;
-        float gravity = dir.y;
+        float height = dir.y;
         float distance = dir.x;
         float v = velocity;
-        float gr = Mathf.Abs(Physics.gravity.y);
+        float gravity = Mathf.Abs(Physics.gravity.y);
 
-        float root = v * v * v * v - gr * (gr * (distance * distance) + 2 * gravity * (v * v));
+        float root = v * v * v * v - gravity * (gravity * (distance * distance) + 2 * height * (v * v));
 
         if (root >= 0)
         {
             root = Mathf.Sqrt(root);
 
             if (directFire)
-                return Mathf.Atan((v * v - root) / (gr * distance)) * Mathf.Rad2Deg;
+                return Mathf.Atan((v * v - root) / (gravity * distance)) * Mathf.Rad2Deg;
             else
-                return Mathf.Atan((v * v + root) / (gr * distance)) * Mathf.Rad2Deg;
+                return Mathf.Atan((v * v + root) / (gravity * distance)) * Mathf.Rad2Deg;
         }
 
         return 90f;
@@ -307,9 +307,7 @@ public class BearC1Cannon : MonoBehaviour
         float velocity = ((1 / Mathf.Cos(angle_rad))
                                         * Mathf.Sqrt((0.5f * gravity * Mathf.Pow(distance, 2))
                                                    / (distance * Mathf.Tan(angle_rad) + heightDifference)));
-        Vector2 Vo = new Vector2(velocity * Mathf.Cos(angle_rad), velocity * Mathf.Sin(angle_rad));
-
-        return Vo;
+        return new Vector2(velocity * Mathf.Cos(angle_rad), velocity * Mathf.Sin(angle_rad));
     }
 
     float GetMaxVelocity(float distance)
@@ -341,12 +339,12 @@ public class BearC1Cannon : MonoBehaviour
 
     float GetVelocity(float angle, Vector2 source, Vector2 target)
     {
-        Vector2 distance = new Vector2(target.x - source.x, target.y - source.y).normalized;
+        Vector2 direction = new Vector2(target.x - source.x, target.y - source.y).normalized;
         float g = -Physics2D.gravity.y;
-        float dy = distance.x;
-        float dx = distance.y;
+        float dx = direction.x;
+        float dy = direction.y;
 
-        return Mathf.Sqrt(g) * Mathf.Sqrt(dy) * Mathf.Sqrt(Mathf.Tan(angle) * Mathf.Tan(angle) + 1) / Mathf.Sqrt(2 * Mathf.Tan(angle) - 2 * g * dx / dy);
+        return Mathf.Sqrt(g) * Mathf.Sqrt(dx) * Mathf.Sqrt(Mathf.Tan(angle) * Mathf.Tan(angle) + 1) / Mathf.Sqrt(2 * Mathf.Tan(angle) - 2 * g * dy / dx);
     }
 
     public static float LaunchSpeed(float distance, float yOffset, float gravity, float angle_rad)

@@ -17,7 +17,7 @@ public class BearC1Gun : CharacterController
     private Transform dynamite_position;
 
     private bool destroy_base = false;
-    private float radius_attack;
+    private float explode_radius;
     private float shoot_pause;
 
     public static List<CharacterController> characters = new List<CharacterController>();
@@ -155,7 +155,7 @@ public class BearC1Gun : CharacterController
 
     public override void OnAwake()
     {
-        radius_attack = settings.Get<float>("explode_injury_radius");
+        explode_radius = settings.Get<float>("explode_injury_radius");
         damage_explode = settings.Get<int[]>("explode_damage");
         setupHP = settings.heal_point + value_upgrade_life;
 
@@ -319,49 +319,49 @@ public class BearC1Gun : CharacterController
     private void Blow()
     {
         PlaySound(0);
-        RaycastHit2D[] hits = Tools.hitsVector(new Vector2(transform.position.x - radius_attack, transform.position.y + character_height_half), Vector2.right, radius_attack * 2f, 3840);
-        foreach (var h in hits)
+        RaycastHit2D[] hits = Tools.hitsVector(new Vector2(transform.position.x - explode_radius, transform.position.y + character_height_half), Vector2.right, explode_radius * 2f, 3840);
+        foreach (var hit in hits)
         {
-            if (h.collider.gameObject.layer == (int)Layers.VAMPIRE && h.collider.GetType() == typeof(CapsuleCollider2D))
+            if (hit.collider.gameObject.layer == (int)Layers.VAMPIRE && hit.collider.GetType() == typeof(CapsuleCollider2D))
             {
-                CharacterController c = h.collider.transform.GetComponent<CharacterController>();
-                if (c != null)
+                CharacterController character = hit.collider.transform.GetComponent<CharacterController>();
+                if (character != null)
                 {
-                    int damage = damage_explode[c.Settings.index];
+                    int damage = damage_explode[character.Settings.index];
                     damage -= damage_reduction_value;
-                    c.Hit(damage);
+                    character.Hit(damage);
                 }
             }
-            if (h.collider.gameObject.layer == (int)Layers.BEAR && h.collider.GetType() == typeof(CapsuleCollider2D))
+            if (hit.collider.gameObject.layer == (int)Layers.BEAR && hit.collider.GetType() == typeof(CapsuleCollider2D))
             {
-                CharacterController c = h.collider.transform.GetComponent<CharacterController>();
-                if (c != null)
+                CharacterController character = hit.collider.transform.GetComponent<CharacterController>();
+                if (character != null)
                 {
-                                    int damage = damage_explode[c.Settings.index];
+                                    int damage = damage_explode[character.Settings.index];
                 damage -= damage_reduction_value;
-                    c.Hit(damage);
+                    character.Hit(damage);
                 }
             }
-            else if (h.collider.gameObject.layer == (int)Layers.VAMPIRE_BASE)
+            else if (hit.collider.gameObject.layer == (int)Layers.VAMPIRE_BASE)
             {
-                Base c = h.collider.transform.parent.GetComponent<Base>();
+                Base character_base = hit.collider.transform.parent.GetComponent<Base>();
                 
                 int damage = damage_explode[damage_explode.Length - 1];
                 damage -= damage_reduction_value;
 
-                if (c != null)
+                if (character_base != null)
                 {
-                    c.Hit(damage);
+                    character_base.Hit(damage);
                 }
             }
-            else if (h.collider.gameObject.layer == (int)Layers.BEAR_BASE)
+            else if (hit.collider.gameObject.layer == (int)Layers.BEAR_BASE)
             {
-                Base c2 = h.collider.transform.parent.GetComponent<Base>();
+                Base character_base = hit.collider.transform.parent.GetComponent<Base>();
                 int damage = damage_explode[damage_explode.Length - 1];
                 damage -= damage_reduction_value;
-                if (c2 != null)
+                if (character_base != null)
                 {
-                    c2.Hit(damage);
+                    character_base.Hit(damage);
                 }
             }
         }
@@ -370,11 +370,11 @@ public class BearC1Gun : CharacterController
     void updateIdle()
     {
         collider_manager.prepareCollidersList(transform.position.x, transform.position.y + character_height_half);
-        foreach (RaycastHit2D h in collider_manager.hit_list)
+        foreach (RaycastHit2D hit in collider_manager.hit_list)
         {
-            if (h.collider.gameObject.layer == (int)Layers.VAMPIRE)
+            if (hit.collider.gameObject.layer == (int)Layers.VAMPIRE)
             {
-                if (h.distance > 4f && h.distance <= settings.attack_radius)
+                if (hit.distance > 4f && hit.distance <= settings.attack_radius)
                 {
                     status = STATUS.ATTACK;
                     StartAnimation(0, anim_time_idle, true, true);
@@ -382,9 +382,9 @@ public class BearC1Gun : CharacterController
                     break;
                 }
             }
-            else if (h.collider.gameObject.layer == (int)Layers.VAMPIRE_BASE)
+            else if (hit.collider.gameObject.layer == (int)Layers.VAMPIRE_BASE)
             {
-                if (h.distance <= settings.attack_radius)
+                if (hit.distance <= settings.attack_radius)
                 {
                     status = STATUS.ATTACK;
                     StartAnimation(0, anim_time_idle, true, true);
@@ -398,11 +398,11 @@ public class BearC1Gun : CharacterController
     void UpdateWalk()
     {
         collider_manager.prepareCollidersList(transform.position.x, transform.position.y + character_height_half);
-        foreach (RaycastHit2D h in collider_manager.hit_list)
+        foreach (RaycastHit2D hit in collider_manager.hit_list)
         {
-            if (h.collider.gameObject.layer == (int)Layers.VAMPIRE && h.collider.GetType() == typeof(CapsuleCollider2D))
+            if (hit.collider.gameObject.layer == (int)Layers.VAMPIRE && hit.collider.GetType() == typeof(CapsuleCollider2D))
             {
-                if (h.distance <= settings.attack_radius)
+                if (hit.distance <= settings.attack_radius)
                 {
                     status = STATUS.ATTACK;
                     StartAnimation(0, anim_time_idle, true, true);
@@ -410,9 +410,9 @@ public class BearC1Gun : CharacterController
                     return;
                 }
             }
-            else if (h.collider.gameObject.layer == (int)Layers.VAMPIRE_BASE)
+            else if (hit.collider.gameObject.layer == (int)Layers.VAMPIRE_BASE)
             {
-                if (h.distance <= settings.attack_radius)
+                if (hit.distance <= settings.attack_radius)
                 {
                     status = STATUS.ATTACK;
                     StartAnimation(0, anim_time_idle, true, true);
@@ -457,16 +457,16 @@ public class BearC1Gun : CharacterController
             shoot_pause -= Time.deltaTime;
         }
         IN_BATTLE = false;
-        foreach (RaycastHit2D h in collider_manager.hit_list)
+        foreach (RaycastHit2D hit in collider_manager.hit_list)
         {
-            if (h.collider.gameObject.layer == (int)Layers.VAMPIRE &&
-                h.distance >= 4f || h.collider.gameObject.layer == (int)Layers.VAMPIRE_BASE)
+            if (hit.collider.gameObject.layer == (int)Layers.VAMPIRE &&
+                hit.distance >= 4f || hit.collider.gameObject.layer == (int)Layers.VAMPIRE_BASE)
             {
                 IN_BATTLE = true;
                 if (shoot_pause <= 0f)
                 {
                     shoot_pause = 4f;
-                    float pos_x = h.transform.position.x - h.collider.bounds.size.x / 2;
+                    float pos_x = hit.transform.position.x - hit.collider.bounds.size.x / 2;
                     Vector3 vec_pos = new Vector3(pos_x, gun_position.position.y, 0f);
                     StartAnimation(3, anim_time_attack, false, true);
                     SetListeners(() =>
@@ -475,9 +475,7 @@ public class BearC1Gun : CharacterController
                         });
                     animation_handler.AddActionInTime(anim_time_attack, () =>
                         {
-                            var position = vec_pos;
-
-                            InstantiateRabbit(position);
+                            InstantiateRabbit(vec_pos);
                         });
                     break;
                 }
@@ -509,9 +507,9 @@ public class BearC1Gun : CharacterController
     {
         fighting = false;
         if (characters.Count == 0) return;
-        foreach (CharacterController c in characters)
+        foreach (CharacterController character in characters)
         {
-            if (c != null && c.IN_BATTLE)
+            if (character != null && character.IN_BATTLE)
             {
                 fighting = true;
                 return;
@@ -524,10 +522,10 @@ public class BearC1Gun : CharacterController
     {
         get
         {
-            byte[] bt = new byte[4];
-            Tools.set(ref bt, 0, wait_timer);
-            Tools.set(ref bt, 1, shoot_pause);
-            return bt;
+            byte[] data = new byte[4];
+            Tools.set(ref data, 0, wait_timer);
+            Tools.set(ref data, 1, shoot_pause);
+            return data;
         }
         set
         {

@@ -7,7 +7,7 @@ public class BearC1Archer : CharacterController {
                       value_upgrade_damage;
 
     //ARROW
-    public static float arrow_vleocity;
+    public static float arrow_velocity;
     public static int[] arrow_damage;
 
     static readonly float anim_time_idle = 0.6f,
@@ -15,7 +15,7 @@ public class BearC1Archer : CharacterController {
                           anim_time_attack_delay = 0.3f,
                           anim_time_dying = 0.15f;
 
-    public static new CharacterSettings settings {
+    public static CharacterSettings settings {
         get {
             return SettingsObject.campaign_settings_1.BEARS[3];
         }
@@ -91,7 +91,7 @@ public class BearC1Archer : CharacterController {
         value_upgrade_damage = StepDamage * settings.Get<int>("upgrade_damage_value");
 
         arrow_damage = settings.Get<int[]>("damage_arrow");
-        arrow_vleocity = settings.Get<float>("velocity_arrow");
+        arrow_velocity = settings.Get<float>("velocity_arrow");
     }
 
     public override void OnAwake() {
@@ -139,7 +139,7 @@ public class BearC1Archer : CharacterController {
         return false;
     }
 
-    bool destroy_base = false, attack_ark = false, attack_hor = false;
+    bool destroy_base = false, attack_arc = false, attack_hor = false;
 
     Transform ap_horisontal, ap_arc;  //anchor point horisontal, arc
     float wait_timer = 0;
@@ -237,12 +237,12 @@ public class BearC1Archer : CharacterController {
 
     void updateIdle() {
         collider_manager.prepareCollidersList(transform.position.x, transform.position.y + character_height_half);
-        foreach (RaycastHit2D r in collider_manager.hit_list) {
-            switch (r.collider.gameObject.layer) {
+        foreach (RaycastHit2D hit in collider_manager.hit_list) {
+            switch (hit.collider.gameObject.layer) {
                 default:
                     break;
                 case (int)Layers.VAMPIRE: {
-                        attack_ark = false;
+                        attack_arc = false;
                         attack_hor = false;
 
                         setupAttack(collider_manager.friend_count);
@@ -250,7 +250,7 @@ public class BearC1Archer : CharacterController {
                         SetSpeed(0f, false);
                     } return;
                 case (int)Layers.VAMPIRE_BASE: {
-                        attack_ark = false;
+                        attack_arc = false;
                         attack_hor = false;
                         setupAttack(collider_manager.friend_count);
                         status = CharacterController.STATUS.ATTACK;
@@ -262,19 +262,19 @@ public class BearC1Archer : CharacterController {
 
     void updateWalk() {
         collider_manager.prepareCollidersList(transform.position.x, transform.position.y + character_height_half);
-        foreach (RaycastHit2D r in collider_manager.hit_list) {
-            switch (r.collider.gameObject.layer) {
+        foreach (RaycastHit2D hit in collider_manager.hit_list) {
+            switch (hit.collider.gameObject.layer) {
                 default:
                     break;
                 case (int)Layers.VAMPIRE: {
-                        attack_ark = false;
+                        attack_arc = false;
                         attack_hor = false;
                         setupAttack(collider_manager.friend_count);
                         status = CharacterController.STATUS.ATTACK;
                         SetSpeed(0f, false);
                     } return;
                 case (int)Layers.VAMPIRE_BASE: {
-                        attack_ark = false;
+                        attack_arc = false;
                         attack_hor = false;
                         setupAttack(collider_manager.friend_count);
                         status = CharacterController.STATUS.ATTACK;
@@ -292,8 +292,8 @@ public class BearC1Archer : CharacterController {
     }
 
     void attack() {
-        foreach (RaycastHit2D r in collider_manager.hit_list) {
-            switch (r.collider.gameObject.layer) {
+        foreach (RaycastHit2D hit in collider_manager.hit_list) {
+            switch (hit.collider.gameObject.layer) {
                 case (int)Layers.VAMPIRE: {
                         Vector2 origin = ap_horisontal.position; 
                         float start_height = 0;
@@ -302,19 +302,19 @@ public class BearC1Archer : CharacterController {
                             start_height = 25.4f;
                         }
 
-                        float position_hit_x = r.transform.position.x - r.collider.bounds.size.x/2f;
+                        float position_hit_x = hit.transform.position.x - hit.collider.bounds.size.x/2f;
                         Vector3 target = new Vector3(position_hit_x, origin.y, 0f);
 
-                        GameObject obj = Instantiate(GetGameObject(0));
-                        int damage_temp = value_upgrade_damage;
-                        damage_temp -= damage_reduction_value;
+                        GameObject arrow_object = Instantiate(GetGameObject(0));
+                        int damage = value_upgrade_damage;
+                        damage -= damage_reduction_value;
 
-                        ArrowController ac_tmp = obj.GetComponent<ArrowController>();
-                        if (ac_tmp)
-                            ac_tmp.Shoot(
+                        ArrowController arrow = arrow_object.GetComponent<ArrowController>();
+                        if (arrow)
+                            arrow.Shoot(
                                 origin, 
                                 target, 
-                                damage_temp,
+                                damage,
                                 start_height
                             );
 
@@ -327,19 +327,19 @@ public class BearC1Archer : CharacterController {
                             start_height = 25.4f;
                         }
 
-                        float position_hit_x = r.transform.position.x - r.collider.bounds.size.x/2f;
+                        float position_hit_x = hit.transform.position.x - hit.collider.bounds.size.x/2f;
                         Vector3 target = new Vector3(position_hit_x, origin.y, 0);
 
-                        GameObject obj = Instantiate(GetGameObject(0));
-                        int damage_temp = value_upgrade_damage;
-                        damage_temp -= damage_reduction_value;
+                        GameObject arrow_object = Instantiate(GetGameObject(0));
+                        int damage = value_upgrade_damage;
+                        damage -= damage_reduction_value;
 
-                        ArrowController ac_tmp = obj.GetComponent<ArrowController>();
-                        if (ac_tmp)
-                            ac_tmp.Shoot(
+                        ArrowController arrow = arrow_object.GetComponent<ArrowController>();
+                        if (arrow)
+                            arrow.Shoot(
                                 origin, 
                                 target, 
-                                damage_temp,
+                                damage,
                                 start_height
                             );
 
@@ -348,19 +348,19 @@ public class BearC1Archer : CharacterController {
         }
     }
 
-    void setupAttack(int frined_count) {
-        if (frined_count > 0) {
-            if (!attack_ark) {
+    void setupAttack(int friend_count) {
+        if (friend_count > 0) {
+            if (!attack_arc) {
                 StartAnimation(4, anim_time_attack, true, true);
                 animation_handler.AddActionInTime(0.6f, attack);
-                attack_ark = true;
+                attack_arc = true;
                 attack_hor = false;
             }
         } else {
             if (!attack_hor) {
                 StartAnimation(3, anim_time_attack, true, true);
                 animation_handler.AddActionInTime(0.6f, attack);
-                attack_ark = false;
+                attack_arc = false;
                 attack_hor = true;
             }
         }
