@@ -5,7 +5,7 @@ public class BearC2Deserter : CharacterController
 {
     public static int[] dynamite_damage;
     public static float dynamite_explode_radius;
-    public static float dinamite_explode_time;
+    public static float dynamite_explode_time;
     private static float bullet_velocity;
 
     private static readonly float anim_time_idle = 0.6f;
@@ -42,27 +42,27 @@ public class BearC2Deserter : CharacterController
         upgrade_damage_step = Tools.SetupAtLevel(settings.Get<int>("upgrade_damage_levels"), LevelManager.LEVEL);
         upgrade_damage_value = upgrade_damage_step * settings.Get<int>("upgrade_damage_value");
 
-        float temp_duration = Tools.GetLevelsCount(settings.Get<int>("upgrade_bomb_set_duration_levels")) * settings.Get<float>("upgrade_bomb_set_duration_value");
+        float full_duration = Tools.GetLevelsCount(settings.Get<int>("upgrade_bomb_set_duration_levels")) * settings.Get<float>("upgrade_bomb_set_duration_value");
         upgrade_bomb_set_step = Tools.SetupAtLevel(settings.Get<int>("upgrade_bomb_set_duration_levels"), LevelManager.LEVEL);
-        upgrade_bomb_set_value = temp_duration - (upgrade_bomb_set_step * settings.Get<float>("upgrade_bomb_set_duration_value"));
+        upgrade_bomb_set_value = full_duration - (upgrade_bomb_set_step * settings.Get<float>("upgrade_bomb_set_duration_value"));
 
         bullet_velocity = settings.Get<float>("bullet_velocity");
 
         dynamite_damage = settings.Get<int[]>("dynamite_damage");
         dynamite_explode_radius = settings.Get<float>("dynamite_explode_radius");
-        dinamite_explode_time = settings.Get<float>("dynamite_explode_time");
+        dynamite_explode_time = settings.Get<float>("dynamite_explode_time");
 
-        string TT = "##### Bear C2 Deserter #####\n";
-        TT += "upgrade_heal_point_levels: " + Tools.IntToArrayString(Tools.GetLevels(settings.Get<int>("upgrade_heal_point_levels"))) + "\n";
-        TT += "upgrade_heal_point_step: " + upgrade_heal_point_step + "\n";
-        TT += "upgrade_heal_point_value: " + upgrade_heal_point_value + "\n";
-        TT += "upgrade_damage_levels: " + Tools.IntToArrayString(Tools.GetLevels(settings.Get<int>("upgrade_damage_levels"))) + "\n";
-        TT += "upgrade_damage_step: " + upgrade_damage_step + "\n";
-        TT += "upgrade_damage_value: " + upgrade_damage_value + "\n";
-        TT += "upgrade_bomb_set_duration_levels: " + Tools.IntToArrayString(Tools.GetLevels(settings.Get<int>("upgrade_bomb_set_duration_levels"))) + "\n";
-        TT += "upgrade_bomb_set_step: " + upgrade_bomb_set_step + "\n";
-        TT += "upgrade_bomb_set_value: " + upgrade_bomb_set_value + "\n";
-        Debug.Log(TT);
+        string log = "##### Bear C2 Deserter #####\n";
+        log += "upgrade_heal_point_levels: " + Tools.IntToArrayString(Tools.GetLevels(settings.Get<int>("upgrade_heal_point_levels"))) + "\n";
+        log += "upgrade_heal_point_step: " + upgrade_heal_point_step + "\n";
+        log += "upgrade_heal_point_value: " + upgrade_heal_point_value + "\n";
+        log += "upgrade_damage_levels: " + Tools.IntToArrayString(Tools.GetLevels(settings.Get<int>("upgrade_damage_levels"))) + "\n";
+        log += "upgrade_damage_step: " + upgrade_damage_step + "\n";
+        log += "upgrade_damage_value: " + upgrade_damage_value + "\n";
+        log += "upgrade_bomb_set_duration_levels: " + Tools.IntToArrayString(Tools.GetLevels(settings.Get<int>("upgrade_bomb_set_duration_levels"))) + "\n";
+        log += "upgrade_bomb_set_step: " + upgrade_bomb_set_step + "\n";
+        log += "upgrade_bomb_set_value: " + upgrade_bomb_set_value + "\n";
+        Debug.Log(log);
     }
 
     public static void Upgrade(AI ai)
@@ -218,32 +218,32 @@ public class BearC2Deserter : CharacterController
                 SetListeners(() =>
                 {
                     PlaySound(2, 0.1f);
-                    GameObject i = Instantiate(GetGameObject(1), dynamite.position, Quaternion.identity);
+                    Instantiate(GetGameObject(1), dynamite.position, Quaternion.identity);
 
                     status = STATUS.WALK;
                     StartAnimation(1, frame_time_ms_walk);
-                    Color t = Color.white;
-                    t.a = 0.4f;
-                    SetChangeColor(t, 1);
+                    Color color = Color.white;
+                    color.a = 0.4f;
+                    SetChangeColor(color, 1);
                     SetSpeed(settings.movement_speed, true);
                 });
                 return;
             }
 
             collider_manager.prepareCollidersList(transform.position.x, transform.position.y + character_height_half);
-            foreach(RaycastHit2D h in collider_manager.hit_list)
-                if (h.collider.gameObject.layer == (int)Layers.BEAR)
+            foreach(RaycastHit2D hit in collider_manager.hit_list)
+                if (hit.collider.gameObject.layer == (int)Layers.BEAR)
                 {
-                    bool bo = h.collider.transform.GetComponent<CharacterController>().Settings.index == BearC2Sniper.settings.index;
-                    if (bo && h.distance <= settings.attack_radius)
+                    bool is_sniper = hit.collider.transform.GetComponent<CharacterController>().Settings.index == BearC2Sniper.settings.index;
+                    if (is_sniper && hit.distance <= settings.attack_radius)
                     {
                             status = STATUS.ATTACK;
                         StartAnimation(3, anim_time_attack);
                         animation_handler.AddActionInTime(0, () =>
                             {
-                                GameObject hit = Instantiate(GetGameObject(0), muzzle.position, Quaternion.identity);
-                                BulletController b = hit.GetComponent<BulletController>();
-                                b.Shoot(Vector2.left * bullet_velocity, 1280, settings.damage, VampireC2Officer.extra_damage + upgrade_damage_value);
+                                GameObject bullet = Instantiate(GetGameObject(0), muzzle.position, Quaternion.identity);
+                                BulletController bullet_controller = bullet.GetComponent<BulletController>();
+                                bullet_controller.Shoot(Vector2.left * bullet_velocity, 1280, settings.damage, VampireC2Officer.extra_damage + upgrade_damage_value);
                                 PlaySound(1, 0.3f);
                             });
                         SetSpeed(0, false);
@@ -288,19 +288,19 @@ public class BearC2Deserter : CharacterController
         get
         {
             byte[] state = null;
-            int value = 0;
-            Tools.set(ref value, 0, mining);
-            Tools.set(ref value, 1, action_hit == null);
-            Tools.set(ref state, 0, value);
+            int flags = 0;
+            Tools.set(ref flags, 0, mining);
+            Tools.set(ref flags, 1, action_hit == null);
+            Tools.set(ref state, 0, flags);
             Tools.set(ref state, 1, wait_timer);
             Tools.set(ref state, 2, visibility_time);
             return state;
         }
         set
         {
-            int server_state = Tools.getI(value, 0);
-            mining = Tools.getB(server_state, 0);
-            if (Tools.getB(server_state, 1)) action_hit = null;
+            int flags = Tools.getI(value, 0);
+            mining = Tools.getB(flags, 0);
+            if (Tools.getB(flags, 1)) action_hit = null;
             visibility_time = Tools.getF(value, 2);
 
             switch (status)
@@ -323,13 +323,13 @@ public class BearC2Deserter : CharacterController
                     {
                         SetListeners(() =>
                         {
-                            GameObject i = Instantiate(GetGameObject(1), dynamite.position, Quaternion.identity);
+                            Instantiate(GetGameObject(1), dynamite.position, Quaternion.identity);
 
                             status = STATUS.WALK;
                             StartAnimation(1, frame_time_ms_walk);
-                            Color t = Color.white;
-                            t.a = 0.4f;
-                            SetChangeColor(t, 1);
+                            Color color = Color.white;
+                            color.a = 0.4f;
+                            SetChangeColor(color, 1);
 
                             SetSpeed(settings.movement_speed, true);
                         });
@@ -342,9 +342,9 @@ public class BearC2Deserter : CharacterController
                         action_hit = null;
                         animation_handler.AddActionInTime(0, () =>
                         {
-                            GameObject hit = Instantiate(GetGameObject(0), muzzle.position, Quaternion.identity);
-                            BulletController b = hit.GetComponent<BulletController>();
-                            b.Shoot(Vector2.left * bullet_velocity, 1280, settings.damage, VampireC2Officer.extra_damage + upgrade_damage_value);
+                            GameObject bullet = Instantiate(GetGameObject(0), muzzle.position, Quaternion.identity);
+                            BulletController bullet_controller = bullet.GetComponent<BulletController>();
+                            bullet_controller.Shoot(Vector2.left * bullet_velocity, 1280, settings.damage, VampireC2Officer.extra_damage + upgrade_damage_value);
                         });
                     }
                     break;

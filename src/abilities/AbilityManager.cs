@@ -810,7 +810,7 @@ public class AbilityManager
             }
         }, () =>
         {
-            if (BearC2Pitcher.characters.Count > 0 && BearC2Pitcher.in_batlle)
+            if (BearC2Pitcher.characters.Count > 0 && BearC2Pitcher.in_battle)
                 return true;
 
             return false;
@@ -831,7 +831,7 @@ public class AbilityManager
             }
         }, () =>
         {
-            if (BearC2Pitcher.characters.Count > 0 && BearC2Pitcher.in_batlle)
+            if (BearC2Pitcher.characters.Count > 0 && BearC2Pitcher.in_battle)
                 return true;
 
             return false;

@@ -174,8 +174,8 @@ public class BearC2Bunny : CharacterController
                 {
                     shoot = true;
                     var bullet = Instantiate(GetGameObject(0), muzzle.position, Quaternion.identity);
-                    var s = bullet.GetComponent<BulletController>();
-                    s.Shoot(Vector2.right * 50, (1 << (int)Layers.VAMPIRE) | (1 << (int)Layers.VAMPIRE_BASE), settings.damage, 0, collider_id);
+                    var bullet_controller = bullet.GetComponent<BulletController>();
+                    bullet_controller.Shoot(Vector2.right * 50, (1 << (int)Layers.VAMPIRE) | (1 << (int)Layers.VAMPIRE_BASE), settings.damage, 0, collider_id);
                     PlaySound(1, 0.5f);
                 }
             }
@@ -195,8 +195,7 @@ public class BearC2Bunny : CharacterController
     private void Driling()
     {
         PlaySound(0, 0.25f);
-        var obj = Instantiate(GetGameObject(1), transform.position, Quaternion.identity);
-        var mine = obj.GetComponent<MineController>();
+        var mine = Instantiate(GetGameObject(1), transform.position, Quaternion.identity).GetComponent<MineController>();
         mine.Setup(Layers.VAMPIRE, mine_damage, 0);
         action = null;
         state = STATE.Driling;
@@ -214,23 +213,23 @@ public class BearC2Bunny : CharacterController
     {
         var cam = Camera.main.transform.GetComponent<CameraControl>();
         var pos = 0.0f;
-        var cou = 0.0f;
-        foreach (var villian in LevelManager.list_vampires)
+        var count = 0.0f;
+        foreach (var vampire in LevelManager.list_vampires)
         {
-            if (villian.FLYING || villian.DIE)
+            if (vampire.FLYING || vampire.DIE)
                 continue;
-            pos += villian.transform.position.x;
-            cou ++;
+            pos += vampire.transform.position.x;
+            count ++;
             var target = Instantiate(GetGameObject(2), muzzle.position, Quaternion.identity);
             var target_handler = target.GetComponent<CommandoTargetHandler>();
-            target_handler.Setup(null, villian.transform, delegate (GameObject prefab, Transform select, Transform button)
+            target_handler.Setup(null, vampire.transform, delegate (GameObject prefab, Transform select, Transform button)
             {
                 SetEnemy(select, button);
             }
             );
         }
-        if (cou > 0)
-            Camera.main.transform.GetComponent<CameraControl>().Move(new Vector2(pos / cou, 0));
+        if (count > 0)
+            Camera.main.transform.GetComponent<CameraControl>().Move(new Vector2(pos / count, 0));
     }
 
     private bool CheckHits()

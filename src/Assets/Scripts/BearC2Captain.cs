@@ -213,16 +213,16 @@ public class BearC2Captain : CharacterController
                                     var target = enemy_rays.hit_list[0];
                                     status = STATUS.ATTACK;
                                     attack_type = ATTACK._ARTILLERY;
-                                    artillery_traget = target.transform.position;
+                                    artillery_target = target.transform.position;
                                     animation_handler.Stop(false);
                                     SetSpeed(0, false);
                                     transform_id_call_artillery = gameObjectId;
                                     StartAnimation(5, anim_time_attack, false);
-                                    level_manger.BASE_BEAR.GetBearArtillery.Volly(artillery_traget);
+                                    level_manger.BASE_BEAR.GetBearArtillery.Volley(artillery_target);
                                     SetListeners(() =>
                                         {
                                             attack_type = ATTACK._GUN;
-                                            RunCoroutine(CorutineAttack());
+                                            RunCoroutine(CoroutineAttack());
                                             transform_id_call_artillery = 0;
                                         });
                                 }
@@ -234,7 +234,7 @@ public class BearC2Captain : CharacterController
                                 PlaySound(3, 0.5f);
                                 status = STATUS.ATTACK;
                                 attack_start_frame = 0;
-                                RunCoroutine(CorutineCallBunny());
+                                RunCoroutine(CoroutineCallBunny());
                             }
                             break;
                     }
@@ -333,7 +333,7 @@ public class BearC2Captain : CharacterController
         }
     }
 
-    private System.Collections.IEnumerator CorutineCallBunny()
+    private System.Collections.IEnumerator CoroutineCallBunny()
     {
         attack_type = ATTACK._BUNNY;
         int frame = attack_start_frame;
@@ -358,39 +358,39 @@ public class BearC2Captain : CharacterController
         }
         IN_BATTLE = true;
         attack_type = ATTACK._GUN;
-        RunCoroutine(CorutineAttack());
+        RunCoroutine(CoroutineAttack());
     }
 
     private void SelectCommandoTarget()
     {
         var pos = 0.0f;
-        var cou = 0.0f;
-        var spown_position = (Vector2)transform.position;
-        spown_position.y = 20;
-        foreach (var villian in LevelManager.list_vampires)
+        var count = 0.0f;
+        var spawn_position = (Vector2)transform.position;
+        spawn_position.y = 20;
+        foreach (var vampire in LevelManager.list_vampires)
         {
-            if (villian.FLYING || villian.DIE)
+            if (vampire.FLYING || vampire.DIE)
                 continue;
-            pos += villian.transform.position.x;
-            cou ++;
+            pos += vampire.transform.position.x;
+            count ++;
             var target = Instantiate(GetGameObject(2));
             var target_handler = target.GetComponent<CommandoTargetHandler>();
-            target_handler.Setup(GetGameObject(1), villian.transform, delegate(GameObject prefab, Transform select, Transform button)
+            target_handler.Setup(GetGameObject(1), vampire.transform, delegate(GameObject prefab, Transform select, Transform button)
             {
-                var bunny = Instantiate(prefab, spown_position, Quaternion.identity);
+                var bunny = Instantiate(prefab, spawn_position, Quaternion.identity);
                 var bunny_handler = bunny.GetComponent<BearC2Bunny>();
                 bunny_handler.SetEnemy(select, button);
                 transform_id_call_commandos = 0;
             }
             );
         }
-        if (cou > 0)
-            Camera.main.transform.GetComponent<CameraControl>().Move(new Vector2(pos / cou, 0));
+        if (count > 0)
+            Camera.main.transform.GetComponent<CameraControl>().Move(new Vector2(pos / count, 0));
         else
             transform_id_call_commandos = 0;
     }
 
-    private System.Collections.IEnumerator CorutineAttack()
+    private System.Collections.IEnumerator CoroutineAttack()
     {
         attack_type = ATTACK._GUN;
 
@@ -465,8 +465,8 @@ public class BearC2Captain : CharacterController
                     if (frame == 1)
                     {
                         var bullet = Instantiate(GetGameObject(0), muzzle.position, Quaternion.identity);
-                        var s = bullet.GetComponent<BulletController>();
-                        s.Shoot(Vector2.right * bullet_speed, (1 << (int)Layers.VAMPIRE) | (1 << (int)Layers.VAMPIRE_BASE), settings.damage, value_upgrade_damage);
+                        var bullet_controller = bullet.GetComponent<BulletController>();
+                        bullet_controller.Shoot(Vector2.right * bullet_speed, (1 << (int)Layers.VAMPIRE) | (1 << (int)Layers.VAMPIRE_BASE), settings.damage, value_upgrade_damage);
                         PlaySound(1, 0.3f);
                     }
                 }
@@ -491,7 +491,7 @@ public class BearC2Captain : CharacterController
                 if (ray.distance <= settings.attack_radius)
                 {
                     status = STATUS.ATTACK;
-                    RunCoroutine(CorutineAttack());
+                    RunCoroutine(CoroutineAttack());
                     IN_BATTLE = true;
                     return;
                 } 
@@ -502,7 +502,7 @@ public class BearC2Captain : CharacterController
                 {
                     status = STATUS.ATTACK;
                     IN_BATTLE = true;
-                    RunCoroutine(CorutineAttack());
+                    RunCoroutine(CoroutineAttack());
                     return;
                 }
             }
@@ -517,7 +517,7 @@ public class BearC2Captain : CharacterController
     private float wait_timer = 0;
     private int attack_start_frame;
 
-    private Vector2 artillery_traget;
+    private Vector2 artillery_target;
     public override byte[] SetupState
     {
         get
@@ -526,8 +526,8 @@ public class BearC2Captain : CharacterController
             Tools.set(ref data, 0, wait_timer);
             Tools.set(ref data, 1, attack_start_frame);
             Tools.set(ref data, 2, (int)attack_type);
-            Tools.set(ref data, 3, artillery_traget.x);
-            Tools.set(ref data, 4, artillery_traget.y);
+            Tools.set(ref data, 3, artillery_target.x);
+            Tools.set(ref data, 4, artillery_target.y);
             Tools.set(ref data, 5, transform_id_call_commandos);
             return data;
         }
@@ -541,16 +541,16 @@ public class BearC2Captain : CharacterController
                 switch (attack_type)
                 {
                     case ATTACK._GUN:
-                        RunCoroutine(CorutineAttack());
+                        RunCoroutine(CoroutineAttack());
                         break;
                     case ATTACK._ARTILLERY:
                         attack_start_frame = Tools.getI(value, 1);
-                        artillery_traget = new Vector2(Tools.getF(value, 3), Tools.getF(value, 4));
+                        artillery_target = new Vector2(Tools.getF(value, 3), Tools.getF(value, 4));
                         transform_id_call_artillery = gameObjectId;
                         SetListeners(() =>
                         {
                             attack_type = ATTACK._GUN;
-                            RunCoroutine(CorutineAttack());
+                            RunCoroutine(CoroutineAttack());
                             transform_id_call_artillery = 0;
                         });
                         break;
@@ -559,7 +559,7 @@ public class BearC2Captain : CharacterController
                         transform_id_call_commandos = Tools.getI(value, 5);
                         if (transform_id_call_commandos != 0 && 
                             transform_id_call_commandos == gameObjectIdOld)
-                            RunCoroutine(CorutineCallBunny());
+                            RunCoroutine(CoroutineCallBunny());
                         break;
                 }
             }

@@ -47,7 +47,7 @@ public class BearC2Artillery : MonoBehaviour
         }
     }
 
-    public void Volly(Vector2 target)
+    public void Volley(Vector2 target)
     {
         if (state == STATE.CLOSE)
         {
@@ -55,7 +55,7 @@ public class BearC2Artillery : MonoBehaviour
             current_frame = 0;
             current_timer = 0;
             this.target = target;
-            routine = VollyCoroutine();
+            routine = VolleyCoroutine();
             StartCoroutine(routine);
         }
     }
@@ -84,7 +84,7 @@ public class BearC2Artillery : MonoBehaviour
                 {
                     StopCoroutine(routine);
                 }
-                routine = VollyCoroutine();
+                routine = VolleyCoroutine();
                 StartCoroutine(routine);
             }
             else
@@ -92,7 +92,7 @@ public class BearC2Artillery : MonoBehaviour
         }
     }
 
-    IEnumerator VollyCoroutine()
+    IEnumerator VolleyCoroutine()
     {
         int frame = current_frame;
         float timer = current_timer;
@@ -199,11 +199,10 @@ public class BearC2Artillery : MonoBehaviour
 
     void InstantiateShell(Vector2 source, Vector2 target)
     {
-        GameObject obj = GameObject.Instantiate(shell, source, Quaternion.identity);
-        ShellController sctipt = obj.GetComponent<ShellController>();
+        ShellController shell_controller = GameObject.Instantiate(shell, source, Quaternion.identity).GetComponent<ShellController>();
 
         Vector3 force = BallisticVelHeight(45, source, target);
-        sctipt.Shoot(force, source);
+        shell_controller.Shoot(force, source);
 
         SoundManager.PlaySound(audio_source, shootClip, 0.3f);
     }
@@ -211,14 +210,13 @@ public class BearC2Artillery : MonoBehaviour
     Vector2 BallisticVelHeight(float angle_deg, Vector2 source, Vector2 target)
     {
 
-        float Vy = Physics.gravity.magnitude;
+        float gravity = Physics.gravity.magnitude;
 
         float rad = angle_deg * Mathf.Deg2Rad;
         float dirX = Mathf.Abs(source.x - target.x);
         float dirY = source.y - target.y;
-        float Vx = 1 / Mathf.Cos(rad) * Mathf.Sqrt(0.5f * Vy * Mathf.Pow(dirX, 2) / (dirX * Mathf.Tan(rad) + dirY));
-        Vector2 Vxy = new Vector2(Vx * Mathf.Cos(rad), Vx * Mathf.Sin(rad));
-        return Vxy;
+        float Vx = 1 / Mathf.Cos(rad) * Mathf.Sqrt(0.5f * gravity * Mathf.Pow(dirX, 2) / (dirX * Mathf.Tan(rad) + dirY));
+        return new Vector2(Vx * Mathf.Cos(rad), Vx * Mathf.Sin(rad));
 
     }
 }

@@ -2,9 +2,6 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 
-using float3 = UnityEngine.Vector3;
-using float2 = UnityEngine.Vector2;
-
 public class BearC2Box : CharacterController {
 	public static List<CharacterController> characters = new List<CharacterController> ();
 
@@ -120,7 +117,7 @@ public class BearC2Box : CharacterController {
 		status = STATUS.WALK;
 		StartAnimation (2, frame_time_ms_walk, true, true);
 			
-		collider_manager = new Tools.ColliderManager(transform.GetInstanceID(), settings.attack_radius, float2.right, 2560, Layers.BEAR);
+		collider_manager = new Tools.ColliderManager(transform.GetInstanceID(), settings.attack_radius, Vector2.right, 2560, Layers.BEAR);
 		place_collider = transform.Find ("place").GetComponent<BoxCollider2D> ();
 	}
 
@@ -250,7 +247,7 @@ public class BearC2Box : CharacterController {
 		}
 	}
 
-	float2 position_punch_start;
+	Vector2 position_punch_start;
 
 	IEnumerator UpdatePush() {
 		position_punch_start = transform.position;
@@ -379,13 +376,13 @@ public class BearC2Box : CharacterController {
 			} else {
 				
 				jump_duration += Time.deltaTime;
-				float val = (jump_duration / jump_time);
-				float y_offset = Mathf.Sin (val * Mathf.PI) * jump_hight;
-				float2 position = new float2 (transform.position.x, y_offset + y);
+				float progress = (jump_duration / jump_time);
+				float y_offset = Mathf.Sin (progress * Mathf.PI) * jump_hight;
+				Vector2 position = new Vector2 (transform.position.x, y_offset + y);
 				transform.position = position;
-				place_collider.transform.position = new float2 (transform.position.x, 0);
+				place_collider.transform.position = new Vector2 (transform.position.x, 0);
 
-				frame = 3 + (int)(val * 11);
+				frame = 3 + (int)(progress * 11);
 				if (frame >= GetSpriteSequence (5).Length)
 					frame = GetSpriteSequence (5).Length - 1;
 				
@@ -396,7 +393,7 @@ public class BearC2Box : CharacterController {
 		FLYING = false;
 		PlaySound (2);
 		place_collider.enabled = false;
-		place_collider.transform.position = new float2 (transform.position.x, 0);
+		place_collider.transform.position = new Vector2 (transform.position.x, 0);
 
 		GameObject go_shock_wave = Instantiate (GetGameObject(0));
 
@@ -407,7 +404,7 @@ public class BearC2Box : CharacterController {
 		timer = 0;
 
 		int[] ids = new int[5];
-		int i_ids = 0;
+		int id_count = 0;
 
 		if (CharacterLeft != null && CharacterLeft.transform.gameObject.layer == (int)Layers.VAMPIRE)
 			CharacterLeft.Kill ();
@@ -420,13 +417,13 @@ public class BearC2Box : CharacterController {
 			if (Pause) {
 			} else {
 				
-				var hits = Tools.hitsVector (new float2(transform.position.x, character_height_half), float2.right, (timer)*shock_wave_lenght, 2560, Color.yellow);
+				var hits = Tools.hitsVector (new Vector2(transform.position.x, character_height_half), Vector2.right, (timer)*shock_wave_lenght, 2560, Color.yellow);
 
 				foreach (RaycastHit2D hit in hits) {
 				
 					bool already_hit = false;
-					foreach (int ID in ids) {
-						if (hit.collider.gameObject.GetInstanceID () == ID) {
+					foreach (int id in ids) {
+						if (hit.collider.gameObject.GetInstanceID () == id) {
 							already_hit = true;
 							break;
 						}
@@ -440,22 +437,22 @@ public class BearC2Box : CharacterController {
 						CharacterController character = hit.collider.transform.GetComponent<CharacterController>();
 						
 						if (character != null) {
-							int value = shock_wave_damage[character.Settings.index] + value_upgrade_ability_wave_damage;
-							hit.collider.transform.GetComponent<CharacterController> ().Hit (value);
+							int damage = shock_wave_damage[character.Settings.index] + value_upgrade_ability_wave_damage;
+							hit.collider.transform.GetComponent<CharacterController> ().Hit (damage);
 
-							if (i_ids < ids.Length) {
-								ids [i_ids] = hit.collider.gameObject.GetInstanceID ();
-								i_ids++;
+							if (id_count < ids.Length) {
+								ids [id_count] = hit.collider.gameObject.GetInstanceID ();
+								id_count++;
 							}
 						}
 						
 					} else if (hit.collider.gameObject.layer == (int)Layers.VAMPIRE_BASE) {
-						int value = shock_wave_damage[settings.damage.Length-1] + value_upgrade_ability_wave_damage;
-						hit.collider.transform.parent.GetComponent<Base> ().Hit (value);
+						int damage = shock_wave_damage[settings.damage.Length-1] + value_upgrade_ability_wave_damage;
+						hit.collider.transform.parent.GetComponent<Base> ().Hit (damage);
 
-						if (i_ids < ids.Length) {
-							ids [i_ids] = hit.collider.gameObject.GetInstanceID ();
-							i_ids++;
+						if (id_count < ids.Length) {
+							ids [id_count] = hit.collider.gameObject.GetInstanceID ();
+							id_count++;
 						}	
 					}
 				}
@@ -463,7 +460,7 @@ public class BearC2Box : CharacterController {
 				timer += Time.deltaTime;
 			}
 		} 
-		float2 vec = transform.position;
+		Vector2 vec = transform.position;
 		vec.y = 0;
 
 		transform.position = vec;
@@ -484,9 +481,7 @@ public class BearC2Box : CharacterController {
 	void updateWalk() {
 		collider_manager.prepareCollidersList(transform.position.x, transform.position.y+character_height_half);
 
-		List<RaycastHit2D> list = collider_manager.hit_list; 
-
-		foreach (RaycastHit2D hit in list) {
+		foreach (RaycastHit2D hit in collider_manager.hit_list) {
 			if (hit.collider.gameObject.layer == (int)Layers.VAMPIRE) {
 				if (hit.distance <= settings.attack_radius) {
 					status = STATUS.ATTACK;
@@ -512,7 +507,7 @@ public class BearC2Box : CharacterController {
 				}
 			}
 		}
-		transform.position = new float3 (transform.position.x + Time.deltaTime * GetSpeed, transform.position.y, transform.position.z);
+		transform.position = new Vector3 (transform.position.x + Time.deltaTime * GetSpeed, transform.position.y, transform.position.z);
 		if (!isMoving) {
 			status = STATUS.QUEUE;
 			StartAnimation (0, anim_time_idle, true, true);
@@ -525,11 +520,11 @@ public class BearC2Box : CharacterController {
 				{
 					CharacterController character = hit.collider.transform.GetComponent<CharacterController> ();
 					if (character != null) {
-						int value = settings.damage[character.Settings.index];
-						value += value_upgrade_damage;
-						value -= damage_reduction_value;
-						if (value > 0) {
-							character.Hit (value);
+						int damage = settings.damage[character.Settings.index];
+						damage += value_upgrade_damage;
+						damage -= damage_reduction_value;
+						if (damage > 0) {
+							character.Hit (damage);
 							PlaySound (0, 0.25f, 0, false, true);
 						}
 						return;
@@ -537,12 +532,12 @@ public class BearC2Box : CharacterController {
 				}
 			} else if (hit.collider.gameObject.layer == (int)Layers.VAMPIRE_BASE) {
 				{
-					int value = settings.damage[settings.damage.Length-1];
-					value += value_upgrade_damage;
-					value -= damage_reduction_value;
+					int damage = settings.damage[settings.damage.Length-1];
+					damage += value_upgrade_damage;
+					damage -= damage_reduction_value;
 					Base @base = hit.collider.transform.parent.GetComponent<Base> ();
 					if (@base != null) {
-						@base.Hit (value);
+						@base.Hit (damage);
 						PlaySound (0, 0.25f, 0, false, true);
 					}
 				}
@@ -589,7 +584,7 @@ public class BearC2Box : CharacterController {
 				break;
 			case STATUS.JUMP:
 				{
-					float2 position = transform.position;
+					Vector2 position = transform.position;
 					position.y = 0;
 					transform.position = position;
 					RunCoroutine (UpdateJump ());
@@ -597,7 +592,7 @@ public class BearC2Box : CharacterController {
 				}
 			case STATUS.PUNCH:
 				{
-					transform.position = new float3 (Tools.getF (value, 1), Tools.getF (value, 2));
+					transform.position = new Vector3 (Tools.getF (value, 1), Tools.getF (value, 2));
 					RunCoroutine (UpdatePush ());
 					break;
 				}

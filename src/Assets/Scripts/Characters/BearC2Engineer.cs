@@ -202,14 +202,14 @@ public class BearC2Engineer : CharacterController
 
 
         collide_sunrise.prepareCollidersList(transform.position.x, transform.position.y + character_height_half);
-        int max_count = 0;
+        int hit_count = 0;
 
         PlaySound((int)SOUND.ABILITY_SUNRISE, 0.5f, 0, false, true);
         foreach (RaycastHit2D hit in collide_sunrise.hit_list)
         {
-            if (max_count > 2) break;
+            if (hit_count > 2) break;
 
-            switch (max_count)
+            switch (hit_count)
             {
                 case 0:
                     transform_effect_sunrise_0.position = new Vector3(hit.collider.transform.position.x, 0, 0);
@@ -224,7 +224,7 @@ public class BearC2Engineer : CharacterController
                     particles_effect_sunrise_2.Play();
                     break;
             }
-            max_count++;
+            hit_count++;
         }
 
         while (ability_sunrise)
@@ -240,11 +240,11 @@ public class BearC2Engineer : CharacterController
 
                 collide_sunrise.prepareCollidersList(transform.position.x, transform.position.y + character_height_half);
 
-                max_count = 0;
+                hit_count = 0;
 
                 foreach (RaycastHit2D hit in collide_sunrise.hit_list)
                 {
-                    if (max_count > 2) break;
+                    if (hit_count > 2) break;
                     if (hit.collider.gameObject.layer == (int)Layers.VAMPIRE) // Soldier
                     {
                         CharacterController soldier = hit.collider.transform.GetComponent<CharacterController>();
@@ -255,7 +255,7 @@ public class BearC2Engineer : CharacterController
                             {
                                 soldier.Hit(damage);
 
-                                switch (max_count)
+                                switch (hit_count)
                                 {
                                     case 0:
                                         transform_effect_sunrise_0.position = new Vector3(hit.collider.transform.position.x, 0, 0);
@@ -271,18 +271,18 @@ public class BearC2Engineer : CharacterController
                                         break;
                                 }
 
-                                max_count++;
+                                hit_count++;
                             }
                         }
                     }
                     else if (hit.collider.gameObject.layer == (int)Layers.VAMPIRE_BASE) // BASE
                     {
-                        Base b = hit.collider.transform.parent.GetComponent<Base>();
-                        if (b != null)
+                        Base character_base = hit.collider.transform.parent.GetComponent<Base>();
+                        if (character_base != null)
                         {
                             int damage = settings.damage[settings.damage.Length - 1] + value_upgrade_sunrise_damage;
-                            b.Hit(damage);
-                            max_count++;
+                            character_base.Hit(damage);
+                            hit_count++;
                         }
                     }
                 }
@@ -734,13 +734,13 @@ public class BearC2Engineer : CharacterController
         get
         {
             int ability_flags = 0;
-            Tools.set(ref ability_flags, (byte)0, ability_sunrise);
-            Tools.set(ref ability_flags, (byte)1, ability_treats);
+            Tools.set(ref ability_flags, 0, ability_sunrise);
+            Tools.set(ref ability_flags, 1, ability_treats);
 
-            byte[] returning = null;
-            Tools.set(ref returning, 0, wait_timer);
-            Tools.set(ref returning, 1, ability_flags);
-            return returning;
+            byte[] data = null;
+            Tools.set(ref data, 0, wait_timer);
+            Tools.set(ref data, 1, ability_flags);
+            return data;
         }
         set
         {

@@ -149,16 +149,15 @@ public class BearC2Gunner : MonoBehaviour {
 
         anim_handler = new SpriteAnimationHandler(sr_main_frame);
 
-        STAGE = _DUTI;
+        STAGE = _DUTY;
     }
 
     void Start()
     {
-        GameObject oLEVEL = GameObject.Find("Level");
-        if(oLEVEL != null)
+        GameObject level = GameObject.Find("Level");
+        if(level != null)
         {
-            LevelManager oMNG = oLEVEL.GetComponent<LevelManager>();
-            bear_base = oMNG.BASE_BEAR;
+            bear_base = level.GetComponent<LevelManager>().BASE_BEAR;
         }
     }
 
@@ -177,7 +176,7 @@ public class BearC2Gunner : MonoBehaviour {
 
     
 
-    void _DUTI()
+    void _DUTY()
     {
         body.gameObject.SetActive(false);
         main_frame.gameObject.SetActive(true);
@@ -244,11 +243,11 @@ public class BearC2Gunner : MonoBehaviour {
                             sr_belts.sprite = sprites[5];
 
 
-                            GameObject bullet_GO = Instantiate(bullet, muzzle.position, Quaternion.Euler(0, 0, -angle)) as GameObject;
-                            BulletController bullet_CONTROLLER = bullet_GO.GetComponent<BulletController>();
+                            GameObject bullet_object = Instantiate(bullet, muzzle.position, Quaternion.Euler(0, 0, -angle));
+                            BulletController bullet_controller = bullet_object.GetComponent<BulletController>();
 
                             Vector2 dir = Quaternion.Euler(0, 0, -angle) * Vector2.right;
-                            bullet_CONTROLLER.Shoot(dir * 50, (deserter_detect && bLowHP) ? ((1 << (int)CharacterController.Layers.VAMPIRE) | (1 << (int)CharacterController.Layers.VAMPIRE_BASE) | (1 << (int)CharacterController.Layers.OBJECT) | (1 << (int)CharacterController.Layers.HIDDEN)) : (1 << (int)CharacterController.Layers.VAMPIRE), settings.damage, value_upgrade_damage);
+                            bullet_controller.Shoot(dir * 50, (deserter_detect && bLowHP) ? ((1 << (int)CharacterController.Layers.VAMPIRE) | (1 << (int)CharacterController.Layers.VAMPIRE_BASE) | (1 << (int)CharacterController.Layers.OBJECT) | (1 << (int)CharacterController.Layers.HIDDEN)) : (1 << (int)CharacterController.Layers.VAMPIRE), settings.damage, value_upgrade_damage);
 
                             SoundManager.PlaySound(audio_source, audio_source.clip);
                         }
@@ -272,7 +271,7 @@ public class BearC2Gunner : MonoBehaviour {
             }
         }
 
-        STAGE = _DUTI;
+        STAGE = _DUTY;
     }
 
     void setAngle(float angle,bool shoot) {

@@ -70,8 +70,8 @@ public class BearC2Katiusha : CharacterController {
     }
 
     public static float rocket_damage_radius;
-    public static float rocker_velocity_power;
-    public static float rocker_fuel;
+    public static float rocket_velocity_power;
+    public static float rocket_fuel;
 
     public static void SetupStaticData() {
         characters.Clear();
@@ -81,8 +81,8 @@ public class BearC2Katiusha : CharacterController {
         value_upgrade_damage = StepDamage * settings.Get<int>("upgrade_damage_value");
 
         rocket_damage_radius = settings.Get<float>("rocket_damage_radius");
-        rocker_velocity_power = settings.Get<float>("rocket_velocity_power");
-        rocker_fuel = settings.Get<float>("rocket_fuel");
+        rocket_velocity_power = settings.Get<float>("rocket_velocity_power");
+        rocket_fuel = settings.Get<float>("rocket_fuel");
     }
     
 
@@ -161,12 +161,12 @@ public class BearC2Katiusha : CharacterController {
                     animation_handler.AddActionInTime(anim_time_attack_delay, () => {
                         if (hit)
                         {
-                            GameObject missile = GameObject.Instantiate(GetGameObject(0), muzzle_top.position, Quaternion.identity) as GameObject;
+                            GameObject missile = GameObject.Instantiate(GetGameObject(0), muzzle_top.position, Quaternion.identity);
                             HomingMissilesController missile_controller = missile.GetComponent<HomingMissilesController>();
 
                             missile_controller.Launch(hit.collider.gameObject.transform, muzzle_top.up);
 
-                            GameObject missile2 = GameObject.Instantiate(GetGameObject(0), muzzle_bottom.position, Quaternion.identity) as GameObject;
+                            GameObject missile2 = GameObject.Instantiate(GetGameObject(0), muzzle_bottom.position, Quaternion.identity);
                             HomingMissilesController missile_controller2 = missile2.GetComponent<HomingMissilesController>();
 
                             missile_controller2.Launch(hit.collider.gameObject.transform, muzzle_bottom.up);
@@ -209,12 +209,12 @@ public class BearC2Katiusha : CharacterController {
                 animation_handler.AddActionInTime(anim_time_attack_delay, () => {
                     if(character_controller != null)
                     {
-                        GameObject missile = GameObject.Instantiate(GetGameObject(0), muzzle_top.position, Quaternion.identity) as GameObject;
+                        GameObject missile = GameObject.Instantiate(GetGameObject(0), muzzle_top.position, Quaternion.identity);
                         HomingMissilesController missile_controller = missile.GetComponent<HomingMissilesController>();
 
                         missile_controller.Launch(character_controller.gameObject.transform, muzzle_top.up);
 
-                        GameObject missile2 = GameObject.Instantiate(GetGameObject(0), muzzle_bottom.position, Quaternion.identity) as GameObject;
+                        GameObject missile2 = GameObject.Instantiate(GetGameObject(0), muzzle_bottom.position, Quaternion.identity);
                         HomingMissilesController missile_controller2 = missile2.GetComponent<HomingMissilesController>();
 
                         missile_controller2.Launch(character_controller.gameObject.transform, muzzle_bottom.up);

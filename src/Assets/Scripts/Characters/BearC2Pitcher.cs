@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using UnityEngine;
 public class BearC2Pitcher : CharacterController {
     public static List<CharacterController> characters = new List<CharacterController>();
-    public static bool in_batlle = false;
+    public static bool in_battle = false;
     #region upgrade stuff
     public static CharacterSettings settings {
         get {
@@ -318,10 +318,10 @@ public class BearC2Pitcher : CharacterController {
         IN_BATTLE = false;
     }
     public static void UpdateBattleStatus() {
-        in_batlle = false;
-        foreach (CharacterController c in characters) {
-            if (c != null && !c.DIE && c.IN_BATTLE) {
-                in_batlle = true;
+        in_battle = false;
+        foreach (CharacterController character in characters) {
+            if (character != null && !character.DIE && character.IN_BATTLE) {
+                in_battle = true;
                 break;
             }
         }

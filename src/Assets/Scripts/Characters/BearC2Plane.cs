@@ -210,20 +210,20 @@ public class BearC2Plane : CharacterController
                                 if (hit.collider.gameObject.layer == (int)Layers.VAMPIRE && hit.collider.GetType() == typeof(CapsuleCollider2D))
                                 {
 
-                                    CharacterController С = hit.collider.transform.GetComponent<CharacterController>();
-                                    var damage = settings.damage[С.Settings.index];
-                                    if (С != null && damage != 0)
+                                    CharacterController character = hit.collider.transform.GetComponent<CharacterController>();
+                                    var damage = settings.damage[character.Settings.index];
+                                    if (character != null && damage != 0)
                                     {
-                                        С.Hit(damage);
+                                        character.Hit(damage);
                                     }
                                 }
                                 else if (hit.collider.gameObject.layer == (int)Layers.VAMPIRE_BASE)
                                 {
-                                    Base B = hit.collider.transform.parent.GetComponent<Base>();
+                                    Base character_base = hit.collider.transform.parent.GetComponent<Base>();
                                     var damage = settings.damage[settings.damage.Length - 1];
-                                    if (B != null)
+                                    if (character_base != null)
                                     {
-                                        B.Hit(damage);
+                                        character_base.Hit(damage);
                                     }
                                 }
                             }
@@ -307,8 +307,8 @@ public class BearC2Plane : CharacterController
 
         if (angle == 0)
         {
-            Vector2 f = aim_target * settings.movement_speed * Time.deltaTime;
-            transform.position = new Vector2(transform_position.x + f.x, transform_position.y + f.y);
+            Vector2 step = aim_target * settings.movement_speed * Time.deltaTime;
+            transform.position = new Vector2(transform_position.x + step.x, transform_position.y + step.y);
 
             return rotation;
         }
@@ -380,40 +380,40 @@ public class BearC2Plane : CharacterController
         {
             if (hit.collider.gameObject.layer == (int)Layers.VAMPIRE && hit.collider.GetType() == typeof(CapsuleCollider2D))
             {
-                CharacterController С = hit.collider.transform.GetComponent<CharacterController>();
-                if (С != null)
+                CharacterController character = hit.collider.transform.GetComponent<CharacterController>();
+                if (character != null)
                 {
-                    var damage = damage_explode[С.Settings.index];
-                    С.Hit(damage);
+                    var damage = damage_explode[character.Settings.index];
+                    character.Hit(damage);
                 }
             }
             if (hit.collider.gameObject.layer == (int)Layers.BEAR && hit.collider.GetType() == typeof(CapsuleCollider2D))
             {
-                CharacterController С = hit.collider.transform.GetComponent<CharacterController>();
-                if (С != null)
+                CharacterController character = hit.collider.transform.GetComponent<CharacterController>();
+                if (character != null)
                 {
-                    var damage = damage_explode[С.Settings.index];
-                    С.Hit(damage);
+                    var damage = damage_explode[character.Settings.index];
+                    character.Hit(damage);
                 }
             }
             else if (hit.collider.gameObject.layer == (int)Layers.VAMPIRE_BASE)
             {
-                Base B = hit.collider.transform.parent.GetComponent<Base>();
+                Base character_base = hit.collider.transform.parent.GetComponent<Base>();
                 var damage = damage_explode[damage_explode.Length - 1];
 
-                if (B != null)
+                if (character_base != null)
                 {
-                    B.Hit(damage);
+                    character_base.Hit(damage);
                 }
             }
             else if (hit.collider.gameObject.layer == (int)Layers.BEAR_BASE)
             {
-                Base B = hit.collider.transform.parent.GetComponent<Base>();
+                Base character_base = hit.collider.transform.parent.GetComponent<Base>();
                 var damage = damage_explode[damage_explode.Length - 1];
                 damage -= damage_reduction_value;
-                if (B != null)
+                if (character_base != null)
                 {
-                    B.Hit(damage);
+                    character_base.Hit(damage);
                 }
             }
         }

@@ -26,7 +26,7 @@ public class HomingMissilesController : Item
 
 	public override void OnAwake()
     {
-		fuel_volume = BearC2Katiusha.rocker_fuel + UnityEngine.Random.value;
+		fuel_volume = BearC2Katiusha.rocket_fuel + UnityEngine.Random.value;
 
 		audio_source = GetComponent<AudioSource>();
 		sprite_renderer = transform.GetComponent<SpriteRenderer>();

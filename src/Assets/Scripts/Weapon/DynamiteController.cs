@@ -26,7 +26,7 @@ public class DynamiteController : Item {
 		contact_filter = new ContactFilter2D();
 		contact_filter.useTriggers = true;
 		contact_filter.SetLayerMask (1 << 8);
-		explode_timer = BearC2Deserter.dinamite_explode_time;
+		explode_timer = BearC2Deserter.dynamite_explode_time;
 
         audio_source = GetComponent<AudioSource>();
         SoundManager.PlaySound(audio_source, clipTimer, 1, 0, true, true);
