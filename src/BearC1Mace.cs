@@ -78,7 +78,7 @@ public class BearC1Mace : CharacterController {
         setupHP = settings.heal_point + value_upgrade_life;
         status = STATUS.WALK;
         StartAnimation(1, frame_time_ms_walk, true, true);
-        this.collider_manager = new Tools.ColliderManager(this.transform.GetInstanceID(), settings.attack_radius, Vector2.right, 2560, Layers.BEAR);
+        this.collider_manager = new Tools.ColliderManager(this.transform.GetInstanceID(), settings.attack_radius, Vector2.right, BASE_LAYER, Layers.BEAR);
     }
 
     override public CharacterSettings Settings { get { return settings; } }

@@ -102,7 +102,7 @@ public class BearC2Deserter : CharacterController
         StartAnimation(1, frame_time_ms_walk);
         status = STATUS.WALK;
 
-        collider_manager = new Tools.ColliderManager(transform.GetInstanceID(), settings.attack_radius, Vector2.left, 256, Layers.VAMPIRE);
+        collider_manager = new Tools.ColliderManager(transform.GetInstanceID(), settings.attack_radius, Vector2.left, BEAR_LAYER, Layers.VAMPIRE);
         muzzle = transform.Find("muzzle");
         dynamite = transform.Find("dynamite");
     }
@@ -243,7 +243,7 @@ public class BearC2Deserter : CharacterController
                             {
                                 GameObject bullet = Instantiate(GetGameObject(0), muzzle.position, Quaternion.identity);
                                 BulletController bullet_controller = bullet.GetComponent<BulletController>();
-                                bullet_controller.Shoot(Vector2.left * bullet_velocity, 1280, settings.damage, VampireC2Officer.extra_damage + upgrade_damage_value);
+                                bullet_controller.Shoot(Vector2.left * bullet_velocity, SIDE_ENEMY_IMPACT, settings.damage, VampireC2Officer.extra_damage + upgrade_damage_value);
                                 PlaySound(1, 0.3f);
                             });
                         SetSpeed(0, false);
@@ -344,7 +344,7 @@ public class BearC2Deserter : CharacterController
                         {
                             GameObject bullet = Instantiate(GetGameObject(0), muzzle.position, Quaternion.identity);
                             BulletController bullet_controller = bullet.GetComponent<BulletController>();
-                            bullet_controller.Shoot(Vector2.left * bullet_velocity, 1280, settings.damage, VampireC2Officer.extra_damage + upgrade_damage_value);
+                            bullet_controller.Shoot(Vector2.left * bullet_velocity, SIDE_ENEMY_IMPACT, settings.damage, VampireC2Officer.extra_damage + upgrade_damage_value);
                         });
                     }
                     break;

@@ -207,7 +207,7 @@ public class BearC1Chinese : CharacterController
             transform.GetInstanceID(),
             settings.attack_radius,
             Vector2.right,
-            2560,
+            BASE_LAYER,
             CharacterController.Layers.BEAR);
     }
 

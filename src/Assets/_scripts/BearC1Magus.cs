@@ -117,8 +117,8 @@ public class BearC1Magus : CharacterController {
         StartAnimation(1, frame_time_ms_walk, true, true);
         sr_staff = transform.Find("staff").GetComponent<SpriteRenderer>();
 
-        collider_manager = new ColliderManager(transform.GetInstanceID(), 4, Vector2.right, 2560, Layers.BEAR);
-        collide_sunrise = new ColliderManager(transform.GetInstanceID(), settings.attack_radius, Vector2.right, 2560, Layers.BEAR);
+        collider_manager = new ColliderManager(transform.GetInstanceID(), 4, Vector2.right, BASE_LAYER, Layers.BEAR);
+        collide_sunrise = new ColliderManager(transform.GetInstanceID(), settings.attack_radius, Vector2.right, BASE_LAYER, Layers.BEAR);
         transform_effect_sunrise_0 = Instantiate(GetGameObject(0)).transform;
         transform_effect_sunrise_1 = Instantiate(GetGameObject(0)).transform;
         transform_effect_sunrise_2 = Instantiate(GetGameObject(0)).transform;
@@ -306,7 +306,7 @@ public class BearC1Magus : CharacterController {
         ability_frequency_timer += Time.deltaTime;
         if (ability_frequency_timer > value_upgrade_treats_frequency) {
             ability_frequency_timer = 0;
-            var hits = Tools.hitsVector(new Vector2(transform.position.x - treats_radius, transform.position.y + character_height_half), Vector2.right, treats_radius * 2, 256);
+            var hits = Tools.hitsVector(new Vector2(transform.position.x - treats_radius, transform.position.y + character_height_half), Vector2.right, treats_radius * 2, BEAR_LAYER);
             foreach (var col in hits) {
                 if (col.collider.gameObject.layer == (int)Layers.BEAR && col.collider.GetType() == typeof(CapsuleCollider2D)) {
                     var bear = col.collider.transform.GetComponent<CharacterController>();
@@ -327,7 +327,7 @@ public class BearC1Magus : CharacterController {
     }
 
     private bool CheckHeal() {
-        var hits = Tools.hitsVector(new Vector2(transform.position.x - treats_radius, transform.position.y + character_height_half), Vector2.right, treats_radius * 2, 256);
+        var hits = Tools.hitsVector(new Vector2(transform.position.x - treats_radius, transform.position.y + character_height_half), Vector2.right, treats_radius * 2, BEAR_LAYER);
         foreach (var col in hits) {
             if (col.collider.GetType() == typeof(CapsuleCollider2D)) {
                 var bear = col.collider.transform.GetComponent<CharacterController>();

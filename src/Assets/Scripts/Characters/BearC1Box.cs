@@ -63,7 +63,7 @@ public class BearC1Box : CharacterController
 
         StartAnimation(2, frame_time_ms_walk, true, true);
 
-        collider_manager = new Tools.ColliderManager(transform.GetInstanceID(), settings.attack_radius, Vector2.right, 2560, CharacterController.Layers.BEAR);
+        collider_manager = new Tools.ColliderManager(transform.GetInstanceID(), settings.attack_radius, Vector2.right, BASE_LAYER, CharacterController.Layers.BEAR);
     }
 
     public override bool CommandListener(COMMAND type, System.Object obj)

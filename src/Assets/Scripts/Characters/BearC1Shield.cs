@@ -45,7 +45,7 @@ public class BearC1Shield : CharacterController
         setupHP = settings.heal_point + value_upgrade_life;
         StartAnimation(1, frame_time_ms_walk, true);
         status = STATUS.WALK;
-        collider_manager = new Tools.ColliderManager(transform.GetInstanceID(), settings.attack_radius, Vector2.right, 2560, Layers.BEAR);
+        collider_manager = new Tools.ColliderManager(transform.GetInstanceID(), settings.attack_radius, Vector2.right, BASE_LAYER, Layers.BEAR);
     }
 
     public override CharacterSettings Settings { get { return settings; } }

@@ -117,7 +117,7 @@ public class BearC2Box : CharacterController {
 		status = STATUS.WALK;
 		StartAnimation (2, frame_time_ms_walk, true, true);
 			
-		collider_manager = new Tools.ColliderManager(transform.GetInstanceID(), settings.attack_radius, Vector2.right, 2560, Layers.BEAR);
+		collider_manager = new Tools.ColliderManager(transform.GetInstanceID(), settings.attack_radius, Vector2.right, BASE_LAYER, Layers.BEAR);
 		place_collider = transform.Find ("place").GetComponent<BoxCollider2D> ();
 	}
 
@@ -417,7 +417,7 @@ public class BearC2Box : CharacterController {
 			if (Pause) {
 			} else {
 				
-				var hits = Tools.hitsVector (new Vector2(transform.position.x, character_height_half), Vector2.right, (timer)*shock_wave_lenght, 2560, Color.yellow);
+				var hits = Tools.hitsVector (new Vector2(transform.position.x, character_height_half), Vector2.right, (timer)*shock_wave_lenght, BASE_LAYER, Color.yellow);
 
 				foreach (RaycastHit2D hit in hits) {
 				

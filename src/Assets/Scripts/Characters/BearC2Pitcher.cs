@@ -119,7 +119,7 @@ public class BearC2Pitcher : CharacterController {
         drop_point = transform.Find("drop_point");
         status = STATUS.WALK;
         StartAnimation(1, frame_time_ms_walk, true, true);
-        collider_manager = new Tools.ColliderManager(this.transform.GetInstanceID(), settings.attack_radius, Vector2.right, 2560, Layers.BEAR);
+        collider_manager = new Tools.ColliderManager(this.transform.GetInstanceID(), settings.attack_radius, Vector2.right, BASE_LAYER, Layers.BEAR);
     }
 
     public override CharacterSettings Settings {

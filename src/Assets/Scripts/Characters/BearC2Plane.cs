@@ -145,7 +145,7 @@ public class BearC2Plane : CharacterController
             Delete();
         }
 
-        var hits = Tools.hitsVector(new Vector2(transform.position.x - enemy_detection_distance / 2, character_height_half), Vector2.right, enemy_detection_distance, 512);
+        var hits = Tools.hitsVector(new Vector2(transform.position.x - enemy_detection_distance / 2, character_height_half), Vector2.right, enemy_detection_distance, VAMPIRE_LAYER);
 
         if (nuclear_bomb_available && !drop && Tools.AbilityAtLevel(nuclear_bomb_autodrop_level, LevelManager.LEVEL))
         {
@@ -202,7 +202,7 @@ public class BearC2Plane : CharacterController
                     if (item.w < 0)
                     {
                         item.w = gas_hit_frequency_sec;
-                        hits = Tools.hitsVector(item.x, item.y, character_height_half, 512);
+                        hits = Tools.hitsVector(item.x, item.y, character_height_half, VAMPIRE_LAYER);
                         if (hits.Length > 0)
                         {
                             foreach (var hit in hits)

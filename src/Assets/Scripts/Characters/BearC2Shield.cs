@@ -58,12 +58,12 @@ public class BearC2Shield : CharacterController
 
         enemy_rays = new ColliderManager(
             transform.GetInstanceID(), settings.attack_radius, Vector2.right,
-            2560, CharacterController.Layers.BEAR);
+            BASE_LAYER, CharacterController.Layers.BEAR);
 
         friend_rays = new ColliderManager(
             transform.GetInstanceID(),
             settings.attack_radius, Vector2.right,
-            256, CharacterController.Layers.BEAR);
+            BEAR_LAYER, CharacterController.Layers.BEAR);
 
         muzzle = transform.Find("muzzle");
     }
@@ -164,7 +164,7 @@ public class BearC2Shield : CharacterController
                         {
                             var go = GameObject.Instantiate(GetGameObject(0), muzzle.position, Quaternion.identity);
                             BulletController bullet = go.GetComponent<BulletController>();
-                            bullet.Shoot(Vector2.right * bullet_speed, 2560, settings.damage, value_upgrade_damage);
+                            bullet.Shoot(Vector2.right * bullet_speed, BASE_LAYER, settings.damage, value_upgrade_damage);
                             PlaySound(1, 0.3f, 0f, false, true);
                         });
                         SetSpeed(0, false);
@@ -181,7 +181,7 @@ public class BearC2Shield : CharacterController
                         {
                             var go = GameObject.Instantiate(GetGameObject(0), muzzle.position, Quaternion.identity);
                             BulletController bullet = go.GetComponent<BulletController>();
-                            bullet.Shoot(Vector2.right * bullet_speed, 2560, settings.damage, value_upgrade_damage);
+                            bullet.Shoot(Vector2.right * bullet_speed, BASE_LAYER, settings.damage, value_upgrade_damage);
                             PlaySound(1, 0.3f, 0f, false, true);
                         });
                         SetSpeed(0, false);
@@ -269,7 +269,7 @@ public class BearC2Shield : CharacterController
                 {
                     var go = GameObject.Instantiate(GetGameObject(0), muzzle.position, Quaternion.identity);
                     BulletController bullet = go.GetComponent<BulletController>();
-                    bullet.Shoot(Vector2.right * bullet_speed, 2560, settings.damage, value_upgrade_damage);
+                    bullet.Shoot(Vector2.right * bullet_speed, BASE_LAYER, settings.damage, value_upgrade_damage);
                 });
             }
         }
