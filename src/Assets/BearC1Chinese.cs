@@ -48,7 +48,7 @@ public class BearC1Chinese : CharacterController
             PlayerPrefs.SetInt(settings.name + "upgrade_stone_step", value);
         }
     }
-    public static int StepGralic
+    public static int StepGarlic
     {
         get
         {
@@ -119,11 +119,11 @@ public class BearC1Chinese : CharacterController
             settings.Get<int>("upgrade_damage_garlic_price"),
             delegate
             {
-                return StepGralic;
+                return StepGarlic;
             },
             delegate(int step)
             {
-                StepGralic = step;
+                StepGarlic = step;
             });
 
         umm.CreateBar(12,
@@ -164,7 +164,7 @@ public class BearC1Chinese : CharacterController
         value_upgrade_life = StepLife * settings.Get<int>("upgrade_life_value");
         build_time_value = settings.build_time - StepBuildTime * settings.Get<float>("upgrade_build_time_value");
         value_upgrade_stone = StepStone * settings.Get<int>("upgrade_damage_stone_value");
-        value_upgrade_garlic = StepGralic * settings.Get<int>("upgrade_damage_garlic_value");
+        value_upgrade_garlic = StepGarlic * settings.Get<int>("upgrade_damage_garlic_value");
         value_upgrade_bomb = StepBomb * settings.Get<int>("upgrade_damage_bomb_value");
         
         bomb_damage = settings.Get<int[]>("bomb_damage");
@@ -207,7 +207,7 @@ public class BearC1Chinese : CharacterController
             transform.GetInstanceID(),
             settings.attack_radius,
             Vector2.right,
-            2560,
+            BASE_LAYER,
             CharacterController.Layers.BEAR);
     }
 
@@ -397,7 +397,7 @@ public class BearC1Chinese : CharacterController
                 
                 if (current.distance > minimal_shoot_dist)
                 {
-                    if (current.collider.gameObject.layer == 9)
+                    if (current.collider.gameObject.layer == (int)Layers.VAMPIRE)
                     {
                         status = STATUS.ATTACK;
                         SetSpeed(0, false);
@@ -407,7 +407,7 @@ public class BearC1Chinese : CharacterController
                         IN_BATTLE = true;
                         break;
                     }
-                    else if (current.collider.gameObject.layer == 11)
+                    else if (current.collider.gameObject.layer == (int)Layers.VAMPIRE_BASE)
                     {
                         status = STATUS.ATTACK;
                         SetSpeed(0, false);
@@ -430,14 +430,14 @@ public class BearC1Chinese : CharacterController
         while (iterator.MoveNext())
         {
             var current = iterator.Current;
-            if (current.collider.gameObject.layer == 9)
+            if (current.collider.gameObject.layer == (int)Layers.VAMPIRE)
             {
                 status = STATUS.IDLE;
                 SetSpeed(0, false);
                 StartAnimation(0, anim_time_idle, true);
                 return;
             }
-            else if (current.collider.gameObject.layer == 11)
+            else if (current.collider.gameObject.layer == (int)Layers.VAMPIRE_BASE)
             {
                 status = STATUS.IDLE;
                 SetSpeed(0, false);
@@ -464,7 +464,7 @@ public class BearC1Chinese : CharacterController
             var current = iterator.Current;
             if (current.distance > minimal_shoot_dist)
             {
-                if (current.collider.gameObject.layer == 9)
+                if (current.collider.gameObject.layer == (int)Layers.VAMPIRE)
                 {
                     float x = current.transform.position.x - current.collider.bounds.size.x / 2;
                     Vector3 target = new Vector3(x, drop_point.position.y, 0.0f); 
@@ -504,7 +504,7 @@ public class BearC1Chinese : CharacterController
                     PlaySound(1);
                     return;
                 }
-                else if (current.collider.gameObject.layer == 11)
+                else if (current.collider.gameObject.layer == (int)Layers.VAMPIRE_BASE)
                 {
                     Vector3 target = new Vector3(current.transform.position.x, drop_point.position.y, 0.0f);
                     if(ability_garlic)

@@ -70,8 +70,8 @@ public class BearC2Katiusha : CharacterController {
     }
 
     public static float rocket_damage_radius;
-    public static float rocker_velocity_power;
-    public static float rocker_fuel;
+    public static float rocket_velocity_power;
+    public static float rocket_fuel;
 
     public static void SetupStaticData() {
         characters.Clear();
@@ -81,8 +81,8 @@ public class BearC2Katiusha : CharacterController {
         value_upgrade_damage = StepDamage * settings.Get<int>("upgrade_damage_value");
 
         rocket_damage_radius = settings.Get<float>("rocket_damage_radius");
-        rocker_velocity_power = settings.Get<float>("rocket_velocity_power");
-        rocker_fuel = settings.Get<float>("rocket_fuel");
+        rocket_velocity_power = settings.Get<float>("rocket_velocity_power");
+        rocket_fuel = settings.Get<float>("rocket_fuel");
     }
     
 
@@ -101,7 +101,7 @@ public class BearC2Katiusha : CharacterController {
         status = STATUS.WALK;
         StartAnimation(1, frame_time_ms_walk, true, true);
 
-        collider_manager = new Tools.ColliderManager(transform.GetInstanceID(), settings.attack_radius, Vector2.right, (1 << 9) | (1 << 11), Layers.BEAR);
+        collider_manager = new Tools.ColliderManager(transform.GetInstanceID(), settings.attack_radius, Vector2.right, (1 << (int)Layers.VAMPIRE) | (1 << (int)Layers.VAMPIRE_BASE), Layers.BEAR);
     }
     Tools.ColliderManager collider_manager;
 
@@ -138,7 +138,7 @@ public class BearC2Katiusha : CharacterController {
         foreach (RaycastHit2D hit in collider_manager.hit_list) {
             if (hit.distance > minimal_shoot_dist)
             {
-                if (hit.collider.gameObject.layer == 9 || hit.collider.gameObject.layer == 11)
+                if (hit.collider.gameObject.layer == (int)Layers.VAMPIRE || hit.collider.gameObject.layer == (int)Layers.VAMPIRE_BASE)
                 { 
                     SetSpeed(0);
                     status = STATUS.ATTACK;
@@ -161,12 +161,12 @@ public class BearC2Katiusha : CharacterController {
                     animation_handler.AddActionInTime(anim_time_attack_delay, () => {
                         if (hit)
                         {
-                            GameObject missile = GameObject.Instantiate(GetGameObject(0), muzzle_top.position, Quaternion.identity) as GameObject;
+                            GameObject missile = GameObject.Instantiate(GetGameObject(0), muzzle_top.position, Quaternion.identity);
                             HomingMissilesController missile_controller = missile.GetComponent<HomingMissilesController>();
 
                             missile_controller.Launch(hit.collider.gameObject.transform, muzzle_top.up);
 
-                            GameObject missile2 = GameObject.Instantiate(GetGameObject(0), muzzle_bottom.position, Quaternion.identity) as GameObject;
+                            GameObject missile2 = GameObject.Instantiate(GetGameObject(0), muzzle_bottom.position, Quaternion.identity);
                             HomingMissilesController missile_controller2 = missile2.GetComponent<HomingMissilesController>();
 
                             missile_controller2.Launch(hit.collider.gameObject.transform, muzzle_bottom.up);
@@ -209,12 +209,12 @@ public class BearC2Katiusha : CharacterController {
                 animation_handler.AddActionInTime(anim_time_attack_delay, () => {
                     if(character_controller != null)
                     {
-                        GameObject missile = GameObject.Instantiate(GetGameObject(0), muzzle_top.position, Quaternion.identity) as GameObject;
+                        GameObject missile = GameObject.Instantiate(GetGameObject(0), muzzle_top.position, Quaternion.identity);
                         HomingMissilesController missile_controller = missile.GetComponent<HomingMissilesController>();
 
                         missile_controller.Launch(character_controller.gameObject.transform, muzzle_top.up);
 
-                        GameObject missile2 = GameObject.Instantiate(GetGameObject(0), muzzle_bottom.position, Quaternion.identity) as GameObject;
+                        GameObject missile2 = GameObject.Instantiate(GetGameObject(0), muzzle_bottom.position, Quaternion.identity);
                         HomingMissilesController missile_controller2 = missile2.GetComponent<HomingMissilesController>();
 
                         missile_controller2.Launch(character_controller.gameObject.transform, muzzle_bottom.up);
@@ -255,12 +255,12 @@ public class BearC2Katiusha : CharacterController {
         }
 
         foreach (RaycastHit2D hit in collider_manager.hit_list) {
-            if (hit.collider.gameObject.layer == 9) {
+            if (hit.collider.gameObject.layer == (int)Layers.VAMPIRE) {
                 status = STATUS.IDLE;
                 SetSpeed(0);
                 StartAnimation((int)STATUS.IDLE, anim_time_idle, true, true);
                 return;
-            } else if (hit.collider.gameObject.layer == 11) {
+            } else if (hit.collider.gameObject.layer == (int)Layers.VAMPIRE_BASE) {
                 status = STATUS.IDLE;
                 SetSpeed(0);
                 StartAnimation((int)STATUS.IDLE, anim_time_idle, true, true);

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using UnityEngine;
 public class BearC2Pitcher : CharacterController {
     public static List<CharacterController> characters = new List<CharacterController>();
-    public static bool in_batlle = false;
+    public static bool in_battle = false;
     #region upgrade stuff
     public static CharacterSettings settings {
         get {
@@ -119,7 +119,7 @@ public class BearC2Pitcher : CharacterController {
         drop_point = transform.Find("drop_point");
         status = STATUS.WALK;
         StartAnimation(1, frame_time_ms_walk, true, true);
-        collider_manager = new Tools.ColliderManager(this.transform.GetInstanceID(), settings.attack_radius, Vector2.right, 2560, Layers.BEAR);
+        collider_manager = new Tools.ColliderManager(this.transform.GetInstanceID(), settings.attack_radius, Vector2.right, BASE_LAYER, Layers.BEAR);
     }
 
     public override CharacterSettings Settings {
@@ -236,14 +236,14 @@ public class BearC2Pitcher : CharacterController {
         }
         foreach (var hit in collider_manager.hit_list) {
             if (hit.distance > minimal_shoot_dist) {
-                if (hit.collider.gameObject.layer == 9) {
+                if (hit.collider.gameObject.layer == (int)Layers.VAMPIRE) {
                     status = STATUS.ATTACK;
                     SetSpeed(0);
                     StartAnimation(3, anim_time_attack, anim_time_attack_delay, true, true);
                     animation_handler.AddActionInTime(0.32f, UpdateAttack);
                     IN_BATTLE = true;
                     return;
-                } else if (hit.collider.gameObject.layer == 11) {
+                } else if (hit.collider.gameObject.layer == (int)Layers.VAMPIRE_BASE) {
                     status = STATUS.ATTACK;
                     SetSpeed(0);
                     StartAnimation(3, anim_time_attack, anim_time_attack_delay, true, true);
@@ -257,13 +257,13 @@ public class BearC2Pitcher : CharacterController {
     private void updateWalk() {
         collider_manager.prepareCollidersList(this.transform.position.x, this.transform.position.y + character_height_half);
         foreach (var hit in collider_manager.hit_list) {
-            if (hit.collider.gameObject.layer == 9) {
+            if (hit.collider.gameObject.layer == (int)Layers.VAMPIRE) {
                 status = STATUS.IDLE;
                 SetSpeed(0);
                 StartAnimation(0, anim_time_idle, true, true);
                 return;
             }
-            if (hit.collider.gameObject.layer == 11) {
+            if (hit.collider.gameObject.layer == (int)Layers.VAMPIRE_BASE) {
                 status = STATUS.IDLE;
                 SetSpeed(0);
                 StartAnimation(0, anim_time_idle, true, true);
@@ -281,7 +281,7 @@ public class BearC2Pitcher : CharacterController {
     private void UpdateAttack() {
         foreach (var hit in collider_manager.hit_list) {
             if (hit.distance > minimal_shoot_dist) {
-                if (hit.collider.gameObject.layer == 9) {
+                if (hit.collider.gameObject.layer == (int)Layers.VAMPIRE) {
                     float x = hit.transform.position.x - hit.collider.bounds.size.x / 2;
                     Vector3 target = new Vector3(x, character_height_half, 0);
                     if (select_granade)
@@ -295,7 +295,7 @@ public class BearC2Pitcher : CharacterController {
                             .drop(drop_point.position, target);
                     PlaySound(1);
                     return;
-                } else if (hit.collider.gameObject.layer == 11) {
+                } else if (hit.collider.gameObject.layer == (int)Layers.VAMPIRE_BASE) {
                     Vector3 target = new Vector3(hit.transform.position.x, drop_point.position.y, 0);
                     if (select_granade)
                         Instantiate(GetGameObject(1)).GetComponent<GasGrenadeController>()
@@ -318,10 +318,10 @@ public class BearC2Pitcher : CharacterController {
         IN_BATTLE = false;
     }
     public static void UpdateBattleStatus() {
-        in_batlle = false;
-        foreach (CharacterController c in characters) {
-            if (c != null && !c.DIE && c.IN_BATTLE) {
-                in_batlle = true;
+        in_battle = false;
+        foreach (CharacterController character in characters) {
+            if (character != null && !character.DIE && character.IN_BATTLE) {
+                in_battle = true;
                 break;
             }
         }

@@ -145,7 +145,7 @@ public class BearC2Plane : CharacterController
             Delete();
         }
 
-        var hits = Tools.hitsVector(new Vector2(transform.position.x - enemy_detection_distance / 2, character_height_half), Vector2.right, enemy_detection_distance, 512);
+        var hits = Tools.hitsVector(new Vector2(transform.position.x - enemy_detection_distance / 2, character_height_half), Vector2.right, enemy_detection_distance, VAMPIRE_LAYER);
 
         if (nuclear_bomb_available && !drop && Tools.AbilityAtLevel(nuclear_bomb_autodrop_level, LevelManager.LEVEL))
         {
@@ -202,28 +202,28 @@ public class BearC2Plane : CharacterController
                     if (item.w < 0)
                     {
                         item.w = gas_hit_frequency_sec;
-                        hits = Tools.hitsVector(item.x, item.y, character_height_half, 512);
+                        hits = Tools.hitsVector(item.x, item.y, character_height_half, VAMPIRE_LAYER);
                         if (hits.Length > 0)
                         {
                             foreach (var hit in hits)
                             {
-                                if (hit.collider.gameObject.layer == 9 && hit.collider.GetType() == typeof(CapsuleCollider2D))
+                                if (hit.collider.gameObject.layer == (int)Layers.VAMPIRE && hit.collider.GetType() == typeof(CapsuleCollider2D))
                                 {
 
-                                    CharacterController С = hit.collider.transform.GetComponent<CharacterController>();
-                                    var damage = settings.damage[С.Settings.index];
-                                    if (С != null && damage != 0)
+                                    CharacterController character = hit.collider.transform.GetComponent<CharacterController>();
+                                    var damage = settings.damage[character.Settings.index];
+                                    if (character != null && damage != 0)
                                     {
-                                        С.Hit(damage);
+                                        character.Hit(damage);
                                     }
                                 }
-                                else if (hit.collider.gameObject.layer == 11)
+                                else if (hit.collider.gameObject.layer == (int)Layers.VAMPIRE_BASE)
                                 {
-                                    Base B = hit.collider.transform.parent.GetComponent<Base>();
+                                    Base character_base = hit.collider.transform.parent.GetComponent<Base>();
                                     var damage = settings.damage[settings.damage.Length - 1];
-                                    if (B != null)
+                                    if (character_base != null)
                                     {
-                                        B.Hit(damage);
+                                        character_base.Hit(damage);
                                     }
                                 }
                             }
@@ -307,8 +307,8 @@ public class BearC2Plane : CharacterController
 
         if (angle == 0)
         {
-            Vector2 f = aim_target * settings.movement_speed * Time.deltaTime;
-            transform.position = new Vector2(transform_position.x + f.x, transform_position.y + f.y);
+            Vector2 step = aim_target * settings.movement_speed * Time.deltaTime;
+            transform.position = new Vector2(transform_position.x + step.x, transform_position.y + step.y);
 
             return rotation;
         }
@@ -378,42 +378,42 @@ public class BearC2Plane : CharacterController
 
         foreach (var hit in hits)
         {
-            if (hit.collider.gameObject.layer == 9 && hit.collider.GetType() == typeof(CapsuleCollider2D))
+            if (hit.collider.gameObject.layer == (int)Layers.VAMPIRE && hit.collider.GetType() == typeof(CapsuleCollider2D))
             {
-                CharacterController С = hit.collider.transform.GetComponent<CharacterController>();
-                if (С != null)
+                CharacterController character = hit.collider.transform.GetComponent<CharacterController>();
+                if (character != null)
                 {
-                    var damage = damage_explode[С.Settings.index];
-                    С.Hit(damage);
+                    var damage = damage_explode[character.Settings.index];
+                    character.Hit(damage);
                 }
             }
-            if (hit.collider.gameObject.layer == 8 && hit.collider.GetType() == typeof(CapsuleCollider2D))
+            if (hit.collider.gameObject.layer == (int)Layers.BEAR && hit.collider.GetType() == typeof(CapsuleCollider2D))
             {
-                CharacterController С = hit.collider.transform.GetComponent<CharacterController>();
-                if (С != null)
+                CharacterController character = hit.collider.transform.GetComponent<CharacterController>();
+                if (character != null)
                 {
-                    var damage = damage_explode[С.Settings.index];
-                    С.Hit(damage);
+                    var damage = damage_explode[character.Settings.index];
+                    character.Hit(damage);
                 }
             }
-            else if (hit.collider.gameObject.layer == 11)
+            else if (hit.collider.gameObject.layer == (int)Layers.VAMPIRE_BASE)
             {
-                Base B = hit.collider.transform.parent.GetComponent<Base>();
+                Base character_base = hit.collider.transform.parent.GetComponent<Base>();
                 var damage = damage_explode[damage_explode.Length - 1];
 
-                if (B != null)
+                if (character_base != null)
                 {
-                    B.Hit(damage);
+                    character_base.Hit(damage);
                 }
             }
-            else if (hit.collider.gameObject.layer == 10)
+            else if (hit.collider.gameObject.layer == (int)Layers.BEAR_BASE)
             {
-                Base B = hit.collider.transform.parent.GetComponent<Base>();
+                Base character_base = hit.collider.transform.parent.GetComponent<Base>();
                 var damage = damage_explode[damage_explode.Length - 1];
                 damage -= damage_reduction_value;
-                if (B != null)
+                if (character_base != null)
                 {
-                    B.Hit(damage);
+                    character_base.Hit(damage);
                 }
             }
         }
