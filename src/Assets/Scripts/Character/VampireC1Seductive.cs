@@ -130,7 +130,7 @@ public class VampireC1Seductive : CharacterController
                     transform.GetInstanceID(),
                     settings.attack_radius,
                     Vector2.left,
-                    (1 << 8) | (1 << 9) | (1 << 10),
+                    (1 << (int)Layers.BEAR) | (1 << (int)Layers.VAMPIRE) | (1 << (int)Layers.BEAR_BASE),
                     Layers.VAMPIRE);
 
     }

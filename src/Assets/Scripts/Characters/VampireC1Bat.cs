@@ -211,7 +211,7 @@ public class VampireC1Bat : MonoBehaviour {
             frame++;
         }
 
-        Vector3 pos = new Vector3(enemy_transform.position.x, enemy_transform.position.y + 1.75f, 0f);
+        Vector3 pos = new Vector3(enemy_transform.position.x, enemy_transform.position.y + CharacterController.character_height_half, 0f);
         if (!snap)
         {
             Vector3 dir = pos - transform.position;
@@ -325,7 +325,7 @@ public class VampireC1Bat : MonoBehaviour {
             frame++;
         }
 
-        RaycastHit2D[] hits = Tools.hitsVector(new Vector2(40f, 1.75f), Vector2.left, value_detection_distance, 256);
+        RaycastHit2D[] hits = Tools.hitsVector(new Vector2(40f, CharacterController.character_height_half), Vector2.left, value_detection_distance, 1 << (int)CharacterController.Layers.BEAR);
         for (int i = 0; i < hits.Length; i++)
         {
             if (hits[i].collider.GetType() == typeof(CapsuleCollider2D))

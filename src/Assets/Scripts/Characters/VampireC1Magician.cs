@@ -123,7 +123,7 @@ public class VampireC1Magician : CharacterController
 		setupHP = settings.heal_point + value_upgrade_extra_life;
 		status = STATUS.WALK;
 		StartAnimation(1, frame_time_ms_walk);
-		collider_manager = new Tools.ColliderManager(base.transform.GetInstanceID(), settings.attack_radius, Vector2.left, 1280, Layers.VAMPIRE);
+		collider_manager = new Tools.ColliderManager(base.transform.GetInstanceID(), settings.attack_radius, Vector2.left, 1 << (int)Layers.BEAR | 1 << (int)Layers.BEAR_BASE, Layers.VAMPIRE);
 	}
 
 	public override void Destroy()
@@ -338,7 +338,7 @@ public class VampireC1Magician : CharacterController
 		}
 		foreach (RaycastHit2D hit in collider_manager.hit_list)
 		{
-			if (hit.collider.gameObject.layer == 8)
+			if (hit.collider.gameObject.layer == (int)Layers.BEAR)
 			{
 				if (attackSelect())
 				{
@@ -349,7 +349,7 @@ public class VampireC1Magician : CharacterController
 				}
 				break;
 			}
-			if (hit.collider.gameObject.layer == 10)
+			if (hit.collider.gameObject.layer == (int)Layers.BEAR_BASE)
 			{
 				if (attackSelect())
 				{
@@ -368,7 +368,7 @@ public class VampireC1Magician : CharacterController
 		collider_manager.prepareCollidersList(base.transform.position.x, base.transform.position.y + character_height_half);
 		foreach (RaycastHit2D hit in collider_manager.hit_list)
 		{
-			if (hit.collider.gameObject.layer == 8)
+			if (hit.collider.gameObject.layer == (int)Layers.BEAR)
 			{
 				if (attackSelect())
 				{
@@ -385,7 +385,7 @@ public class VampireC1Magician : CharacterController
 				}
 				return;
 			}
-			if (hit.collider.gameObject.layer == 10)
+			if (hit.collider.gameObject.layer == (int)Layers.BEAR_BASE)
 			{
 				if (attackSelect())
 				{

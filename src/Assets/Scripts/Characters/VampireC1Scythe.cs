@@ -136,7 +136,7 @@ public class VampireC1Scythe : CharacterController
             transform.GetInstanceID(), 
             settings.attack_radius, 
             Vector2.left, 
-            1 << 8 | 1 << 10,
+            1 << (int)Layers.BEAR | 1 << (int)Layers.BEAR_BASE,
             CharacterController.Layers.VAMPIRE);
     }
     
@@ -330,10 +330,10 @@ public class VampireC1Scythe : CharacterController
 		{
 			tornado_timer = tornado_frequency;
 			
-			RaycastHit2D[] hits = Tools.hitsVector ( new Vector2(transform.position.x - tornado_radius, transform.position.y + character_height_half), Vector2.right, tornado_radius*2, 1 << 8  | 1 << 10);
+			RaycastHit2D[] hits = Tools.hitsVector ( new Vector2(transform.position.x - tornado_radius, transform.position.y + character_height_half), Vector2.right, tornado_radius*2, 1 << (int)Layers.BEAR  | 1 << (int)Layers.BEAR_BASE);
 			foreach (RaycastHit2D hit in hits)
 			{
-				if (hit.collider.transform.gameObject.layer == 8) //Heroes
+				if (hit.collider.transform.gameObject.layer == (int)Layers.BEAR) //Heroes
                 {
                     if (hit.collider is CapsuleCollider2D)
                     {
@@ -348,7 +348,7 @@ public class VampireC1Scythe : CharacterController
                         }
                     }
                 }
-				else if (hit.collider.transform.gameObject.layer == 10) //WallHero
+				else if (hit.collider.transform.gameObject.layer == (int)Layers.BEAR_BASE) //WallHero
 				{
 					int damage_point = settings.damage[settings.damage.Length-1];
 					damage_point += value_upgrade_extra_damage; //Adicao do parametro de upgrade
@@ -367,7 +367,7 @@ public class VampireC1Scythe : CharacterController
 		
 		foreach(RaycastHit2D hit in collider_manager.hit_list)
 		{
-			if(hit.collider.gameObject.layer == 8)
+			if(hit.collider.gameObject.layer == (int)Layers.BEAR)
 			{
 				if (hit.distance <= settings.attack_radius)
 				{
@@ -382,7 +382,7 @@ public class VampireC1Scythe : CharacterController
 					return;
 				}
 			}
-			else if(hit.collider.gameObject.layer == 10)
+			else if(hit.collider.gameObject.layer == (int)Layers.BEAR_BASE)
 			{
 				if (hit.distance <= settings.attack_radius)
 				{
@@ -412,7 +412,7 @@ public class VampireC1Scythe : CharacterController
     {
 		foreach(RaycastHit2D hit in collider_manager.hit_list)
 		{
-			if (hit.collider.transform.gameObject.layer == 8)
+			if (hit.collider.transform.gameObject.layer == (int)Layers.BEAR)
 			{
 				var enemy = hit.collider.transform.GetComponent<CharacterController> ();
 				if (enemy != null)
@@ -426,7 +426,7 @@ public class VampireC1Scythe : CharacterController
 					break;
 				}
 			}
-			else if (hit.collider.transform.parent.gameObject.layer == 10)
+			else if (hit.collider.transform.parent.gameObject.layer == (int)Layers.BEAR_BASE)
 			{
 				int damage_point = settings.damage[settings.damage.Length-1];
 				damage_point += value_upgrade_extra_damage; //Adicao do parametro de upgrade

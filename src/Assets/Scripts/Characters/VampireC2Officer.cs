@@ -151,7 +151,7 @@ public class VampireC2Officer : CharacterController
 			transform.GetInstanceID(),
 			settings.attack_radius,
 			Vector2.left,
-			1792,
+			1 << (int)Layers.BEAR | 1 << (int)Layers.VAMPIRE | 1 << (int)Layers.BEAR_BASE,
 			Layers.VAMPIRE
 		);
 
@@ -459,12 +459,12 @@ public class VampireC2Officer : CharacterController
 		if (collider_manager.hit_list.Count > 0) {
 
 			RaycastHit2D hit = collider_manager.hit_list[0];
-			if (hit.collider.gameObject.layer == 8) {
+			if (hit.collider.gameObject.layer == (int)Layers.BEAR) {
 				
 				status = STATUS.ATTACK;
 				SetSpeed (0);
 				return;
-			} else if (hit.collider.gameObject.layer == 10) {
+			} else if (hit.collider.gameObject.layer == (int)Layers.BEAR_BASE) {
 				
 				status = STATUS.ATTACK;
 				SetSpeed (0);
@@ -502,12 +502,12 @@ public class VampireC2Officer : CharacterController
 		}
 
 		RaycastHit2D hit = collider_manager.hit_list[0];
-		if (hit.collider.gameObject.layer == 8) {
+		if (hit.collider.gameObject.layer == (int)Layers.BEAR) {
 			
 			status = STATUS.ATTACK;
 			SetSpeed (0);
 			return;
-		} else if (hit.collider.gameObject.layer == 10) {
+		} else if (hit.collider.gameObject.layer == (int)Layers.BEAR_BASE) {
 			
 			status = STATUS.ATTACK;
 			SetSpeed (0);
@@ -550,7 +550,7 @@ public class VampireC2Officer : CharacterController
 
 					GameObject bullet = Instantiate (GetGameObject (0), muzzle.position, Quaternion.identity);
 					BulletController bc = bullet.GetComponent<BulletController> ();
-					bc.Shoot (Vector2.left * bullet_velocity, 1280, settings.damage, upgrade_damage_value);
+					bc.Shoot (Vector2.left * bullet_velocity, 1 << (int)Layers.BEAR | 1 << (int)Layers.BEAR_BASE, settings.damage, upgrade_damage_value);
 					PlaySound (2, 0.2f);
 				});
 
@@ -564,10 +564,10 @@ public class VampireC2Officer : CharacterController
 				});
 				animation_handler.AddActionInTime (0.28f, () => {
 
-					RaycastHit2D[] hits = Tools.hitsVector (new Vector2 (transform.position.x, melee.position.y), Vector2.left, melee_distance, 1280);
+					RaycastHit2D[] hits = Tools.hitsVector (new Vector2 (transform.position.x, melee.position.y), Vector2.left, melee_distance, 1 << (int)Layers.BEAR | 1 << (int)Layers.BEAR_BASE);
 					foreach (RaycastHit2D hit in hits) {
 
-						if (hit && hit.collider.GetType () == typeof (CapsuleCollider2D) && hit.collider.gameObject.layer == 8) {
+						if (hit && hit.collider.GetType () == typeof (CapsuleCollider2D) && hit.collider.gameObject.layer == (int)Layers.BEAR) {
 
 							CharacterController cc = hit.collider.transform.GetComponent<CharacterController> ();
 							if (cc != null) {

@@ -23,8 +23,6 @@ public class VampireC2Plane : CharacterController
     private static float movement_speed = 0;
     private static float falling_speed = 0;
     private static float explode_radius = 0;
-    private enum Layer { ManIdle = 8, RangeAttack = 9, EnemyBase = 10, BlindEnemyBase = 11, // layers: bears, vampires, bear base, vampire base (as BearC2Plane)
-        NOT_EATABLE = 1 << ManIdle, LIGHT = 1 << ManIdle | 1 << EnemyBase, ENEMY_UNION = 1 << ManIdle | 1 << RangeAttack | 1 << EnemyBase | 1 << BlindEnemyBase } // masks: bears; bullet; blast
     private bool play_boomzoom_sound = false;
 
     Transform sprite_transform;
@@ -154,13 +152,13 @@ public class VampireC2Plane : CharacterController
 
         if (!climb)
         {
-            RaycastHit2D[] hits = Tools.hitsVector(new Vector2(transform.position.x + search_area.x, character_height_half), direction < 0 ? Vector2.left : Vector2.right, enemy_detection_area, (int)Layer.NOT_EATABLE, Color.yellow);
+            RaycastHit2D[] hits = Tools.hitsVector(new Vector2(transform.position.x + search_area.x, character_height_half), direction < 0 ? Vector2.left : Vector2.right, enemy_detection_area, 1 << (int)Layers.BEAR, Color.yellow);
 
             if (hits.Length > 0)
             {
                 for (int i = 0; i < hits.Length; ++i)
                 {
-                    if (hits[i].collider.gameObject.layer == (int)Layer.ManIdle && hits[i].collider.GetType() == typeof(CapsuleCollider2D))
+                    if (hits[i].collider.gameObject.layer == (int)Layers.BEAR && hits[i].collider.GetType() == typeof(CapsuleCollider2D))
                     {
                         Vector3 pos = hits[i].collider.transform.position;
                         pos.y = character_height_half;
@@ -248,7 +246,7 @@ public class VampireC2Plane : CharacterController
 
     private void AimTarget()
     {
-        RaycastHit2D[] hits = Tools.hitsVector(muzzle.position, forward, settings.attack_radius, (int)Layer.NOT_EATABLE);
+        RaycastHit2D[] hits = Tools.hitsVector(muzzle.position, forward, settings.attack_radius, 1 << (int)Layers.BEAR);
 
         if (hits.Length > 0)
         {
@@ -259,11 +257,11 @@ public class VampireC2Plane : CharacterController
 
                 for (int i = 0; i < hits.Length; ++i)
                 {
-                    if (hits[i].collider.gameObject.layer == (int)Layer.ManIdle && hits[i].collider.GetType() == typeof(CapsuleCollider2D))
+                    if (hits[i].collider.gameObject.layer == (int)Layers.BEAR && hits[i].collider.GetType() == typeof(CapsuleCollider2D))
                     {
                         GameObject sh = Instantiate(GetGameObject(1), muzzle.position, transform.rotation);
                         BulletController bulletController = sh.GetComponent<BulletController>();
-                        bulletController.Shoot(forward * 50, (int)Layer.LIGHT, damage_gun, VampireC2Officer.extra_damage + upgrade_damage_value);
+                        bulletController.Shoot(forward * 50, 1 << (int)Layers.BEAR | 1 << (int)Layers.BEAR_BASE, damage_gun, VampireC2Officer.extra_damage + upgrade_damage_value);
                         gun_fire.enabled = true;
 
                         PlaySound(3, 0.25f);
@@ -346,10 +344,10 @@ public class VampireC2Plane : CharacterController
         DIE = true;
         PlaySound(0);
 
-        var hits = Tools.hitsVector(new Vector2(sprite_transform.position.x - explode_radius, sprite_transform.position.y + character_height_half), Vector2.right, explode_radius * 2, (int)Layer.ENEMY_UNION);
+        var hits = Tools.hitsVector(new Vector2(sprite_transform.position.x - explode_radius, sprite_transform.position.y + character_height_half), Vector2.right, explode_radius * 2, 1 << (int)Layers.BEAR | 1 << (int)Layers.VAMPIRE | 1 << (int)Layers.BEAR_BASE | 1 << (int)Layers.VAMPIRE_BASE);
         foreach (var item in hits)
         {
-            if (item.collider.gameObject.layer == (int)Layer.RangeAttack && item.collider.GetType() == typeof(CapsuleCollider2D))
+            if (item.collider.gameObject.layer == (int)Layers.VAMPIRE && item.collider.GetType() == typeof(CapsuleCollider2D))
             {
                 CharacterController ch = item.collider.transform.GetComponent<CharacterController>();
                 if (ch != null)
@@ -359,7 +357,7 @@ public class VampireC2Plane : CharacterController
                 }
             }
 
-            if (item.collider.gameObject.layer == (int)Layer.ManIdle && item.collider.GetType() == typeof(CapsuleCollider2D))
+            if (item.collider.gameObject.layer == (int)Layers.BEAR && item.collider.GetType() == typeof(CapsuleCollider2D))
             {
                 CharacterController ch = item.collider.transform.GetComponent<CharacterController>();
                 if (ch != null)
@@ -368,7 +366,7 @@ public class VampireC2Plane : CharacterController
                     ch.Hit(damage);
                 }
             }
-            else if (item.collider.gameObject.layer == (int)Layer.BlindEnemyBase)
+            else if (item.collider.gameObject.layer == (int)Layers.VAMPIRE_BASE)
             {
                 Base ch = item.collider.transform.parent.GetComponent<Base>();
 
@@ -379,7 +377,7 @@ public class VampireC2Plane : CharacterController
                     ch.Hit(damage);
                 }
             }
-            else if (item.collider.gameObject.layer == (int)Layer.EnemyBase)
+            else if (item.collider.gameObject.layer == (int)Layers.BEAR_BASE)
             {
                 Base ch = item.collider.transform.parent.GetComponent<Base>();
 

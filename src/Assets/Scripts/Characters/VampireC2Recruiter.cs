@@ -108,7 +108,7 @@ public class VampireC2Recruiter : CharacterController
 		status = STATUS.WALK;
 		StartAnimation(1, frame_time_ms_walk, true, true);
 		collider_manager = new Tools.ColliderManager(transform.GetInstanceID(), settings.attack_radius, Vector2.left,
-			1792, Layers.VAMPIRE);
+			1 << (int)Layers.BEAR | 1 << (int)Layers.VAMPIRE | 1 << (int)Layers.BEAR_BASE, Layers.VAMPIRE);
 		visibility_cooldown_timer = visibility_cooldown_sec;
 	}
 	public override CharacterSettings Settings { get { return settings; } }
@@ -218,7 +218,7 @@ public class VampireC2Recruiter : CharacterController
 			{
 				visibility_duration_timer = visibility_duration_sec;
 				visibility = false;
-				this.gameObject.layer = 14;
+				this.gameObject.layer = (int)Layers.OBJECT;
 				Color color = Color.white;
 				color.a = .4f;
 				SetChangeColor(color, 1f);
@@ -232,7 +232,7 @@ public class VampireC2Recruiter : CharacterController
 			{
 				visibility_cooldown_timer = visibility_cooldown_sec;
 				visibility = true;
-				this.gameObject.layer = 9;
+				this.gameObject.layer = (int)Layers.VAMPIRE;
 				SetChangeColor(Color.white, 1f);
 			}
 		}
@@ -244,7 +244,7 @@ public class VampireC2Recruiter : CharacterController
 		{
 			RaycastHit2D raycast = collider_manager.hit_list[0];
 			int layer = raycast.collider.gameObject.layer;
-			if(layer == 8)
+			if(layer == (int)Layers.BEAR)
 			{
 				status = STATUS.ATTACK;
 				SetSpeed(0f, false);
@@ -252,7 +252,7 @@ public class VampireC2Recruiter : CharacterController
 				SetListeners(() => { shoot_bool = 0; });
 				return;
 			}
-			else if(layer == 10)
+			else if(layer == (int)Layers.BEAR_BASE)
 			{
 				status = STATUS.ATTACK;
 				SetSpeed(0f, false);
@@ -309,7 +309,7 @@ public class VampireC2Recruiter : CharacterController
 		}
 		foreach(RaycastHit2D raycast in collider_manager.hit_list)
 		{
-			if (raycast.collider.gameObject.layer == 8)
+			if (raycast.collider.gameObject.layer == (int)Layers.BEAR)
 			{
 				CharacterController character_controller = raycast.collider.gameObject.GetComponent<CharacterController>();
 				if (character_controller.FLYING || character_controller.TELEPORTING || character_controller.DIE) continue;
@@ -328,7 +328,7 @@ public class VampireC2Recruiter : CharacterController
 		{
 			GameObject bullet = Instantiate(GetGameObject(0), muzzle_one.position, Quaternion.identity);
 			BulletController bullet_controller = bullet.GetComponent<BulletController>();
-			bullet_controller.Shoot(Vector2.left * bullet_velocity, 1280, settings.damage, VampireC2Officer.extra_damage + upgrade_damage_value);
+			bullet_controller.Shoot(Vector2.left * bullet_velocity, 1 << (int)Layers.BEAR | 1 << (int)Layers.BEAR_BASE, settings.damage, VampireC2Officer.extra_damage + upgrade_damage_value);
 			Tools.set(ref shoot_bool, (byte)0, true);
 			PlaySound(2, .3f, 0, false, true);
 		}
@@ -336,7 +336,7 @@ public class VampireC2Recruiter : CharacterController
 		{
 			GameObject bullet = Instantiate(GetGameObject(0), muzzle_two.position, Quaternion.identity);
 			BulletController bullet_controller = bullet.GetComponent<BulletController>();
-			bullet_controller.Shoot(Vector2.left * bullet_velocity, 1280, settings.damage, VampireC2Officer.extra_damage + upgrade_damage_value);
+			bullet_controller.Shoot(Vector2.left * bullet_velocity, 1 << (int)Layers.BEAR | 1 << (int)Layers.BEAR_BASE, settings.damage, VampireC2Officer.extra_damage + upgrade_damage_value);
 			Tools.set(ref shoot_bool, (byte)1, true);
 			PlaySound(2, .3f, 0, false, true);
 		}
@@ -406,12 +406,12 @@ public class VampireC2Recruiter : CharacterController
 			visibility = Tools.getB(bools, 0);
 			if (visibility)
 			{
-				gameObject.layer = 9;
+				gameObject.layer = (int)Layers.VAMPIRE;
 				SetChangeColor(Color.white, 1f);
 			}
 			else
 			{
-				gameObject.layer = 14;
+				gameObject.layer = (int)Layers.OBJECT;
 				Color color = Color.white;
 				color.a = .4f;
 				SetChangeColor(color, 1f);

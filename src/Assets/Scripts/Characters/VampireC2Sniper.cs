@@ -128,7 +128,7 @@ public class VampireC2Sniper : CharacterController
         status = STATUS.WALK;
 
         collider_manager = new Tools.ColliderManager(transform.GetInstanceID(), settings.attack_radius, Vector2.left,
-                                                     can_bunny_kill ? 66816 : 1280, Layers.VAMPIRE);
+                                                     can_bunny_kill ? (1 << (int)Layers.TEARGET | 1 << (int)Layers.BEAR | 1 << (int)Layers.BEAR_BASE) : (1 << (int)Layers.BEAR | 1 << (int)Layers.BEAR_BASE), Layers.VAMPIRE);
 
         muzzle = transform.Find("muzzle");
 
@@ -260,8 +260,8 @@ public class VampireC2Sniper : CharacterController
 
 		foreach(RaycastHit2D hit in collider_manager.hit_list)
 		{
-			if(hit.collider.gameObject.layer == 16 ||
-			   hit.collider.gameObject.layer == 8 )
+			if(hit.collider.gameObject.layer == (int)Layers.TEARGET ||
+			   hit.collider.gameObject.layer == (int)Layers.BEAR )
 			{				
                 if (hit.distance <= settings.attack_radius)
                 {
@@ -272,7 +272,7 @@ public class VampireC2Sniper : CharacterController
 					{
 						GameObject bullet = (GameObject)MonoBehaviour.Instantiate(GetGameObject(Option.bullet), muzzle.position, Quaternion.identity);
 						BulletController bullet_cont = bullet.GetComponent<BulletController>();
-						bullet_cont.Shoot(Vector2.left * bullet_velocity, can_bunny_kill ? 66816 : 1280, settings.damage, VampireC2Officer.extra_damage + upgrade_damage_value);
+						bullet_cont.Shoot(Vector2.left * bullet_velocity, can_bunny_kill ? (1 << (int)Layers.TEARGET | 1 << (int)Layers.BEAR | 1 << (int)Layers.BEAR_BASE) : (1 << (int)Layers.BEAR | 1 << (int)Layers.BEAR_BASE), settings.damage, VampireC2Officer.extra_damage + upgrade_damage_value);
 						PlaySound(PlayOptions.effect, 0.3f);
 					});
 
@@ -280,7 +280,7 @@ public class VampireC2Sniper : CharacterController
 					return;
 				}
 			}
-			else if(hit.collider.gameObject.layer == 10)
+			else if(hit.collider.gameObject.layer == (int)Layers.BEAR_BASE)
 			{
                 if (hit.distance <= settings.attack_radius)
                 {
@@ -291,7 +291,7 @@ public class VampireC2Sniper : CharacterController
 					{
 						GameObject bullet = (GameObject)MonoBehaviour.Instantiate(GetGameObject(Option.bullet), muzzle.position, Quaternion.identity);
 						BulletController bullet_cont = bullet.GetComponent<BulletController>();
-						bullet_cont.Shoot(Vector2.left * bullet_velocity, can_bunny_kill ? 66816 : 1280, settings.damage, VampireC2Officer.extra_damage + upgrade_damage_value);
+						bullet_cont.Shoot(Vector2.left * bullet_velocity, can_bunny_kill ? (1 << (int)Layers.TEARGET | 1 << (int)Layers.BEAR | 1 << (int)Layers.BEAR_BASE) : (1 << (int)Layers.BEAR | 1 << (int)Layers.BEAR_BASE), settings.damage, VampireC2Officer.extra_damage + upgrade_damage_value);
 						PlaySound(PlayOptions.effect, 0.3f);
 					});
 
@@ -442,7 +442,7 @@ public class VampireC2Sniper : CharacterController
                         {
                             GameObject bullet = (GameObject)MonoBehaviour.Instantiate(GetGameObject(Option.bullet), muzzle.position, Quaternion.identity);
                             BulletController bullet_cont = bullet.GetComponent<BulletController>();
-                            bullet_cont.Shoot(Vector2.left * bullet_velocity, can_bunny_kill ? 66816 : 1280, settings.damage, VampireC2Officer.extra_damage + upgrade_damage_value);
+                            bullet_cont.Shoot(Vector2.left * bullet_velocity, can_bunny_kill ? (1 << (int)Layers.TEARGET | 1 << (int)Layers.BEAR | 1 << (int)Layers.BEAR_BASE) : (1 << (int)Layers.BEAR | 1 << (int)Layers.BEAR_BASE), settings.damage, VampireC2Officer.extra_damage + upgrade_damage_value);
                         });
                         break;
                     }

@@ -122,7 +122,7 @@ public class VampireC2Assault : CharacterController
         this.enemy_rays = new Tools.ColliderManager(this.transform.GetInstanceID(),
                                                 settings.attack_radius,
                                                 Vector2.left,
-                                                (1 << 8) | (1 << 9) | (1 << 10),
+                                                (1 << (int)Layers.BEAR) | (1 << (int)Layers.VAMPIRE) | (1 << (int)Layers.BEAR_BASE),
                                                 Layers.VAMPIRE);
     }
 
@@ -309,10 +309,10 @@ public class VampireC2Assault : CharacterController
     {
         if (rocket_launch_cooldown_timer <= 0)
         {
-            RaycastHit2D target_front = Tools.hitVector(this.rpg_front_muzzle.transform.position, this.direction_front, 40, 1 << 8);
-            RaycastHit2D target_up = Tools.hitVector(this.rpg_up_muzzle.transform.position, this.direction_up, 40, 1 << 8);
+            RaycastHit2D target_front = Tools.hitVector(this.rpg_front_muzzle.transform.position, this.direction_front, 40, 1 << (int)Layers.BEAR);
+            RaycastHit2D target_up = Tools.hitVector(this.rpg_up_muzzle.transform.position, this.direction_up, 40, 1 << (int)Layers.BEAR);
 
-            if (target_front && target_front.collider.gameObject.layer == 8)
+            if (target_front && target_front.collider.gameObject.layer == (int)Layers.BEAR)
             {
                 rpg = true;
                 this.status = STATUS.ATTACK;
@@ -348,7 +348,7 @@ public class VampireC2Assault : CharacterController
 
                 return true;
             }
-            else if (target_up && target_up.collider.gameObject.layer == 8)
+            else if (target_up && target_up.collider.gameObject.layer == (int)Layers.BEAR)
             {
                 rpg = true;
                 this.status = STATUS.ATTACK;
@@ -422,7 +422,7 @@ public class VampireC2Assault : CharacterController
 
 
         foreach (RaycastHit2D ray in enemy_rays.hit_list)
-            if (ray.collider.gameObject.layer == 8)
+            if (ray.collider.gameObject.layer == (int)Layers.BEAR)
             {
                 if (enemy_rays.friend_count == 0)
                 {
@@ -433,7 +433,7 @@ public class VampireC2Assault : CharacterController
                         GameObject gmo_bullet = Instantiate(GetGameObject(0), this.gun_muzzle.transform.position, Quaternion.identity);
                         BulletController bullet = gmo_bullet.GetComponent<BulletController>();
                         bullet.Shoot(Vector2.left * bullet_speed, 
-                                     (1 << 8) | (1 << 10),
+                                     (1 << (int)Layers.BEAR) | (1 << (int)Layers.BEAR_BASE),
                                      settings.damage,
                                      VampireC2Officer.extra_damage + upgrade_damage_value);
                         PlaySound(1, 0.5f, 0, false, true);
@@ -458,7 +458,7 @@ public class VampireC2Assault : CharacterController
                 }
                 return;
             } else
-            if (ray.collider.gameObject.layer == 10)
+            if (ray.collider.gameObject.layer == (int)Layers.BEAR_BASE)
             {
                 if (enemy_rays.friend_count == 0)
                 {
@@ -471,7 +471,7 @@ public class VampireC2Assault : CharacterController
                         GameObject gmo_bullet = Instantiate(GetGameObject(0), this.gun_muzzle.transform.position, Quaternion.identity);
                         BulletController bullet = gmo_bullet.GetComponent<BulletController>();
                         bullet.Shoot(Vector2.left * bullet_speed,
-                                     (1 << 8) | (1 << 10),
+                                     (1 << (int)Layers.BEAR) | (1 << (int)Layers.BEAR_BASE),
                                      settings.damage,
                                      VampireC2Officer.extra_damage + upgrade_damage_value);
                         PlaySound(1, 0.5f, 0, false, true);

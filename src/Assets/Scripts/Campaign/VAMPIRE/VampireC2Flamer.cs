@@ -135,7 +135,7 @@ public class VampireC2Flamer : MonoBehaviour
     {
         animation_handler.Update();
 
-        RaycastHit2D[] targets = Tools.hitsVector(new Vector2(40, 1.75f), Vector2.left, settings.attack_radius + upgrade_range_value, 1 << 8);
+        RaycastHit2D[] targets = Tools.hitsVector(new Vector2(40, CharacterController.character_height_half), Vector2.left, settings.attack_radius + upgrade_range_value, 1 << (int)CharacterController.Layers.BEAR);
         if (targets.Length > 0)
         {
             float angle = 0;
@@ -160,7 +160,7 @@ public class VampireC2Flamer : MonoBehaviour
     {
         hit_timer -= Time.deltaTime;
 
-        RaycastHit2D[] targets = Tools.hitsVector(new Vector2(40, 1.75f), Vector2.left, settings.attack_radius + upgrade_range_value, 1 << 8);
+        RaycastHit2D[] targets = Tools.hitsVector(new Vector2(40, CharacterController.character_height_half), Vector2.left, settings.attack_radius + upgrade_range_value, 1 << (int)CharacterController.Layers.BEAR);
         if (targets.Length > 0)
         {
             float angle = 0;
