@@ -31,8 +31,8 @@ public class VampireC2Sniper : CharacterController
     private static readonly float anim_time_attack_delay = 0.52f;
 
     private static readonly float anim_time_dying = 0.15f;
-    private static class PlayOptions { public const int death = 0, effect = 1, mine = 2; } // audioClips: dying, shot, mine set
-    private static class Option { public const int bullet = 0, bomb = 1; } // gameObjects: bullet, mine
+    private static class SOUND_INDEX { public const int DIE = 0, SHOT = 1, MINE = 2; } // audioClips: dying, shot, mine set
+    private static class GO { public const int BULLET = 0, MINE = 1; } // gameObjects: bullet, mine
 
     private static bool can_bunny_kill = false;
 
@@ -191,7 +191,7 @@ public class VampireC2Sniper : CharacterController
             {
 				CollidersActive(false);
                 status = STATUS.DIE;
-                PlaySound(PlayOptions.death);
+                PlaySound(SOUND_INDEX.DIE);
                 StartAnimation(STATUS.DIE, anim_time_dying, false, true);
 
                 SetListeners(() =>
@@ -270,10 +270,10 @@ public class VampireC2Sniper : CharacterController
 
 					animation_handler.AddActionInTime(0, () =>
 					{
-						GameObject bullet = (GameObject)MonoBehaviour.Instantiate(GetGameObject(Option.bullet), muzzle.position, Quaternion.identity);
+						GameObject bullet = (GameObject)MonoBehaviour.Instantiate(GetGameObject(GO.BULLET), muzzle.position, Quaternion.identity);
 						BulletController bullet_cont = bullet.GetComponent<BulletController>();
 						bullet_cont.Shoot(Vector2.left * bullet_velocity, can_bunny_kill ? (1 << (int)Layers.TEARGET | 1 << (int)Layers.BEAR | 1 << (int)Layers.BEAR_BASE) : (1 << (int)Layers.BEAR | 1 << (int)Layers.BEAR_BASE), settings.damage, VampireC2Officer.extra_damage + upgrade_damage_value);
-						PlaySound(PlayOptions.effect, 0.3f);
+						PlaySound(SOUND_INDEX.SHOT, 0.3f);
 					});
 
 					SetSpeed(0);
@@ -289,10 +289,10 @@ public class VampireC2Sniper : CharacterController
 
 					animation_handler.AddActionInTime(0, () =>
 					{
-						GameObject bullet = (GameObject)MonoBehaviour.Instantiate(GetGameObject(Option.bullet), muzzle.position, Quaternion.identity);
+						GameObject bullet = (GameObject)MonoBehaviour.Instantiate(GetGameObject(GO.BULLET), muzzle.position, Quaternion.identity);
 						BulletController bullet_cont = bullet.GetComponent<BulletController>();
 						bullet_cont.Shoot(Vector2.left * bullet_velocity, can_bunny_kill ? (1 << (int)Layers.TEARGET | 1 << (int)Layers.BEAR | 1 << (int)Layers.BEAR_BASE) : (1 << (int)Layers.BEAR | 1 << (int)Layers.BEAR_BASE), settings.damage, VampireC2Officer.extra_damage + upgrade_damage_value);
-						PlaySound(PlayOptions.effect, 0.3f);
+						PlaySound(SOUND_INDEX.SHOT, 0.3f);
 					});
 
 					SetSpeed(0);
@@ -376,10 +376,10 @@ public class VampireC2Sniper : CharacterController
 
 							animation_handler.AddActionInTime(anim_time_attack * 8, () =>
 							{
-								GameObject mine_obj = (GameObject)MonoBehaviour.Instantiate(GetGameObject(Option.bomb), transform.position, Quaternion.identity);
+								GameObject mine_obj = (GameObject)MonoBehaviour.Instantiate(GetGameObject(GO.MINE), transform.position, Quaternion.identity);
 								MineController mine_cont = mine_obj.GetComponent<MineController>();
 								mine_cont.Setup(Layers.BEAR, mine_damage, VampireC2Officer.extra_damage + upgrade_damage_value);
-								PlaySound(PlayOptions.mine, 0.3f);
+								PlaySound(SOUND_INDEX.MINE, 0.3f);
 							});
 
 							return true;
@@ -440,7 +440,7 @@ public class VampireC2Sniper : CharacterController
                     {
                         animation_handler.AddActionInTime(0, () =>
                         {
-                            GameObject bullet = (GameObject)MonoBehaviour.Instantiate(GetGameObject(Option.bullet), muzzle.position, Quaternion.identity);
+                            GameObject bullet = (GameObject)MonoBehaviour.Instantiate(GetGameObject(GO.BULLET), muzzle.position, Quaternion.identity);
                             BulletController bullet_cont = bullet.GetComponent<BulletController>();
                             bullet_cont.Shoot(Vector2.left * bullet_velocity, can_bunny_kill ? (1 << (int)Layers.TEARGET | 1 << (int)Layers.BEAR | 1 << (int)Layers.BEAR_BASE) : (1 << (int)Layers.BEAR | 1 << (int)Layers.BEAR_BASE), settings.damage, VampireC2Officer.extra_damage + upgrade_damage_value);
                         });
@@ -463,7 +463,7 @@ public class VampireC2Sniper : CharacterController
 
 						animation_handler.AddActionInTime(anim_time_attack * 8, () =>
 						{
-							GameObject mine_obj = (GameObject)MonoBehaviour.Instantiate(GetGameObject(Option.bomb), transform.position, Quaternion.identity);
+							GameObject mine_obj = (GameObject)MonoBehaviour.Instantiate(GetGameObject(GO.MINE), transform.position, Quaternion.identity);
 							MineController mine_cont = mine_obj.GetComponent<MineController>();
 							mine_cont.Setup(Layers.BEAR, mine_damage, VampireC2Officer.extra_damage + upgrade_damage_value);
 							Debug.Log("AddActionInTime GameObject mine");

@@ -21,8 +21,8 @@ public class VampireC2Syringes : CharacterController {
     private static readonly float anim_time_attack = 0.12f;
     private static readonly float anim_time_attack_delay = 0.36f;
     private static readonly float anim_time_dying = 0.15f;
-    private const int sprite_arms_body_idle = 0, sprite_arms_body_walk = 1, sprite_arms_body_death = 2, sprite_arms_body_attack = 3, // sequences
-        sprite_arms_body_attack_ready = 4, sprite_arms_body_attack_ready_loop = 5, sprite_arms_body_attack_stop = 6, sprite_arms_body_capsule = 7;
+    private const int ANIM_IDLE = 0, ANIM_WALK = 1, ANIM_DIE = 2, ANIM_ATTACK = 3, // sequences
+        ANIM_ATTACK_READY = 4, ANIM_ATTACK_READY_LOOP = 5, ANIM_ATTACK_STOP = 6, ANIM_CAPSULE = 7;
 
     private bool attack = false;
     private float wait_timer = 0.0f;
@@ -103,7 +103,7 @@ public class VampireC2Syringes : CharacterController {
     public override void OnAwake() {
         setupHP = settings.heal_point + upgrade_heal_point_value;
         status = STATUS.WALK;
-        StartAnimation(sprite_arms_body_walk, frame_time_ms_walk, true, true);
+        StartAnimation(ANIM_WALK, frame_time_ms_walk, true, true);
         collider_manager = new Tools.ColliderManager(
             transform.GetInstanceID(),
             settings.attack_radius,
@@ -130,14 +130,14 @@ public class VampireC2Syringes : CharacterController {
                 }
                 wait_timer = (float)obj;
                 status = STATUS.WAIT;
-                StartAnimation(sprite_arms_body_idle, anim_time_idle, true, true);
+                StartAnimation(ANIM_IDLE, anim_time_idle, true, true);
                 SetSpeed(0.0f, false);
             return true;
             case COMMAND.WALK:
                 if (status != STATUS.WALK) {
                     status = STATUS.WALK;
                     SetSpeed(settings.movement_speed, true);
-                    StartAnimation(sprite_arms_body_walk, frame_time_ms_walk, true, true);
+                    StartAnimation(ANIM_WALK, frame_time_ms_walk, true, true);
                 }
                 break;
             default:break;
@@ -147,7 +147,7 @@ public class VampireC2Syringes : CharacterController {
     public override void OnUpdate() {
         if (level_manger != null && level_manger.BASE_BEAR.Destroyed) {
             if (status != STATUS.WAIT) {
-                StartAnimation(sprite_arms_body_idle, anim_time_idle, true, true);
+                StartAnimation(ANIM_IDLE, anim_time_idle, true, true);
                 SetSpeed(0.0f, false);
                 status = STATUS.WAIT;
             }
@@ -160,7 +160,7 @@ public class VampireC2Syringes : CharacterController {
                 status = STATUS.DIE;
                 IN_BATTLE = false;
                 PlaySound(0);
-                StartAnimation(sprite_arms_body_death, anim_time_dying, false, true);
+                StartAnimation(ANIM_DIE, anim_time_dying, false, true);
                 SetListeners(() => {
                     Delete();
                 });
@@ -179,7 +179,7 @@ public class VampireC2Syringes : CharacterController {
                 case STATUS.QUEUE :
                 if (isMoving) {
                     status = STATUS.WALK;
-                    StartAnimation(sprite_arms_body_walk, frame_time_ms_walk, true, true);
+                    StartAnimation(ANIM_WALK, frame_time_ms_walk, true, true);
                 }
                 break;
                 default:break;
@@ -194,11 +194,11 @@ public class VampireC2Syringes : CharacterController {
         if (FriendFront == null) {
             SetSpeed(settings.movement_speed, true);
             status = STATUS.WALK;
-            StartAnimation(sprite_arms_body_walk, frame_time_ms_walk, true, true);
+            StartAnimation(ANIM_WALK, frame_time_ms_walk, true, true);
         } else {
             SetSpeed(0.0f, true);
             status = STATUS.QUEUE;
-            StartAnimation(sprite_arms_body_idle, anim_time_idle, true, true);
+            StartAnimation(ANIM_IDLE, anim_time_idle, true, true);
         }
         wait_timer = 0.0f;
     }
@@ -210,11 +210,11 @@ public class VampireC2Syringes : CharacterController {
             if (FriendFront == null) {
                 SetSpeed(settings.movement_speed, true);
                 status = STATUS.WALK;
-                StartAnimation(sprite_arms_body_walk, frame_time_ms_walk, true, true);
+                StartAnimation(ANIM_WALK, frame_time_ms_walk, true, true);
             } else {
                 SetSpeed(0.0f, true);
                 status = STATUS.QUEUE;
-                StartAnimation(sprite_arms_body_idle, anim_time_idle, true, true);
+                StartAnimation(ANIM_IDLE, anim_time_idle, true, true);
             }
             return;
         }
@@ -256,7 +256,7 @@ public class VampireC2Syringes : CharacterController {
         );
         if (!isMoving) {
             status = STATUS.QUEUE;
-            StartAnimation(sprite_arms_body_idle, anim_time_idle, true, true);
+            StartAnimation(ANIM_IDLE, anim_time_idle, true, true);
         }
     }
     // OTHER ACTIONS
@@ -301,7 +301,7 @@ public class VampireC2Syringes : CharacterController {
             }
             SetSprite(
                 SpriteAnimationHandler.UpdateFrame(
-                    GetSpriteSequence(sprite_arms_body_attack),
+                    GetSpriteSequence(ANIM_ATTACK),
                     ref time,
                     ref frame,
                     anim_time_attack,
@@ -320,7 +320,7 @@ public class VampireC2Syringes : CharacterController {
             if (Pause) continue;
             SetSprite(
                 SpriteAnimationHandler.UpdateFrame(
-                    GetSpriteSequence(sprite_arms_body_attack_ready),
+                    GetSpriteSequence(ANIM_ATTACK_READY),
                     ref time,
                     ref frame,
                     anim_time_attack,
@@ -338,7 +338,7 @@ public class VampireC2Syringes : CharacterController {
             if (Pause) continue;
             SetSprite(
                 SpriteAnimationHandler.UpdateFrame(
-                    GetSpriteSequence(sprite_arms_body_attack_ready_loop),
+                    GetSpriteSequence(ANIM_ATTACK_READY_LOOP),
                     ref time,
                     ref frame,
                     anim_time_attack,
@@ -377,7 +377,7 @@ public class VampireC2Syringes : CharacterController {
                                 while(i < 2) {
                                     if (tt < 0.0f) {
                                         SetSprite(
-                                            GetSpriteSequence(sprite_arms_body_capsule)[i]
+                                            GetSpriteSequence(ANIM_CAPSULE)[i]
                                         );
                                         tt = anim_time_attack;
                                         i++;
@@ -412,7 +412,7 @@ public class VampireC2Syringes : CharacterController {
             if (Pause) continue;
             SetSprite(
                 SpriteAnimationHandler.UpdateFrame(
-                    GetSpriteSequence(sprite_arms_body_attack_stop),
+                    GetSpriteSequence(ANIM_ATTACK_STOP),
                     ref time,
                     ref frame,
                     anim_time_attack,
