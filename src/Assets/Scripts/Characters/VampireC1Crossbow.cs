@@ -19,7 +19,7 @@ public class VampireC1Crossbow : CharacterController
 	public static float bolt_velocity = 0;
 
 	private float wait_timer;
-	private Transform crossbow_bos;
+	private Transform crossbow_pos;
 	private Tools.ColliderManager collider_manager;
 
 	public static CharacterSettings settings { get { return SettingsObject.campaign_settings_1.VAMPIRES[3]; } }
@@ -92,7 +92,7 @@ public class VampireC1Crossbow : CharacterController
 	public override void OnAwake()
 	{
 		setupHP = settings.heal_point + value_upgrade_extra_life;
-		crossbow_bos = transform.Find("crowssbow_pos");
+		crossbow_pos = transform.Find("crowssbow_pos");
 		status = STATUS.WALK;
 		StartAnimation(1, frame_time_ms_walk, true);
 		collider_manager = new Tools.ColliderManager(transform.GetInstanceID(), settings.attack_radius, Vector2.left, 1 << (int)Layers.BEAR | 1 << (int)Layers.VAMPIRE | 1 << (int)Layers.BEAR_BASE, Layers.VAMPIRE);
@@ -241,10 +241,10 @@ public class VampireC1Crossbow : CharacterController
 		{
 			CharacterController friend_controller = friend.GetComponent<CharacterController>();
 			PlaySound(1);
-			Vector2 me_pos = friend.position;
-			Vector2 friend_pos = transform.position;
-			Teleporting(me_pos);
-			friend_controller.Teleporting(friend_pos);
+			Vector2 friend_pos = friend.position;
+			Vector2 me_pos = transform.position;
+			Teleporting(friend_pos);
+			friend_controller.Teleporting(me_pos);
 		}
 	}
 	private void updateAttack()
@@ -274,7 +274,7 @@ public class VampireC1Crossbow : CharacterController
 					BoltController bolt_control = bolt.GetComponent<BoltController>();
 					if (bolt_control != null)
 					{
-						bolt_control.shoot(crossbow_bos.position, damage);
+						bolt_control.shoot(crossbow_pos.position, damage);
 					}
 					break;
 				}
@@ -287,7 +287,7 @@ public class VampireC1Crossbow : CharacterController
 				BoltController bolt_control = bolt.GetComponent<BoltController>();
 				if (bolt_control != null)
 				{
-					bolt_control.shoot(crossbow_bos.position, damage);
+					bolt_control.shoot(crossbow_pos.position, damage);
 				}
 				break;
 			}

@@ -289,13 +289,13 @@ public class VampireC1Magician : CharacterController
 		meteor_spawn_timer += meteor_spwn_interval;
 		if (!meteor_unavailable)
 		{
-			float num = spwan_pos_x - settings.attack_radius + settings.attack_radius * 2f * UnityEngine.Random.value;
-			Vector3 position = new Vector3(num, 25f, 0f);
-			GameObject gameObject = UnityEngine.Object.Instantiate(GetGameObject(0), position, Quaternion.identity);
-			int num2 = value_upgrade_extra_damage;
-			num2 += VampireC1Lance.willtowin_damage;
-			num2 -= damage_reduction_value;
-			gameObject.GetComponent<MeteorController>().drop(num2);
+			float pos_x = spwan_pos_x - settings.attack_radius + settings.attack_radius * 2f * UnityEngine.Random.value;
+			Vector3 position = new Vector3(pos_x, 25f, 0f);
+			GameObject meteor = UnityEngine.Object.Instantiate(GetGameObject(0), position, Quaternion.identity);
+			int damage = value_upgrade_extra_damage;
+			damage += VampireC1Lance.willtowin_damage;
+			damage -= damage_reduction_value;
+			meteor.GetComponent<MeteorController>().drop(damage);
 		}
 	}
 
@@ -307,11 +307,11 @@ public class VampireC1Magician : CharacterController
 			active_tornado = true;
 			IN_BATTLE = true;
 			attack_timer = duration_tornado;
-			GameObject gameObject = UnityEngine.Object.Instantiate(GetGameObject(1));
-			int num = value_upgrade_extra_damage;
-			num += VampireC1Lance.willtowin_damage;
-			num -= damage_reduction_value;
-			gameObject.GetComponent<TornadoController>().start(spwan_pos_x, num, duration_tornado);
+			GameObject tornado = UnityEngine.Object.Instantiate(GetGameObject(1));
+			int damage = value_upgrade_extra_damage;
+			damage += VampireC1Lance.willtowin_damage;
+			damage -= damage_reduction_value;
+			tornado.GetComponent<TornadoController>().start(spwan_pos_x, damage, duration_tornado);
 		}
 	}
 
@@ -413,16 +413,16 @@ public class VampireC1Magician : CharacterController
 
 	private bool attackSelect()
 	{
-		int num = 0;
+		int attack_type = 0;
 		if (LevelManager.LEVEL >= 10)
 		{
-			num = UnityEngine.Random.Range(0, 3);
+			attack_type = UnityEngine.Random.Range(0, 3);
 		}
 		else if (LevelManager.LEVEL >= 4)
 		{
-			num = UnityEngine.Random.Range(0, 2);
+			attack_type = UnityEngine.Random.Range(0, 2);
 		}
-		switch (num)
+		switch (attack_type)
 		{
 		case 0:
 			if (ai.Mana >= mana_price_plasma)

@@ -208,26 +208,26 @@ public class VampireC1Wolf : CharacterController
 					return;
 				}
 
-				float a = timer;
-				if (a > 1f) a = 1f;
-				Color c = Color.white;
-				c.a = 1f - a;
+				float fade = timer;
+				if (fade > 1f) fade = 1f;
+				Color color = Color.white;
+				color.a = 1f - fade;
 
-				SetChangeColor(c, 0f);
+				SetChangeColor(color, 0f);
 
 				if (bear_soul_index >= 0)
 				{
-					Vector2 v = soul_sprite.position;
-					v.y = -4.8f + timer * 2f;
-					soul_sprite.position = v;
+					Vector2 soul_pos = soul_sprite.position;
+					soul_pos.y = -4.8f + timer * 2f;
+					soul_sprite.position = soul_pos;
 
 					if (timer > 2f)
 					{
-						Color cc = bear_soul.color;
-						float a2 = timer - 2f;
-						cc.a = 1f - a2;
+						Color soul_color = bear_soul.color;
+						float soul_fade = timer - 2f;
+						soul_color.a = 1f - soul_fade;
 
-						bear_soul.color = cc;
+						bear_soul.color = soul_color;
 					}
 				}
 			}
@@ -381,9 +381,9 @@ public class VampireC1Wolf : CharacterController
 			if (animation_timer >= jump_duration) // >>>>> JUMP <<<<<
 			{
 				go_shock_wave = GameObject.Instantiate(GetGameObject(0));
-				Vector2 v = transform.position;
-				v.y = 0f;
-				go_shock_wave.transform.position = v;
+				Vector2 pos = transform.position;
+				pos.y = 0f;
+				go_shock_wave.transform.position = pos;
 
 				animation_timer -= jump_duration;
 				jump = false;
@@ -398,9 +398,9 @@ public class VampireC1Wolf : CharacterController
 				this.shock_wave = true;
 				PlaySound(2);
 
-				Vector2 v1 = box_collider.offset;
-				v1.y = box_collider_pos_y;
-				box_collider.offset = v1;
+				Vector2 ground_offset = box_collider.offset;
+				ground_offset.y = box_collider_pos_y;
+				box_collider.offset = ground_offset;
 
 				CollidersActive(true);
 				return;
@@ -409,9 +409,9 @@ public class VampireC1Wolf : CharacterController
 			float y = Mathf.Sin((animation_timer / jump_duration) * Mathf.PI) * 7f;
 			transform.position = new Vector3(transform.position.x, height_y + y, 0);
 
-			Vector2 v2 = box_collider.offset;
-			v2.y = box_collider_pos_y - y;
-			box_collider.offset = v2;
+			Vector2 jump_offset = box_collider.offset;
+			jump_offset.y = box_collider_pos_y - y;
+			box_collider.offset = jump_offset;
 		}
 	}
 
@@ -433,43 +433,43 @@ public class VampireC1Wolf : CharacterController
 			return;
 		}
 
-		RaycastHit2D[] l = Tools.hitsVector(new Vector2(this.transform.position.x, this.transform.position.y + character_height_half), Vector2.left, this.shock_wave_lenght, (1 << (int)Layers.BEAR) | (1 << (int)Layers.BEAR_BASE));
-		CharacterController c_ctrl;
-		foreach (RaycastHit2D a in l)
+		RaycastHit2D[] hits = Tools.hitsVector(new Vector2(this.transform.position.x, this.transform.position.y + character_height_half), Vector2.left, this.shock_wave_lenght, (1 << (int)Layers.BEAR) | (1 << (int)Layers.BEAR_BASE));
+		CharacterController enemy_character;
+		foreach (RaycastHit2D hit in hits)
 		{
 			if (bear_wave_hit_index >= shock_wave_hist_ids.Length) break;
 
 			// - - - - - - Перевіряємо чи не було попадання у коллайдер - - - - - -
-			bool b = false;
-			foreach (int i in shock_wave_hist_ids)
+			bool already_hit = false;
+			foreach (int hit_id in shock_wave_hist_ids)
 			{
-				if (a.collider.transform.GetInstanceID() == i)
+				if (hit.collider.transform.GetInstanceID() == hit_id)
 				{
-					b = true;
+					already_hit = true;
 					break;
 				}
 			}
-			if (b) continue; // Якщо таке попадання вже було раніше, то ігноруємо..
+			if (already_hit) continue; // Якщо таке попадання вже було раніше, то ігноруємо..
 
-			c_ctrl = a.collider.transform.GetComponent<CharacterController>();
-			if (a.collider.gameObject.layer == (int)Layers.BEAR) // CapsuleCollider2D - VAMPIRE / BoxCollider2D - BASE
+			enemy_character = hit.collider.transform.GetComponent<CharacterController>();
+			if (hit.collider.gameObject.layer == (int)Layers.BEAR) // CapsuleCollider2D - VAMPIRE / BoxCollider2D - BASE
 			{
-				if (a.collider.GetType() == typeof(CapsuleCollider2D))
-					if (c_ctrl != null)
+				if (hit.collider.GetType() == typeof(CapsuleCollider2D))
+					if (enemy_character != null)
 					{
-						int _damage = shock_wave_damage[c_ctrl.Settings.index];
+						int _damage = shock_wave_damage[enemy_character.Settings.index];
 						_damage += value_upgrade_extra_damage;
 						_damage += VampireC1Lance.willtowin_damage;
 						_damage -= damage_reduction_value;
-						a.collider.transform.GetComponent<CharacterController>().Hit(_damage);
-						shock_wave_hist_ids[bear_wave_hit_index] = a.collider.transform.GetInstanceID();
+						hit.collider.transform.GetComponent<CharacterController>().Hit(_damage);
+						shock_wave_hist_ids[bear_wave_hit_index] = hit.collider.transform.GetInstanceID();
 						++bear_wave_hit_index;
 						Debug.Log("checkShockWave damage_value BEAR  (" + value_upgrade_extra_damage + ") " + _damage);
 					}
 			}
 			else
 			{
-				if (!shock_wave_base_damage && a.collider.gameObject.layer == (int)Layers.BEAR_BASE)
+				if (!shock_wave_base_damage && hit.collider.gameObject.layer == (int)Layers.BEAR_BASE)
 				{
 					shock_wave_base_damage = true;
 					int _damage = shock_wave_damage[settings.damage.Length - 1];
@@ -477,7 +477,7 @@ public class VampireC1Wolf : CharacterController
 					_damage += VampireC1Lance.willtowin_damage;
 					_damage -= damage_reduction_value;
 					Debug.Log("checkShockWave damage_value BASE (" + value_upgrade_extra_damage + ") " + _damage);
-					a.collider.transform.parent.GetComponent<Base>().Hit(_damage);
+					hit.collider.transform.parent.GetComponent<Base>().Hit(_damage);
 				}
 			}
 		}
@@ -531,10 +531,10 @@ public class VampireC1Wolf : CharacterController
 			if (hit.collider.transform.gameObject.layer == (int)Layers.BEAR)
 			{
 				// максимальний урон по юніту
-				CharacterController c = hit.collider.transform.GetComponent<CharacterController>();
-				if (c != null)
+				CharacterController enemy_character = hit.collider.transform.GetComponent<CharacterController>();
+				if (enemy_character != null)
 				{
-					int _damage = settings.damage[c.Settings.index];
+					int _damage = settings.damage[enemy_character.Settings.index];
 					_damage += value_upgrade_extra_damage;
 					_damage += VampireC1Lance.willtowin_damage;
 					_damage -= damage_reduction_value;
@@ -564,16 +564,16 @@ public class VampireC1Wolf : CharacterController
 	{
 		get
 		{
-			int v = 0;
-			Tools.set(ref v, (byte)0, jump);
+			int flags = 0;
+			Tools.set(ref flags, (byte)0, jump);
 
-			byte[] b = new byte[4];
-			Tools.set(ref b, 0, wait_timer);
-			Tools.set(ref b, 1, jump_timer);
-			Tools.set(ref b, 2, v);
-			Tools.set(ref b, 3, animation_timer);
+			byte[] data = new byte[4];
+			Tools.set(ref data, 0, wait_timer);
+			Tools.set(ref data, 1, jump_timer);
+			Tools.set(ref data, 2, flags);
+			Tools.set(ref data, 3, animation_timer);
 			Debug.Log("SAVE VampireC1Wolf NAME: " + settings.name);
-			return b;
+			return data;
 		}
 		set
 		{
@@ -586,8 +586,8 @@ public class VampireC1Wolf : CharacterController
 			}
 			else
 			{
-				int v = Tools.getI(value, 2);
-				this.jump = Tools.getB(v, 0);
+				int flags = Tools.getI(value, 2);
+				this.jump = Tools.getB(flags, 0);
 
 				this.jump_timer = Tools.getF(value, 1);
 				this.animation_timer = Tools.getF(value, 3);

@@ -335,12 +335,12 @@ public class VampireC1Lance : CharacterController
                     {
                         continue;
                     }
-                    CharacterController tmp = character.transform.GetComponent<CharacterController>();
-                    if (tmp != null)
+                    CharacterController candidate = character.transform.GetComponent<CharacterController>();
+                    if (candidate != null)
                     {
-                        if (!tmp.TELEPORTING && tmp.HP > hp && tmp.HP > MAX_HP * min_procent_teleport)
+                        if (!candidate.TELEPORTING && candidate.HP > hp && candidate.HP > MAX_HP * min_procent_teleport)
                         {
-                            hp = tmp.HP;
+                            hp = candidate.HP;
                             seleced_transform = character.transform;
                         }
                     }
@@ -441,23 +441,23 @@ public class VampireC1Lance : CharacterController
         {
             if (hit.collider.transform.gameObject.layer == (int)Layers.BEAR)
             {
-                CharacterController tmp = hit.collider.transform.GetComponent<CharacterController>();
-                if (tmp != null)
+                CharacterController enemy_character = hit.collider.transform.GetComponent<CharacterController>();
+                if (enemy_character != null)
                 {
-                    int value = settings.damage[tmp.Settings.index];
-                    value += value_upgrade_extra_damage;
-                    value -= damage_reduction_value;
+                    int damage = settings.damage[enemy_character.Settings.index];
+                    damage += value_upgrade_extra_damage;
+                    damage -= damage_reduction_value;
 
-                    hit.collider.transform.GetComponent<CharacterController>().Hit(value);
+                    hit.collider.transform.GetComponent<CharacterController>().Hit(damage);
                     PlaySound(SOUND_INDEX.HIT);
                 }
             }
             else if (hit.collider.transform.parent.gameObject.layer == (int)Layers.BEAR_BASE)
             {
-                int value = settings.damage[settings.damage.Length - 1];
-                value += value_upgrade_extra_damage;
-                value -= damage_reduction_value;
-                hit.collider.transform.parent.GetComponent<Base>().Hit(value);
+                int damage = settings.damage[settings.damage.Length - 1];
+                damage += value_upgrade_extra_damage;
+                damage -= damage_reduction_value;
+                hit.collider.transform.parent.GetComponent<Base>().Hit(damage);
                 PlaySound(SOUND_INDEX.HIT);
             }
         }
