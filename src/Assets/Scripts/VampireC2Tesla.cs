@@ -71,20 +71,20 @@ public class VampireC2Tesla : CharacterController {
 		die_explode_damage = settings.Get<int[]>("die_explode_damage");
 		die_explode_radius = settings.Get<float>("die_explode_radius");
 
-		string ss = "##### Vampire C2 Tesla #####\n";
-		ss += "upgrade_heal_point_levels: " + Tools.IntToArrayString(Tools.GetLevels(settings.Get<int>("upgrade_heal_point_levels"))) + "\n";
-		ss += "upgrade_heal_point_step: " + upgrade_heal_point_step + "\n";
-		ss += "upgrade_heal_point_value: " + upgrade_heal_point_value + "\n";
+		string text = "##### Vampire C2 Tesla #####\n";
+		text += "upgrade_heal_point_levels: " + Tools.IntToArrayString(Tools.GetLevels(settings.Get<int>("upgrade_heal_point_levels"))) + "\n";
+		text += "upgrade_heal_point_step: " + upgrade_heal_point_step + "\n";
+		text += "upgrade_heal_point_value: " + upgrade_heal_point_value + "\n";
 
-		ss += "upgrade_damage_levels: " + Tools.IntToArrayString(Tools.GetLevels(settings.Get<int>("upgrade_damage_levels"))) + "\n";
-		ss += "upgrade_damage_step: " + upgrade_damage_step + "\n";
-		ss += "upgrade_damage_value: " + upgrade_damage_value + "\n";
+		text += "upgrade_damage_levels: " + Tools.IntToArrayString(Tools.GetLevels(settings.Get<int>("upgrade_damage_levels"))) + "\n";
+		text += "upgrade_damage_step: " + upgrade_damage_step + "\n";
+		text += "upgrade_damage_value: " + upgrade_damage_value + "\n";
 
-		ss += "upgrade_build_time_levels: " + Tools.IntToArrayString(Tools.GetLevels(settings.Get<int>("upgrade_build_time_levels"))) + "\n";
-		ss += "upgrade_build_time_step: " + upgrade_build_time_step + "\n";
-		ss += "build_time_value: " + build_time_value + " settings.build_time: " + settings.build_time + "\n";
+		text += "upgrade_build_time_levels: " + Tools.IntToArrayString(Tools.GetLevels(settings.Get<int>("upgrade_build_time_levels"))) + "\n";
+		text += "upgrade_build_time_step: " + upgrade_build_time_step + "\n";
+		text += "build_time_value: " + build_time_value + " settings.build_time: " + settings.build_time + "\n";
 			 
-		Debug.Log(ss);
+		Debug.Log(text);
 
 	}
 
@@ -236,20 +236,20 @@ public class VampireC2Tesla : CharacterController {
 						if(hit.collider.gameObject.layer == (int)CharacterController.Layers.BEAR && hit.collider.GetType() == typeof(CapsuleCollider2D)){
 							CharacterController character = hit.collider.transform.GetComponent<CharacterController>();
 							if(character != null){
-								int d = die_explode_damage[character.Settings.index] + upgrade_damage_value;
-								d += VampireC2Officer.extra_damage;
-								d = d - damage_reduction_value;
-								character.Hit (d);
+								int damage = die_explode_damage[character.Settings.index] + upgrade_damage_value;
+								damage += VampireC2Officer.extra_damage;
+								damage = damage - damage_reduction_value;
+								character.Hit (damage);
 							}
 							// check Base
 						} else if(hit.collider.gameObject.layer == (int)CharacterController.Layers.BEAR_BASE && hit.collider.GetType() == typeof(PolygonCollider2D)){
 							
 							Base base_enemy = hit.collider.transform.parent.GetComponent<Base>();
 							if(base_enemy != null){
-								int d = die_explode_damage[die_explode_damage.Length - 1] + upgrade_damage_value;
-								d += VampireC2Officer.extra_damage;
-								d = d - damage_reduction_value;
-								base_enemy.Hit(d);
+								int damage = die_explode_damage[die_explode_damage.Length - 1] + upgrade_damage_value;
+								damage += VampireC2Officer.extra_damage;
+								damage = damage - damage_reduction_value;
+								base_enemy.Hit(damage);
 							}
 						} 
 					}
@@ -378,10 +378,10 @@ public class VampireC2Tesla : CharacterController {
 					});
 
 					animation_handler.AddActionInTime(anim_time_attack, ()=>{
-						int d = settings.damage[enemy_character.Settings.index] + upgrade_damage_value;
-						d += VampireC2Officer.extra_damage;
-						d = d - damage_reduction_value;
-						enemy_character.Hit(d);
+						int damage = settings.damage[enemy_character.Settings.index] + upgrade_damage_value;
+						damage += VampireC2Officer.extra_damage;
+						damage = damage - damage_reduction_value;
+						enemy_character.Hit(damage);
 						PlaySound(1, 0.5f);
 					});
 
@@ -465,10 +465,10 @@ public class VampireC2Tesla : CharacterController {
 						CharacterController character = hit.collider.transform.GetComponent<CharacterController>();
 
                         if (character != null) {
-							int d = lightning_attack_damage[character.Settings.index] + upgrade_damage_value;
-							d = d - damage_reduction_value;
+							int damage = lightning_attack_damage[character.Settings.index] + upgrade_damage_value;
+							damage = damage - damage_reduction_value;
 
-							character.Hit (d);
+							character.Hit (damage);
 						}
 						
 						// check Base
@@ -476,9 +476,9 @@ public class VampireC2Tesla : CharacterController {
 						
 						Base base_enemy = hit.collider.transform.parent.GetComponent<Base>();
 						if(base_enemy != null){
-							int d = lightning_attack_damage[lightning_attack_damage.Length - 1] + upgrade_damage_value;
-							d = d - damage_reduction_value;
-							base_enemy.Hit(d);
+							int damage = lightning_attack_damage[lightning_attack_damage.Length - 1] + upgrade_damage_value;
+							damage = damage - damage_reduction_value;
+							base_enemy.Hit(damage);
 						}
 					} 
 				} else {
@@ -518,9 +518,9 @@ public class VampireC2Tesla : CharacterController {
 
 	public override byte[] SetupState{
 		get{ 
-			byte[] b = new byte[4];
-			Tools.set(ref b, 0, wait_timer);
-			return b;
+			byte[] data = new byte[4];
+			Tools.set(ref data, 0, wait_timer);
+			return data;
 		}
 		set{ 
 			if(status == STATUS.WAIT){
@@ -549,11 +549,11 @@ public class VampireC2Tesla : CharacterController {
 							CharacterController character = hit.collider.transform.GetComponent<CharacterController>();
 							
 							if(character != null){
-								int d = die_explode_damage[character.Settings.index] + upgrade_damage_value;
-								d += VampireC2Officer.extra_damage;
-								d = d - damage_reduction_value;
+								int damage = die_explode_damage[character.Settings.index] + upgrade_damage_value;
+								damage += VampireC2Officer.extra_damage;
+								damage = damage - damage_reduction_value;
 
-								character.Hit (d);
+								character.Hit (damage);
 							}
 							
 							// check Base
@@ -561,10 +561,10 @@ public class VampireC2Tesla : CharacterController {
 							
 							Base base_enemy = hit.collider.transform.parent.GetComponent<Base>();
 							if(base_enemy != null){
-								int d = die_explode_damage[die_explode_damage.Length - 1] + upgrade_damage_value;
-								d += VampireC2Officer.extra_damage;
-								d = d - damage_reduction_value;
-								base_enemy.Hit(d);
+								int damage = die_explode_damage[die_explode_damage.Length - 1] + upgrade_damage_value;
+								damage += VampireC2Officer.extra_damage;
+								damage = damage - damage_reduction_value;
+								base_enemy.Hit(damage);
 							}
 						} 
 					}

@@ -89,21 +89,21 @@ public class VampireC2Officer : CharacterController
 		die_gas_damage_duration = settings.Get<float>("die_gas_damage_duration");
 		die_gas_damage_frequency = settings.Get<float>("die_gas_damage_frequency");
 
-		string str = "##### Vampire C2 Officer #####\n";
+		string text = "##### Vampire C2 Officer #####\n";
 
-		str += "upgrade_heal_point_levels: " + Tools.IntToArrayString (Tools.GetLevels (settings.Get<int> ("upgrade_heal_point_levels"))) + "\n";
-		str += "upgrade_heal_point_step: " + upgrade_heal_point_step + "\n";
-		str += "upgrade_heal_point_value: " + upgrade_heal_point_value + "\n";
+		text += "upgrade_heal_point_levels: " + Tools.IntToArrayString (Tools.GetLevels (settings.Get<int> ("upgrade_heal_point_levels"))) + "\n";
+		text += "upgrade_heal_point_step: " + upgrade_heal_point_step + "\n";
+		text += "upgrade_heal_point_value: " + upgrade_heal_point_value + "\n";
 
-		str += "upgrade_damage_levels: " + Tools.IntToArrayString (Tools.GetLevels (settings.Get<int> ("upgrade_damage_levels"))) + "\n";
-		str += "upgrade_damage_step: " + upgrade_damage_step + "\n";
-		str += "upgrade_damage_value: " + upgrade_damage_value + "\n";
+		text += "upgrade_damage_levels: " + Tools.IntToArrayString (Tools.GetLevels (settings.Get<int> ("upgrade_damage_levels"))) + "\n";
+		text += "upgrade_damage_step: " + upgrade_damage_step + "\n";
+		text += "upgrade_damage_value: " + upgrade_damage_value + "\n";
 
-		str += "upgrade_build_time_levels: " + Tools.IntToArrayString (Tools.GetLevels (settings.Get<int> ("upgrade_build_time_levels"))) + "\n";
-		str += "upgrade_build_time_step: " + upgrade_build_time_step + "\n";
-		str += "build_time_value: " + build_time_value + " settings.build_time: " + settings.build_time + "\n";
+		text += "upgrade_build_time_levels: " + Tools.IntToArrayString (Tools.GetLevels (settings.Get<int> ("upgrade_build_time_levels"))) + "\n";
+		text += "upgrade_build_time_step: " + upgrade_build_time_step + "\n";
+		text += "build_time_value: " + build_time_value + " settings.build_time: " + settings.build_time + "\n";
 
-		Debug.Log (str);
+		Debug.Log (text);
 	}
 
 	public static void Upgrade (AI ai)
@@ -286,8 +286,8 @@ public class VampireC2Officer : CharacterController
 	{
 		stage = null;
 		PlaySound (3);
-		GameObject clone = Instantiate (GetGameObject(4), Vector3.zero, Quaternion.identity);
-		clone.GetComponent<ParticleController>().Play (0, 2f);
+		GameObject cast = Instantiate (GetGameObject(4), Vector3.zero, Quaternion.identity);
+		cast.GetComponent<ParticleController>().Play (0, 2f);
 
 		StartAnimation (4, anim_time_attack, false, false);
 
@@ -295,14 +295,14 @@ public class VampireC2Officer : CharacterController
 			{
 				if (enemy_transform != null) {
 
-					CharacterController cc = enemy_transform.GetComponent<CharacterController>();
-					if (cc != null && cc.VULNERABLE) {
+					CharacterController enemy_character = enemy_transform.GetComponent<CharacterController>();
+					if (enemy_character != null && enemy_character.VULNERABLE) {
 
-						cc.CommandListener (CharacterController.COMMAND.WAIT, 5f);
+						enemy_character.CommandListener (CharacterController.COMMAND.WAIT, 5f);
 
-						GameObject cloneP = Instantiate (GetGameObject(3), enemy_transform.position, Quaternion.identity);
-						cloneP.transform.parent = enemy_transform;
-						ParticleController pc = cloneP.GetComponent<ParticleController>();
+						GameObject particle = Instantiate (GetGameObject(3), enemy_transform.position, Quaternion.identity);
+						particle.transform.parent = enemy_transform;
+						ParticleController pc = particle.GetComponent<ParticleController>();
 						pc.Play (5f, 2f);
 						PlaySound(1, 0.2f);
 
@@ -569,10 +569,10 @@ public class VampireC2Officer : CharacterController
 
 						if (hit && hit.collider.GetType () == typeof (CapsuleCollider2D) && hit.collider.gameObject.layer == (int)Layers.BEAR) {
 
-							CharacterController cc = hit.collider.transform.GetComponent<CharacterController> ();
-							if (cc != null) {
+							CharacterController enemy_character = hit.collider.transform.GetComponent<CharacterController> ();
+							if (enemy_character != null) {
 
-								cc.Hit (VampireC2Officer.damage_melee [cc.Settings.index] + upgrade_damage_value);
+								enemy_character.Hit (VampireC2Officer.damage_melee [enemy_character.Settings.index] + upgrade_damage_value);
 							}
 							PlaySound (3, 0.2f);
 							break;
@@ -586,9 +586,9 @@ public class VampireC2Officer : CharacterController
 	public override byte[] SetupState {
 		get {
 
-			int capacity = 0;
+			int flags = 0;
             byte[] data = new byte[4];
-			Tools.set (ref data, 0, capacity);
+			Tools.set (ref data, 0, flags);
 			Tools.set (ref data, 1, wait_timer);
 			Tools.set (ref data, 2, gas_uptime_timer);
 			Tools.set (ref data, 3, gas_cooldown_timer);
@@ -600,7 +600,7 @@ public class VampireC2Officer : CharacterController
 
 		set {
 				
-			int index = Tools.getI (value, 0);
+			int flags = Tools.getI (value, 0);
 
 			gas_uptime_timer = Tools.getF (value, 2);
 			gas_cooldown_timer = Tools.getF (value, 3);

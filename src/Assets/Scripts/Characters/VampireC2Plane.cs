@@ -259,8 +259,8 @@ public class VampireC2Plane : CharacterController
                 {
                     if (hits[i].collider.gameObject.layer == (int)Layers.BEAR && hits[i].collider.GetType() == typeof(CapsuleCollider2D))
                     {
-                        GameObject sh = Instantiate(GetGameObject(1), muzzle.position, transform.rotation);
-                        BulletController bulletController = sh.GetComponent<BulletController>();
+                        GameObject bullet = Instantiate(GetGameObject(1), muzzle.position, transform.rotation);
+                        BulletController bulletController = bullet.GetComponent<BulletController>();
                         bulletController.Shoot(forward * 50, 1 << (int)Layers.BEAR | 1 << (int)Layers.BEAR_BASE, damage_gun, VampireC2Officer.extra_damage + upgrade_damage_value);
                         gun_fire.enabled = true;
 
@@ -297,8 +297,8 @@ public class VampireC2Plane : CharacterController
 
         if (angle == 0)
         {
-            Vector2 pos2 = aim_target * movement_speed * Time.deltaTime;
-            transform.position = new Vector2(pos.x + pos2.x, pos.y + pos2.y);
+            Vector2 straight_step = aim_target * movement_speed * Time.deltaTime;
+            transform.position = new Vector2(pos.x + straight_step.x, pos.y + straight_step.y);
             return;
         }
 
@@ -314,8 +314,8 @@ public class VampireC2Plane : CharacterController
             forward = aim_target;
         }
 
-        Vector2 pos3 = forward * movement_speed * Time.deltaTime;
-        transform.position = new Vector2(pos.x + pos3.x, pos.y + pos3.y);
+        Vector2 step = forward * movement_speed * Time.deltaTime;
+        transform.position = new Vector2(pos.x + step.x, pos.y + step.y);
     }
 
     private void _FALL()
@@ -324,8 +324,8 @@ public class VampireC2Plane : CharacterController
 
         if (transform.position.y < 2)
         {
-            GameObject par = Instantiate(GetGameObject(0), new Vector2(transform.position.x, 0), Quaternion.identity);
-            par.GetComponent<ParticleController>().Play(0, 2);
+            GameObject particle = Instantiate(GetGameObject(0), new Vector2(transform.position.x, 0), Quaternion.identity);
+            particle.GetComponent<ParticleController>().Play(0, 2);
             SetChangeColor(Color.clear, 0.5f);
 
             STAGE = null;
@@ -349,43 +349,43 @@ public class VampireC2Plane : CharacterController
         {
             if (item.collider.gameObject.layer == (int)Layers.VAMPIRE && item.collider.GetType() == typeof(CapsuleCollider2D))
             {
-                CharacterController ch = item.collider.transform.GetComponent<CharacterController>();
-                if (ch != null)
+                CharacterController character = item.collider.transform.GetComponent<CharacterController>();
+                if (character != null)
                 {
-                    int damage = damage_explode[ch.Settings.index] + upgrade_damage_value + VampireC2Officer.extra_damage;
-                    ch.Hit(damage);
+                    int damage = damage_explode[character.Settings.index] + upgrade_damage_value + VampireC2Officer.extra_damage;
+                    character.Hit(damage);
                 }
             }
 
             if (item.collider.gameObject.layer == (int)Layers.BEAR && item.collider.GetType() == typeof(CapsuleCollider2D))
             {
-                CharacterController ch = item.collider.transform.GetComponent<CharacterController>();
-                if (ch != null)
+                CharacterController character = item.collider.transform.GetComponent<CharacterController>();
+                if (character != null)
                 {
-                    int damage = damage_explode[ch.Settings.index] + upgrade_damage_value + VampireC2Officer.extra_damage;
-                    ch.Hit(damage);
+                    int damage = damage_explode[character.Settings.index] + upgrade_damage_value + VampireC2Officer.extra_damage;
+                    character.Hit(damage);
                 }
             }
             else if (item.collider.gameObject.layer == (int)Layers.VAMPIRE_BASE)
             {
-                Base ch = item.collider.transform.parent.GetComponent<Base>();
+                Base target_base = item.collider.transform.parent.GetComponent<Base>();
 
                 int damage = damage_explode[damage_explode.Length - 1] + upgrade_damage_value + VampireC2Officer.extra_damage;
 
-                if (ch != null)
+                if (target_base != null)
                 {
-                    ch.Hit(damage);
+                    target_base.Hit(damage);
                 }
             }
             else if (item.collider.gameObject.layer == (int)Layers.BEAR_BASE)
             {
-                Base ch = item.collider.transform.parent.GetComponent<Base>();
+                Base target_base = item.collider.transform.parent.GetComponent<Base>();
 
                 int damage = damage_explode[damage_explode.Length - 1] + upgrade_damage_value + VampireC2Officer.extra_damage;
 
-                if (ch != null)
+                if (target_base != null)
                 {
-                    ch.Hit(damage);
+                    target_base.Hit(damage);
                 }
             }
         }
@@ -422,26 +422,26 @@ public class VampireC2Plane : CharacterController
     {
         get
         {
-            int p = 0;
+            int flags = 0;
 
-            Tools.set(ref p, (byte)0, climb);
+            Tools.set(ref flags, (byte)0, climb);
 
-            byte[] array = null;
+            byte[] data = null;
 
-            Tools.set(ref array, 0, p);
-            Tools.set(ref array, 1, direction);
-            Tools.set(ref array, 2, forward.x);
-            Tools.set(ref array, 3, forward.y);
+            Tools.set(ref data, 0, flags);
+            Tools.set(ref data, 1, direction);
+            Tools.set(ref data, 2, forward.x);
+            Tools.set(ref data, 3, forward.y);
 
-            Tools.set(ref array, 4, aim_target.x);
-            Tools.set(ref array, 5, aim_target.y);
+            Tools.set(ref data, 4, aim_target.x);
+            Tools.set(ref data, 5, aim_target.y);
 
-            return array;
+            return data;
         }
         set
         {
-            int p = Tools.getI(value, 0);
-            climb = Tools.getB(p, 0);
+            int flags = Tools.getI(value, 0);
+            climb = Tools.getB(flags, 0);
 
             direction = Tools.getF(value, 1);
             forward = new Vector2(Tools.getF(value, 2), Tools.getF(value, 3));

@@ -35,7 +35,7 @@ public class VampireC2Recruiter : CharacterController
 	private float wait_timer;
 	private float visibility_cooldown_timer;
 	private float visibility_duration_timer;
-	private int shoot_bool;
+	private int shot_flags;
 	private string msg;
 	private Tools.ColliderManager collider_manager;
 	private bool visibility = true;
@@ -56,17 +56,17 @@ public class VampireC2Recruiter : CharacterController
 		visibility_cooldown_sec    = settings.Get<float>("visibility_cooldown_sec");
 		visibility_duration_sec    = settings.Get<float>("visibility_duration_sec");
 
-		string s = "##### Vampire C2 Recruiter #####\n";
-		s += "upgrade_heal_point_levels: " + Tools.IntToArrayString(Tools.GetLevels(settings.Get<int>("upgrade_heal_point_levels"))) + "\n";
-		s += "upgrade_heal_point_step: " + upgrade_heal_point_step + "\n";
-		s += "upgrade_heal_point_value: " + upgrade_heal_point_value + "\n";
-		s += "upgrade_damage_levels: " + Tools.IntToArrayString(Tools.GetLevels(settings.Get<int>("upgrade_damage_levels"))) + "\n";
-		s += "upgrade_damage_step: " + upgrade_damage_step + "\n";
-		s += "upgrade_damage_value: " + upgrade_damage_value + "\n";
-		s += "upgrade_build_time_levels: " + Tools.IntToArrayString(Tools.GetLevels(settings.Get<int>("upgrade_build_time_levels"))) + "\n";
-		s += "upgrade_build_time_step: " + upgrade_build_time_step + "\n";
-		s += "build_time_value: " + build_time_value + " settings.build_time: " + settings.build_time + "\n";
-		Debug.Log(s);
+		string text = "##### Vampire C2 Recruiter #####\n";
+		text += "upgrade_heal_point_levels: " + Tools.IntToArrayString(Tools.GetLevels(settings.Get<int>("upgrade_heal_point_levels"))) + "\n";
+		text += "upgrade_heal_point_step: " + upgrade_heal_point_step + "\n";
+		text += "upgrade_heal_point_value: " + upgrade_heal_point_value + "\n";
+		text += "upgrade_damage_levels: " + Tools.IntToArrayString(Tools.GetLevels(settings.Get<int>("upgrade_damage_levels"))) + "\n";
+		text += "upgrade_damage_step: " + upgrade_damage_step + "\n";
+		text += "upgrade_damage_value: " + upgrade_damage_value + "\n";
+		text += "upgrade_build_time_levels: " + Tools.IntToArrayString(Tools.GetLevels(settings.Get<int>("upgrade_build_time_levels"))) + "\n";
+		text += "upgrade_build_time_step: " + upgrade_build_time_step + "\n";
+		text += "build_time_value: " + build_time_value + " settings.build_time: " + settings.build_time + "\n";
+		Debug.Log(text);
 	}
 	public static void Upgrade(AI ai)
 	{
@@ -249,7 +249,7 @@ public class VampireC2Recruiter : CharacterController
 				status = STATUS.ATTACK;
 				SetSpeed(0f, false);
 				StartAnimation(3, anim_time_attack, true, true);
-				SetListeners(() => { shoot_bool = 0; });
+				SetListeners(() => { shot_flags = 0; });
 				return;
 			}
 			else if(layer == (int)Layers.BEAR_BASE)
@@ -257,7 +257,7 @@ public class VampireC2Recruiter : CharacterController
 				status = STATUS.ATTACK;
 				SetSpeed(0f, false);
 				StartAnimation(3, anim_time_attack, true, true);
-				SetListeners(() => { shoot_bool = 0; });
+				SetListeners(() => { shot_flags = 0; });
 				return;
 			}
 		}
@@ -324,20 +324,20 @@ public class VampireC2Recruiter : CharacterController
 				}
 			}
 		}
-		if (animation_handler.timeTotal > frame_time_ms_walk && !Tools.getB(shoot_bool, 0))
+		if (animation_handler.timeTotal > frame_time_ms_walk && !Tools.getB(shot_flags, 0))
 		{
 			GameObject bullet = Instantiate(GetGameObject(0), muzzle_one.position, Quaternion.identity);
 			BulletController bullet_controller = bullet.GetComponent<BulletController>();
 			bullet_controller.Shoot(Vector2.left * bullet_velocity, 1 << (int)Layers.BEAR | 1 << (int)Layers.BEAR_BASE, settings.damage, VampireC2Officer.extra_damage + upgrade_damage_value);
-			Tools.set(ref shoot_bool, (byte)0, true);
+			Tools.set(ref shot_flags, (byte)0, true);
 			PlaySound(2, .3f, 0, false, true);
 		}
-		else if (animation_handler.timeTotal > 0.56f && !Tools.getB(shoot_bool, 1))
+		else if (animation_handler.timeTotal > 0.56f && !Tools.getB(shot_flags, 1))
 		{
 			GameObject bullet = Instantiate(GetGameObject(0), muzzle_two.position, Quaternion.identity);
 			BulletController bullet_controller = bullet.GetComponent<BulletController>();
 			bullet_controller.Shoot(Vector2.left * bullet_velocity, 1 << (int)Layers.BEAR | 1 << (int)Layers.BEAR_BASE, settings.damage, VampireC2Officer.extra_damage + upgrade_damage_value);
-			Tools.set(ref shoot_bool, (byte)1, true);
+			Tools.set(ref shot_flags, (byte)1, true);
 			PlaySound(2, .3f, 0, false, true);
 		}
 	}
@@ -356,11 +356,11 @@ public class VampireC2Recruiter : CharacterController
 			timer += Time.deltaTime;
 		}
 		character_controller.Delete();
-		CharacterController go_bear_deserter = Instantiate(GetGameObject(2), character_controller.transform.position, Quaternion.identity).GetComponent<CharacterController>();
-		go_bear_deserter.CommandListener(COMMAND.WAIT, 1f);
-		go_bear_deserter.HP = character_controller.HP;
-		go_bear_deserter.MAX_HP = character_controller.MAX_HP;
-		go_bear_deserter.UpdateLifeBar();
+		CharacterController bear_deserter = Instantiate(GetGameObject(2), character_controller.transform.position, Quaternion.identity).GetComponent<CharacterController>();
+		bear_deserter.CommandListener(COMMAND.WAIT, 1f);
+		bear_deserter.HP = character_controller.HP;
+		bear_deserter.MAX_HP = character_controller.MAX_HP;
+		bear_deserter.UpdateLifeBar();
 		timer = 0f;
 		while (timer < .5f)
 		{
@@ -422,7 +422,7 @@ public class VampireC2Recruiter : CharacterController
 					wait_timer = Tools.getF(value, 1);
 					break;
 				case STATUS.ATTACK:
-					SetListeners(() => { shoot_bool = 0; });
+					SetListeners(() => { shot_flags = 0; });
 					break;
 				case STATUS.METAMORPHOSE:
 					if (FriendFront == null)

@@ -69,22 +69,22 @@ public class VampireC2Sniper : CharacterController
         mine_damage = settings.Get<int[]>("mine_damage");
         mine_explode_radius = settings.Get<float>("mine_explode_radius");
 
-        string tmp = "##### Vampire C2 Sniper #####\n";
-        tmp += "upgrade_heal_point_levels: " + Tools.IntToArrayString(Tools.GetLevels(settings.Get<int>("upgrade_heal_point_levels"))) + "\n";
-        tmp += "upgrade_heal_point_step: " + upgrade_heal_point_step + "\n";
-        tmp += "upgrade_heal_point_value: " + upgrade_heal_point_value + "\n";
+        string text = "##### Vampire C2 Sniper #####\n";
+        text += "upgrade_heal_point_levels: " + Tools.IntToArrayString(Tools.GetLevels(settings.Get<int>("upgrade_heal_point_levels"))) + "\n";
+        text += "upgrade_heal_point_step: " + upgrade_heal_point_step + "\n";
+        text += "upgrade_heal_point_value: " + upgrade_heal_point_value + "\n";
 
-        tmp += "upgrade_damage_levels: " + Tools.IntToArrayString(Tools.GetLevels(settings.Get<int>("upgrade_damage_levels"))) + "\n";
-        tmp += "upgrade_damage_step: " + upgrade_damage_step + "\n";
-        tmp += "upgrade_damage_value: " + upgrade_damage_value + "\n";
+        text += "upgrade_damage_levels: " + Tools.IntToArrayString(Tools.GetLevels(settings.Get<int>("upgrade_damage_levels"))) + "\n";
+        text += "upgrade_damage_step: " + upgrade_damage_step + "\n";
+        text += "upgrade_damage_value: " + upgrade_damage_value + "\n";
 
-        tmp += "upgrade_build_time_levels: " + Tools.IntToArrayString(Tools.GetLevels(settings.Get<int>("upgrade_build_time_levels"))) + "\n";
-        tmp += "upgrade_build_time_step: " + upgrade_build_time_step + "\n";
-        tmp += "build_time_value: " + build_time_value + " settings.build_time: " + settings.build_time + "\n";
+        text += "upgrade_build_time_levels: " + Tools.IntToArrayString(Tools.GetLevels(settings.Get<int>("upgrade_build_time_levels"))) + "\n";
+        text += "upgrade_build_time_step: " + upgrade_build_time_step + "\n";
+        text += "build_time_value: " + build_time_value + " settings.build_time: " + settings.build_time + "\n";
 
-        tmp += "can_bunny_kill: " + can_bunny_kill + " upgrade_can_kill_bunny_level: " + settings.Get<int>("upgrade_can_kill_bunny_level") + "\n";
+        text += "can_bunny_kill: " + can_bunny_kill + " upgrade_can_kill_bunny_level: " + settings.Get<int>("upgrade_can_kill_bunny_level") + "\n";
 
-        Debug.Log(tmp);
+        Debug.Log(text);
     }
 
     public static void Upgrade(AI ai)
@@ -325,17 +325,17 @@ public class VampireC2Sniper : CharacterController
 
 		if(MineController.mines.Count > 0)
 		{
-			foreach(MineController m in MineController.mines)
+			foreach(MineController mine in MineController.mines)
 			{
-				if(m.side == SIDE.VAMPIRE)
+				if(mine.side == SIDE.VAMPIRE)
 				{
 					mine_count++;
 
 					if(!build_mine)
 					{
-						if(transform.position.x > m.transform.position.x - mine_explode_radius)
+						if(transform.position.x > mine.transform.position.x - mine_explode_radius)
 						{
-							if(transform.position.x < m.transform.position.x + mine_explode_radius)
+							if(transform.position.x < mine.transform.position.x + mine_explode_radius)
 							{
 								build_mine = true;
 							}

@@ -221,9 +221,9 @@ public class VampireC2Syringes : CharacterController {
         if (!attack) {
             foreach (RaycastHit2D hit in collider_manager.hit_list) {
                 if (hit.collider.gameObject.layer == (int)Layers.BEAR) {
-                    CharacterController friend = hit.collider.transform.GetComponent<CharacterController>();
+                    CharacterController enemy_character = hit.collider.transform.GetComponent<CharacterController>();
                     attack = true;
-                    if ((float)friend.HP / (float)friend.MAX_HP > drain_enemy_heal_point_less_percentages / 100.0f) {
+                    if ((float)enemy_character.HP / (float)enemy_character.MAX_HP > drain_enemy_heal_point_less_percentages / 100.0f) {
                         RunCoroutine(Attack());
                     } else {
                         RunCoroutine(Drain());
@@ -275,13 +275,13 @@ public class VampireC2Syringes : CharacterController {
                     var hits = collider_manager.hit_list;
                     foreach (RaycastHit2D hit in hits) {
                         if (hit.collider.GetType() == typeof(CapsuleCollider2D)) {
-                            CharacterController friend = hit.collider.transform.GetComponent<CharacterController>();
-                            int damage = settings.damage[friend.Settings.index] + upgrade_damage_value;
+                            CharacterController enemy_character = hit.collider.transform.GetComponent<CharacterController>();
+                            int damage = settings.damage[enemy_character.Settings.index] + upgrade_damage_value;
                             damage += VampireC2Officer.extra_damage;
                             damage -= damage_reduction_value;
-                            friend.Hit(damage);
+                            enemy_character.Hit(damage);
                             PlaySound(1, 0.3f);
-                            if ((float)friend.HP / (float)friend.MAX_HP < drain_enemy_heal_point_less_percentages / 100.0f) {
+                            if ((float)enemy_character.HP / (float)enemy_character.MAX_HP < drain_enemy_heal_point_less_percentages / 100.0f) {
                                 RunCoroutine(Drain());
                                 yield break;
                             }
@@ -372,26 +372,26 @@ public class VampireC2Syringes : CharacterController {
                             capsule_life += drain_heal_point_value;
                             if (capsule_life > capsule_heal_point_capacity) {
                                 capsule_life = 0;
-                                float tt = anim_time_attack;
+                                float capsule_timer = anim_time_attack;
                                 int i = 0;
                                 while(i < 2) {
-                                    if (tt < 0.0f) {
+                                    if (capsule_timer < 0.0f) {
                                         SetSprite(
                                             GetSpriteSequence(ANIM_CAPSULE)[i]
                                         );
-                                        tt = anim_time_attack;
+                                        capsule_timer = anim_time_attack;
                                         i++;
                                         if (i == 2) {
-                                            GameObject nc = (GameObject)Instantiate(
+                                            GameObject capsule = (GameObject)Instantiate(
                                                 GetGameObject(0),
                                                 capusel_position.position,
                                                 Quaternion.identity
                                             );
-                                            nc.GetComponent<LifeCapsuleController>().Drop(this);
+                                            capsule.GetComponent<LifeCapsuleController>().Drop(this);
                                             PlaySound(3, 0.3f);
                                         }
                                     }
-                                    tt -= Time.deltaTime;
+                                    capsule_timer -= Time.deltaTime;
                                     yield return new WaitForEndOfFrame();
                                 }
                             }

@@ -338,8 +338,8 @@ public class VampireC2Assault : CharacterController
 
                 animation_handler.AddActionInTime(0.42f, () =>
                 {
-                    GameObject obj = Instantiate(GetGameObject(2), this.rpg_front_muzzle.transform.position, Quaternion.identity);
-                    RocketRPGController rocket = obj.GetComponent<RocketRPGController>();
+                    GameObject gmo_rocket = Instantiate(GetGameObject(2), this.rpg_front_muzzle.transform.position, Quaternion.identity);
+                    RocketRPGController rocket = gmo_rocket.GetComponent<RocketRPGController>();
 
                     rocket.Shoot(target_front.collider.transform, this.direction_front);
 
@@ -374,8 +374,8 @@ public class VampireC2Assault : CharacterController
 
                 animation_handler.AddActionInTime(0.42f, () =>
                 {
-                    GameObject obj = Instantiate(GetGameObject(2), this.rpg_up_muzzle.transform.position, Quaternion.identity);
-                    RocketRPGController rocket = obj.GetComponent<RocketRPGController>();
+                    GameObject gmo_rocket = Instantiate(GetGameObject(2), this.rpg_up_muzzle.transform.position, Quaternion.identity);
+                    RocketRPGController rocket = gmo_rocket.GetComponent<RocketRPGController>();
 
                     rocket.Shoot(target_up.collider.transform, this.direction_up);
 
@@ -450,8 +450,8 @@ public class VampireC2Assault : CharacterController
 
                     animation_handler.AddActionInTime(anim_time_attack * 8, () =>
                     {
-                        GameObject gmo_bullet = Instantiate(GetGameObject(1), this.gun_muzzle.transform.position, Quaternion.identity);
-                        HandGrenadeController grenade = gmo_bullet.GetComponent<HandGrenadeController>();                        
+                        GameObject gmo_grenade = Instantiate(GetGameObject(1), this.gun_muzzle.transform.position, Quaternion.identity);
+                        HandGrenadeController grenade = gmo_grenade.GetComponent<HandGrenadeController>();                        
                         grenade.drop(this.grenade_muzzle.position, target_position);                     
                         PlaySound(3, 0.3f, 0, false, true);
                     });
@@ -487,8 +487,8 @@ public class VampireC2Assault : CharacterController
 
                     animation_handler.AddActionInTime(anim_time_attack * 8, () =>
                     {
-                        GameObject gmo_bullet = Instantiate(GetGameObject(1), this.gun_muzzle.transform.position, Quaternion.identity);
-                        HandGrenadeController grenade = gmo_bullet.GetComponent<HandGrenadeController>();
+                        GameObject gmo_grenade = Instantiate(GetGameObject(1), this.gun_muzzle.transform.position, Quaternion.identity);
+                        HandGrenadeController grenade = gmo_grenade.GetComponent<HandGrenadeController>();
                         grenade.drop(this.grenade_muzzle.position, target_position);
                         PlaySound(3, 0.3f, 0, false, true);
                     });
@@ -506,20 +506,20 @@ public class VampireC2Assault : CharacterController
     {
         get
         {
-            int rpg_validator = 0;
-            Tools.set(ref rpg_validator, 0, rpg);
+            int flags = 0;
+            Tools.set(ref flags, 0, rpg);
             Debug.Log("SAVE rocket_launch_cooldown_timer: " + rocket_launch_cooldown_timer);
             byte[] data = null;
             Tools.set(ref data, 0, wait_timer);
             Tools.set(ref data, 1, rocket_launch_cooldown_timer);
-            Tools.set(ref data, 2, rpg_validator);
+            Tools.set(ref data, 2, flags);
             return data;
         }
         set
         {
             rocket_launch_cooldown_timer = Tools.getF(value, 1);
-            int rpg_validator = Tools.getI(value, 2);
-            rpg = Tools.getB(rpg_validator, 0);
+            int flags = Tools.getI(value, 2);
+            rpg = Tools.getB(flags, 0);
             Debug.Log("LOAD rocket_launch_cooldown_timer: " + rocket_launch_cooldown_timer);
             switch (status)
             {

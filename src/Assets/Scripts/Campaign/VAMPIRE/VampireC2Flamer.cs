@@ -174,11 +174,11 @@ public class VampireC2Flamer : MonoBehaviour
                         SetAnimationTime(angle / 60f);
                         if (hit_timer < 0)
                         {
-                            CharacterController c = target.collider.transform.GetComponent<CharacterController>();
-                            if (c != null)
+                            CharacterController enemy_character = target.collider.transform.GetComponent<CharacterController>();
+                            if (enemy_character != null)
                             {
-                                int damage = settings.damage[c.Settings.index] + upgrade_damage_value + VampireC2Officer.extra_damage;
-                                c.Hit(damage);
+                                int damage = settings.damage[enemy_character.Settings.index] + upgrade_damage_value + VampireC2Officer.extra_damage;
+                                enemy_character.Hit(damage);
                             }
 
                             hit_timer = attack_interval;
