@@ -270,7 +270,7 @@ public class VampireC2Sniper : CharacterController
 
 					animation_handler.AddActionInTime(0, () =>
 					{
-						GameObject bullet = (GameObject)MonoBehaviour.Instantiate(GetGameObject(GO.BULLET), muzzle.position, Quaternion.identity);
+						GameObject bullet = MonoBehaviour.Instantiate(GetGameObject(GO.BULLET), muzzle.position, Quaternion.identity);
 						BulletController bullet_cont = bullet.GetComponent<BulletController>();
 						bullet_cont.Shoot(Vector2.left * bullet_velocity, can_bunny_kill ? (1 << (int)Layers.TEARGET | 1 << (int)Layers.BEAR | 1 << (int)Layers.BEAR_BASE) : (1 << (int)Layers.BEAR | 1 << (int)Layers.BEAR_BASE), settings.damage, VampireC2Officer.extra_damage + upgrade_damage_value);
 						PlaySound(SOUND_INDEX.SHOT, 0.3f);
@@ -289,7 +289,7 @@ public class VampireC2Sniper : CharacterController
 
 					animation_handler.AddActionInTime(0, () =>
 					{
-						GameObject bullet = (GameObject)MonoBehaviour.Instantiate(GetGameObject(GO.BULLET), muzzle.position, Quaternion.identity);
+						GameObject bullet = MonoBehaviour.Instantiate(GetGameObject(GO.BULLET), muzzle.position, Quaternion.identity);
 						BulletController bullet_cont = bullet.GetComponent<BulletController>();
 						bullet_cont.Shoot(Vector2.left * bullet_velocity, can_bunny_kill ? (1 << (int)Layers.TEARGET | 1 << (int)Layers.BEAR | 1 << (int)Layers.BEAR_BASE) : (1 << (int)Layers.BEAR | 1 << (int)Layers.BEAR_BASE), settings.damage, VampireC2Officer.extra_damage + upgrade_damage_value);
 						PlaySound(SOUND_INDEX.SHOT, 0.3f);
@@ -376,7 +376,7 @@ public class VampireC2Sniper : CharacterController
 
 							animation_handler.AddActionInTime(anim_time_attack * 8, () =>
 							{
-								GameObject mine_obj = (GameObject)MonoBehaviour.Instantiate(GetGameObject(GO.MINE), transform.position, Quaternion.identity);
+								GameObject mine_obj = MonoBehaviour.Instantiate(GetGameObject(GO.MINE), transform.position, Quaternion.identity);
 								MineController mine_cont = mine_obj.GetComponent<MineController>();
 								mine_cont.Setup(Layers.BEAR, mine_damage, VampireC2Officer.extra_damage + upgrade_damage_value);
 								PlaySound(SOUND_INDEX.MINE, 0.3f);
@@ -440,7 +440,7 @@ public class VampireC2Sniper : CharacterController
                     {
                         animation_handler.AddActionInTime(0, () =>
                         {
-                            GameObject bullet = (GameObject)MonoBehaviour.Instantiate(GetGameObject(GO.BULLET), muzzle.position, Quaternion.identity);
+                            GameObject bullet = MonoBehaviour.Instantiate(GetGameObject(GO.BULLET), muzzle.position, Quaternion.identity);
                             BulletController bullet_cont = bullet.GetComponent<BulletController>();
                             bullet_cont.Shoot(Vector2.left * bullet_velocity, can_bunny_kill ? (1 << (int)Layers.TEARGET | 1 << (int)Layers.BEAR | 1 << (int)Layers.BEAR_BASE) : (1 << (int)Layers.BEAR | 1 << (int)Layers.BEAR_BASE), settings.damage, VampireC2Officer.extra_damage + upgrade_damage_value);
                         });
@@ -463,7 +463,7 @@ public class VampireC2Sniper : CharacterController
 
 						animation_handler.AddActionInTime(anim_time_attack * 8, () =>
 						{
-							GameObject mine_obj = (GameObject)MonoBehaviour.Instantiate(GetGameObject(GO.MINE), transform.position, Quaternion.identity);
+							GameObject mine_obj = MonoBehaviour.Instantiate(GetGameObject(GO.MINE), transform.position, Quaternion.identity);
 							MineController mine_cont = mine_obj.GetComponent<MineController>();
 							mine_cont.Setup(Layers.BEAR, mine_damage, VampireC2Officer.extra_damage + upgrade_damage_value);
 							Debug.Log("AddActionInTime GameObject mine");

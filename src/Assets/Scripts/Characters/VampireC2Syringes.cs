@@ -223,7 +223,7 @@ public class VampireC2Syringes : CharacterController {
                 if (hit.collider.gameObject.layer == (int)Layers.BEAR) {
                     CharacterController enemy_character = hit.collider.transform.GetComponent<CharacterController>();
                     attack = true;
-                    if ((float)enemy_character.HP / (float)enemy_character.MAX_HP > drain_enemy_heal_point_less_percentages / 100.0f) {
+                    if (enemy_character.HP / enemy_character.MAX_HP > drain_enemy_heal_point_less_percentages / 100.0f) {
                         RunCoroutine(Attack());
                     } else {
                         RunCoroutine(Drain());
@@ -281,7 +281,7 @@ public class VampireC2Syringes : CharacterController {
                             damage -= damage_reduction_value;
                             enemy_character.Hit(damage);
                             PlaySound(1, 0.3f);
-                            if ((float)enemy_character.HP / (float)enemy_character.MAX_HP < drain_enemy_heal_point_less_percentages / 100.0f) {
+                            if (enemy_character.HP / enemy_character.MAX_HP < drain_enemy_heal_point_less_percentages / 100.0f) {
                                 RunCoroutine(Drain());
                                 yield break;
                             }
@@ -363,7 +363,7 @@ public class VampireC2Syringes : CharacterController {
                             yield break; // BREAK;
                         }
                         // CHECK SELF HEAL POINTS
-                        float hp_percentages = (float)HP / (float)MAX_HP * 100.0f;
+                        float hp_percentages = HP / MAX_HP * 100.0f;
                         // HEAL ITSELF
                         if (hp_percentages < drain_self_heal_point_less_percentages) {
                             HP += drain_heal_point_value;
@@ -382,7 +382,7 @@ public class VampireC2Syringes : CharacterController {
                                         capsule_timer = anim_time_attack;
                                         i++;
                                         if (i == 2) {
-                                            GameObject capsule = (GameObject)Instantiate(
+                                            GameObject capsule = Instantiate(
                                                 GetGameObject(0),
                                                 capusel_position.position,
                                                 Quaternion.identity
