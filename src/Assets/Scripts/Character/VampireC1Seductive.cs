@@ -186,11 +186,11 @@ public class VampireC1Seductive : CharacterController
 
         if (enemy_transform != null)
         {
-            CharacterController ec = enemy_transform.GetComponent<CharacterController>();
+            CharacterController enemy_character = enemy_transform.GetComponent<CharacterController>();
 
-            ec.SetChangeColor(Color.clear, 0.5f);
-            ec.status = STATUS.DIE;
-            ec.DIE = true;
+            enemy_character.SetChangeColor(Color.clear, 0.5f);
+            enemy_character.status = STATUS.DIE;
+            enemy_character.DIE = true;
 
             ai.Mana = -metamorphose_price;
 
@@ -202,14 +202,14 @@ public class VampireC1Seductive : CharacterController
 
             if (character != null)
             {
-                character.MAX_HP = ec.MAX_HP;
-                character.HP = ec.HP;
+                character.MAX_HP = enemy_character.MAX_HP;
+                character.HP = enemy_character.HP;
                 character.UpdateLifeBar();
 
                 character.CommandListener(COMMAND.WAIT, 2f);
-                character.CommandListener(COMMAND.MSG, ec.Settings.index);
+                character.CommandListener(COMMAND.MSG, enemy_character.Settings.index);
             }
-            Destroy(ec.gameObject, 1);
+            Destroy(enemy_character.gameObject, 1);
 
             PlaySound((int)AUDIO.METAMORPHOSE);
 
@@ -281,11 +281,11 @@ public class VampireC1Seductive : CharacterController
 
                         if (enemy_transform != null)
                         {
-                            CharacterController ec = enemy_transform.GetComponent<CharacterController>()
+                            CharacterController enemy_character = enemy_transform.GetComponent<CharacterController>()
 ;
-                            if (ec != null)
+                            if (enemy_character != null)
                             {
-                                ec.CommandListener(COMMAND.WAIT, 0f);
+                                enemy_character.CommandListener(COMMAND.WAIT, 0f);
                             }
                         }
                     }
@@ -401,10 +401,10 @@ public class VampireC1Seductive : CharacterController
                 SetListeners(() =>
                 {
                     GameObject character = Instantiate(level_manger.prefabs_dict_char[VampireC1Badsoul.settings.name], transform.position, Quaternion.identity);
-                    CharacterController cc = character.transform.GetComponent<CharacterController>();
-                    if (cc != null)
+                    CharacterController badsoul = character.transform.GetComponent<CharacterController>();
+                    if (badsoul != null)
                     {
-                        cc.CommandListener(COMMAND.WAIT, 0.5f);
+                        badsoul.CommandListener(COMMAND.WAIT, 0.5f);
                     }
                     Delete();
                 });
