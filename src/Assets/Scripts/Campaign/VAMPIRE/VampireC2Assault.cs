@@ -122,7 +122,7 @@ public class VampireC2Assault : CharacterController
         this.enemy_rays = new Tools.ColliderManager(this.transform.GetInstanceID(),
                                                 settings.attack_radius,
                                                 Vector2.left,
-                                                (1 << 8) | (1 << 9) | (1 << 10),
+                                                (1 << (int)Layers.BEAR) | (1 << (int)Layers.VAMPIRE) | (1 << (int)Layers.BEAR_BASE),
                                                 Layers.VAMPIRE);
     }
 
@@ -309,10 +309,10 @@ public class VampireC2Assault : CharacterController
     {
         if (rocket_launch_cooldown_timer <= 0)
         {
-            RaycastHit2D target_front = Tools.hitVector(this.rpg_front_muzzle.transform.position, this.direction_front, 40, 1 << 8);
-            RaycastHit2D target_up = Tools.hitVector(this.rpg_up_muzzle.transform.position, this.direction_up, 40, 1 << 8);
+            RaycastHit2D target_front = Tools.hitVector(this.rpg_front_muzzle.transform.position, this.direction_front, 40, 1 << (int)Layers.BEAR);
+            RaycastHit2D target_up = Tools.hitVector(this.rpg_up_muzzle.transform.position, this.direction_up, 40, 1 << (int)Layers.BEAR);
 
-            if (target_front && target_front.collider.gameObject.layer == 8)
+            if (target_front && target_front.collider.gameObject.layer == (int)Layers.BEAR)
             {
                 rpg = true;
                 this.status = STATUS.ATTACK;
@@ -338,8 +338,8 @@ public class VampireC2Assault : CharacterController
 
                 animation_handler.AddActionInTime(0.42f, () =>
                 {
-                    GameObject obj = Instantiate(GetGameObject(2), this.rpg_front_muzzle.transform.position, Quaternion.identity);
-                    RocketRPGController rocket = obj.GetComponent<RocketRPGController>();
+                    GameObject gmo_rocket = Instantiate(GetGameObject(2), this.rpg_front_muzzle.transform.position, Quaternion.identity);
+                    RocketRPGController rocket = gmo_rocket.GetComponent<RocketRPGController>();
 
                     rocket.Shoot(target_front.collider.transform, this.direction_front);
 
@@ -348,7 +348,7 @@ public class VampireC2Assault : CharacterController
 
                 return true;
             }
-            else if (target_up && target_up.collider.gameObject.layer == 8)
+            else if (target_up && target_up.collider.gameObject.layer == (int)Layers.BEAR)
             {
                 rpg = true;
                 this.status = STATUS.ATTACK;
@@ -374,8 +374,8 @@ public class VampireC2Assault : CharacterController
 
                 animation_handler.AddActionInTime(0.42f, () =>
                 {
-                    GameObject obj = Instantiate(GetGameObject(2), this.rpg_up_muzzle.transform.position, Quaternion.identity);
-                    RocketRPGController rocket = obj.GetComponent<RocketRPGController>();
+                    GameObject gmo_rocket = Instantiate(GetGameObject(2), this.rpg_up_muzzle.transform.position, Quaternion.identity);
+                    RocketRPGController rocket = gmo_rocket.GetComponent<RocketRPGController>();
 
                     rocket.Shoot(target_up.collider.transform, this.direction_up);
 
@@ -422,7 +422,7 @@ public class VampireC2Assault : CharacterController
 
 
         foreach (RaycastHit2D ray in enemy_rays.hit_list)
-            if (ray.collider.gameObject.layer == 8)
+            if (ray.collider.gameObject.layer == (int)Layers.BEAR)
             {
                 if (enemy_rays.friend_count == 0)
                 {
@@ -433,7 +433,7 @@ public class VampireC2Assault : CharacterController
                         GameObject gmo_bullet = Instantiate(GetGameObject(0), this.gun_muzzle.transform.position, Quaternion.identity);
                         BulletController bullet = gmo_bullet.GetComponent<BulletController>();
                         bullet.Shoot(Vector2.left * bullet_speed, 
-                                     (1 << 8) | (1 << 10),
+                                     (1 << (int)Layers.BEAR) | (1 << (int)Layers.BEAR_BASE),
                                      settings.damage,
                                      VampireC2Officer.extra_damage + upgrade_damage_value);
                         PlaySound(1, 0.5f, 0, false, true);
@@ -450,15 +450,15 @@ public class VampireC2Assault : CharacterController
 
                     animation_handler.AddActionInTime(anim_time_attack * 8, () =>
                     {
-                        GameObject gmo_bullet = Instantiate(GetGameObject(1), this.gun_muzzle.transform.position, Quaternion.identity);
-                        HandGrenadeController grenade = gmo_bullet.GetComponent<HandGrenadeController>();                        
+                        GameObject gmo_grenade = Instantiate(GetGameObject(1), this.gun_muzzle.transform.position, Quaternion.identity);
+                        HandGrenadeController grenade = gmo_grenade.GetComponent<HandGrenadeController>();                        
                         grenade.drop(this.grenade_muzzle.position, target_position);                     
                         PlaySound(3, 0.3f, 0, false, true);
                     });
                 }
                 return;
             } else
-            if (ray.collider.gameObject.layer == 10)
+            if (ray.collider.gameObject.layer == (int)Layers.BEAR_BASE)
             {
                 if (enemy_rays.friend_count == 0)
                 {
@@ -471,7 +471,7 @@ public class VampireC2Assault : CharacterController
                         GameObject gmo_bullet = Instantiate(GetGameObject(0), this.gun_muzzle.transform.position, Quaternion.identity);
                         BulletController bullet = gmo_bullet.GetComponent<BulletController>();
                         bullet.Shoot(Vector2.left * bullet_speed,
-                                     (1 << 8) | (1 << 10),
+                                     (1 << (int)Layers.BEAR) | (1 << (int)Layers.BEAR_BASE),
                                      settings.damage,
                                      VampireC2Officer.extra_damage + upgrade_damage_value);
                         PlaySound(1, 0.5f, 0, false, true);
@@ -487,8 +487,8 @@ public class VampireC2Assault : CharacterController
 
                     animation_handler.AddActionInTime(anim_time_attack * 8, () =>
                     {
-                        GameObject gmo_bullet = Instantiate(GetGameObject(1), this.gun_muzzle.transform.position, Quaternion.identity);
-                        HandGrenadeController grenade = gmo_bullet.GetComponent<HandGrenadeController>();
+                        GameObject gmo_grenade = Instantiate(GetGameObject(1), this.gun_muzzle.transform.position, Quaternion.identity);
+                        HandGrenadeController grenade = gmo_grenade.GetComponent<HandGrenadeController>();
                         grenade.drop(this.grenade_muzzle.position, target_position);
                         PlaySound(3, 0.3f, 0, false, true);
                     });
@@ -506,20 +506,20 @@ public class VampireC2Assault : CharacterController
     {
         get
         {
-            int rpg_validator = 0;
-            Tools.set(ref rpg_validator, 0, rpg);
+            int flags = 0;
+            Tools.set(ref flags, 0, rpg);
             Debug.Log("SAVE rocket_launch_cooldown_timer: " + rocket_launch_cooldown_timer);
             byte[] data = null;
             Tools.set(ref data, 0, wait_timer);
             Tools.set(ref data, 1, rocket_launch_cooldown_timer);
-            Tools.set(ref data, 2, rpg_validator);
+            Tools.set(ref data, 2, flags);
             return data;
         }
         set
         {
             rocket_launch_cooldown_timer = Tools.getF(value, 1);
-            int rpg_validator = Tools.getI(value, 2);
-            rpg = Tools.getB(rpg_validator, 0);
+            int flags = Tools.getI(value, 2);
+            rpg = Tools.getB(flags, 0);
             Debug.Log("LOAD rocket_launch_cooldown_timer: " + rocket_launch_cooldown_timer);
             switch (status)
             {

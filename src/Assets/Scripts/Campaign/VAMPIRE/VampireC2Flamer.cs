@@ -135,7 +135,7 @@ public class VampireC2Flamer : MonoBehaviour
     {
         animation_handler.Update();
 
-        RaycastHit2D[] targets = Tools.hitsVector(new Vector2(40, 1.75f), Vector2.left, settings.attack_radius + upgrade_range_value, 1 << 8);
+        RaycastHit2D[] targets = Tools.hitsVector(new Vector2(40, CharacterController.character_height_half), Vector2.left, settings.attack_radius + upgrade_range_value, 1 << (int)CharacterController.Layers.BEAR);
         if (targets.Length > 0)
         {
             float angle = 0;
@@ -160,7 +160,7 @@ public class VampireC2Flamer : MonoBehaviour
     {
         hit_timer -= Time.deltaTime;
 
-        RaycastHit2D[] targets = Tools.hitsVector(new Vector2(40, 1.75f), Vector2.left, settings.attack_radius + upgrade_range_value, 1 << 8);
+        RaycastHit2D[] targets = Tools.hitsVector(new Vector2(40, CharacterController.character_height_half), Vector2.left, settings.attack_radius + upgrade_range_value, 1 << (int)CharacterController.Layers.BEAR);
         if (targets.Length > 0)
         {
             float angle = 0;
@@ -174,11 +174,11 @@ public class VampireC2Flamer : MonoBehaviour
                         SetAnimationTime(angle / 60f);
                         if (hit_timer < 0)
                         {
-                            CharacterController c = target.collider.transform.GetComponent<CharacterController>();
-                            if (c != null)
+                            CharacterController enemy_character = target.collider.transform.GetComponent<CharacterController>();
+                            if (enemy_character != null)
                             {
-                                int damage = settings.damage[c.Settings.index] + upgrade_damage_value + VampireC2Officer.extra_damage;
-                                c.Hit(damage);
+                                int damage = settings.damage[enemy_character.Settings.index] + upgrade_damage_value + VampireC2Officer.extra_damage;
+                                enemy_character.Hit(damage);
                             }
 
                             hit_timer = attack_interval;

@@ -31,8 +31,8 @@ public class VampireC2Sniper : CharacterController
     private static readonly float anim_time_attack_delay = 0.52f;
 
     private static readonly float anim_time_dying = 0.15f;
-    private static class PlayOptions { public const int death = 0, effect = 1, mine = 2; } // audioClips: dying, shot, mine set
-    private static class Option { public const int bullet = 0, bomb = 1; } // gameObjects: bullet, mine
+    private static class SOUND_INDEX { public const int DIE = 0, SHOT = 1, MINE = 2; } // audioClips: dying, shot, mine set
+    private static class GO { public const int BULLET = 0, MINE = 1; } // gameObjects: bullet, mine
 
     private static bool can_bunny_kill = false;
 
@@ -69,22 +69,22 @@ public class VampireC2Sniper : CharacterController
         mine_damage = settings.Get<int[]>("mine_damage");
         mine_explode_radius = settings.Get<float>("mine_explode_radius");
 
-        string tmp = "##### Vampire C2 Sniper #####\n";
-        tmp += "upgrade_heal_point_levels: " + Tools.IntToArrayString(Tools.GetLevels(settings.Get<int>("upgrade_heal_point_levels"))) + "\n";
-        tmp += "upgrade_heal_point_step: " + upgrade_heal_point_step + "\n";
-        tmp += "upgrade_heal_point_value: " + upgrade_heal_point_value + "\n";
+        string text = "##### Vampire C2 Sniper #####\n";
+        text += "upgrade_heal_point_levels: " + Tools.IntToArrayString(Tools.GetLevels(settings.Get<int>("upgrade_heal_point_levels"))) + "\n";
+        text += "upgrade_heal_point_step: " + upgrade_heal_point_step + "\n";
+        text += "upgrade_heal_point_value: " + upgrade_heal_point_value + "\n";
 
-        tmp += "upgrade_damage_levels: " + Tools.IntToArrayString(Tools.GetLevels(settings.Get<int>("upgrade_damage_levels"))) + "\n";
-        tmp += "upgrade_damage_step: " + upgrade_damage_step + "\n";
-        tmp += "upgrade_damage_value: " + upgrade_damage_value + "\n";
+        text += "upgrade_damage_levels: " + Tools.IntToArrayString(Tools.GetLevels(settings.Get<int>("upgrade_damage_levels"))) + "\n";
+        text += "upgrade_damage_step: " + upgrade_damage_step + "\n";
+        text += "upgrade_damage_value: " + upgrade_damage_value + "\n";
 
-        tmp += "upgrade_build_time_levels: " + Tools.IntToArrayString(Tools.GetLevels(settings.Get<int>("upgrade_build_time_levels"))) + "\n";
-        tmp += "upgrade_build_time_step: " + upgrade_build_time_step + "\n";
-        tmp += "build_time_value: " + build_time_value + " settings.build_time: " + settings.build_time + "\n";
+        text += "upgrade_build_time_levels: " + Tools.IntToArrayString(Tools.GetLevels(settings.Get<int>("upgrade_build_time_levels"))) + "\n";
+        text += "upgrade_build_time_step: " + upgrade_build_time_step + "\n";
+        text += "build_time_value: " + build_time_value + " settings.build_time: " + settings.build_time + "\n";
 
-        tmp += "can_bunny_kill: " + can_bunny_kill + " upgrade_can_kill_bunny_level: " + settings.Get<int>("upgrade_can_kill_bunny_level") + "\n";
+        text += "can_bunny_kill: " + can_bunny_kill + " upgrade_can_kill_bunny_level: " + settings.Get<int>("upgrade_can_kill_bunny_level") + "\n";
 
-        Debug.Log(tmp);
+        Debug.Log(text);
     }
 
     public static void Upgrade(AI ai)
@@ -128,7 +128,7 @@ public class VampireC2Sniper : CharacterController
         status = STATUS.WALK;
 
         collider_manager = new Tools.ColliderManager(transform.GetInstanceID(), settings.attack_radius, Vector2.left,
-                                                     can_bunny_kill ? 66816 : 1280, Layers.VAMPIRE);
+                                                     can_bunny_kill ? (1 << (int)Layers.TEARGET | 1 << (int)Layers.BEAR | 1 << (int)Layers.BEAR_BASE) : (1 << (int)Layers.BEAR | 1 << (int)Layers.BEAR_BASE), Layers.VAMPIRE);
 
         muzzle = transform.Find("muzzle");
 
@@ -191,7 +191,7 @@ public class VampireC2Sniper : CharacterController
             {
 				CollidersActive(false);
                 status = STATUS.DIE;
-                PlaySound(PlayOptions.death);
+                PlaySound(SOUND_INDEX.DIE);
                 StartAnimation(STATUS.DIE, anim_time_dying, false, true);
 
                 SetListeners(() =>
@@ -260,8 +260,8 @@ public class VampireC2Sniper : CharacterController
 
 		foreach(RaycastHit2D hit in collider_manager.hit_list)
 		{
-			if(hit.collider.gameObject.layer == 16 ||
-			   hit.collider.gameObject.layer == 8 )
+			if(hit.collider.gameObject.layer == (int)Layers.TEARGET ||
+			   hit.collider.gameObject.layer == (int)Layers.BEAR )
 			{				
                 if (hit.distance <= settings.attack_radius)
                 {
@@ -270,17 +270,17 @@ public class VampireC2Sniper : CharacterController
 
 					animation_handler.AddActionInTime(0, () =>
 					{
-						GameObject bullet = (GameObject)MonoBehaviour.Instantiate(GetGameObject(Option.bullet), muzzle.position, Quaternion.identity);
+						GameObject bullet = MonoBehaviour.Instantiate(GetGameObject(GO.BULLET), muzzle.position, Quaternion.identity);
 						BulletController bullet_cont = bullet.GetComponent<BulletController>();
-						bullet_cont.Shoot(Vector2.left * bullet_velocity, can_bunny_kill ? 66816 : 1280, settings.damage, VampireC2Officer.extra_damage + upgrade_damage_value);
-						PlaySound(PlayOptions.effect, 0.3f);
+						bullet_cont.Shoot(Vector2.left * bullet_velocity, can_bunny_kill ? (1 << (int)Layers.TEARGET | 1 << (int)Layers.BEAR | 1 << (int)Layers.BEAR_BASE) : (1 << (int)Layers.BEAR | 1 << (int)Layers.BEAR_BASE), settings.damage, VampireC2Officer.extra_damage + upgrade_damage_value);
+						PlaySound(SOUND_INDEX.SHOT, 0.3f);
 					});
 
 					SetSpeed(0);
 					return;
 				}
 			}
-			else if(hit.collider.gameObject.layer == 10)
+			else if(hit.collider.gameObject.layer == (int)Layers.BEAR_BASE)
 			{
                 if (hit.distance <= settings.attack_radius)
                 {
@@ -289,10 +289,10 @@ public class VampireC2Sniper : CharacterController
 
 					animation_handler.AddActionInTime(0, () =>
 					{
-						GameObject bullet = (GameObject)MonoBehaviour.Instantiate(GetGameObject(Option.bullet), muzzle.position, Quaternion.identity);
+						GameObject bullet = MonoBehaviour.Instantiate(GetGameObject(GO.BULLET), muzzle.position, Quaternion.identity);
 						BulletController bullet_cont = bullet.GetComponent<BulletController>();
-						bullet_cont.Shoot(Vector2.left * bullet_velocity, can_bunny_kill ? 66816 : 1280, settings.damage, VampireC2Officer.extra_damage + upgrade_damage_value);
-						PlaySound(PlayOptions.effect, 0.3f);
+						bullet_cont.Shoot(Vector2.left * bullet_velocity, can_bunny_kill ? (1 << (int)Layers.TEARGET | 1 << (int)Layers.BEAR | 1 << (int)Layers.BEAR_BASE) : (1 << (int)Layers.BEAR | 1 << (int)Layers.BEAR_BASE), settings.damage, VampireC2Officer.extra_damage + upgrade_damage_value);
+						PlaySound(SOUND_INDEX.SHOT, 0.3f);
 					});
 
 					SetSpeed(0);
@@ -325,17 +325,17 @@ public class VampireC2Sniper : CharacterController
 
 		if(MineController.mines.Count > 0)
 		{
-			foreach(MineController m in MineController.mines)
+			foreach(MineController mine in MineController.mines)
 			{
-				if(m.side == SIDE.VAMPIRE)
+				if(mine.side == SIDE.VAMPIRE)
 				{
 					mine_count++;
 
 					if(!build_mine)
 					{
-						if(transform.position.x > m.transform.position.x - mine_explode_radius)
+						if(transform.position.x > mine.transform.position.x - mine_explode_radius)
 						{
-							if(transform.position.x < m.transform.position.x + mine_explode_radius)
+							if(transform.position.x < mine.transform.position.x + mine_explode_radius)
 							{
 								build_mine = true;
 							}
@@ -376,10 +376,10 @@ public class VampireC2Sniper : CharacterController
 
 							animation_handler.AddActionInTime(anim_time_attack * 8, () =>
 							{
-								GameObject mine_obj = (GameObject)MonoBehaviour.Instantiate(GetGameObject(Option.bomb), transform.position, Quaternion.identity);
+								GameObject mine_obj = MonoBehaviour.Instantiate(GetGameObject(GO.MINE), transform.position, Quaternion.identity);
 								MineController mine_cont = mine_obj.GetComponent<MineController>();
 								mine_cont.Setup(Layers.BEAR, mine_damage, VampireC2Officer.extra_damage + upgrade_damage_value);
-								PlaySound(PlayOptions.mine, 0.3f);
+								PlaySound(SOUND_INDEX.MINE, 0.3f);
 							});
 
 							return true;
@@ -440,9 +440,9 @@ public class VampireC2Sniper : CharacterController
                     {
                         animation_handler.AddActionInTime(0, () =>
                         {
-                            GameObject bullet = (GameObject)MonoBehaviour.Instantiate(GetGameObject(Option.bullet), muzzle.position, Quaternion.identity);
+                            GameObject bullet = MonoBehaviour.Instantiate(GetGameObject(GO.BULLET), muzzle.position, Quaternion.identity);
                             BulletController bullet_cont = bullet.GetComponent<BulletController>();
-                            bullet_cont.Shoot(Vector2.left * bullet_velocity, can_bunny_kill ? 66816 : 1280, settings.damage, VampireC2Officer.extra_damage + upgrade_damage_value);
+                            bullet_cont.Shoot(Vector2.left * bullet_velocity, can_bunny_kill ? (1 << (int)Layers.TEARGET | 1 << (int)Layers.BEAR | 1 << (int)Layers.BEAR_BASE) : (1 << (int)Layers.BEAR | 1 << (int)Layers.BEAR_BASE), settings.damage, VampireC2Officer.extra_damage + upgrade_damage_value);
                         });
                         break;
                     }
@@ -463,7 +463,7 @@ public class VampireC2Sniper : CharacterController
 
 						animation_handler.AddActionInTime(anim_time_attack * 8, () =>
 						{
-							GameObject mine_obj = (GameObject)MonoBehaviour.Instantiate(GetGameObject(Option.bomb), transform.position, Quaternion.identity);
+							GameObject mine_obj = MonoBehaviour.Instantiate(GetGameObject(GO.MINE), transform.position, Quaternion.identity);
 							MineController mine_cont = mine_obj.GetComponent<MineController>();
 							mine_cont.Setup(Layers.BEAR, mine_damage, VampireC2Officer.extra_damage + upgrade_damage_value);
 							Debug.Log("AddActionInTime GameObject mine");

@@ -21,8 +21,8 @@ public class VampireC2Syringes : CharacterController {
     private static readonly float anim_time_attack = 0.12f;
     private static readonly float anim_time_attack_delay = 0.36f;
     private static readonly float anim_time_dying = 0.15f;
-    private const int sprite_arms_body_idle = 0, sprite_arms_body_walk = 1, sprite_arms_body_death = 2, sprite_arms_body_attack = 3, // sequences
-        sprite_arms_body_attack_ready = 4, sprite_arms_body_attack_ready_loop = 5, sprite_arms_body_attack_stop = 6, sprite_arms_body_capsule = 7;
+    private const int ANIM_IDLE = 0, ANIM_WALK = 1, ANIM_DIE = 2, ANIM_ATTACK = 3, // sequences
+        ANIM_ATTACK_READY = 4, ANIM_ATTACK_READY_LOOP = 5, ANIM_ATTACK_STOP = 6, ANIM_CAPSULE = 7;
 
     private bool attack = false;
     private float wait_timer = 0.0f;
@@ -103,7 +103,7 @@ public class VampireC2Syringes : CharacterController {
     public override void OnAwake() {
         setupHP = settings.heal_point + upgrade_heal_point_value;
         status = STATUS.WALK;
-        StartAnimation(sprite_arms_body_walk, frame_time_ms_walk, true, true);
+        StartAnimation(ANIM_WALK, frame_time_ms_walk, true, true);
         collider_manager = new Tools.ColliderManager(
             transform.GetInstanceID(),
             settings.attack_radius,
@@ -130,14 +130,14 @@ public class VampireC2Syringes : CharacterController {
                 }
                 wait_timer = (float)obj;
                 status = STATUS.WAIT;
-                StartAnimation(sprite_arms_body_idle, anim_time_idle, true, true);
+                StartAnimation(ANIM_IDLE, anim_time_idle, true, true);
                 SetSpeed(0.0f, false);
             return true;
             case COMMAND.WALK:
                 if (status != STATUS.WALK) {
                     status = STATUS.WALK;
                     SetSpeed(settings.movement_speed, true);
-                    StartAnimation(sprite_arms_body_walk, frame_time_ms_walk, true, true);
+                    StartAnimation(ANIM_WALK, frame_time_ms_walk, true, true);
                 }
                 break;
             default:break;
@@ -147,7 +147,7 @@ public class VampireC2Syringes : CharacterController {
     public override void OnUpdate() {
         if (level_manger != null && level_manger.BASE_BEAR.Destroyed) {
             if (status != STATUS.WAIT) {
-                StartAnimation(sprite_arms_body_idle, anim_time_idle, true, true);
+                StartAnimation(ANIM_IDLE, anim_time_idle, true, true);
                 SetSpeed(0.0f, false);
                 status = STATUS.WAIT;
             }
@@ -160,7 +160,7 @@ public class VampireC2Syringes : CharacterController {
                 status = STATUS.DIE;
                 IN_BATTLE = false;
                 PlaySound(0);
-                StartAnimation(sprite_arms_body_death, anim_time_dying, false, true);
+                StartAnimation(ANIM_DIE, anim_time_dying, false, true);
                 SetListeners(() => {
                     Delete();
                 });
@@ -179,7 +179,7 @@ public class VampireC2Syringes : CharacterController {
                 case STATUS.QUEUE :
                 if (isMoving) {
                     status = STATUS.WALK;
-                    StartAnimation(sprite_arms_body_walk, frame_time_ms_walk, true, true);
+                    StartAnimation(ANIM_WALK, frame_time_ms_walk, true, true);
                 }
                 break;
                 default:break;
@@ -194,11 +194,11 @@ public class VampireC2Syringes : CharacterController {
         if (FriendFront == null) {
             SetSpeed(settings.movement_speed, true);
             status = STATUS.WALK;
-            StartAnimation(sprite_arms_body_walk, frame_time_ms_walk, true, true);
+            StartAnimation(ANIM_WALK, frame_time_ms_walk, true, true);
         } else {
             SetSpeed(0.0f, true);
             status = STATUS.QUEUE;
-            StartAnimation(sprite_arms_body_idle, anim_time_idle, true, true);
+            StartAnimation(ANIM_IDLE, anim_time_idle, true, true);
         }
         wait_timer = 0.0f;
     }
@@ -210,20 +210,20 @@ public class VampireC2Syringes : CharacterController {
             if (FriendFront == null) {
                 SetSpeed(settings.movement_speed, true);
                 status = STATUS.WALK;
-                StartAnimation(sprite_arms_body_walk, frame_time_ms_walk, true, true);
+                StartAnimation(ANIM_WALK, frame_time_ms_walk, true, true);
             } else {
                 SetSpeed(0.0f, true);
                 status = STATUS.QUEUE;
-                StartAnimation(sprite_arms_body_idle, anim_time_idle, true, true);
+                StartAnimation(ANIM_IDLE, anim_time_idle, true, true);
             }
             return;
         }
         if (!attack) {
             foreach (RaycastHit2D hit in collider_manager.hit_list) {
                 if (hit.collider.gameObject.layer == (int)Layers.BEAR) {
-                    CharacterController friend = hit.collider.transform.GetComponent<CharacterController>();
+                    CharacterController enemy_character = hit.collider.transform.GetComponent<CharacterController>();
                     attack = true;
-                    if ((float)friend.HP / (float)friend.MAX_HP > drain_enemy_heal_point_less_percentages / 100.0f) {
+                    if (enemy_character.HP / enemy_character.MAX_HP > drain_enemy_heal_point_less_percentages / 100.0f) {
                         RunCoroutine(Attack());
                     } else {
                         RunCoroutine(Drain());
@@ -256,7 +256,7 @@ public class VampireC2Syringes : CharacterController {
         );
         if (!isMoving) {
             status = STATUS.QUEUE;
-            StartAnimation(sprite_arms_body_idle, anim_time_idle, true, true);
+            StartAnimation(ANIM_IDLE, anim_time_idle, true, true);
         }
     }
     // OTHER ACTIONS
@@ -275,13 +275,13 @@ public class VampireC2Syringes : CharacterController {
                     var hits = collider_manager.hit_list;
                     foreach (RaycastHit2D hit in hits) {
                         if (hit.collider.GetType() == typeof(CapsuleCollider2D)) {
-                            CharacterController friend = hit.collider.transform.GetComponent<CharacterController>();
-                            int damage = settings.damage[friend.Settings.index] + upgrade_damage_value;
+                            CharacterController enemy_character = hit.collider.transform.GetComponent<CharacterController>();
+                            int damage = settings.damage[enemy_character.Settings.index] + upgrade_damage_value;
                             damage += VampireC2Officer.extra_damage;
                             damage -= damage_reduction_value;
-                            friend.Hit(damage);
+                            enemy_character.Hit(damage);
                             PlaySound(1, 0.3f);
-                            if ((float)friend.HP / (float)friend.MAX_HP < drain_enemy_heal_point_less_percentages / 100.0f) {
+                            if (enemy_character.HP / enemy_character.MAX_HP < drain_enemy_heal_point_less_percentages / 100.0f) {
                                 RunCoroutine(Drain());
                                 yield break;
                             }
@@ -301,7 +301,7 @@ public class VampireC2Syringes : CharacterController {
             }
             SetSprite(
                 SpriteAnimationHandler.UpdateFrame(
-                    GetSpriteSequence(sprite_arms_body_attack),
+                    GetSpriteSequence(ANIM_ATTACK),
                     ref time,
                     ref frame,
                     anim_time_attack,
@@ -320,7 +320,7 @@ public class VampireC2Syringes : CharacterController {
             if (Pause) continue;
             SetSprite(
                 SpriteAnimationHandler.UpdateFrame(
-                    GetSpriteSequence(sprite_arms_body_attack_ready),
+                    GetSpriteSequence(ANIM_ATTACK_READY),
                     ref time,
                     ref frame,
                     anim_time_attack,
@@ -338,7 +338,7 @@ public class VampireC2Syringes : CharacterController {
             if (Pause) continue;
             SetSprite(
                 SpriteAnimationHandler.UpdateFrame(
-                    GetSpriteSequence(sprite_arms_body_attack_ready_loop),
+                    GetSpriteSequence(ANIM_ATTACK_READY_LOOP),
                     ref time,
                     ref frame,
                     anim_time_attack,
@@ -363,7 +363,7 @@ public class VampireC2Syringes : CharacterController {
                             yield break; // BREAK;
                         }
                         // CHECK SELF HEAL POINTS
-                        float hp_percentages = (float)HP / (float)MAX_HP * 100.0f;
+                        float hp_percentages = HP / MAX_HP * 100.0f;
                         // HEAL ITSELF
                         if (hp_percentages < drain_self_heal_point_less_percentages) {
                             HP += drain_heal_point_value;
@@ -372,26 +372,26 @@ public class VampireC2Syringes : CharacterController {
                             capsule_life += drain_heal_point_value;
                             if (capsule_life > capsule_heal_point_capacity) {
                                 capsule_life = 0;
-                                float tt = anim_time_attack;
+                                float capsule_timer = anim_time_attack;
                                 int i = 0;
                                 while(i < 2) {
-                                    if (tt < 0.0f) {
+                                    if (capsule_timer < 0.0f) {
                                         SetSprite(
-                                            GetSpriteSequence(sprite_arms_body_capsule)[i]
+                                            GetSpriteSequence(ANIM_CAPSULE)[i]
                                         );
-                                        tt = anim_time_attack;
+                                        capsule_timer = anim_time_attack;
                                         i++;
                                         if (i == 2) {
-                                            GameObject nc = (GameObject)Instantiate(
+                                            GameObject capsule = Instantiate(
                                                 GetGameObject(0),
                                                 capusel_position.position,
                                                 Quaternion.identity
                                             );
-                                            nc.GetComponent<LifeCapsuleController>().Drop(this);
+                                            capsule.GetComponent<LifeCapsuleController>().Drop(this);
                                             PlaySound(3, 0.3f);
                                         }
                                     }
-                                    tt -= Time.deltaTime;
+                                    capsule_timer -= Time.deltaTime;
                                     yield return new WaitForEndOfFrame();
                                 }
                             }
@@ -412,7 +412,7 @@ public class VampireC2Syringes : CharacterController {
             if (Pause) continue;
             SetSprite(
                 SpriteAnimationHandler.UpdateFrame(
-                    GetSpriteSequence(sprite_arms_body_attack_stop),
+                    GetSpriteSequence(ANIM_ATTACK_STOP),
                     ref time,
                     ref frame,
                     anim_time_attack,

@@ -23,8 +23,6 @@ public class VampireC2Plane : CharacterController
     private static float movement_speed = 0;
     private static float falling_speed = 0;
     private static float explode_radius = 0;
-    private enum Layer { ManIdle = 8, RangeAttack = 9, EnemyBase = 10, BlindEnemyBase = 11, // layers: bears, vampires, bear base, vampire base (as BearC2Plane)
-        NOT_EATABLE = 1 << ManIdle, LIGHT = 1 << ManIdle | 1 << EnemyBase, ENEMY_UNION = 1 << ManIdle | 1 << RangeAttack | 1 << EnemyBase | 1 << BlindEnemyBase } // masks: bears; bullet; blast
     private bool play_boomzoom_sound = false;
 
     Transform sprite_transform;
@@ -154,13 +152,13 @@ public class VampireC2Plane : CharacterController
 
         if (!climb)
         {
-            RaycastHit2D[] hits = Tools.hitsVector(new Vector2(transform.position.x + search_area.x, character_height_half), direction < 0 ? Vector2.left : Vector2.right, enemy_detection_area, (int)Layer.NOT_EATABLE, Color.yellow);
+            RaycastHit2D[] hits = Tools.hitsVector(new Vector2(transform.position.x + search_area.x, character_height_half), direction < 0 ? Vector2.left : Vector2.right, enemy_detection_area, 1 << (int)Layers.BEAR, Color.yellow);
 
             if (hits.Length > 0)
             {
                 for (int i = 0; i < hits.Length; ++i)
                 {
-                    if (hits[i].collider.gameObject.layer == (int)Layer.ManIdle && hits[i].collider.GetType() == typeof(CapsuleCollider2D))
+                    if (hits[i].collider.gameObject.layer == (int)Layers.BEAR && hits[i].collider.GetType() == typeof(CapsuleCollider2D))
                     {
                         Vector3 pos = hits[i].collider.transform.position;
                         pos.y = character_height_half;
@@ -248,7 +246,7 @@ public class VampireC2Plane : CharacterController
 
     private void AimTarget()
     {
-        RaycastHit2D[] hits = Tools.hitsVector(muzzle.position, forward, settings.attack_radius, (int)Layer.NOT_EATABLE);
+        RaycastHit2D[] hits = Tools.hitsVector(muzzle.position, forward, settings.attack_radius, 1 << (int)Layers.BEAR);
 
         if (hits.Length > 0)
         {
@@ -259,11 +257,11 @@ public class VampireC2Plane : CharacterController
 
                 for (int i = 0; i < hits.Length; ++i)
                 {
-                    if (hits[i].collider.gameObject.layer == (int)Layer.ManIdle && hits[i].collider.GetType() == typeof(CapsuleCollider2D))
+                    if (hits[i].collider.gameObject.layer == (int)Layers.BEAR && hits[i].collider.GetType() == typeof(CapsuleCollider2D))
                     {
-                        GameObject sh = Instantiate(GetGameObject(1), muzzle.position, transform.rotation);
-                        BulletController bulletController = sh.GetComponent<BulletController>();
-                        bulletController.Shoot(forward * 50, (int)Layer.LIGHT, damage_gun, VampireC2Officer.extra_damage + upgrade_damage_value);
+                        GameObject bullet = Instantiate(GetGameObject(1), muzzle.position, transform.rotation);
+                        BulletController bulletController = bullet.GetComponent<BulletController>();
+                        bulletController.Shoot(forward * 50, 1 << (int)Layers.BEAR | 1 << (int)Layers.BEAR_BASE, damage_gun, VampireC2Officer.extra_damage + upgrade_damage_value);
                         gun_fire.enabled = true;
 
                         PlaySound(3, 0.25f);
@@ -299,8 +297,8 @@ public class VampireC2Plane : CharacterController
 
         if (angle == 0)
         {
-            Vector2 pos2 = aim_target * movement_speed * Time.deltaTime;
-            transform.position = new Vector2(pos.x + pos2.x, pos.y + pos2.y);
+            Vector2 straight_step = aim_target * movement_speed * Time.deltaTime;
+            transform.position = new Vector2(pos.x + straight_step.x, pos.y + straight_step.y);
             return;
         }
 
@@ -316,8 +314,8 @@ public class VampireC2Plane : CharacterController
             forward = aim_target;
         }
 
-        Vector2 pos3 = forward * movement_speed * Time.deltaTime;
-        transform.position = new Vector2(pos.x + pos3.x, pos.y + pos3.y);
+        Vector2 step = forward * movement_speed * Time.deltaTime;
+        transform.position = new Vector2(pos.x + step.x, pos.y + step.y);
     }
 
     private void _FALL()
@@ -326,8 +324,8 @@ public class VampireC2Plane : CharacterController
 
         if (transform.position.y < 2)
         {
-            GameObject par = Instantiate(GetGameObject(0), new Vector2(transform.position.x, 0), Quaternion.identity);
-            par.GetComponent<ParticleController>().Play(0, 2);
+            GameObject particle = Instantiate(GetGameObject(0), new Vector2(transform.position.x, 0), Quaternion.identity);
+            particle.GetComponent<ParticleController>().Play(0, 2);
             SetChangeColor(Color.clear, 0.5f);
 
             STAGE = null;
@@ -346,48 +344,48 @@ public class VampireC2Plane : CharacterController
         DIE = true;
         PlaySound(0);
 
-        var hits = Tools.hitsVector(new Vector2(sprite_transform.position.x - explode_radius, sprite_transform.position.y + character_height_half), Vector2.right, explode_radius * 2, (int)Layer.ENEMY_UNION);
+        var hits = Tools.hitsVector(new Vector2(sprite_transform.position.x - explode_radius, sprite_transform.position.y + character_height_half), Vector2.right, explode_radius * 2, 1 << (int)Layers.BEAR | 1 << (int)Layers.VAMPIRE | 1 << (int)Layers.BEAR_BASE | 1 << (int)Layers.VAMPIRE_BASE);
         foreach (var item in hits)
         {
-            if (item.collider.gameObject.layer == (int)Layer.RangeAttack && item.collider.GetType() == typeof(CapsuleCollider2D))
+            if (item.collider.gameObject.layer == (int)Layers.VAMPIRE && item.collider.GetType() == typeof(CapsuleCollider2D))
             {
-                CharacterController ch = item.collider.transform.GetComponent<CharacterController>();
-                if (ch != null)
+                CharacterController character = item.collider.transform.GetComponent<CharacterController>();
+                if (character != null)
                 {
-                    int damage = damage_explode[ch.Settings.index] + upgrade_damage_value + VampireC2Officer.extra_damage;
-                    ch.Hit(damage);
+                    int damage = damage_explode[character.Settings.index] + upgrade_damage_value + VampireC2Officer.extra_damage;
+                    character.Hit(damage);
                 }
             }
 
-            if (item.collider.gameObject.layer == (int)Layer.ManIdle && item.collider.GetType() == typeof(CapsuleCollider2D))
+            if (item.collider.gameObject.layer == (int)Layers.BEAR && item.collider.GetType() == typeof(CapsuleCollider2D))
             {
-                CharacterController ch = item.collider.transform.GetComponent<CharacterController>();
-                if (ch != null)
+                CharacterController character = item.collider.transform.GetComponent<CharacterController>();
+                if (character != null)
                 {
-                    int damage = damage_explode[ch.Settings.index] + upgrade_damage_value + VampireC2Officer.extra_damage;
-                    ch.Hit(damage);
+                    int damage = damage_explode[character.Settings.index] + upgrade_damage_value + VampireC2Officer.extra_damage;
+                    character.Hit(damage);
                 }
             }
-            else if (item.collider.gameObject.layer == (int)Layer.BlindEnemyBase)
+            else if (item.collider.gameObject.layer == (int)Layers.VAMPIRE_BASE)
             {
-                Base ch = item.collider.transform.parent.GetComponent<Base>();
+                Base target_base = item.collider.transform.parent.GetComponent<Base>();
 
                 int damage = damage_explode[damage_explode.Length - 1] + upgrade_damage_value + VampireC2Officer.extra_damage;
 
-                if (ch != null)
+                if (target_base != null)
                 {
-                    ch.Hit(damage);
+                    target_base.Hit(damage);
                 }
             }
-            else if (item.collider.gameObject.layer == (int)Layer.EnemyBase)
+            else if (item.collider.gameObject.layer == (int)Layers.BEAR_BASE)
             {
-                Base ch = item.collider.transform.parent.GetComponent<Base>();
+                Base target_base = item.collider.transform.parent.GetComponent<Base>();
 
                 int damage = damage_explode[damage_explode.Length - 1] + upgrade_damage_value + VampireC2Officer.extra_damage;
 
-                if (ch != null)
+                if (target_base != null)
                 {
-                    ch.Hit(damage);
+                    target_base.Hit(damage);
                 }
             }
         }
@@ -424,26 +422,26 @@ public class VampireC2Plane : CharacterController
     {
         get
         {
-            int p = 0;
+            int flags = 0;
 
-            Tools.set(ref p, (byte)0, climb);
+            Tools.set(ref flags, (byte)0, climb);
 
-            byte[] array = null;
+            byte[] data = null;
 
-            Tools.set(ref array, 0, p);
-            Tools.set(ref array, 1, direction);
-            Tools.set(ref array, 2, forward.x);
-            Tools.set(ref array, 3, forward.y);
+            Tools.set(ref data, 0, flags);
+            Tools.set(ref data, 1, direction);
+            Tools.set(ref data, 2, forward.x);
+            Tools.set(ref data, 3, forward.y);
 
-            Tools.set(ref array, 4, aim_target.x);
-            Tools.set(ref array, 5, aim_target.y);
+            Tools.set(ref data, 4, aim_target.x);
+            Tools.set(ref data, 5, aim_target.y);
 
-            return array;
+            return data;
         }
         set
         {
-            int p = Tools.getI(value, 0);
-            climb = Tools.getB(p, 0);
+            int flags = Tools.getI(value, 0);
+            climb = Tools.getB(flags, 0);
 
             direction = Tools.getF(value, 1);
             forward = new Vector2(Tools.getF(value, 2), Tools.getF(value, 3));
