@@ -19,13 +19,13 @@ public class PanelCampaign : Panel {
 
 	public STAGE stage;
 
-	RectTransform rect_portait_panel;
-	RectTransform rect_compain_panel;
+	RectTransform rect_portrait_panel;
+	RectTransform rect_campaign_panel;
 
-	Vector2 position_compain_panel;
+	Vector2 position_campaign_panel;
 	Vector2 position_portrait_panel;
 
-	float compain_distance;
+	float campaign_distance;
 	float portrait_distance;
 
 	float move_time;
@@ -38,11 +38,11 @@ public class PanelCampaign : Panel {
 
 		timer = this.move_time = move_time * 0.5f;
 
-		rect_compain_panel = rect_transform.Find ("panel") as RectTransform;
-		rect_portait_panel = rect_compain_panel.Find ("portrait_panel") as RectTransform;
+		rect_campaign_panel = rect_transform.Find ("panel") as RectTransform;
+		rect_portrait_panel = rect_campaign_panel.Find ("portrait_panel") as RectTransform;
 
-		position_compain_panel = new Vector2 (rect_compain_panel.anchoredPosition.x, rect_compain_panel.anchoredPosition.y);
-		position_portrait_panel = new Vector2 (rect_portait_panel.anchoredPosition.x, rect_portait_panel.anchoredPosition.y);
+		position_campaign_panel = new Vector2 (rect_campaign_panel.anchoredPosition.x, rect_campaign_panel.anchoredPosition.y);
+		position_portrait_panel = new Vector2 (rect_portrait_panel.anchoredPosition.x, rect_portrait_panel.anchoredPosition.y);
 
 		stage = STAGE.OPEN_COMPAIN;
 		work = false;
@@ -57,41 +57,41 @@ public class PanelCampaign : Panel {
 
 			timer -= Time.deltaTime;
 
-			compain_distance = (1f - (timer / move_time)) * rect_compain_panel.rect.height;
+			campaign_distance = (1f - (timer / move_time)) * rect_campaign_panel.rect.height;
 
 			if (timer < 0) {
 				timer = move_time;
-				compain_distance = rect_compain_panel.rect.height;
+				campaign_distance = rect_campaign_panel.rect.height;
 				stage = STAGE.OPEN_PORTRAIT;
 			}
-			rect_compain_panel.anchoredPosition = position_compain_panel + Vector2.down * compain_distance;
+			rect_campaign_panel.anchoredPosition = position_campaign_panel + Vector2.down * campaign_distance;
 			break;
 		case STAGE.OPEN_PORTRAIT:
 			timer -= Time.deltaTime;
 
-			portrait_distance = (1f - (timer / move_time)) * (rect_portait_panel.rect.height / 2f);
+			portrait_distance = (1f - (timer / move_time)) * (rect_portrait_panel.rect.height / 2f);
 			if (timer < 0) {
 				timer = move_time;
-				portrait_distance = (rect_portait_panel.rect.height / 2f);
+				portrait_distance = (rect_portrait_panel.rect.height / 2f);
 				work = false;
 				stage = STAGE.OPEN;
 				if (process_open != null)
 					process_open ();
 			}
-			rect_portait_panel.anchoredPosition = position_portrait_panel + Vector2.down * portrait_distance;
+			rect_portrait_panel.anchoredPosition = position_portrait_panel + Vector2.down * portrait_distance;
 
 			break;
 
 		case STAGE.CLOSE_PORTRAIT:
 			timer -= Time.deltaTime;
 
-			portrait_distance = (timer / move_time) * (rect_portait_panel.rect.height / 2f);
+			portrait_distance = (timer / move_time) * (rect_portrait_panel.rect.height / 2f);
 			if (timer < 0) {
 				timer = move_time;
 				portrait_distance = 0f;
 				stage = STAGE.CLOSE_COMPAIN;
 			}
-			rect_portait_panel.anchoredPosition = position_portrait_panel + Vector2.down * portrait_distance;
+			rect_portrait_panel.anchoredPosition = position_portrait_panel + Vector2.down * portrait_distance;
 
 			break;
 
@@ -99,17 +99,17 @@ public class PanelCampaign : Panel {
 
 			timer -= Time.deltaTime;
 
-			compain_distance = (timer / move_time) * rect_compain_panel.rect.height;
+			campaign_distance = (timer / move_time) * rect_campaign_panel.rect.height;
 
 			if (timer < 0) {
 				timer = move_time;
-				compain_distance = 0f;
+				campaign_distance = 0f;
 				work = false;
 				stage = STAGE.CLOSE;
 				if (process_close != null)
 					process_close ();
 			}
-			rect_compain_panel.anchoredPosition = position_compain_panel + Vector2.down * compain_distance;
+			rect_campaign_panel.anchoredPosition = position_campaign_panel + Vector2.down * campaign_distance;
 
 			break;
 		}

@@ -74,7 +74,7 @@ public class MainMenuController : MonoBehaviour {
 
         private List<ButtonHandler> list_buttons;
 
-        private float lenght;
+        private float length;
 
         private Panel.PanelEvent process_event;
 
@@ -229,7 +229,7 @@ public class MainMenuController : MonoBehaviour {
             LayoutRebuilder.ForceRebuildLayoutImmediate(this.character_bars);
         }
 
-        public void Interctable(bool interactable)
+        public void Interactable(bool interactable)
         {
             if (interactable)
             {
@@ -263,7 +263,7 @@ public class MainMenuController : MonoBehaviour {
                 bar.animation_ui.Run(start, end, speed);
             }
 
-            this.lenght = 0.6f;
+            this.length = 0.6f;
         }
 
         public void setButtonEventEnd(Panel.PanelEvent process_event)
@@ -271,11 +271,11 @@ public class MainMenuController : MonoBehaviour {
             this.process_event = process_event;
         }
 
-        private void InstantiateBar(int index_top, int index_buttom, int sprite_sequence_index, out ButtonHandler button_top, out ButtonHandler button_bottom)
+        private void InstantiateBar(int index_top, int index_bottom, int sprite_sequence_index, out ButtonHandler button_top, out ButtonHandler button_bottom)
         {
             GameObject bar = GameObject.Instantiate(prefab_bar);
             bar.transform.localScale = new Vector3(0f, 0f, 0f);
-            bar.name = "character_bar_" + index_top + "_" + index_buttom;
+            bar.name = "character_bar_" + index_top + "_" + index_bottom;
             bar.transform.SetParent(character_bars, false);
 
             BarHandler bar_handler = new BarHandler(bar, bar.GetComponent<Animation>(), this.clip);
@@ -302,11 +302,11 @@ public class MainMenuController : MonoBehaviour {
             this.list_buttons.Add(button_bottom);
 
             Image image_bottom = element.GetComponent<Image>();
-            image_bottom.sprite = sprite_sequence.neutral[index_buttom];
+            image_bottom.sprite = sprite_sequence.neutral[index_bottom];
 
             SpriteState sprite_state_bottom = button_bottom.button.spriteState;
-            sprite_state_bottom.pressedSprite = sprite_sequence.pressed[index_buttom];
-            sprite_state_bottom.disabledSprite = sprite_sequence.block[index_buttom];
+            sprite_state_bottom.pressedSprite = sprite_sequence.pressed[index_bottom];
+            sprite_state_bottom.disabledSprite = sprite_sequence.block[index_bottom];
             button_bottom.button.spriteState = sprite_state_bottom;
 
             if (this.clip == 1)
@@ -326,18 +326,18 @@ public class MainMenuController : MonoBehaviour {
                 bar.animation_ui.Update();
             }
 
-            if (this.lenght > 0f)
+            if (this.length > 0f)
             {
-                this.lenght -= Time.deltaTime;
+                this.length -= Time.deltaTime;
 
-                if (this.lenght <= 0f)
+                if (this.length <= 0f)
                 {
                     if (this.process_event != null)
                     {
                         this.process_event();
                     }
 
-                    this.lenght = 0f;
+                    this.length = 0f;
                 }
             }
         }
@@ -366,7 +366,7 @@ public class MainMenuController : MonoBehaviour {
 
     private Panel pane_play;
     private Panel pane_exit;
-    private Panel pane_fecebook;
+    private Panel pane_share;
     private Panel pane_back;
     private Panel pane_campaign_background;
     private Panel pane_campaign_background_frame;
@@ -379,7 +379,7 @@ public class MainMenuController : MonoBehaviour {
     private Panel pane_instructions;
 
     private AnimationUi aniui_levels;
-    private AnimationUi aniui_compaign;
+    private AnimationUi aniui_campaign;
     private AnimationUi aniui_help_background;
     private AnimationUi aniui_help_frame;
     private AnimationUi aniui_help_scroll;
@@ -542,7 +542,7 @@ public class MainMenuController : MonoBehaviour {
         // PANELS
         this.pane_play = new PanelGear(this.transform.Find("play") as RectTransform, 0f, 345f, MainMenuController.timer);
         this.pane_exit = new PanelGear(this.transform.Find("exit") as RectTransform, 0f, 345f, MainMenuController.timer);
-        this.pane_fecebook = new PanelGear(this.transform.Find("share") as RectTransform, 180f, 345f, MainMenuController.timer);
+        this.pane_share = new PanelGear(this.transform.Find("share") as RectTransform, 180f, 345f, MainMenuController.timer);
         this.pane_back = new PanelGear(this.transform.Find("back") as RectTransform, 0f, 345f, MainMenuController.timer);
         this.pane_upgrade = new PanelGear(this.transform.Find("upgrade") as RectTransform, 180f, 345f, MainMenuController.timer);
         this.pane_instructions = new PanelGear(this.transform.Find("training") as RectTransform, 180f, 345f, MainMenuController.timer);
@@ -572,7 +572,7 @@ public class MainMenuController : MonoBehaviour {
 
         // ANIMATION UI
         this.aniui_levels = new AnimationUi(transform.Find("levels_panel").GetComponent<Animation>());
-        this.aniui_compaign = new AnimationUi(transform.Find("campaign_panel").GetComponent<Animation>());
+        this.aniui_campaign = new AnimationUi(transform.Find("campaign_panel").GetComponent<Animation>());
         this.aniui_help_background = new AnimationUi(transform.Find("help_panel_background").GetComponent<Animation>());
         this.aniui_help_frame = new AnimationUi(transform.Find("help_panel_frame").GetComponent<Animation>());
         this.aniui_help_scroll = new AnimationUi(transform.Find("scroll_frame").GetComponent<Animation>());
@@ -633,7 +633,7 @@ public class MainMenuController : MonoBehaviour {
         this.button_ftu_yes.onClick.RemoveAllListeners();
         this.button_ftu_no.onClick.RemoveAllListeners();
 
-        this.button_instructions.onClick.AddListener(() => { this.OnClickInsructions(); });
+        this.button_instructions.onClick.AddListener(() => { this.OnClickInstructions(); });
         this.button_play.onClick.AddListener(() => { this.onClickPlay(); });
         this.button_exit.onClick.AddListener(() => { this.onClickExit(); });
         this.button_share.onClick.AddListener(() => { this.onClickShare(); });
@@ -652,7 +652,7 @@ public class MainMenuController : MonoBehaviour {
         this.button_ftu_no.onClick.AddListener(() => { this.onClickFtu(false); });
     }
 
-    private void OnClickInsructions()
+    private void OnClickInstructions()
     {
         this.rt_company_c1.gameObject.SetActive(false);
         this.rt_company_c2.gameObject.SetActive(false);
@@ -668,8 +668,8 @@ public class MainMenuController : MonoBehaviour {
         this.pane_back.Close();
         this.pane_instructions.Close();
 
-        this.aniui_compaign.Run(60, 0, -1f);
-        this.aniui_compaign.setButtonEventEnd(()=>{
+        this.aniui_campaign.Run(60, 0, -1f);
+        this.aniui_campaign.setButtonEventEnd(()=>{
             
             LevelManager.LEVEL = 1;
             SELECT_CAMPAIGN = 1;
@@ -798,7 +798,7 @@ public class MainMenuController : MonoBehaviour {
         {
             pane_play.Open();
             pane_exit.Open();
-            pane_fecebook.Open();
+            pane_share.Open();
             pane_settings.setStage(0);
         }
 
@@ -930,7 +930,7 @@ public class MainMenuController : MonoBehaviour {
         this.pane_play.Update();
         this.pane_back.Update();
         this.pane_upgrade.Update();
-        this.pane_fecebook.Update();
+        this.pane_share.Update();
         this.pane_exit.Update();
         this.pane_settings.Update();
         this.pane_campaign_background.Update();
@@ -950,7 +950,7 @@ public class MainMenuController : MonoBehaviour {
 
      
         this.aniui_levels.Update();
-        this.aniui_compaign.Update();
+        this.aniui_campaign.Update();
         this.aniui_help_background.Update();
         this.aniui_help_frame.Update();
         this.aniui_help_scroll.Update();
@@ -991,7 +991,7 @@ public class MainMenuController : MonoBehaviour {
 
         this.pane_play.Close();
         this.pane_exit.Close();
-        this.pane_fecebook.Close();
+        this.pane_share.Close();
         this.pane_settings.Close();
         
         this.pane_play.setButtonEventClose(() =>
@@ -1000,8 +1000,8 @@ public class MainMenuController : MonoBehaviour {
             pane_back.Open();
             this.pane_instructions.Open();
 
-            this.aniui_compaign.Run(0, 90, 1f);
-            this.aniui_compaign.setButtonEventEnd(()=>{
+            this.aniui_campaign.Run(0, 90, 1f);
+            this.aniui_campaign.setButtonEventEnd(()=>{
                 this.button_back.interactable = true;
                 this.button_instructions.interactable = true;
 
@@ -1075,7 +1075,7 @@ public class MainMenuController : MonoBehaviour {
         this.button_play.interactable = false;
         this.button_exit.interactable = false;
 
-        this.pane_fecebook.Close();
+        this.pane_share.Close();
         this.pane_play.Close();
         this.pane_exit.Close();
         this.pane_settings.Close();
@@ -1129,8 +1129,8 @@ public class MainMenuController : MonoBehaviour {
 
         this.pane_instructions.Close();
 
-        this.aniui_compaign.Run(60, 0, -1f);
-        this.aniui_compaign.setButtonEventEnd(()=>{
+        this.aniui_campaign.Run(60, 0, -1f);
+        this.aniui_campaign.setButtonEventEnd(()=>{
 
             this.pane_upgrade.Open();
             this.pane_campaign_background_frame.Open();
@@ -1149,7 +1149,7 @@ public class MainMenuController : MonoBehaviour {
     void onClickUpgrade()
     {
         this.character_bar_handler.Setup(SELECT_CAMPAIGN);
-        this.character_bar_handler.Interctable(false);
+        this.character_bar_handler.Interactable(false);
 
         SoundManager.PlaySound(audio_source_sound, clipButton1);
 
@@ -1167,7 +1167,7 @@ public class MainMenuController : MonoBehaviour {
                 this.character_bar_handler.Run(0, 60, 1f);
                 this.character_bar_handler.setButtonEventEnd(()=>{
                     this.button_back.interactable = true;
-                    this.character_bar_handler.Interctable(true);
+                    this.character_bar_handler.Interactable(true);
                 });
             });
         });
@@ -1181,11 +1181,11 @@ public class MainMenuController : MonoBehaviour {
         switch (this.back_to)
         {
             case MainMenuController.BACK_BUTTON.LEVELS_TO_COMPAIGN:
-                this.backFromLevelsToComapign();
+                this.backFromLevelsToCampaign();
                 break;
             
             case MainMenuController.BACK_BUTTON.COMPAIGN_TO_MAINMENU:
-                this.backFromCompaignToMainMenu();
+                this.backFromCampaignToMainMenu();
                 break;
             
             case MainMenuController.BACK_BUTTON.CHARACTERS_TO_LEVELS:
@@ -1232,9 +1232,9 @@ public class MainMenuController : MonoBehaviour {
         {
             this.event_system.enabled = false;
 
-            StartCoroutine(this.settings_object.iap.BuyUnlockLevels((bool succsess, string message) =>
+            StartCoroutine(this.settings_object.iap.BuyUnlockLevels((bool success, string message) =>
             {
-                if (succsess)
+                if (success)
                 {
                     this.event_system.enabled = true;
                     this.button_back.interactable = false;
@@ -1371,7 +1371,7 @@ public class MainMenuController : MonoBehaviour {
     {
         SoundManager.PlaySound(audio_source_sound, clipButton1);
 
-        this.character_bar_handler.Interctable(false);
+        this.character_bar_handler.Interactable(false);
 
         this.back_to = BACK_BUTTON.UPGRADE_TO_CHARACTERS;
         this.button_back.interactable = false;
@@ -1476,7 +1476,7 @@ public class MainMenuController : MonoBehaviour {
 
             this.pane_play.Open();
             this.pane_exit.Open();
-            this.pane_fecebook.Open();
+            this.pane_share.Open();
             this.pane_settings.setStage(0);
 
             this.pane_play.setButtonEventOpen(()=>{
@@ -1488,7 +1488,7 @@ public class MainMenuController : MonoBehaviour {
         });
     }
 
-    private void backFromCompaignToMainMenu()
+    private void backFromCampaignToMainMenu()
     {
         this.back_to = BACK_BUTTON.NULL;
 
@@ -1503,12 +1503,12 @@ public class MainMenuController : MonoBehaviour {
         this.pane_back.Close();
         this.pane_instructions.Close();
 
-        this.aniui_compaign.Run(60, 0, -1f);
-        this.aniui_compaign.setButtonEventEnd(()=>{
+        this.aniui_campaign.Run(60, 0, -1f);
+        this.aniui_campaign.setButtonEventEnd(()=>{
 
             this.pane_play.Open();
             this.pane_exit.Open();
-            this.pane_fecebook.Open();
+            this.pane_share.Open();
             this.pane_settings.setStage(0);
 
             this.pane_play.setButtonEventOpen(()=>{
@@ -1520,7 +1520,7 @@ public class MainMenuController : MonoBehaviour {
         });
     }
 
-    private void backFromLevelsToComapign()
+    private void backFromLevelsToCampaign()
     {
         this.back_to = BACK_BUTTON.COMPAIGN_TO_MAINMENU;
         this.button_back.interactable = false;
@@ -1538,8 +1538,8 @@ public class MainMenuController : MonoBehaviour {
 
                 this.pane_instructions.Open();
 
-                this.aniui_compaign.Run(0, 90, 1f);
-                this.aniui_compaign.setButtonEventEnd(()=>{
+                this.aniui_campaign.Run(0, 90, 1f);
+                this.aniui_campaign.setButtonEventEnd(()=>{
                     
                     this.button_back.interactable = true;
                     
@@ -1565,7 +1565,7 @@ public class MainMenuController : MonoBehaviour {
     {
         this.button_back.interactable = false;
 
-        this.character_bar_handler.Interctable(false);
+        this.character_bar_handler.Interactable(false);
 
         this.back_to = BACK_BUTTON.LEVELS_TO_COMPAIGN;
         
@@ -1589,7 +1589,7 @@ public class MainMenuController : MonoBehaviour {
         this.back_to = BACK_BUTTON.CHARACTERS_TO_LEVELS;
         this.button_back.interactable = false;
 
-        this.character_bar_handler.Interctable(false);
+        this.character_bar_handler.Interactable(false);
 
         this.pane_character_upgrade.Close();
 
@@ -1598,7 +1598,7 @@ public class MainMenuController : MonoBehaviour {
             this.character_bar_handler.Run(0, 60, 1f);
             this.character_bar_handler.setButtonEventEnd(()=>{
                 this.button_back.interactable = true;
-                this.character_bar_handler.Interctable(true);
+                this.character_bar_handler.Interactable(true);
             });
         });
     }
