@@ -81,7 +81,7 @@ public class FTUManager {
 			wait_timer -= Time.deltaTime;
 			yield return new WaitForEndOfFrame();
 		}
-		QuestFaild();
+		QuestFailed();
 	}
 
 	IEnumerator ModulCoroutine(float time, TipModul modul) {
@@ -179,7 +179,7 @@ public class FTUManager {
 		ui.level_manager.StopSpawn();
 		ui.level_manager.Restart();
 		foreach (GameUIController.BearMenuButton button in ui.bear_menu_buttons)
-			button.setMeunStatus(GameUIController.BearMenuButton.STATUS.NEUTRAL);
+			button.setMenuStatus(GameUIController.BearMenuButton.STATUS.NEUTRAL);
 		ui.SetInteractable(false);
 
 		ui.GetBearBuildButton(0).setMenuButton(null);
@@ -214,7 +214,7 @@ public class FTUManager {
 		ui.level_manager.StopSpawn();
 		ui.level_manager.Restart();
 		foreach (GameUIController.BearMenuButton button in ui.bear_menu_buttons) {
-			button.setMeunStatus(GameUIController.BearMenuButton.STATUS.NEUTRAL);
+			button.setMenuStatus(GameUIController.BearMenuButton.STATUS.NEUTRAL);
 			button.LevelCheckAvailability();
 		}
 
@@ -262,7 +262,7 @@ public class FTUManager {
 		}
 	}
 
-	void QuestFaild() {
+	void QuestFailed() {
 		ui.SetupButtonAction(GameUIController.BTN.empty, null);
 		ui.SetInteractable(false);
 		ui.pb_replay_ftu.Open();
@@ -323,7 +323,7 @@ public class FTUManager {
 									camera_control.Move(character_controller.transform);
 									ui.level_manager.SpawnScanario(CharacterController.Layers.VAMPIRE,2f,0,0,0);
 									cc_mace_1 = character_controller;
-									cc_mace_1.action_die = ()=>{QuestFaild();};
+									cc_mace_1.action_die = ()=>{QuestFailed();};
 									tip_bears_menu.next[2].next[0].Show();
 								}
 								else if (character_controller.Settings.name.Equals(BearC1Mace.settings.name) && cc_mace_2 == null) {
@@ -339,7 +339,7 @@ public class FTUManager {
 								else if (character_controller.Settings.name.Equals(BearC1Chinese.settings.name) && cc_chinese == null) {
 									Wait(wait_user);
 									cc_chinese = character_controller;
-									cc_chinese.action_die = ()=>{QuestFaild();};
+									cc_chinese.action_die = ()=>{QuestFailed();};
 									ui.SetupButton(GameUIController.BTN.build_2, false);
 									tip_bears_menu.next[2].next[1].Hide();
 
@@ -400,7 +400,7 @@ public class FTUManager {
 																		cc_chinese = null;
 																		// Restart Stage for new quest
 																		foreach (GameUIController.BearMenuButton button in ui.bear_menu_buttons)
-																			button.setMeunStatus(GameUIController.BearMenuButton.STATUS.NEUTRAL);
+																			button.setMenuStatus(GameUIController.BearMenuButton.STATUS.NEUTRAL);
 																		ui.GetBearBuildButton(0).setMenuButton(null);
 																		ui.GetBearBuildButton(1).setMenuButton(null);
 																		ui.GetBearBuildButton(2).setMenuButton(null);
@@ -535,7 +535,7 @@ public class FTUManager {
 													tip_strategy.Hide();
 													ui.SetupButton(GameUIController.BTN.strategy, false);
 													foreach (GameUIController.BearMenuButton button in ui.bear_menu_buttons) {
-														button.setMeunStatus(GameUIController.BearMenuButton.STATUS.NEUTRAL);
+														button.setMenuStatus(GameUIController.BearMenuButton.STATUS.NEUTRAL);
 													}
 
 													ui.GetBearBuildButton(0).setMenuButton(null);

@@ -45,7 +45,7 @@ public class GameUIController : MonoBehaviour
     private Image image_background;
     private Image image_speed;
 
-    private float[] speed_vlues = { 1.0f , 1.5f , 2.0f };
+    private float[] speed_values = { 1.0f , 1.5f , 2.0f };
     [HideInInspector]
     public AudioSource audio_source_one, audio_source_two, audio_source_sound; 
     [HideInInspector]
@@ -186,11 +186,11 @@ public class GameUIController : MonoBehaviour
             this.settings = (SettingsObject)settings_object.GetComponent(typeof(SettingsObject));
         }
 
-        AudioSource[] auss = GetComponents<AudioSource>();
+        AudioSource[] audios = GetComponents<AudioSource>();
 
-        audio_source_one    = auss[0];
-        audio_source_two    = auss[1];
-        audio_source_sound  = auss[2];
+        audio_source_one    = audios[0];
+        audio_source_two    = audios[1];
+        audio_source_sound  = audios[2];
 
         button_stop                 = (Button)transform.Find("bar_top/stop").GetComponent(typeof(Button));
         button_strategy             = (Button)transform.Find("bar_bottom/strategy_menu").GetComponent(typeof(Button));
@@ -372,10 +372,10 @@ public class GameUIController : MonoBehaviour
         }
 
         image_speed.sprite = speed_sprites[0];
-        SpriteState ss              = button_speed.spriteState;
-        ss.pressedSprite            = speed_sprites[1];
-        ss.disabledSprite           = speed_sprites[1];
-        button_speed.spriteState    = ss;
+        SpriteState sprite_state    = button_speed.spriteState;
+        sprite_state.pressedSprite  = speed_sprites[1];
+        sprite_state.disabledSprite = speed_sprites[1];
+        button_speed.spriteState    = sprite_state;
 
         CampaignSettings stg = SettingsObject.GetCampaignSettings;
         if ( stg != null )
@@ -757,34 +757,34 @@ public class GameUIController : MonoBehaviour
             case 0:
                 speed_index         = 1;
                 image_speed.sprite  = speed_sprites[2];
-                SpriteState ss              = button_speed.spriteState;
-                ss.pressedSprite            = speed_sprites[3];
-                ss.disabledSprite           = speed_sprites[3];
-                button_speed.spriteState    = ss;
+                SpriteState sprite_state    = button_speed.spriteState;
+                sprite_state.pressedSprite  = speed_sprites[3];
+                sprite_state.disabledSprite = speed_sprites[3];
+                button_speed.spriteState    = sprite_state;
                 break;
 
             case 1:
                 speed_index         = 2;
                 image_speed.sprite  = speed_sprites[4];
-                ss              = button_speed.spriteState;
-                ss.pressedSprite            = speed_sprites[5];
-                ss.disabledSprite           = speed_sprites[5];
-                button_speed.spriteState    = ss;
+                sprite_state    = button_speed.spriteState;
+                sprite_state.pressedSprite  = speed_sprites[5];
+                sprite_state.disabledSprite = speed_sprites[5];
+                button_speed.spriteState    = sprite_state;
                 break;
 
             case 2:
                 speed_index         = 0;
                 image_speed.sprite  = speed_sprites[0];
-                ss              = button_speed.spriteState;
-                ss.pressedSprite            = speed_sprites[1];
-                ss.disabledSprite           = speed_sprites[1];
-                button_speed.spriteState    = ss;
+                sprite_state    = button_speed.spriteState;
+                sprite_state.pressedSprite  = speed_sprites[1];
+                sprite_state.disabledSprite = speed_sprites[1];
+                button_speed.spriteState    = sprite_state;
                 break;
         }
 
 
-        Time.timeScale = speed_vlues[ speed_index ];
-        Debug.Log("SPEED[" + speed_vlues[ speed_index ] + "]");
+        Time.timeScale = speed_values[ speed_index ];
+        Debug.Log("SPEED[" + speed_values[ speed_index ] + "]");
         SoundManager.PlaySound(audio_source_sound, clipButtonClick1 );
     }
 
@@ -1077,7 +1077,7 @@ public class GameUIController : MonoBehaviour
     {
         if( LevelManager.LEVEL > 1 )
         {
-            StartCoroutine(settings.iap.BuyUnlockLevels( delegate ( bool succsess , string message) { if ( succsess == true ) PlayNextLevel(); else settings.ShowMsg( message ); } ) );
+            StartCoroutine(settings.iap.BuyUnlockLevels( delegate ( bool success , string message) { if ( success == true ) PlayNextLevel(); else settings.ShowMsg( message ); } ) );
         }
         else
         {
@@ -1359,7 +1359,7 @@ public class GameUIController : MonoBehaviour
                         if( t_bear_build_button.Empty == true )
                         {
                             t_bear_build_button.setMenuButton( t_bear_menu_button );
-                            t_bear_menu_button.setMeunStatus( BearMenuButton.STATUS.CHOOSED );
+                            t_bear_menu_button.setMenuStatus( BearMenuButton.STATUS.CHOOSED );
                             break;
                         }    
                     }
@@ -1372,7 +1372,7 @@ public class GameUIController : MonoBehaviour
                         {
                             t_bear_build_button.setMenuButton( null );
                             t_bear_build_button.clone();
-                            t_bear_menu_button.setMeunStatus( BearMenuButton.STATUS.NEUTRAL );
+                            t_bear_menu_button.setMenuStatus( BearMenuButton.STATUS.NEUTRAL );
                             break;
                         }  
                     }
@@ -1460,11 +1460,11 @@ public class GameUIController : MonoBehaviour
             selected        = sequence.selected[id];
             
 
-            SpriteState ss  = button.spriteState;
-            ss.disabledSprite = block;
-            button.spriteState = ss;
+            SpriteState sprite_state = button.spriteState;
+            sprite_state.disabledSprite = block;
+            button.spriteState = sprite_state;
             status          = STATUS.NEUTRAL;
-            setMeunStatus( STATUS.NEUTRAL );
+            setMenuStatus( STATUS.NEUTRAL );
 
             price.text      = mana_price + "";
         }
@@ -1478,7 +1478,7 @@ public class GameUIController : MonoBehaviour
             return availability();
         }
 
-        public void setMeunStatus( STATUS new_status )
+        public void setMenuStatus( STATUS new_status )
         {
             status = new_status;
 
@@ -1501,9 +1501,9 @@ public class GameUIController : MonoBehaviour
             button.interactable = character_settings.min_build_level <= LevelManager.LEVEL;
 
             if ( button.interactable == false)
-                setMeunStatus( STATUS.BLOCK );
+                setMenuStatus( STATUS.BLOCK );
             else if( CheckAvailability() == false )
-                setMeunStatus( STATUS.BLOCK );
+                setMenuStatus( STATUS.BLOCK );
         }
 
     }
@@ -1655,9 +1655,9 @@ public class GameUIController : MonoBehaviour
                 build_timer = 0;
                 building = false;
 
-                SpriteState ss = button.spriteState;
-                ss.disabledSprite = null;
-                button.spriteState = ss;
+                SpriteState sprite_state = button.spriteState;
+                sprite_state.disabledSprite = null;
+                button.spriteState = sprite_state;
             }
             else
             {
@@ -1673,9 +1673,9 @@ public class GameUIController : MonoBehaviour
                 build_timer = 0;
                 building = false;
 
-                SpriteState ss = button.spriteState;
-                ss.disabledSprite = bear_menu_button.block;
-                button.spriteState = ss;
+                SpriteState sprite_state = button.spriteState;
+                sprite_state.disabledSprite = bear_menu_button.block;
+                button.spriteState = sprite_state;
             }
         }
 
@@ -1693,12 +1693,12 @@ public class GameUIController : MonoBehaviour
                 block                       = next_bbb.block;
                 neutral                     = next_bbb.neutral;
                 building                    = next_bbb.building;
-                SpriteState ss              = button.spriteState;
-                SpriteState ss2             = next_bbb.button.spriteState;
-                ss.disabledSprite           = ss2.disabledSprite;
-                button.spriteState          = ss;
-                ss2.disabledSprite          = null;
-                next_bbb.button.spriteState = ss2;
+                SpriteState sprite_state    = button.spriteState;
+                SpriteState next_sprite_state = next_bbb.button.spriteState;
+                sprite_state.disabledSprite = next_sprite_state.disabledSprite;
+                button.spriteState          = sprite_state;
+                next_sprite_state.disabledSprite = null;
+                next_bbb.button.spriteState = next_sprite_state;
                 next_bbb.clone();
             }
             else
