@@ -111,9 +111,9 @@ public class AbilityManager
 
     public void Restart()
     {
-        foreach (var elemet in abilitys)
+        foreach (var ability in abilitys)
         {
-            elemet.Restart();
+            ability.Restart();
         }
     }
     
@@ -484,21 +484,21 @@ public class AbilityManager
         image_bears_abilities_2.sprite = sprites_abilities.neutral[5];
         image_bears_abilities_3.sprite = sprites_abilities.neutral[7];
 
-	    var sprite_0 = button_bears_abilities_0.spriteState;
-        sprite_0.disabledSprite = sprites_abilities.block[1];
-        button_bears_abilities_0.spriteState = sprite_0;
+	    var sprite_state_0 = button_bears_abilities_0.spriteState;
+        sprite_state_0.disabledSprite = sprites_abilities.block[1];
+        button_bears_abilities_0.spriteState = sprite_state_0;
 
-        var sprite_1 = button_bears_abilities_1.spriteState;
-        sprite_1.disabledSprite = sprites_abilities.block[2];
-        button_bears_abilities_1.spriteState = sprite_1;
+        var sprite_state_1 = button_bears_abilities_1.spriteState;
+        sprite_state_1.disabledSprite = sprites_abilities.block[2];
+        button_bears_abilities_1.spriteState = sprite_state_1;
 
-        var sprite_2 = button_bears_abilities_2.spriteState;
-        sprite_2.disabledSprite = sprites_abilities.block[5];
-        button_bears_abilities_2.spriteState = sprite_2;
+        var sprite_state_2 = button_bears_abilities_2.spriteState;
+        sprite_state_2.disabledSprite = sprites_abilities.block[5];
+        button_bears_abilities_2.spriteState = sprite_state_2;
 
-        var sprite_3 = button_bears_abilities_3.spriteState;
-        sprite_3.disabledSprite = sprites_abilities.block[7];
-        button_bears_abilities_3.spriteState = sprite_3;
+        var sprite_state_3 = button_bears_abilities_3.spriteState;
+        sprite_state_3.disabledSprite = sprites_abilities.block[7];
+        button_bears_abilities_3.spriteState = sprite_state_3;
 
 	    accessibility_abilities_bear_0 = () => 
         {
@@ -663,9 +663,9 @@ public class AbilityManager
 
         abilitys[6] = new Ability(BearC1Magus.settings.abilitys[0], "3_1", abilities_3[2], abilities_3[3], (bool is_start) =>
         {
-            foreach (var elemet in BearC1Magus.characters)
+            foreach (var character in BearC1Magus.characters)
             {
-                elemet.CommandListener(CharacterController.COMMAND.MSG, is_start ? "s1" : "s0");
+                character.CommandListener(CharacterController.COMMAND.MSG, is_start ? "s1" : "s0");
             }
 
         }, () =>
@@ -689,9 +689,9 @@ public class AbilityManager
 
         abilitys[7] = new Ability(BearC1Magus.settings.abilitys[1], "3_2", abilities_3[4], abilities_3[5], (bool is_start) =>
         {
-            foreach (var elemet in BearC1Magus.characters)
+            foreach (var character in BearC1Magus.characters)
             {
-                elemet.CommandListener(CharacterController.COMMAND.MSG, is_start ? "t1" : "t0");
+                character.CommandListener(CharacterController.COMMAND.MSG, is_start ? "t1" : "t0");
             }
 
         }, () =>
@@ -721,21 +721,21 @@ public class AbilityManager
         image_bears_abilities_2.sprite = sprites_abilities.neutral[0];
         image_bears_abilities_3.sprite = sprites_abilities.neutral[5];
 
-        var sprite_0 = button_bears_abilities_0.spriteState;
-        sprite_0.disabledSprite = sprites_abilities.block[2];
-        button_bears_abilities_0.spriteState = sprite_0;
+        var sprite_state_0 = button_bears_abilities_0.spriteState;
+        sprite_state_0.disabledSprite = sprites_abilities.block[2];
+        button_bears_abilities_0.spriteState = sprite_state_0;
 
-        var sprite_1 = button_bears_abilities_1.spriteState;
-        sprite_1.disabledSprite = sprites_abilities.block[1];
-        button_bears_abilities_1.spriteState = sprite_1;
+        var sprite_state_1 = button_bears_abilities_1.spriteState;
+        sprite_state_1.disabledSprite = sprites_abilities.block[1];
+        button_bears_abilities_1.spriteState = sprite_state_1;
 
-        var sprite_2 = button_bears_abilities_2.spriteState;
-        sprite_2.disabledSprite = sprites_abilities.block[0];
-        button_bears_abilities_2.spriteState = sprite_2;
+        var sprite_state_2 = button_bears_abilities_2.spriteState;
+        sprite_state_2.disabledSprite = sprites_abilities.block[0];
+        button_bears_abilities_2.spriteState = sprite_state_2;
 
-        var sprite_3 = button_bears_abilities_3.spriteState;
-        sprite_3.disabledSprite = sprites_abilities.block[5];
-        button_bears_abilities_3.spriteState = sprite_3;
+        var sprite_state_3 = button_bears_abilities_3.spriteState;
+        sprite_state_3.disabledSprite = sprites_abilities.block[5];
+        button_bears_abilities_3.spriteState = sprite_state_3;
 
         accessibility_abilities_bear_0 = () =>
         {
@@ -762,9 +762,9 @@ public class AbilityManager
 
         abilitys[0] = new Ability(BearC2Captain.settings.abilitys[0], "0_1", abilities_0[2], abilities_0[3], (bool is_start) =>
         {
-            foreach (var elemet in BearC2Captain.characters)
+            foreach (var character in BearC2Captain.characters)
             {
-                elemet.CommandListener(CharacterController.COMMAND.MSG, is_start ? "a1" : "a0");
+                character.CommandListener(CharacterController.COMMAND.MSG, is_start ? "a1" : "a0");
             }
         }, () => {
 
@@ -783,9 +783,9 @@ public class AbilityManager
 
         abilitys[1] = new Ability(BearC2Captain.settings.abilitys[1], "0_2", abilities_0[4], abilities_0[5], (bool is_start) =>
         {
-            foreach (var elemet in BearC2Captain.characters)
+            foreach (var character in BearC2Captain.characters)
             {
-                elemet.CommandListener(CharacterController.COMMAND.MSG, is_start ? "b1" : "b0");
+                character.CommandListener(CharacterController.COMMAND.MSG, is_start ? "b1" : "b0");
             }
         }, () => {
 
@@ -804,9 +804,9 @@ public class AbilityManager
 
         abilitys[2] = new Ability(BearC2Pitcher.settings.abilitys[0], "1_1", abilities_1[2], abilities_1[3], (bool is_start) =>
         {
-            foreach (var elemet in BearC2Pitcher.characters)
+            foreach (var character in BearC2Pitcher.characters)
             {
-                elemet.CommandListener(CharacterController.COMMAND.MSG, is_start ? "m1" : "m0");
+                character.CommandListener(CharacterController.COMMAND.MSG, is_start ? "m1" : "m0");
             }
         }, () =>
         {
@@ -825,9 +825,9 @@ public class AbilityManager
 
         abilitys[3] = new Ability(BearC2Pitcher.settings.abilitys[1], "1_2", abilities_1[4], abilities_1[5], (bool is_start) =>
         {
-            foreach (var elemet in BearC2Pitcher.characters)
+            foreach (var character in BearC2Pitcher.characters)
             {
-                elemet.CommandListener(CharacterController.COMMAND.MSG, is_start ? "g1" : "g0");
+                character.CommandListener(CharacterController.COMMAND.MSG, is_start ? "g1" : "g0");
             }
         }, () =>
         {
@@ -891,9 +891,9 @@ public class AbilityManager
 
         abilitys[6] = new Ability(BearC2Engineer.settings.abilitys[0], "3_1", abilities_3[2], abilities_3[3], (bool is_start) =>
         {
-            foreach (var elemet in BearC2Engineer.characters)
+            foreach (var character in BearC2Engineer.characters)
             {
-                elemet.CommandListener(CharacterController.COMMAND.MSG, is_start ? "s1" : "s0");
+                character.CommandListener(CharacterController.COMMAND.MSG, is_start ? "s1" : "s0");
             }
         }, () => {
 
@@ -912,9 +912,9 @@ public class AbilityManager
 
         abilitys[7] = new Ability(BearC2Engineer.settings.abilitys[1], "3_2", abilities_3[4], abilities_3[5], (bool is_start) =>
         {
-            foreach (var elemet in BearC2Engineer.characters)
+            foreach (var character in BearC2Engineer.characters)
             {
-                elemet.CommandListener(CharacterController.COMMAND.MSG, is_start ? "t1" : "t0");
+                character.CommandListener(CharacterController.COMMAND.MSG, is_start ? "t1" : "t0");
             }
         }, () => {
 
@@ -952,62 +952,62 @@ public class AbilityManager
 
         public Sprite sprite_active, sprite_inactive;
 
-        public Ability(AbilitySettings ability_settings, string index, Sprite spite_active, Sprite sprite_inactive, System.Action<bool> ability_listener, Func<bool> accessibility, Func<bool> proceed)
+        public Ability(AbilitySettings ability_settings, string index, Sprite sprite_active, Sprite sprite_inactive, System.Action<bool> ability_listener, Func<bool> accessibility, Func<bool> proceed)
         {
             this.ability_settings = ability_settings;
 
             level_manager = GameObject.Find("Level").GetComponent<LevelManager>();
 
-            var abilitys = GameObject.Find("GameUI/bear_abilities/GroupAbility").transform;
+            var group_ability = GameObject.Find("GameUI/bear_abilities/GroupAbility").transform;
 
             switch(index)
             {
                 case "0_1":
                 {
-                    abilitys.Find("bear_0/ability_1/price").GetComponent<Text>().text = ability_settings.price.ToString();
-                    image_bar = abilitys.Find("bear_0/ability_1").GetComponent<Image>();
+                    group_ability.Find("bear_0/ability_1/price").GetComponent<Text>().text = ability_settings.price.ToString();
+                    image_bar = group_ability.Find("bear_0/ability_1").GetComponent<Image>();
                     break;
                 }
                 case "0_2":
                 {
-                    abilitys.Find("bear_0/ability_2/price").GetComponent<Text>().text = ability_settings.price.ToString();
-                    image_bar = abilitys.Find("bear_0/ability_2").GetComponent<Image>();
+                    group_ability.Find("bear_0/ability_2/price").GetComponent<Text>().text = ability_settings.price.ToString();
+                    image_bar = group_ability.Find("bear_0/ability_2").GetComponent<Image>();
                     break;
                 }
                 case "1_1":
                 {
-                    abilitys.Find("bear_1/ability_1/price").GetComponent<Text>().text = ability_settings.price.ToString();
-                    image_bar = abilitys.Find("bear_1/ability_1").GetComponent<Image>();
+                    group_ability.Find("bear_1/ability_1/price").GetComponent<Text>().text = ability_settings.price.ToString();
+                    image_bar = group_ability.Find("bear_1/ability_1").GetComponent<Image>();
                     break;
                 }
                 case "1_2":
                 {
-                    abilitys.Find("bear_1/ability_2/price").GetComponent<Text>().text = ability_settings.price.ToString();
-                    image_bar = abilitys.Find("bear_1/ability_2").GetComponent<Image>();
+                    group_ability.Find("bear_1/ability_2/price").GetComponent<Text>().text = ability_settings.price.ToString();
+                    image_bar = group_ability.Find("bear_1/ability_2").GetComponent<Image>();
                     break;
                 }
                 case "2_1":
                 {
-                    abilitys.Find("bear_2/ability_1/price").GetComponent<Text>().text = ability_settings.price.ToString();
-                    image_bar = abilitys.Find("bear_2/ability_1").GetComponent<Image>();
+                    group_ability.Find("bear_2/ability_1/price").GetComponent<Text>().text = ability_settings.price.ToString();
+                    image_bar = group_ability.Find("bear_2/ability_1").GetComponent<Image>();
                     break;
                 }
                 case "2_2":
                 {
-                    abilitys.Find("bear_2/ability_2/price").GetComponent<Text>().text = ability_settings.price.ToString();
-                    image_bar = abilitys.Find("bear_2/ability_2").GetComponent<Image>();
+                    group_ability.Find("bear_2/ability_2/price").GetComponent<Text>().text = ability_settings.price.ToString();
+                    image_bar = group_ability.Find("bear_2/ability_2").GetComponent<Image>();
                     break;
                 }
                 case "3_1":
                 {
-                    abilitys.Find("bear_3/ability_1/price").GetComponent<Text>().text = ability_settings.price.ToString();
-                    image_bar = abilitys.Find("bear_3/ability_1").GetComponent<Image>();
+                    group_ability.Find("bear_3/ability_1/price").GetComponent<Text>().text = ability_settings.price.ToString();
+                    image_bar = group_ability.Find("bear_3/ability_1").GetComponent<Image>();
                     break;
                 }
                 case "3_2":
                 {
-                    abilitys.Find("bear_3/ability_2/price").GetComponent<Text>().text = ability_settings.price.ToString();
-                    image_bar = abilitys.Find("bear_3/ability_2").GetComponent<Image>();
+                    group_ability.Find("bear_3/ability_2/price").GetComponent<Text>().text = ability_settings.price.ToString();
+                    image_bar = group_ability.Find("bear_3/ability_2").GetComponent<Image>();
                     break;
                 }
             }
@@ -1023,7 +1023,7 @@ public class AbilityManager
             image_bar.fillAmount = 1f;
             image_bar.sprite = sprite_inactive;
 
-            sprite_active = spite_active;
+            this.sprite_active = sprite_active;
             this.sprite_inactive = sprite_inactive;
         }
 
