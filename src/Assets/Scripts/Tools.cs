@@ -116,21 +116,21 @@ public static RaycastHit2D hitVector(Vector2 position, Vector2 direction, float 
 	}
 	//Screen
 	public static Rect scaleRectH(float x, float y, float w, float h){
-		float a = Screen.width * (w);
-		float b = Screen.height* (h);
+		float width = Screen.width * (w);
+		float height = Screen.height* (h);
 		float _x = (Screen.width) * x;
 		float _y = (Screen.height) * y;
 		
-		return new Rect(_x, _y, a, b);
+		return new Rect(_x, _y, width, height);
 	}
 	
 	public static Rect scaleRectW(float x, float y, float w, float h){
-		float a = Screen.height * (w);
-		float b = Screen.height * (h);
+		float width = Screen.height * (w);
+		float height = Screen.height * (h);
 		float _x = (Screen.height) * x;
 		float _y = (Screen.height) * y;
 		
-		return new Rect(_x, _y, a, b);
+		return new Rect(_x, _y, width, height);
 	}
 
 	public static float size(float value){
@@ -175,14 +175,13 @@ public static RaycastHit2D hitVector(Vector2 position, Vector2 direction, float 
 		Vector2 direction = target - source;
 		float h = direction.y;
 		float distance = direction.x;
-		float MULT = velocity; 
 		float GRAV = Mathf.Abs(Physics.gravity.magnitude * gravity_scale);
 		
-		float inRoot = MULT*MULT*MULT*MULT - GRAV*(GRAV *(distance*distance) + 2 *h*(MULT*MULT));
+		float inRoot = velocity*velocity*velocity*velocity - GRAV*(GRAV *(distance*distance) + 2 *h*(velocity*velocity));
 		if (inRoot >= 0f) {
 			inRoot = Mathf.Sqrt(inRoot);
-			if (directFire) return Mathf.Atan((MULT*MULT - inRoot)/(GRAV*distance)) * Mathf.Rad2Deg;
-			else return Mathf.Atan((MULT*MULT + inRoot)/(GRAV*distance)) * Mathf.Rad2Deg;
+			if (directFire) return Mathf.Atan((velocity*velocity - inRoot)/(GRAV*distance)) * Mathf.Rad2Deg;
+			else return Mathf.Atan((velocity*velocity + inRoot)/(GRAV*distance)) * Mathf.Rad2Deg;
 		}
 		return 0f;
 	}
@@ -448,12 +447,12 @@ public static RaycastHit2D hitVector(Vector2 position, Vector2 direction, float 
 		if (array == null || array.Length == 0) {
 			array = new int[]{value};
         } else {
-			int[] n = new int[array.Length + 1];
+			int[] new_array = new int[array.Length + 1];
 			for(int i = 0; i < array.Length; i++){
-				n [i] = array [i];
+				new_array [i] = array [i];
 			}
-			n [array.Length] = value;
-			array = n;
+			new_array [array.Length] = value;
+			array = new_array;
 		}	
 	}
 
@@ -508,13 +507,12 @@ public static RaycastHit2D hitVector(Vector2 position, Vector2 direction, float 
 			data = new byte[4];
 		}
 		while(data.Length < (index * 4) + 4) {
-			byte[] nd = new byte[data.Length + 4];
-			data.CopyTo( nd, 0);
-			data = nd;
+			byte[] new_data = new byte[data.Length + 4];
+			data.CopyTo( new_data, 0);
+			data = new_data;
         }
 
-		byte[] nb = BitConverter.GetBytes(value);
-		nb.CopyTo (data, index * 4);
+		BitConverter.GetBytes(value).CopyTo (data, index * 4);
 	}
 
 	// 4 bytes float if data is null or data not exist then return 0
@@ -532,13 +530,12 @@ public static RaycastHit2D hitVector(Vector2 position, Vector2 direction, float 
 			data = new byte[4];
 		}
 		while(data.Length < (index * 4) + 4) {
-			byte[] nd = new byte[data.Length + 4];
-			data.CopyTo( nd, 0);
-			data = nd;
+			byte[] new_data = new byte[data.Length + 4];
+			data.CopyTo( new_data, 0);
+			data = new_data;
 		}
 
-		byte[] nb = BitConverter.GetBytes(value);
-		nb.CopyTo (data, index * 4);
+		BitConverter.GetBytes(value).CopyTo (data, index * 4);
 	}
 
 	//Add format head
