@@ -321,7 +321,7 @@ public class FTUManager {
 								if (character_controller.Settings.name.Equals(BearC1Mace.settings.name) && cc_mace_1 == null) {
 									Wait(wait_user);
 									camera_control.Move(character_controller.transform);
-									ui.level_manager.SpawnScanario(CharacterController.Layers.VAMPIRE,2f,0,0,0);
+									ui.level_manager.SpawnScenario(CharacterController.Layers.VAMPIRE,2f,0,0,0);
 									cc_mace_1 = character_controller;
 									cc_mace_1.action_die = ()=>{QuestFaild();};
 									tip_bears_menu.next[2].next[0].Show();
@@ -474,7 +474,7 @@ public class FTUManager {
 						CharacterController cc_mace_1 = null, cc_archer_1 = null, cc_archer_2 = null, cc_mace_2 = null;
 						ui.SetupButtonAction(GameUIController.BTN.build_1, ()=>{
 							Wait(0f);
-							ui.level_manager.SpawnScanario(CharacterController.Layers.VAMPIRE,2f,0,0,0,0,0,3);
+							ui.level_manager.SpawnScenario(CharacterController.Layers.VAMPIRE,2f,0,0,0,0,0,3);
 							tip_bears_menu.next[1].next[0].Hide();
 							LevelManager.delegate_character_activity = (CharacterController character_controller, bool spawn)=>{
 								if (!spawn || character_controller.side == CharacterController.SIDE.VAMPIRE) return;
@@ -594,7 +594,7 @@ public class FTUManager {
 					ui.SetupButtonAction(GameUIController.BTN.build_1, ()=>{
 						Wait(0f);
 						tip_bears_menu.next[5].next[0].Hide();
-						ui.level_manager.SpawnScanario(CharacterController.Layers.VAMPIRE,1f,0,0,0,0,0,3,3,3);
+						ui.level_manager.SpawnScenario(CharacterController.Layers.VAMPIRE,1f,0,0,0,0,0,3,3,3);
 						LevelManager.delegate_character_activity = (CharacterController character_controller, bool spawn)=>{
 							if (!spawn) return;
 							if (character_controller.Settings.index == BearC1Fly.settings.index) {

@@ -1160,7 +1160,7 @@ public class GameUIController : MonoBehaviour
 
         save_timer = 2;
 
-        level_manager.SaveGamplay();
+        level_manager.SaveGameplay();
 
         SoundManager.PlaySound(audio_source_sound, clipButtonClick1);
     }
@@ -1234,7 +1234,7 @@ public class GameUIController : MonoBehaviour
 
         if ( level_manager.Mana >= cost )
         {
-            level_manager.subtraktionMana( cost );
+            level_manager.subtractionMana( cost );
             ability_manager.SelectAbility( value );
         }
     }
@@ -1629,7 +1629,7 @@ public class GameUIController : MonoBehaviour
 
         public bool Building()
         {
-            if ( building == false && empty == false && level_manager.subtraktionMana( bear_menu_button.mana_price) == true)
+            if ( building == false && empty == false && level_manager.subtractionMana( bear_menu_button.mana_price) == true)
             {                
                 build_icon.sprite       = bear_menu_button.selected;
                 build_time              = build_timer = bear_menu_button.build_time;

@@ -281,7 +281,7 @@ public class LevelManager : MonoBehaviour
         game_ui.ability_manager.Restart();
     }
 
-    public void SaveGamplay()
+    public void SaveGameplay()
     {
         save_manager.SAVE(COMPANY);
     }
@@ -361,7 +361,7 @@ public class LevelManager : MonoBehaviour
 
     IEnumerator spawn_coroutine;
 
-    public IEnumerator SpawnScanario(CharacterController.Layers layer, float timer, params int[] ids)
+    public IEnumerator SpawnScenario(CharacterController.Layers layer, float timer, params int[] ids)
     {
         if (ids == null || ids.Length < 1) return null;
         spawn_coroutine = SpawnCoroutine(layer, timer, ids);
@@ -425,22 +425,22 @@ public class LevelManager : MonoBehaviour
         UpdateCharacterMusicTrigger();
         if (!game_end)
         {
-            float maxpos = float.MaxValue;
-            float minpos = float.MinValue;
+            float last_x = float.MaxValue;
+            float first_x = float.MinValue;
             first_bear = null;
             last_bear = null;
             foreach (CharacterController cc in list_bears)
             {
                 if (cc == null || cc.FLYING || cc.DIE) continue;
-                if (cc.transform.position.x > minpos)
+                if (cc.transform.position.x > first_x)
                 {
                     first_bear = cc.transform.transform.gameObject;
-                    minpos = cc.transform.position.x;
+                    first_x = cc.transform.position.x;
                 }
-                if (cc.transform.position.x < maxpos)
+                if (cc.transform.position.x < last_x)
                 {
                     last_bear = cc.transform.transform.gameObject;
-                    maxpos = cc.transform.position.x;
+                    last_x = cc.transform.position.x;
                 }
             }
             artificial_intelligence.Update();
@@ -574,9 +574,9 @@ public class LevelManager : MonoBehaviour
                 position = last_bear.transform.position.x - 4;
             }
         }
-        GameObject P = prefabs_dict_char[name];
-        if (P == null) return null;
-        GameObject newBear = Instantiate(P, new Vector3(position, 0, 0), Quaternion.identity);
+        GameObject prefab = prefabs_dict_char[name];
+        if (prefab == null) return null;
+        GameObject newBear = Instantiate(prefab, new Vector3(position, 0, 0), Quaternion.identity);
         newBear.SetActive(true);
         SoundManager.PlaySound(newBear.GetComponent<AudioSource>(), clipSpawnBear);
         if (del_button)
@@ -598,9 +598,9 @@ public class LevelManager : MonoBehaviour
                 position = last_vampire.transform.position.x + 4;
             }
         }
-        GameObject P = prefabs_dict_char[name];
-        if (P == null) return null;
-        GameObject newVampire = Instantiate(P, new Vector3(position, 0, 0), Quaternion.identity);
+        GameObject prefab = prefabs_dict_char[name];
+        if (prefab == null) return null;
+        GameObject newVampire = Instantiate(prefab, new Vector3(position, 0, 0), Quaternion.identity);
         newVampire.SetActive(true);
         if (del_button)
         {
@@ -627,7 +627,7 @@ public class LevelManager : MonoBehaviour
         return true;
     }
 
-    public bool subtraktionMana(int value)
+    public bool subtractionMana(int value)
     {
         if (mana >= value)
         {
@@ -644,14 +644,14 @@ public class LevelManager : MonoBehaviour
 
     public bool Strategy()
     {
-        bool check_far_chaeacter = CheckFarCharacter();
-        bool swithc_first_last = false;
+        bool check_far_character = CheckFarCharacter();
+        bool switch_first_last = false;
 
-        if (!check_far_chaeacter)
+        if (!check_far_character)
         {
-            swithc_first_last = switchFirstLast();
+            switch_first_last = switchFirstLast();
         }
-        if (check_far_chaeacter || swithc_first_last)
+        if (check_far_character || switch_first_last)
         {
             last_bear = null;
             float min_value = float.MaxValue;
@@ -681,13 +681,13 @@ public class LevelManager : MonoBehaviour
         if (list_bears.Count < 2) return false;
         if (last_bear != null && first_bear != null && last_bear.GetInstanceID() != first_bear.GetInstanceID())
         {
-            CharacterController character_frist = first_bear.transform.GetComponent<CharacterController>();
+            CharacterController character_first = first_bear.transform.GetComponent<CharacterController>();
             CharacterController character_last = last_bear.transform.GetComponent<CharacterController>();
-            if (character_frist.TELEPORTING || character_last.TELEPORTING || character_frist.DIE || character_last.DIE || character_last.BUSY)
+            if (character_first.TELEPORTING || character_last.TELEPORTING || character_first.DIE || character_last.DIE || character_last.BUSY)
                 return false;
             Vector2 pos_last = new Vector2(last_bear.transform.position.x, last_bear.transform.position.y);
             character_last.Teleporting(first_bear.transform.position, true, false);
-            character_frist.Teleporting(pos_last, true, false);
+            character_first.Teleporting(pos_last, true, false);
             return true;
         }
         return false;
@@ -703,7 +703,7 @@ public class LevelManager : MonoBehaviour
             List<CharacterController> list = getBears(first_bear.transform);
 
             if (list.Count == 0) return false;
-            bool isTrue = false;
+            bool moved = false;
             for (int i = 0; i < list.Count; i++)
             {
                 CharacterController cur_character = list[i];
@@ -712,13 +712,13 @@ public class LevelManager : MonoBehaviour
                 float new_position = first_bear.transform.position.x - 4.1f * (i + 1);
                 if (cur_character.transform.position.x != new_position)
                 {
-                    RaycastHit2D hitr = Physics2D.Raycast(new Vector2(new_position + 2f, CharacterController.character_height_half), Vector2.left, 4, CharacterController.BEAR_LAYER);
-                    if (hitr) continue;
+                    RaycastHit2D hit = Physics2D.Raycast(new Vector2(new_position + 2f, CharacterController.character_height_half), Vector2.left, 4, CharacterController.BEAR_LAYER);
+                    if (hit) continue;
                     cur_character.Teleporting(new Vector2(new_position, 0), true, true);
-                    isTrue = true;
+                    moved = true;
                 }
             }
-            return isTrue;
+            return moved;
         }
         return false;
     }
@@ -726,9 +726,9 @@ public class LevelManager : MonoBehaviour
     List<CharacterController> getBears(Transform bear)
     {
         Vector2 position = new Vector2(bear.position.x, CharacterController.character_height_half);
-        RaycastHit2D[] hitr = Tools.hitsVector(position, Vector2.left, 80, CharacterController.BEAR_LAYER);
+        RaycastHit2D[] hits = Tools.hitsVector(position, Vector2.left, 80, CharacterController.BEAR_LAYER);
         List<CharacterController> list = new List<CharacterController>();
-        foreach (RaycastHit2D hit in hitr)
+        foreach (RaycastHit2D hit in hits)
         {
             if (hit.collider.GetType() != typeof(BoxCollider2D)) continue;
             if (hit.collider.transform.GetInstanceID() == bear.GetInstanceID()) continue;
