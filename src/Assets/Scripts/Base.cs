@@ -21,7 +21,7 @@ public class Base : MonoBehaviour {
 	Sprite sprite_50;
 	Sprite sprite_25;
 	bool destroy;
-	Transform chcaracter_position;
+	Transform character_position;
 	Transform artillery_position;
 	AudioSource audio_source;
 	public AudioClip clipBlow;
@@ -58,7 +58,7 @@ public class Base : MonoBehaviour {
 		status = DAMAGED._100;
 		sr_base = transform.Find("base").GetComponent<SpriteRenderer>();                    //Спрайт базы
 		sr_flag = transform.Find("base/flag").GetComponent<SpriteRenderer>();               //Спрайт флага
-		chcaracter_position = transform.Find("base/character");
+		character_position = transform.Find("base/character");
 		artillery_position = transform.Find("base/artillery");
 
 		//instance artillery
@@ -69,12 +69,12 @@ public class Base : MonoBehaviour {
 		}
 		//instance character
 		if(this.transform.gameObject.layer == (int)CharacterController.Layers.BEAR_BASE) {
-			Instantiate(BEAR, chcaracter_position.position, Quaternion.identity); 
+			Instantiate(BEAR, character_position.position, Quaternion.identity); 
 			int hp_base = SettingsObject.GetCampaignSettings.Get<int[]>("bear_base_hp_level")[LevelManager.LEVEL_RELATIVE];
 			hp_base += SettingsObject.campaign_settings_2.Get<int>("upgrade_base_life_value") * StepLife;
 			setHealthPoint( hp_base );
 		} else if(this.transform.gameObject.layer == (int)CharacterController.Layers.VAMPIRE_BASE) {
-			Instantiate(VAMPIRE, chcaracter_position.position, Quaternion.identity);
+			Instantiate(VAMPIRE, character_position.position, Quaternion.identity);
 			setHealthPoint( SettingsObject.GetCampaignSettings.Get<int[]>("vampire_base_hp_level")[LevelManager.LEVEL_RELATIVE] );
 		}
 
@@ -195,17 +195,17 @@ public class Base : MonoBehaviour {
 		position.y += 3.5f;                                 //прибавляем в у
 
 		GameObject obj = Instantiate(HEALTHPOINT);
-		HealthPointController hpc_tmp = obj.GetComponent<HealthPointController>();
+		HealthPointController health_point = obj.GetComponent<HealthPointController>();
 
-		if (hpc_tmp != null) {
-			hpc_tmp.start(  value,
+		if (health_point != null) {
+			health_point.start(  value,
 							color,
 							position,
 							hpc
 						);	
 		}
 
-		this.hpc = hpc_tmp;
+		this.hpc = health_point;
 	}
 
     public void HitPercent(float value) {

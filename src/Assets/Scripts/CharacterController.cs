@@ -524,10 +524,10 @@ public abstract class CharacterController : MonoBehaviour {
         UpdateDebugInfo(HP + " / " + MAX_HP);
     }
 
-    public void SetDamageReduction(int value, float time, System.Action dm = null) {
+    public void SetDamageReduction(int value, float time, System.Action reduction_end = null) {
         if(value > 0) {
             damage_reduction_value = value;
-            action_reduction_method = dm;
+            action_reduction_method = reduction_end;
 
             if(time > 0.0f) {
                 damage_reduction_time = time;
@@ -643,11 +643,11 @@ public abstract class CharacterController : MonoBehaviour {
             HP = 0;
 
             if(this.transform.gameObject.layer == (int)Layers.VAMPIRE) {
-                float gills = Settings.mana_price * 0.1f;
-                level_manger.addGold((int)gills);
+                float gold = Settings.mana_price * 0.1f;
+                level_manger.addGold((int)gold);
             } else if(this.transform.gameObject.layer == (int)Layers.BEAR) {
-                float gills = Settings.mana_price * 0.1f;
-                ai.AddGold((int)gills);
+                float gold = Settings.mana_price * 0.1f;
+                ai.AddGold((int)gold);
             }
 
             EnableLifeBar(false);
@@ -690,11 +690,11 @@ public abstract class CharacterController : MonoBehaviour {
         HP = 0;
                    
         if(this.transform.gameObject.layer == (int)Layers.VAMPIRE) {
-            float gills = Settings.mana_price * 0.1f;
-            level_manger.addGold((int)gills);
+            float gold = Settings.mana_price * 0.1f;
+            level_manger.addGold((int)gold);
         } else if(this.transform.gameObject.layer == (int)Layers.BEAR) {
-            float gills = Settings.mana_price * 0.1f;
-            ai.AddGold((int)gills);
+            float gold = Settings.mana_price * 0.1f;
+            ai.AddGold((int)gold);
         }
 
         UpdateLifeBar();
@@ -962,14 +962,14 @@ public abstract class CharacterController : MonoBehaviour {
         }
     }
 
-    public void Coroutine(float time, System.Action dmc) {
-        if(time == 0 || dmc == null) {
+    public void Coroutine(float time, System.Action action) {
+        if(time == 0 || action == null) {
             return;
         }
-        StartCoroutine(CoroutineMethod(time, dmc));
+        StartCoroutine(CoroutineMethod(time, action));
     }
 
-    public IEnumerator CoroutineMethod(float time, System.Action dmc) {
+    public IEnumerator CoroutineMethod(float time, System.Action action) {
         while(time > 0) {
             yield return new WaitForEndOfFrame();
 
@@ -979,7 +979,7 @@ public abstract class CharacterController : MonoBehaviour {
 
             time -= Time.deltaTime;
             if(time < 0) {
-                dmc(); 
+                action(); 
                 break;
             }
 
@@ -988,8 +988,8 @@ public abstract class CharacterController : MonoBehaviour {
     }
     
      private void createEffectBlood(float angle) {
-        Vector2 posR = new Vector2(transform.position.x, transform.position.y + 2.5f);
-        GameObject obj = Instantiate(effectBlood, posR, Quaternion.Euler(0, 0, angle));
+        Vector2 position = new Vector2(transform.position.x, transform.position.y + 2.5f);
+        GameObject obj = Instantiate(effectBlood, position, Quaternion.Euler(0, 0, angle));
         ParticleController pc = obj.GetComponent<ParticleController>();
         pc.Play(0, 1.5f);
     }
