@@ -24,7 +24,7 @@ public class CameraControl : MonoBehaviour
 	private const float default_orthographic_size = 10f;
 	private const float min_orthographic_size = 10f;
 	private float top_offset;
-	private float screen_high_half;
+	private float screen_height_half;
 	private float w_half;
 	private float h_half;
 	private float angle_rad;
@@ -34,7 +34,7 @@ public class CameraControl : MonoBehaviour
 	private float start_size;
 	private float start_orthographic_size;
 	private float delta_size;
-	private float time_rato = 1;
+	private float time_ratio = 1;
 
 	private bool move;
 	private bool t1;
@@ -49,7 +49,7 @@ public class CameraControl : MonoBehaviour
 	void Awake ()
 	{
 		main_camera = GetComponent<Camera>();
-		screen_high_half = Screen.height/2f;
+		screen_height_half = Screen.height/2f;
 		
 		max_size = horizontal_offset/main_camera.aspect;
 		min_size = min_orthographic_size;
@@ -75,10 +75,10 @@ public class CameraControl : MonoBehaviour
 	void Update ()
 	{
 		if (move) {
-			float delta0 = Time.unscaledDeltaTime;
-			time +=delta0;
+			float delta_time = Time.unscaledDeltaTime;
+			time +=delta_time;
 
-			angle_rad+=delta0*time_rato;
+			angle_rad+=delta_time*time_ratio;
 			if(angle_rad>=Mathf.PI)
 			{
 				angle_rad=Mathf.PI;
@@ -244,7 +244,7 @@ public class CameraControl : MonoBehaviour
 
 	private Vector2 ScreenToWorldCoords(Vector3 input)
 	{
-		float size = main_camera.orthographicSize / screen_high_half;
+		float size = main_camera.orthographicSize / screen_height_half;
 		return new Vector2(input.x*size, input.y*size);
 	}
 
@@ -284,7 +284,7 @@ public class CameraControl : MonoBehaviour
 		Vector2 move_direction = position - start_pos;
 		move_distance = move_direction.magnitude;
 		direction = move_direction.normalized;
-		time_rato = horizontal_offset/move_distance;
+		time_ratio = horizontal_offset/move_distance;
 		angle_rad = 0;
 		delta_size = orthographic_size - main_camera.orthographicSize;
 		start_orthographic_size = main_camera.orthographicSize;

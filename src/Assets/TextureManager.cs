@@ -9,7 +9,7 @@ public class TextureManager : MonoBehaviour
     {
 	}
 
-    private List<Sprite> t2d_list = new List<Sprite>();
+    private List<Sprite> sprite_list = new List<Sprite>();
     public GameObject image;
 
     // Update is called once per frame
@@ -28,7 +28,7 @@ public class TextureManager : MonoBehaviour
                 ins.GetComponent<SpriteRenderer>().sprite = sprite;
                 timer -= 0.1f;
                 count += 1;
-                t2d_list.Add(sprite);
+                sprite_list.Add(sprite);
             }
         }
         else if(!clear)

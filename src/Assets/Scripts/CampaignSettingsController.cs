@@ -815,71 +815,71 @@ public class CampaignSettingsController
         System.Type type = typeof(T);
         if (values != null && values.Length > 0)
         {
-            foreach (KeyValueData pairs in values)
+            foreach (KeyValueData pair in values)
             {
-                if (pairs != null && pairs.KEY != null && pairs.VALUE.Length > 0 && pairs.KEY.Equals(field_name) )
+                if (pair != null && pair.KEY != null && pair.VALUE.Length > 0 && pair.KEY.Equals(field_name) )
                 {
                     try
                     {
                         if (type == typeof(int))
                         {
-                            return (T)(object)int.Parse(pairs.VALUE[0]);
+                            return (T)(object)int.Parse(pair.VALUE[0]);
                         }
                         else if (type == typeof(float))
                         {
-                            return (T)(object)float.Parse(pairs.VALUE[0], System.Globalization.CultureInfo.InvariantCulture);
+                            return (T)(object)float.Parse(pair.VALUE[0], System.Globalization.CultureInfo.InvariantCulture);
                         }
                         else if (type == typeof(int[]))
                         {
-                            int[] arr = new int[pairs.VALUE.Length];
+                            int[] arr = new int[pair.VALUE.Length];
                             for (int i = 0; i < arr.Length; ++i)
                             {
                                 try
                                 {
-                                    arr[i] = int.Parse(pairs.VALUE[i]);
+                                    arr[i] = int.Parse(pair.VALUE[i]);
                                 }
                                 catch (System.ArgumentNullException)
                                 {
-                                    Debug.LogError("Get(" + type + ") ArgumentNullException[" + field_name + "] = " + pairs.VALUE[0]);
+                                    Debug.LogError("Get(" + type + ") ArgumentNullException[" + field_name + "] = " + pair.VALUE[0]);
                                 }
                                 catch (System.FormatException)
                                 {
-                                    Debug.LogError("Get(" + type + ") FormatException[" + field_name + "] = " + pairs.VALUE[0]);
+                                    Debug.LogError("Get(" + type + ") FormatException[" + field_name + "] = " + pair.VALUE[0]);
                                 }
                             }
                             return (T)(object)arr;
                         }
                         else if (type == typeof(float[]))
                         {
-                            float[] arr = new float[pairs.VALUE.Length];
+                            float[] arr = new float[pair.VALUE.Length];
                             for (int i = 0; i < arr.Length; ++i)
                             {
                                 try
                                 {
-                                    arr[i] = float.Parse(pairs.VALUE[i], System.Globalization.CultureInfo.InvariantCulture);
+                                    arr[i] = float.Parse(pair.VALUE[i], System.Globalization.CultureInfo.InvariantCulture);
                                 }
                                 catch (System.ArgumentNullException)
                                 {
-                                    Debug.LogError("Get(" + type + ") ArgumentNullException[" + field_name + "] = " + pairs.VALUE[0]);
+                                    Debug.LogError("Get(" + type + ") ArgumentNullException[" + field_name + "] = " + pair.VALUE[0]);
                                 }
                                 catch (System.FormatException)
                                 {
-                                    Debug.LogError("Get(" + type + ") FormatException[" + field_name + "] = " + pairs.VALUE[0]);
+                                    Debug.LogError("Get(" + type + ") FormatException[" + field_name + "] = " + pair.VALUE[0]);
                                 }
                             }
                             return (T)(object)arr;
                         }
-                        return (T)(object)pairs.VALUE[0];
+                        return (T)(object)pair.VALUE[0];
                         
                     }
                     catch (System.ArgumentNullException)
                     {
-                        Debug.LogError("Get(" + type + ") ArgumentNullException[" + field_name + "] = " + pairs.VALUE[0]);
+                        Debug.LogError("Get(" + type + ") ArgumentNullException[" + field_name + "] = " + pair.VALUE[0]);
                         return default(T);
                     }
                     catch (System.FormatException)
                     {
-                        Debug.LogError("Get(" + type + ") FormatException[" + field_name + "] = " + pairs.VALUE[0]);
+                        Debug.LogError("Get(" + type + ") FormatException[" + field_name + "] = " + pair.VALUE[0]);
                         return default(T);
                     }
                 }

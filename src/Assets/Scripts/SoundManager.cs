@@ -36,12 +36,12 @@ public class SoundManager {
         var dir = "file:///" +  path;
         var url = dir + name + ".ogg";
         var file = path + name + ".ogg";
-        var f = new FileInfo(file);
-        bool exists = f.Exists;
+        var file_info = new FileInfo(file);
+        bool exists = file_info.Exists;
         string clip_info = "Try load[" + file + "]";
         clip_info += "Exists[" + exists + "] ";
         if (exists) {
-            clip_info += "Size[" + (f.Length / 1024) + "Kb] ";
+            clip_info += "Size[" + (file_info.Length / 1024) + "Kb] ";
         }
         audio_clips.Add(clip_id, null);
         if (exists) {

@@ -119,23 +119,23 @@ public class SpriteAnimationHandler {
             return;
         }
 
-        TimeTrigger[] a = new TimeTrigger[triggers.Length+1];
+        TimeTrigger[] new_triggers = new TimeTrigger[triggers.Length+1];
         for (int i = 0; i < triggers.Length; i++) {
-            a[i] = triggers[i];
+            new_triggers[i] = triggers[i];
         }
-        a[a.Length - 1] = new TimeTrigger(time, actions);
-        triggers = a;
+        new_triggers[new_triggers.Length - 1] = new TimeTrigger(time, actions);
+        triggers = new_triggers;
     }
 
     public byte[] AnimationState {
         get {
-            int c = 0;
-            Tools.set(ref c, 0, anim_loop);
-            Tools.set(ref c, 1, forward);
-            Tools.set(ref c, 2, anim_end);
+            int flags = 0;
+            Tools.set(ref flags, 0, anim_loop);
+            Tools.set(ref flags, 1, forward);
+            Tools.set(ref flags, 2, anim_end);
 
             byte[] data = null;
-            Tools.set(ref data, 0, c);
+            Tools.set(ref data, 0, flags);
             Tools.set(ref data, 1, delay_after_loop);
             Tools.set(ref data, 2, frame_delay_timer);
             Tools.set(ref data, 3, frame_timer);
@@ -147,10 +147,10 @@ public class SpriteAnimationHandler {
         }
 
         set {
-            int c = Tools.getI(value, 0);
-            anim_loop = Tools.getB(c, 0);
-            forward = Tools.getB(c, 1);
-            anim_end = Tools.getB(c, 2);
+            int flags = Tools.getI(value, 0);
+            anim_loop = Tools.getB(flags, 0);
+            forward = Tools.getB(flags, 1);
+            anim_end = Tools.getB(flags, 2);
             delay_after_loop = Tools.getF(value, 1);
             frame_delay_timer = Tools.getF(value, 2);
             frame_timer = Tools.getF(value, 3);

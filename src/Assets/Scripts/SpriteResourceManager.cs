@@ -22,16 +22,16 @@ public class SpriteResourceManager {
             return CreateSprite(t, pixel_per_unit, pivot);
         }  
 
-        int xx = src.width;
-        int yy = src.height;
+        int width = src.width;
+        int height = src.height;
         for (int i = level; i > 0; i--) {
             pixel_per_unit /= 2;
-            xx /= 2;
-            yy /= 2;
+            width /= 2;
+            height /= 2;
         }
 
         {
-            Texture2D t = new Texture2D(xx, yy, src.format, false);
+            Texture2D t = new Texture2D(width, height, src.format, false);
             t.wrapMode = src.wrapMode;
             t.filterMode = src.filterMode;
             t.SetPixels(src.GetPixels(level));
@@ -60,15 +60,15 @@ public class SpriteResourceManager {
             return t;
         }
 
-        int xx = src.width;
-        int yy = src.height;
+        int width = src.width;
+        int height = src.height;
         for (int i = level; i > 0; i--) {
-            xx /= 2;
-            yy /= 2;
+            width /= 2;
+            height /= 2;
         }
 
         {
-            Texture2D t = new Texture2D(xx, yy, src.format, false);
+            Texture2D t = new Texture2D(width, height, src.format, false);
             t.wrapMode = src.wrapMode;
             t.filterMode = src.filterMode;
             t.SetPixels(src.GetPixels(level));
@@ -140,16 +140,16 @@ public class SpriteResourceManager {
 
             return CreateSprite(t, pixel_per_unit, pivot);
         } else {
-            int xx = src.width;
-            int yy = src.height;
+            int width = src.width;
+            int height = src.height;
             for (int i = level; i > 0; i--) {
                 pixel_per_unit /= 2;
-                xx /= 2;
-                yy /= 2;
+                width /= 2;
+                height /= 2;
             }
 
             {
-                Texture2D t = new Texture2D(xx, yy, src.format, false);
+                Texture2D t = new Texture2D(width, height, src.format, false);
                 t.wrapMode = src.wrapMode;
                 t.filterMode = src.filterMode;
                 t.SetPixels(src.GetPixels(level));

@@ -16,8 +16,8 @@ public class MusicGamePlayController
 
 	MUSIC type = MUSIC.NONE;
 
-	AudioClip clip_bear_loos;
-	AudioClip clip_vampire_loos;
+	AudioClip clip_bear_lose;
+	AudioClip clip_vampire_lose;
 	AudioClip clip_battle;
 
 	bool crossfade;
@@ -33,8 +33,8 @@ public class MusicGamePlayController
 		this.one.loop = true;
 		this.two.loop = true;
 
-		clip_bear_loos = clips [0];
-		clip_vampire_loos = clips [1];
+		clip_bear_lose = clips [0];
+		clip_vampire_lose = clips [1];
 		clip_battle = clips [2];
 
 		checkMusic (SettingsObject.Sound);
@@ -61,10 +61,10 @@ public class MusicGamePlayController
 			clip = clip_battle;
 			break;
 		case MUSIC.BEAR_LOOSE:
-			clip = clip_bear_loos;
+			clip = clip_bear_lose;
 			break;
 		case MUSIC.VAMPIRE_LOOSE:
-			clip = clip_vampire_loos;
+			clip = clip_vampire_lose;
 			break;
 		case MUSIC.NONE:
 

@@ -57,10 +57,9 @@ public class NativeShare
 	string SavePng() {
 		string path = Path.Combine (Application.persistentDataPath, "share.jpg");
 		if (!File.Exists (path)) {
-			TextAsset obj = Resources.Load ("share") as TextAsset;
+			TextAsset image = Resources.Load ("share") as TextAsset;
 
-			byte[] pngShare = obj.bytes;
-			File.WriteAllBytes (path, pngShare);
+			File.WriteAllBytes (path, image.bytes);
 			Debug.Log (path);
 		}
 		return path;
