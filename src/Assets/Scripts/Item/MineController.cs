@@ -22,7 +22,7 @@ public class MineController : Item
 	float timer;
 	SpriteRenderer sprite_renderer;
 	BoxCollider2D box_collider;
-	bool destory;
+	bool destroy;
 
 	public CharacterController.SIDE side;
 
@@ -78,7 +78,7 @@ public class MineController : Item
 			return;
         }
 
-		if(destory)
+		if(destroy)
         {
 			return;
         }
@@ -133,7 +133,7 @@ public class MineController : Item
 				SoundManager.PlaySound(audio_source, blowClip, 0.5f);
 				GameObject.Destroy(transform.gameObject, 2.0f);
 				sprite_renderer.sprite = null;
-				destory = true;
+				destroy = true;
                 break;
             }
 		}
@@ -149,7 +149,7 @@ public class MineController : Item
 	{
 		get
 		{
-			if(destory)
+			if(destroy)
             {
 				return null;
             }

@@ -24,17 +24,17 @@ public class ShurikenController : Item
 
         PauseDelegate = pause =>
         {
-            rigid_body.simulated = !pause && !destory;
+            rigid_body.simulated = !pause && !destroyed;
         };
         GameUIController.PauseDelegate += PauseDelegate;
     }
 
-    bool destory;
+    bool destroyed;
     void Update()
     {
         if (GameUIController.Pause) return;
 
-        if (!destory)
+        if (!destroyed)
         {
             transform.Rotate(0f, 0f, Time.deltaTime * 150f);
 
@@ -86,7 +86,7 @@ public class ShurikenController : Item
     }
     void destroy()
     {
-        destory = true;
+        destroyed = true;
         Destroy(particle_system);
 
         rigid_body.simulated = false;
@@ -105,7 +105,7 @@ public class ShurikenController : Item
     {
         get
         {
-            if (destory) return null;
+            if (destroyed) return null;
 
             byte[] state = new byte[4];
 

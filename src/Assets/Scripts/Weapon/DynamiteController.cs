@@ -13,7 +13,7 @@ public class DynamiteController : Item {
 	private float explode_timer;
 	private SpriteRenderer sprite_renderer;
 
-	private bool destory = false;
+	private bool destroy = false;
 
 	private AudioSource audio_source;
 
@@ -35,7 +35,7 @@ public class DynamiteController : Item {
 	// Update is called once per frame
 	void Update () {
 		if (GameUIController.Pause) return;
-		if (destory)  {
+		if (destroy)  {
 			return;
 		}
         //Обновляем таймер взрыва
@@ -76,7 +76,7 @@ public class DynamiteController : Item {
             Destroy(transform.gameObject, 2f);
             sprite_renderer.sprite = null;
 
-            destory = true;
+            destroy = true;
         }
     }
 
@@ -89,7 +89,7 @@ public class DynamiteController : Item {
 	// Восстановить сохранённое состояние
 	public override byte[] SetupState { 
 		get {
-			if (destory) return null;
+			if (destroy) return null;
 			byte[] state = new byte[4];
 
 			Tools.set(ref state, 0, transform.position.x);
