@@ -46,7 +46,7 @@ public class HandGrenadeController : Item {
 	/// <summary>
 	/// Зелёный цвет.
 	/// </summary>
-	private Color gass_color = new Color(52f/256f, 197f/256f, 41f/256f, 1);
+	private Color gas_color = new Color(52f/256f, 197f/256f, 41f/256f, 1);
 
     /// <summary>
     /// Текущий кадр анимации.

@@ -10,7 +10,7 @@ public class OfficerGasController : MonoBehaviour
 	bool play;
 
 	float gas_duration_timer;
-	float gas_frequencyn_timer;
+	float gas_frequency_timer;
 
 	void Awake() {
 		particle_controller = Instantiate (gas_effect, transform.position, Quaternion.identity).GetComponent<ParticleController> ();
@@ -31,9 +31,9 @@ public class OfficerGasController : MonoBehaviour
 
 			} else {
 
-				gas_frequencyn_timer -= Time.deltaTime;
-				if (gas_frequencyn_timer <= 0) {
-					gas_frequencyn_timer = VampireC2Officer.die_gas_damage_frequency;
+				gas_frequency_timer -= Time.deltaTime;
+				if (gas_frequency_timer <= 0) {
+					gas_frequency_timer = VampireC2Officer.die_gas_damage_frequency;
 					
 					RaycastHit2D[] hits = Tools.hitsVector (new Vector2 (transform.position.x - VampireC2Officer.die_gas_damage_radius, 1.75f), Vector2.right, VampireC2Officer.die_gas_damage_radius*2, CharacterController.SIDE_ENEMY_IMPACT);
 					foreach (RaycastHit2D hit in hits) {

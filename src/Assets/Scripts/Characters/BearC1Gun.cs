@@ -499,7 +499,7 @@ public class BearC1Gun : CharacterController
         }
         else
         {
-            rabbit.shootRabbitGrlic(gun_position.position, position, damage_reduction_value);
+            rabbit.shootRabbitGarlic(gun_position.position, position, damage_reduction_value);
         }
         PlaySound(1);
     }

@@ -185,7 +185,7 @@ public class RabbitController : Item {
     //--------------------// Метод запускает анимацию для зайца чеснока
     //source - Начальная позиция
     //target - Цель
-    public void shootRabbitGrlic(Vector3 source, Vector3 target, int damage_reduced) {
+    public void shootRabbitGarlic(Vector3 source, Vector3 target, int damage_reduced) {
         rabbit_type = RABBIT.GARLIC;
         radius_attack = BearC1Gun.rabbit_garlic_injury_radius;
         active_prepare = AnimGarlic;

@@ -17,7 +17,7 @@ public class BulletController : Item {
 	//Таймер взрыва
 	private float timer;
 
-	private float lifeitimer;
+	private float life_timer;
 
 	private Vector2 old_pos;
 	private Vector2 velocity;
@@ -43,8 +43,8 @@ public class BulletController : Item {
 	void Update () {
 		if (GameUIController.Pause) return;
 		if (!run) return;
-		lifeitimer += Time.deltaTime;
-		if (lifeitimer > 3f) {
+		life_timer += Time.deltaTime;
+		if (life_timer > 3f) {
 			Destroy (transform.gameObject);
 			return;
 		}
@@ -162,7 +162,7 @@ public class BulletController : Item {
 
 			Tools.set(ref state, 0, transform.position.x);
 			Tools.set(ref state, 1, transform.position.y);
-			Tools.set(ref state, 2, lifeitimer);
+			Tools.set(ref state, 2, life_timer);
 			Tools.set(ref state, 3, timer);
 			Tools.set(ref state, 4, mask);
 			Tools.set(ref state, 5, flags);
@@ -196,7 +196,7 @@ public class BulletController : Item {
 				Tools.getF(value, 0),
 				Tools.getF(value, 1)
 			);
-			lifeitimer = Tools.getF(value, 2);
+			life_timer = Tools.getF(value, 2);
 			timer = Tools.getF(value, 3);
 			mask = Tools.getI(value, 4);
 			int flags = Tools.getI(value, 5);
