@@ -268,7 +268,7 @@ public class GarlicController : Item {
 
 			// Враги на отрезке шириной 2 * BearC1Chinese.garlic_injury_radius
 			RaycastHit2D[] hits = Tools.hitsVector(new Vector2 (transform.position.x - BearC1Chinese.garlic_injury_radius,
-				transform.position.y + 1.75f), Vector2.right, (BearC1Chinese.garlic_injury_radius * 2), CharacterController.VAMPIRE_LAYER);
+				transform.position.y + CharacterController.character_height_half), Vector2.right, (BearC1Chinese.garlic_injury_radius * 2), CharacterController.VAMPIRE_LAYER);
 			foreach (RaycastHit2D hit in hits) {
 				if (hit.collider.GetType () == typeof(CapsuleCollider2D)) {
 					CharacterController enemy_character = hit.collider.transform.GetComponent<CharacterController> ();

@@ -254,7 +254,7 @@ public class GasGrenadeController : Item {
 
 					// Враги на отрезке шириной 2 * grenade_gas_injury_radius
 					Vector2 origin_point = new Vector2 (transform.position.x - BearC2Pitcher.grenade_gas_injury_radius, 
-						transform.position.y + 1.75f);
+						transform.position.y + CharacterController.character_height_half);
 					RaycastHit2D[] hits = Tools.hitsVector (origin_point, Vector2.right,
 						BearC2Pitcher.grenade_gas_injury_radius * 2, CharacterController.VAMPIRE_LAYER);
 					foreach (RaycastHit2D hit in hits) {

@@ -171,7 +171,7 @@ public class HandGrenadeController : Item {
 				sprite_renderer.sprite = null;
 
 				RaycastHit2D[] hits = Tools.hitsVector (new Vector2 (transform.position.x - VampireC2Assault.grenade_injury_radius,
-					transform.position.y + 1.75f), Vector2.right, (VampireC2Assault.grenade_injury_radius * 2), CharacterController.SIDE_ENEMY_IMPACT);
+					transform.position.y + CharacterController.character_height_half), Vector2.right, (VampireC2Assault.grenade_injury_radius * 2), CharacterController.SIDE_ENEMY_IMPACT);
 				foreach (RaycastHit2D hit in hits) {
 					if (hit.collider.GetType () == typeof(CapsuleCollider2D)) {
 						

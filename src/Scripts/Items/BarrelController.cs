@@ -76,7 +76,7 @@ public class BarrelController : Item
 
     private void Hit()
     {
-        RaycastHit2D[] hits = Tools.hitsVector(new Vector2(transform.position.x - BearC1Fly.barrel_injury_radius, transform.position.y + 1.75f), Vector2.right, BearC1Fly.barrel_injury_radius * 2f, CharacterController.BASE_LAYER);
+        RaycastHit2D[] hits = Tools.hitsVector(new Vector2(transform.position.x - BearC1Fly.barrel_injury_radius, transform.position.y + CharacterController.character_height_half), Vector2.right, BearC1Fly.barrel_injury_radius * 2f, CharacterController.BASE_LAYER);
 
         foreach (RaycastHit2D hit in hits)
         {

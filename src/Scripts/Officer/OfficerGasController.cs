@@ -35,7 +35,7 @@ public class OfficerGasController : MonoBehaviour
 				if (gas_frequency_timer <= 0) {
 					gas_frequency_timer = VampireC2Officer.die_gas_damage_frequency;
 					
-					RaycastHit2D[] hits = Tools.hitsVector (new Vector2 (transform.position.x - VampireC2Officer.die_gas_damage_radius, 1.75f), Vector2.right, VampireC2Officer.die_gas_damage_radius*2, CharacterController.SIDE_ENEMY_IMPACT);
+					RaycastHit2D[] hits = Tools.hitsVector (new Vector2 (transform.position.x - VampireC2Officer.die_gas_damage_radius, CharacterController.character_height_half), Vector2.right, VampireC2Officer.die_gas_damage_radius*2, CharacterController.SIDE_ENEMY_IMPACT);
 					foreach (RaycastHit2D hit in hits) {
 
 						if (hit.collider.GetType () == typeof(CapsuleCollider2D) && hit.collider.gameObject.layer == Tools.LAYER_ENEMY) {

@@ -106,7 +106,7 @@ public class MineController : Item
 				var effect = Instantiate(blow, transform.position, Quaternion.identity);
 				effect.GetComponent<ParticleController>().Play(3, 1);
 				//hits damege
-				var hits = Tools.hitsVector(new Vector2(transform.position.x - VampireC2Sniper.mine_explode_radius, 1.75f), Vector2.right, VampireC2Sniper.mine_explode_radius * 2, blow_layers);
+				var hits = Tools.hitsVector(new Vector2(transform.position.x - VampireC2Sniper.mine_explode_radius, CharacterController.character_height_half), Vector2.right, VampireC2Sniper.mine_explode_radius * 2, blow_layers);
 				foreach(var hit in hits)
                 {
 					if(hit.collider.GetType() == typeof(CapsuleCollider2D))

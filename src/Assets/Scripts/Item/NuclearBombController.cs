@@ -69,7 +69,7 @@ public class NuclearBombController : Item {
     }
 
     void Hit() {
-        RaycastHit2D[] hits = Tools.hitsVector(new Vector2(transform.position.x - BearC2Plane.nuclear_bomb_injury_radius, transform.position.y + 1.75f), Vector2.right, BearC2Plane.nuclear_bomb_injury_radius*2f);
+        RaycastHit2D[] hits = Tools.hitsVector(new Vector2(transform.position.x - BearC2Plane.nuclear_bomb_injury_radius, transform.position.y + CharacterController.character_height_half), Vector2.right, BearC2Plane.nuclear_bomb_injury_radius*2f);
 
         foreach(RaycastHit2D hit in hits) {
             if(hit.collider.gameObject.layer == Tools.LAYER_CHARACTER && hit.collider.GetType() == typeof(CapsuleCollider2D)) {

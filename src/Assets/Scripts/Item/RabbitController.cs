@@ -97,7 +97,7 @@ public class RabbitController : Item {
     //--------------------//
     private void stage_BLOW() {
         if (!blow) {
-            RaycastHit2D[] hits = Tools.hitsVector(new Vector2(transform.position.x - radius_attack, transform.position.y + 1.75f), Vector2.right, radius_attack * 2, CharacterController.BASE_LAYER);
+            RaycastHit2D[] hits = Tools.hitsVector(new Vector2(transform.position.x - radius_attack, transform.position.y + CharacterController.character_height_half), Vector2.right, radius_attack * 2, CharacterController.BASE_LAYER);
             foreach (RaycastHit2D hit in hits) {
                 if (hit.collider.gameObject.layer == Tools.LAYER_CHARACTER && hit.collider.GetType() == typeof(CapsuleCollider2D)) {
                     CharacterController enemy_character = hit.collider.transform.GetComponent<CharacterController>();

@@ -59,7 +59,7 @@ public class ShellController : Item {
     //--------------------//
     private void Blow() {
         Destroy(transform.gameObject, 2f);
-        RaycastHit2D[] hits = Tools.hitsVector(new Vector2(transform.position.x - BearC2Captain.damage_shell_radius, 1.75f), Vector2.right, BearC2Captain.damage_shell_radius * 2, CharacterController.BASE_LAYER);
+        RaycastHit2D[] hits = Tools.hitsVector(new Vector2(transform.position.x - BearC2Captain.damage_shell_radius, CharacterController.character_height_half), Vector2.right, BearC2Captain.damage_shell_radius * 2, CharacterController.BASE_LAYER);
         foreach (RaycastHit2D hit in hits) {
             if (hit.collider.gameObject.layer == Tools.LAYER_CHARACTER && hit.collider.GetType() == typeof(CapsuleCollider2D)) {
                 CharacterController enemy_character = hit.collider.transform.GetComponent<CharacterController>();      // Получення компоненту CharacterController

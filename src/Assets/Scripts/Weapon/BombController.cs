@@ -76,7 +76,7 @@ public class BombController : Item {
 		).GetComponent<ParticleController>().Play(0, 2);
 
 		RaycastHit2D[] hits = Tools.hitsVector(
-			new Vector2(transform.position.x - BearC1Chinese.bomb_injury_radius , transform.position.y + 1.75f),
+			new Vector2(transform.position.x - BearC1Chinese.bomb_injury_radius , transform.position.y + CharacterController.character_height_half),
 			Vector2.right,
 			BearC1Chinese.bomb_injury_radius * 2f, CharacterController.BASE_LAYER
 		);

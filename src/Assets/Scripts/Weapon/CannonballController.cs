@@ -90,7 +90,7 @@ public class CannonballController : Item {
 
 	void ShockWave() {
 		RaycastHit2D[] hits = Tools.hitsVector(
-			new Vector2(transform.position.x - BearC1Cannon.cannonball_injury_radius , transform.position.y + 1.75f),
+			new Vector2(transform.position.x - BearC1Cannon.cannonball_injury_radius , transform.position.y + CharacterController.character_height_half),
 			Vector2.right,
 			BearC1Cannon.cannonball_injury_radius * 2f, CharacterController.BASE_LAYER
 		);

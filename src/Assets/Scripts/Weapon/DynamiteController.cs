@@ -48,7 +48,7 @@ public class DynamiteController : Item {
             effect.GetComponent<ParticleController>().Play(3, 1f);
 
             RaycastHit2D[] hits = Tools.hitsVector(
-                new Vector2(transform.position.x - BearC2Deserter.dynamite_explode_radius, 1.75f),
+                new Vector2(transform.position.x - BearC2Deserter.dynamite_explode_radius, CharacterController.character_height_half),
                 Vector2.right,
                 BearC2Deserter.dynamite_explode_radius * 2f, CharacterController.SIDE_ENEMY_IMPACT
             );
