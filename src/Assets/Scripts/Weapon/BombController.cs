@@ -67,11 +67,10 @@ public class BombController : Item {
 		transform.rotation = Quaternion.identity;
 
 		/* Урон по юнитам*/
-		var position = new Vector2(transform.position.x, 0);
 
 		Instantiate(
 			effectBlow,
-			position,
+			new Vector2(transform.position.x, 0),
 			Quaternion.identity
 		).GetComponent<ParticleController>().Play(0, 2);
 
