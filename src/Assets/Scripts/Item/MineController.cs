@@ -22,7 +22,7 @@ public class MineController : Item
 	float timer;
 	SpriteRenderer sprite_renderer;
 	BoxCollider2D box_collider;
-	bool destory;
+	bool destroy;
 
 	public CharacterController.SIDE side;
 
@@ -78,7 +78,7 @@ public class MineController : Item
 			return;
         }
 
-		if(destory)
+		if(destroy)
         {
 			return;
         }
@@ -106,7 +106,7 @@ public class MineController : Item
 				var effect = Instantiate(blow, transform.position, Quaternion.identity);
 				effect.GetComponent<ParticleController>().Play(3, 1);
 				//hits damege
-				var hits = Tools.hitsVector(new Vector2(transform.position.x - VampireC2Sniper.mine_explode_radius, 1.75f), Vector2.right, VampireC2Sniper.mine_explode_radius * 2, blow_layers);
+				var hits = Tools.hitsVector(new Vector2(transform.position.x - VampireC2Sniper.mine_explode_radius, CharacterController.character_height_half), Vector2.right, VampireC2Sniper.mine_explode_radius * 2, blow_layers);
 				foreach(var hit in hits)
                 {
 					if(hit.collider.GetType() == typeof(CapsuleCollider2D))
@@ -133,7 +133,7 @@ public class MineController : Item
 				SoundManager.PlaySound(audio_source, blowClip, 0.5f);
 				GameObject.Destroy(transform.gameObject, 2.0f);
 				sprite_renderer.sprite = null;
-				destory = true;
+				destroy = true;
                 break;
             }
 		}
@@ -149,7 +149,7 @@ public class MineController : Item
 	{
 		get
 		{
-			if(destory)
+			if(destroy)
             {
 				return null;
             }
