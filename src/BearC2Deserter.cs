@@ -207,7 +207,7 @@ public class BearC2Deserter : CharacterController
     {
         if (!mining)
         {
-            RaycastHit2D castHitBase = Tools.hitVector(new Vector3(transform.position.x + 2, transform.position.y + character_height_half), Vector2.left, 3, 1024);
+            RaycastHit2D castHitBase = Tools.hitVector(new Vector3(transform.position.x + 2, transform.position.y + character_height_half), Vector2.left, 3, 1 << (int)Layers.BEAR_BASE);
             if (castHitBase && castHitBase.collider.gameObject.layer == (int)Layers.BEAR_BASE)
             {
                 mining = true;

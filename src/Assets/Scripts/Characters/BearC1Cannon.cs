@@ -193,7 +193,7 @@ public class BearC1Cannon : MonoBehaviour
     private void AttackUpdate()
     {
         bool shot = false;
-        RaycastHit2D[] hits = Tools.hitsVector(new Vector2(-40, 1.75f), Vector2.right, detection_distance, CharacterController.VAMPIRE_LAYER);
+        RaycastHit2D[] hits = Tools.hitsVector(new Vector2(-40, CharacterController.character_height_half), Vector2.right, detection_distance, CharacterController.VAMPIRE_LAYER);
 
         if (hits.Length == 0)
         {

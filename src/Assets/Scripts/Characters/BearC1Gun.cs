@@ -162,7 +162,7 @@ public class BearC1Gun : CharacterController
         StartAnimation(1, frame_time_ms_walk, true, true);
         status = STATUS.WALK;
 
-        collider_manager = new Tools.ColliderManager(transform.GetInstanceID(), settings.attack_radius, Vector2.right, 2816, Layers.BEAR);
+        collider_manager = new Tools.ColliderManager(transform.GetInstanceID(), settings.attack_radius, Vector2.right, BASE_LAYER | BEAR_LAYER, Layers.BEAR);
         dynamite_position = transform.Find("dynamite");
         gun_position = transform.Find("gun_pos");
     }
@@ -319,7 +319,7 @@ public class BearC1Gun : CharacterController
     private void Blow()
     {
         PlaySound(0);
-        RaycastHit2D[] hits = Tools.hitsVector(new Vector2(transform.position.x - explode_radius, transform.position.y + character_height_half), Vector2.right, explode_radius * 2f, 3840);
+        RaycastHit2D[] hits = Tools.hitsVector(new Vector2(transform.position.x - explode_radius, transform.position.y + character_height_half), Vector2.right, explode_radius * 2f, BASE_LAYER | SIDE_ENEMY_IMPACT);
         foreach (var hit in hits)
         {
             if (hit.collider.gameObject.layer == (int)Layers.VAMPIRE && hit.collider.GetType() == typeof(CapsuleCollider2D))

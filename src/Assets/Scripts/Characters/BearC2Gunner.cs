@@ -194,7 +194,7 @@ public class BearC2Gunner : MonoBehaviour {
     {
         bool bLowHP = (bear_base.HP/bear_base.MAX_HP) < value_min_base_life_detection;
 
-        RaycastHit2D[] hit_list = Tools.hitsVector(new Vector2(-40,1.75f), Vector2.right /* dir */, settings.attack_radius + value_upgrade_range, (deserter_detect && bLowHP) ? ((1 << (int)CharacterController.Layers.VAMPIRE) | (1 << (int)CharacterController.Layers.VAMPIRE_BASE) | (1 << (int)CharacterController.Layers.OBJECT) | (1 << (int)CharacterController.Layers.HIDDEN)) : (1 << (int)CharacterController.Layers.VAMPIRE));
+        RaycastHit2D[] hit_list = Tools.hitsVector(new Vector2(-40,CharacterController.character_height_half), Vector2.right /* dir */, settings.attack_radius + value_upgrade_range, (deserter_detect && bLowHP) ? ((1 << (int)CharacterController.Layers.VAMPIRE) | (1 << (int)CharacterController.Layers.VAMPIRE_BASE) | (1 << (int)CharacterController.Layers.OBJECT) | (1 << (int)CharacterController.Layers.HIDDEN)) : (1 << (int)CharacterController.Layers.VAMPIRE));
 
         if (hit_list.Length > 0) {
 
@@ -218,7 +218,7 @@ public class BearC2Gunner : MonoBehaviour {
     {
         bool bLowHP = (bear_base.HP / bear_base.MAX_HP) < value_min_base_life_detection;
 
-        RaycastHit2D[] hit_list = Tools.hitsVector(new Vector2(-40,1.75f), Vector2.right /* dir */, settings.attack_radius + value_upgrade_range, (deserter_detect && bLowHP) ? ((1 << (int)CharacterController.Layers.VAMPIRE) | (1 << (int)CharacterController.Layers.VAMPIRE_BASE) | (1 << (int)CharacterController.Layers.OBJECT) | (1 << (int)CharacterController.Layers.HIDDEN)) : (1 << (int)CharacterController.Layers.VAMPIRE));
+        RaycastHit2D[] hit_list = Tools.hitsVector(new Vector2(-40,CharacterController.character_height_half), Vector2.right /* dir */, settings.attack_radius + value_upgrade_range, (deserter_detect && bLowHP) ? ((1 << (int)CharacterController.Layers.VAMPIRE) | (1 << (int)CharacterController.Layers.VAMPIRE_BASE) | (1 << (int)CharacterController.Layers.OBJECT) | (1 << (int)CharacterController.Layers.HIDDEN)) : (1 << (int)CharacterController.Layers.VAMPIRE));
         
         if (hit_list.Length > 0) {
 
@@ -229,7 +229,7 @@ public class BearC2Gunner : MonoBehaviour {
                 if (hit.collider.GetType() == typeof(CapsuleCollider2D))
                 {
                     Vector2 target = hit.collider.transform.position;
-                    target.y = 1.75f;
+                    target.y = CharacterController.character_height_half;
 
                     if (!AngleOutOfRage(ref angle, target)) {
                         

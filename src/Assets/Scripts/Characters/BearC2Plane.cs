@@ -372,7 +372,7 @@ public class BearC2Plane : CharacterController
     {
         PlaySound(0);
 
-        var hits = Tools.hitsVector(new Vector2(transform.position.x - explode_radius, transform.position.y + character_height_half), Vector2.right, explode_radius * 2, 3840);
+        var hits = Tools.hitsVector(new Vector2(transform.position.x - explode_radius, transform.position.y + character_height_half), Vector2.right, explode_radius * 2, BASE_LAYER | SIDE_ENEMY_IMPACT);
 
 
 

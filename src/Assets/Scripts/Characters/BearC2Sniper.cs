@@ -54,7 +54,7 @@ public class BearC2Sniper : CharacterController
         StartAnimation(1, frame_time_ms_walk, true, true);
         status = STATUS.WALK;
 
-        collider_manager = new Tools.ColliderManager(transform.GetInstanceID(), settings.attack_radius, Vector2.right, (1 << (int)Layers.VAMPIRE_BASE) | (1 << (int)Layers.VAMPIRE_BASE) | (1 << (int)Layers.VAMPIRE) | (1 << (int)Layers.VAMPIRE_BASE), Layers.BEAR);
+        collider_manager = new Tools.ColliderManager(transform.GetInstanceID(), settings.attack_radius, Vector2.right, (1 << (int)Layers.VAMPIRE_BASE) | (1 << (int)Layers.VAMPIRE), Layers.BEAR);
         muzzle = transform.Find("muzzle");
     }
 
@@ -230,13 +230,11 @@ public class BearC2Sniper : CharacterController
             foreach (RaycastHit2D hit in collider_manager.hit_list)
             {
                 if (hit.collider.gameObject.layer == (int)Layers.VAMPIRE_BASE
-                    || hit.collider.gameObject.layer == (int)Layers.VAMPIRE_BASE
-                    || hit.collider.gameObject.layer == (int)Layers.VAMPIRE
-                    || hit.collider.gameObject.layer == (int)Layers.VAMPIRE_BASE)
+                    || hit.collider.gameObject.layer == (int)Layers.VAMPIRE)
                 {
                     GameObject bullet = Instantiate(GetGameObject(0), muzzle.position, Quaternion.identity);
-                    BulletController bc = bullet.GetComponent<BulletController>();
-                    bc.Shoot(Vector2.right * bullet_velocity, (1 << (int)Layers.VAMPIRE_BASE) | (1 << (int)Layers.VAMPIRE_BASE) | (1 << (int)Layers.VAMPIRE) | (1 << (int)Layers.VAMPIRE_BASE), settings.damage, value_upgrade_damage);
+                    BulletController bullet_controller = bullet.GetComponent<BulletController>();
+                    bullet_controller.Shoot(Vector2.right * bullet_velocity, (1 << (int)Layers.VAMPIRE_BASE) | (1 << (int)Layers.VAMPIRE), settings.damage, value_upgrade_damage);
 
                     PlaySound(1, 0.5f);
                     return;

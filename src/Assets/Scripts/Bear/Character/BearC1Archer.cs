@@ -106,7 +106,7 @@ public class BearC1Archer : CharacterController {
         collider_manager = new Tools.ColliderManager(
             transform.GetInstanceID(),
             settings.attack_radius, Vector2.right,
-            2816,
+            BASE_LAYER | BEAR_LAYER,
             Layers.BEAR
         );
     }
