@@ -260,9 +260,9 @@ public class BearC1Mace : CharacterController {
 
     override public byte[] SetupState {
         get {
-            byte[] arr = null;
-            Tools.set(ref arr, 0, wait_timer);
-            return arr;
+            byte[] data = null;
+            Tools.set(ref data, 0, wait_timer);
+            return data;
         }
         set {
             switch (status) {

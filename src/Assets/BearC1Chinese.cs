@@ -570,9 +570,9 @@ public class BearC1Chinese : CharacterController
     {
         get
         {
-            byte[] b = null;
-            Tools.set(ref b, 0, wait_timer);
-            return b;
+            byte[] data = null;
+            Tools.set(ref data, 0, wait_timer);
+            return data;
         }
         set
         {

@@ -301,16 +301,16 @@ public class BearC1Fly : CharacterController
     {
         get
         {
-            byte[] b = new byte[4];
+            byte[] data = new byte[4];
             if (drop)
             {
-                Tools.set(ref b, 0, 0);
+                Tools.set(ref data, 0, 0);
             }
             else
             {
-                Tools.set(ref b, 0, 1);
+                Tools.set(ref data, 0, 1);
             }
-            return b;
+            return data;
         }
         set
         {

@@ -336,9 +336,9 @@ public class BearC1Box : CharacterController
 
         get
         {
-            byte[] arr = new byte[4];
-            Tools.set(ref arr, 0, wait_timer);
-            return arr;
+            byte[] data = new byte[4];
+            Tools.set(ref data, 0, wait_timer);
+            return data;
         }
         set
         {

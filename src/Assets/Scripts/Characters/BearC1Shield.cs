@@ -200,9 +200,9 @@ public class BearC1Shield : CharacterController
     {
         get
         {
-            byte[] array = new byte[4];
-            Tools.set(ref array, 0, wait_timer);
-            return array;
+            byte[] data = new byte[4];
+            Tools.set(ref data, 0, wait_timer);
+            return data;
         }
         set
         {

@@ -64,13 +64,13 @@ public class BearC2Artillery : MonoBehaviour
     {
         get
         {
-            byte[] buf = null;
-            Tools.set(ref buf, 0, current_frame);
-            Tools.set(ref buf, 1, current_timer);
-            Tools.set(ref buf, 2, (int)state);
-            Tools.set(ref buf, 3, target.x);
-            Tools.set(ref buf, 4, target.y);
-            return buf;
+            byte[] data = null;
+            Tools.set(ref data, 0, current_frame);
+            Tools.set(ref data, 1, current_timer);
+            Tools.set(ref data, 2, (int)state);
+            Tools.set(ref data, 3, target.x);
+            Tools.set(ref data, 4, target.y);
+            return data;
         }
         set
         {

@@ -565,12 +565,12 @@ public class BearC2Box : CharacterController {
 
 	public override byte[] SetupState {
 		get {
-			byte[] bytes = null;
-			Tools.set (ref bytes, 0, wait_timer);
-			Tools.set (ref bytes, 1, position_punch_start.x);
-			Tools.set (ref bytes, 2, position_punch_start.y);
+			byte[] data = null;
+			Tools.set (ref data, 0, wait_timer);
+			Tools.set (ref data, 1, position_punch_start.x);
+			Tools.set (ref data, 2, position_punch_start.y);
 
-			return bytes;
+			return data;
 		}
 
 		set {
