@@ -810,7 +810,7 @@ public class AbilityManager
             }
         }, () =>
         {
-            if (BearC2Pitcher.characters.Count > 0 && BearC2Pitcher.in_battle)
+            if (BearC2Pitcher.characters.Count > 0 && BearC2Pitcher.fighting)
                 return true;
 
             return false;
@@ -831,7 +831,7 @@ public class AbilityManager
             }
         }, () =>
         {
-            if (BearC2Pitcher.characters.Count > 0 && BearC2Pitcher.in_battle)
+            if (BearC2Pitcher.characters.Count > 0 && BearC2Pitcher.fighting)
                 return true;
 
             return false;

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using UnityEngine;
 public class BearC2Pitcher : CharacterController {
     public static List<CharacterController> characters = new List<CharacterController>();
-    public static bool in_battle = false;
+    public static bool fighting = false;
     #region upgrade stuff
     public static CharacterSettings settings {
         get {
@@ -318,10 +318,10 @@ public class BearC2Pitcher : CharacterController {
         IN_BATTLE = false;
     }
     public static void UpdateBattleStatus() {
-        in_battle = false;
+        fighting = false;
         foreach (CharacterController character in characters) {
             if (character != null && !character.DIE && character.IN_BATTLE) {
-                in_battle = true;
+                fighting = true;
                 break;
             }
         }
