@@ -247,10 +247,10 @@ public class BearC2Bunny : CharacterController
     {
         if (!landing && collision.GetType() == typeof(CapsuleCollider2D) && collision.gameObject.layer == (int)CharacterController.Layers.VAMPIRE)
         {
-            var ch = collision.transform.GetComponent<CharacterController>();
-            if (ch != null && !ch.DIE)
+            var character = collision.transform.GetComponent<CharacterController>();
+            if (character != null && !character.DIE)
             {
-                ch.Kill();
+                character.Kill();
                 PlaySound(3, 1);
             }
         }

@@ -79,7 +79,7 @@ public class BearC1Cannon : MonoBehaviour
         anim_event = WaitUpdateStart;
     }
 
-    private void Sceletal(bool enable)
+    private void Skeletal(bool enable)
     {
         go_cannon.SetActive(enable);
         go_shoulder.SetActive(enable);
@@ -203,7 +203,7 @@ public class BearC1Cannon : MonoBehaviour
                 frame = 0;
 
                 anim_event = WaitUpdateStart;
-                Sceletal(false);
+                Skeletal(false);
             }
             return;
         }
@@ -226,7 +226,7 @@ public class BearC1Cannon : MonoBehaviour
                         wait = false;
                         frame_timer = attack_interval - Time.deltaTime;
 
-                        Sceletal(true);
+                        Skeletal(true);
                     }
 
                     shot = true;
@@ -247,12 +247,12 @@ public class BearC1Cannon : MonoBehaviour
                 setAngle(angle,true);
                 frame_timer -= attack_interval;
                 GameObject go = Instantiate(cannonball, tr_muzzle.position, Quaternion.identity);
-                CannonballController cc = go.GetComponent<CannonballController>();
-                cc.Shoot(direction.normalized * velocityBall);
+                CannonballController cannonball_controller = go.GetComponent<CannonballController>();
+                cannonball_controller.Shoot(direction.normalized * velocityBall);
 
-                GameObject fs = Instantiate(fireShoot, tr_muzzle.position, Quaternion.identity);
-                fs.transform.forward = tr_muzzle.forward;
-                ParticleController particleController = fs.GetComponent<ParticleController>();
+                GameObject effect = Instantiate(fireShoot, tr_muzzle.position, Quaternion.identity);
+                effect.transform.forward = tr_muzzle.forward;
+                ParticleController particleController = effect.GetComponent<ParticleController>();
                 particleController.Play(0.15f, 0.5f);
             }
             else
@@ -264,7 +264,7 @@ public class BearC1Cannon : MonoBehaviour
         {
             wait = true;
             frame = 0;
-            Sceletal(false);
+            Skeletal(false);
 
             anim_event = WaitUpdateStart;
         }

@@ -145,8 +145,7 @@ public class BearC1Gun : CharacterController
 
         ability_rabbit_holy_attack_duration = 0;
 
-        int holyStep = StepRabbitHoly;
-        ability_rabbit_holy_attack_duration = holyStep * settings.Get<float>("upgrade_ability_rabbit_holy_duration_value");
+        ability_rabbit_holy_attack_duration = StepRabbitHoly * settings.Get<float>("upgrade_ability_rabbit_holy_duration_value");
     }
 
     private int[] damage_explode;

@@ -215,8 +215,8 @@ public class BearC2Artillery : MonoBehaviour
         float rad = angle_deg * Mathf.Deg2Rad;
         float dirX = Mathf.Abs(source.x - target.x);
         float dirY = source.y - target.y;
-        float Vx = 1 / Mathf.Cos(rad) * Mathf.Sqrt(0.5f * gravity * Mathf.Pow(dirX, 2) / (dirX * Mathf.Tan(rad) + dirY));
-        return new Vector2(Vx * Mathf.Cos(rad), Vx * Mathf.Sin(rad));
+        float velocity = 1 / Mathf.Cos(rad) * Mathf.Sqrt(0.5f * gravity * Mathf.Pow(dirX, 2) / (dirX * Mathf.Tan(rad) + dirY));
+        return new Vector2(velocity * Mathf.Cos(rad), velocity * Mathf.Sin(rad));
 
     }
 }

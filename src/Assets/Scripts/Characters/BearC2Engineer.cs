@@ -357,9 +357,9 @@ public class BearC2Engineer : CharacterController
                     {
                         if (hit.collider.gameObject.layer == (int)Layers.BEAR && hit.collider.GetType() == typeof(CapsuleCollider2D))
                         {
-                            CharacterController cc = hit.collider.transform.GetComponent<CharacterController>();
-                            ParticleController pc = cc.GetEffect(CharacterController.Effect.HEAL);
-                            if (pc == null)
+                            CharacterController bear = hit.collider.transform.GetComponent<CharacterController>();
+                            ParticleController effect = bear.GetEffect(CharacterController.Effect.HEAL);
+                            if (effect == null)
                             {
                                 GameObject effect_obj = GameObject.Instantiate(
                                     GetGameObject((int)GAMEOBJECT.HEAL),
@@ -367,19 +367,19 @@ public class BearC2Engineer : CharacterController
 
                                 effect_obj.transform.parent = hit.collider.transform;
 
-                                pc = effect_obj.GetComponent<ParticleController>();
-                                pc.Play(1, 2);
+                                effect = effect_obj.GetComponent<ParticleController>();
+                                effect.Play(1, 2);
 
-                                cc.SetEffect(pc, CharacterController.Effect.HEAL);
+                                bear.SetEffect(effect, CharacterController.Effect.HEAL);
                             }
                             else
                             {
-                                pc.setPlayTime(1);
+                                effect.setPlayTime(1);
                             }
 
-                            if (cc != null)
+                            if (bear != null)
                             {
-                                cc.Heal(value_treats_percentage + value_upgrade_treats_percentage);
+                                bear.Heal(value_treats_percentage + value_upgrade_treats_percentage);
                             }
                         }
                     }
@@ -513,10 +513,10 @@ public class BearC2Engineer : CharacterController
         {
             if (hit.collider.GetType() == typeof(CapsuleCollider2D))
             {
-                CharacterController cc = hit.collider.transform.GetComponent<CharacterController>();
-                if (cc != null)
+                CharacterController bear = hit.collider.transform.GetComponent<CharacterController>();
+                if (bear != null)
                 {
-                    if (cc.HP / cc.MAX_HP < 1)
+                    if (bear.HP / bear.MAX_HP < 1)
                     {
                         SetTrigger(0, true);
                         break;
@@ -600,12 +600,12 @@ public class BearC2Engineer : CharacterController
                     RaycastHit2D hit = Tools.hitVector(new Vector2(transform.position.x, 0.18f), Vector2.right, 2.3f, (int)Layers.BEAR_MINE_MASK, Color.cyan);
                     if (hit)
                     {
-                        MineController mc = hit.collider.gameObject.GetComponent<MineController>();
-                        if (mc != null)
+                        MineController mine = hit.collider.gameObject.GetComponent<MineController>();
+                        if (mine != null)
                         {
-                            if (mc.gameObject != null)
+                            if (mine.gameObject != null)
                             {
-                                GameObject.Destroy(mc.gameObject);
+                                GameObject.Destroy(mine.gameObject);
                             }
 
                             status = STATUS.DEMINING;
