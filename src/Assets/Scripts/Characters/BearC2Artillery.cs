@@ -64,13 +64,13 @@ public class BearC2Artillery : MonoBehaviour
     {
         get
         {
-            byte[] buf = null;
-            Tools.set(ref buf, 0, current_frame);
-            Tools.set(ref buf, 1, current_timer);
-            Tools.set(ref buf, 2, (int)state);
-            Tools.set(ref buf, 3, target.x);
-            Tools.set(ref buf, 4, target.y);
-            return buf;
+            byte[] data = null;
+            Tools.set(ref data, 0, current_frame);
+            Tools.set(ref data, 1, current_timer);
+            Tools.set(ref data, 2, (int)state);
+            Tools.set(ref data, 3, target.x);
+            Tools.set(ref data, 4, target.y);
+            return data;
         }
         set
         {
@@ -215,8 +215,8 @@ public class BearC2Artillery : MonoBehaviour
         float rad = angle_deg * Mathf.Deg2Rad;
         float dirX = Mathf.Abs(source.x - target.x);
         float dirY = source.y - target.y;
-        float Vx = 1 / Mathf.Cos(rad) * Mathf.Sqrt(0.5f * gravity * Mathf.Pow(dirX, 2) / (dirX * Mathf.Tan(rad) + dirY));
-        return new Vector2(Vx * Mathf.Cos(rad), Vx * Mathf.Sin(rad));
+        float velocity = 1 / Mathf.Cos(rad) * Mathf.Sqrt(0.5f * gravity * Mathf.Pow(dirX, 2) / (dirX * Mathf.Tan(rad) + dirY));
+        return new Vector2(velocity * Mathf.Cos(rad), velocity * Mathf.Sin(rad));
 
     }
 }
