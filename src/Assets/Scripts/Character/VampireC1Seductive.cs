@@ -102,7 +102,7 @@ public class VampireC1Seductive : CharacterController
 
     public static List<CharacterController> characters = new List<CharacterController>();
 
-    private Transform sr_cast_pos;
+    private Transform cast_pos;
     Transform enemy_transform = null;
 
     private int particle_type;
@@ -121,7 +121,7 @@ public class VampireC1Seductive : CharacterController
     {
         setupHP = settings.heal_point + value_upgrade_extra_life;
 
-        sr_cast_pos = transform.Find("cast_pos");
+        cast_pos = transform.Find("cast_pos");
 
         status = STATUS.WALK;
         StartAnimation(1, frame_time_ms_walk, true, true);
@@ -141,7 +141,7 @@ public class VampireC1Seductive : CharacterController
 
         PlaySound((int)AUDIO.ATTACK);
 
-        GameObject cast = Instantiate(GetGameObject((int)GO.CAST_EFFECT), sr_cast_pos.position, Quaternion.identity);
+        GameObject cast = Instantiate(GetGameObject((int)GO.CAST_EFFECT), cast_pos.position, Quaternion.identity);
         cast.GetComponent<ParticleController>().Play(0, 2f);
 
         StartAnimation(4, anim_time_attack, false, false);
@@ -181,7 +181,7 @@ public class VampireC1Seductive : CharacterController
     {
         stage = null;
 
-        GameObject cast = Instantiate(GetGameObject((int)GO.CAST_METAMORPHOSE), sr_cast_pos.position, Quaternion.identity);
+        GameObject cast = Instantiate(GetGameObject((int)GO.CAST_METAMORPHOSE), cast_pos.position, Quaternion.identity);
         cast.GetComponent<ParticleController>().Play(3f, 1f);
 
         if (enemy_transform != null)
@@ -418,10 +418,10 @@ public class VampireC1Seductive : CharacterController
 
         if (collider_manager.hit_list.Count > 0)
         {
-            RaycastHit2D cast = collider_manager.hit_list[0];
-            if (cast.collider.gameObject.layer == (int)Layers.BEAR)
+            RaycastHit2D hit = collider_manager.hit_list[0];
+            if (hit.collider.gameObject.layer == (int)Layers.BEAR)
             {
-                if (!enemyCheckAttack(cast.collider.transform))
+                if (!enemyCheckAttack(hit.collider.transform))
                 {
                     IN_BATTLE = false;
                     status = STATUS.IDLE;
@@ -432,7 +432,7 @@ public class VampireC1Seductive : CharacterController
                 }
                 return;
             }
-            else if (cast.collider.gameObject.layer == (int)Layers.BEAR_BASE)
+            else if (hit.collider.gameObject.layer == (int)Layers.BEAR_BASE)
             {
                 IN_BATTLE = false;
                 status = STATUS.IDLE;
@@ -476,10 +476,10 @@ public class VampireC1Seductive : CharacterController
 
         if (collider_manager.hit_list.Count > 0)
         {
-            RaycastHit2D cast = collider_manager.hit_list[0];
-            if (cast.collider.gameObject.layer == (int)Layers.BEAR)
+            RaycastHit2D hit = collider_manager.hit_list[0];
+            if (hit.collider.gameObject.layer == (int)Layers.BEAR)
             {
-                if (enemyCheckAttack(cast.collider.transform))
+                if (enemyCheckAttack(hit.collider.transform))
                     return;
             }
         }

@@ -246,10 +246,10 @@ public class VampireC1Claws : CharacterController
 		{
 			if (hit.collider.transform.gameObject.layer == (int)Layers.BEAR)
 			{
-				CharacterController defence = hit.collider.transform.GetComponent<CharacterController>();
-				if (defence != null)
+				CharacterController enemy_character = hit.collider.transform.GetComponent<CharacterController>();
+				if (enemy_character != null)
 				{
-					int damage = settings.damage[defence.Settings.index];
+					int damage = settings.damage[enemy_character.Settings.index];
 					damage += value_upgrade_extra_damage;
 					damage += VampireC1Lance.willtowin_damage;
 					damage -= damage_reduction_value;

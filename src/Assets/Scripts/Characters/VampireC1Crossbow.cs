@@ -264,8 +264,8 @@ public class VampireC1Crossbow : CharacterController
 		{
 			if (hit.collider.gameObject.layer == (int)Layers.BEAR)
 			{
-				CharacterController defense = hit.collider.transform.GetComponent<CharacterController>();
-				if (defense != null)
+				CharacterController enemy_character = hit.collider.transform.GetComponent<CharacterController>();
+				if (enemy_character != null)
 				{
 					int damage = value_upgrade_extra_damage;
 					damage += VampireC1Lance.willtowin_damage;
@@ -296,15 +296,15 @@ public class VampireC1Crossbow : CharacterController
 	private Transform checkFirstCharacter()
 	{
 		Transform result = null;
-		float layer_pos = transform.position.x;
+		float front_pos_x = transform.position.x;
 		foreach (CharacterController vampire in LevelManager.list_vampires)
 		{
 			if (vampire != null && vampire.FLYING == false)
 			{
-				if (vampire.transform.position.x < layer_pos)
+				if (vampire.transform.position.x < front_pos_x)
 				{
 					result = vampire.transform;
-					layer_pos = vampire.transform.position.x;
+					front_pos_x = vampire.transform.position.x;
 				}
 			}
 		}
@@ -313,7 +313,7 @@ public class VampireC1Crossbow : CharacterController
 			CharacterController vampire_character_controller = result.GetComponent<CharacterController>();
 			if (vampire_character_controller != null)
 			{
-				if (vampire_character_controller.Settings.index != 1 && vampire_character_controller.Settings.index != 3)
+				if (vampire_character_controller.Settings.index != (int)CharacterSprites.VAMPIRE.Id.LANCE && vampire_character_controller.Settings.index != (int)CharacterSprites.VAMPIRE.Id.CROSSBOW)
 				{
 					if (!vampire_character_controller.DIE && !vampire_character_controller.IN_BATTLE && !vampire_character_controller.TELEPORTING)
 					{

@@ -12,7 +12,7 @@ public class VampireC1Magician : CharacterController
 	private static readonly float anim_time_attack = 0.14f;
 	private static readonly float anim_time_dying = 0.15f;
 	private static float meteor_falling_time;
-	private static float meteor_spwn_interval;
+	private static float meteor_spawn_interval;
 	private static float duration_tornado;
 	private static float duration_plasma;
 	private static int mana_price_meteor;
@@ -38,7 +38,7 @@ public class VampireC1Magician : CharacterController
 	private float meteor_unavailable_timer;
 	private float attack_timer;
 	private float meteor_spawn_timer;
-	private float spwan_pos_x;
+	private float spawn_pos_x;
 	private float wait_timer;
 	private float plasma_sound_play_timer;
 	private Tools.ColliderManager collider_manager;
@@ -58,7 +58,7 @@ public class VampireC1Magician : CharacterController
 		step_upgrade_extra_life = Tools.SetupAtLevel(settings.Get<int>("upgrade_life_levels"), LevelManager.LEVEL);
 		value_upgrade_extra_life = step_upgrade_extra_life * settings.Get<int>("upgrade_life_per_step");
 		meteor_falling_time = settings.Get<float>("meteor_duration_falling");
-		meteor_spwn_interval = settings.Get<float>("meteor_interval_spawn");
+		meteor_spawn_interval = settings.Get<float>("meteor_interval_spawn");
 		duration_tornado = settings.Get<float>("tornado_duration");
 		duration_plasma = settings.Get<float>("plasma_duration");
 		mana_price_meteor = settings.Get<int>("meteor_mana_price");
@@ -286,10 +286,10 @@ public class VampireC1Magician : CharacterController
 		{
 			return;
 		}
-		meteor_spawn_timer += meteor_spwn_interval;
+		meteor_spawn_timer += meteor_spawn_interval;
 		if (!meteor_unavailable)
 		{
-			float pos_x = spwan_pos_x - settings.attack_radius + settings.attack_radius * 2f * UnityEngine.Random.value;
+			float pos_x = spawn_pos_x - settings.attack_radius + settings.attack_radius * 2f * UnityEngine.Random.value;
 			Vector3 position = new Vector3(pos_x, 25f, 0f);
 			GameObject meteor = UnityEngine.Object.Instantiate(GetGameObject(0), position, Quaternion.identity);
 			int damage = value_upgrade_extra_damage;
@@ -311,7 +311,7 @@ public class VampireC1Magician : CharacterController
 			int damage = value_upgrade_extra_damage;
 			damage += VampireC1Lance.willtowin_damage;
 			damage -= damage_reduction_value;
-			tornado.GetComponent<TornadoController>().start(spwan_pos_x, damage, duration_tornado);
+			tornado.GetComponent<TornadoController>().start(spawn_pos_x, damage, duration_tornado);
 		}
 	}
 
@@ -322,7 +322,7 @@ public class VampireC1Magician : CharacterController
 			active_plasma = true;
 			IN_BATTLE = true;
 			attack_timer = duration_plasma;
-			UnityEngine.Object.Instantiate(GetGameObject(2)).GetComponent<PlasmaController>().start(spwan_pos_x, value_upgrade_extra_damage - damage_reduction_value);
+			UnityEngine.Object.Instantiate(GetGameObject(2)).GetComponent<PlasmaController>().start(spawn_pos_x, value_upgrade_extra_damage - damage_reduction_value);
 		}
 	}
 
@@ -342,7 +342,7 @@ public class VampireC1Magician : CharacterController
 			{
 				if (attackSelect())
 				{
-					spwan_pos_x = hit.collider.transform.position.x;
+					spawn_pos_x = hit.collider.transform.position.x;
 					status = STATUS.ATTACK;
 					StartAnimation(3, anim_time_attack);
 					SetSpeed(0f, toggle_walk: false);
@@ -353,7 +353,7 @@ public class VampireC1Magician : CharacterController
 			{
 				if (attackSelect())
 				{
-					spwan_pos_x = hit.collider.transform.position.x;
+					spawn_pos_x = hit.collider.transform.position.x;
 					status = STATUS.ATTACK;
 					StartAnimation(3, anim_time_attack);
 					SetSpeed(0f, toggle_walk: false);
@@ -372,7 +372,7 @@ public class VampireC1Magician : CharacterController
 			{
 				if (attackSelect())
 				{
-					spwan_pos_x = hit.collider.transform.position.x;
+					spawn_pos_x = hit.collider.transform.position.x;
 					status = STATUS.ATTACK;
 					StartAnimation(3, anim_time_attack);
 					SetSpeed(0f, toggle_walk: false);
@@ -389,7 +389,7 @@ public class VampireC1Magician : CharacterController
 			{
 				if (attackSelect())
 				{
-					spwan_pos_x = hit.collider.transform.position.x;
+					spawn_pos_x = hit.collider.transform.position.x;
 					status = STATUS.ATTACK;
 					StartAnimation(3, anim_time_attack);
 					SetSpeed(0f, toggle_walk: false);

@@ -236,7 +236,7 @@ public class VampireC1Scythe : CharacterController
         {
             if (tornado && tornado_loop)
             {
-                UpdateDieing();
+                UpdateDying();
             }else
             {
                 switch (status)
@@ -298,7 +298,7 @@ public class VampireC1Scythe : CharacterController
     }
     
     
-    private void UpdateDieing()
+    private void UpdateDying()
 	{
 		transform.position = new Vector3 (transform.position.x - Time.deltaTime*GetSpeed, transform.position.y, transform.position.z);
 
@@ -337,24 +337,24 @@ public class VampireC1Scythe : CharacterController
                 {
                     if (hit.collider is CapsuleCollider2D)
                     {
-                        var enemy = hit.collider.transform.GetComponent<CharacterController>();
-                        if (enemy != null)
+                        var enemy_character = hit.collider.transform.GetComponent<CharacterController>();
+                        if (enemy_character != null)
                         {
-                            int damage_point = settings.damage[enemy.Settings.index];
-                            damage_point += value_upgrade_extra_damage; //Adicao do parametro de upgrade
-                            damage_point += VampireC1Lance.willtowin_damage; //Adicao do parametro de upgrade
-                            damage_point -= damage_reduction_value;
-                            hit.collider.transform.GetComponent<CharacterController>().Hit(damage_point); 
+                            int damage = settings.damage[enemy_character.Settings.index];
+                            damage += value_upgrade_extra_damage; //Adicao do parametro de upgrade
+                            damage += VampireC1Lance.willtowin_damage; //Adicao do parametro de upgrade
+                            damage -= damage_reduction_value;
+                            hit.collider.transform.GetComponent<CharacterController>().Hit(damage); 
                         }
                     }
                 }
 				else if (hit.collider.transform.gameObject.layer == (int)Layers.BEAR_BASE) //WallHero
 				{
-					int damage_point = settings.damage[settings.damage.Length-1];
-					damage_point += value_upgrade_extra_damage; //Adicao do parametro de upgrade
-					damage_point += VampireC1Lance.willtowin_damage; //Adicao do parametro de upgrade
-					damage_point -= damage_reduction_value;
-					hit.collider.transform.parent.GetComponent<Base>().Hit (damage_point);
+					int damage = settings.damage[settings.damage.Length-1];
+					damage += value_upgrade_extra_damage; //Adicao do parametro de upgrade
+					damage += VampireC1Lance.willtowin_damage; //Adicao do parametro de upgrade
+					damage -= damage_reduction_value;
+					hit.collider.transform.parent.GetComponent<Base>().Hit (damage);
 				}
 			}
 		}
@@ -414,25 +414,25 @@ public class VampireC1Scythe : CharacterController
 		{
 			if (hit.collider.transform.gameObject.layer == (int)Layers.BEAR)
 			{
-				var enemy = hit.collider.transform.GetComponent<CharacterController> ();
-				if (enemy != null)
+				var enemy_character = hit.collider.transform.GetComponent<CharacterController> ();
+				if (enemy_character != null)
 				{
-					int damage_point = settings.damage[enemy.Settings.index];
-					damage_point += value_upgrade_extra_damage; //Adicao do parametro de upgrade
-					damage_point += VampireC1Lance.willtowin_damage; //Adicao do parametro de upgrade
-					damage_point -= damage_reduction_value;
-					hit.collider.transform.GetComponent<CharacterController> ().Hit (damage_point);
+					int damage = settings.damage[enemy_character.Settings.index];
+					damage += value_upgrade_extra_damage; //Adicao do parametro de upgrade
+					damage += VampireC1Lance.willtowin_damage; //Adicao do parametro de upgrade
+					damage -= damage_reduction_value;
+					hit.collider.transform.GetComponent<CharacterController> ().Hit (damage);
 					PlaySound (0);
 					break;
 				}
 			}
 			else if (hit.collider.transform.parent.gameObject.layer == (int)Layers.BEAR_BASE)
 			{
-				int damage_point = settings.damage[settings.damage.Length-1];
-				damage_point += value_upgrade_extra_damage; //Adicao do parametro de upgrade
-				damage_point += VampireC1Lance.willtowin_damage; //Adicao do parametro de upgrade
-				damage_point -= damage_reduction_value;
-				hit.collider.transform.parent.GetComponent<Base>().Hit (damage_point);
+				int damage = settings.damage[settings.damage.Length-1];
+				damage += value_upgrade_extra_damage; //Adicao do parametro de upgrade
+				damage += VampireC1Lance.willtowin_damage; //Adicao do parametro de upgrade
+				damage -= damage_reduction_value;
+				hit.collider.transform.parent.GetComponent<Base>().Hit (damage);
 				PlaySound (0);
 				break;
 			}
@@ -449,13 +449,13 @@ public class VampireC1Scythe : CharacterController
     {
         get
         {
-            int mask = 0;
+            int flags = 0;
 
-            Tools.set(ref mask, 0, tornado);
-            Tools.set(ref mask, 1, tornado_loop);
+            Tools.set(ref flags, 0, tornado);
+            Tools.set(ref flags, 1, tornado_loop);
             
             byte[] data = new byte[4];
-            Tools.set(ref data, 0, mask);
+            Tools.set(ref data, 0, flags);
             Tools.set(ref data, 1, wait_timer);
             Tools.set(ref data, 2,  tornado_timer);
             Tools.set(ref data, 3,  tornado_timer_duration);
@@ -464,7 +464,7 @@ public class VampireC1Scythe : CharacterController
         }
         set
         {
-            int mask = Tools.getI(value, 0);
+            int flags = Tools.getI(value, 0);
 
             switch (status)
             {
@@ -478,8 +478,8 @@ public class VampireC1Scythe : CharacterController
 				case STATUS.DIE:
 				{	
 					animation_handler.Stop();
-					tornado = Tools.getB(mask, 0);
-					tornado_loop = Tools.getB(mask, 1);
+					tornado = Tools.getB(flags, 0);
+					tornado_loop = Tools.getB(flags, 1);
 
 					if (tornado)
 					{

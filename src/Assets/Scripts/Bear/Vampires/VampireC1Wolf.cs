@@ -20,7 +20,7 @@ public class VampireC1Wolf : CharacterController
 	float	height_y;
 	float	timer;
 	float	jump_timer;
-	float	shock_wave_lenght;
+	float	shock_wave_length;
 	float	animation_timer;
 
 	int bear_soul_index = -1;
@@ -373,8 +373,8 @@ public class VampireC1Wolf : CharacterController
 		}
 		else
 		{
-			int s_index = (int)(animation_timer / jump_section);
-			SetSprite(GetSpriteSequence(4)[s_index]);
+			int frame = (int)(animation_timer / jump_section);
+			SetSprite(GetSpriteSequence(4)[frame]);
 
 			animation_timer += Time.deltaTime;
 
@@ -394,7 +394,7 @@ public class VampireC1Wolf : CharacterController
 				jump_timer = jump_time;
 
 				// >>>>> ACTIONS <<<<<
-				this.shock_wave_lenght = 0;
+				this.shock_wave_length = 0;
 				this.shock_wave = true;
 				PlaySound(2);
 
@@ -419,11 +419,11 @@ public class VampireC1Wolf : CharacterController
 	{
 		if (!shock_wave) return;
 
-		this.shock_wave_lenght += Time.deltaTime * 15f; // Просуваємо хвилю
+		this.shock_wave_length += Time.deltaTime * 15f; // Просуваємо хвилю
 
-		if (shock_wave_lenght > 15f || bear_wave_hit_index >= 3)
+		if (shock_wave_length > 15f || bear_wave_hit_index >= 3)
 		{
-			this.shock_wave_lenght = 0;
+			this.shock_wave_length = 0;
 			bear_wave_hit_index = 0;
 			shock_wave_hist_ids[0] = 0;
 			shock_wave_hist_ids[1] = 0;
@@ -433,7 +433,7 @@ public class VampireC1Wolf : CharacterController
 			return;
 		}
 
-		RaycastHit2D[] hits = Tools.hitsVector(new Vector2(this.transform.position.x, this.transform.position.y + character_height_half), Vector2.left, this.shock_wave_lenght, (1 << (int)Layers.BEAR) | (1 << (int)Layers.BEAR_BASE));
+		RaycastHit2D[] hits = Tools.hitsVector(new Vector2(this.transform.position.x, this.transform.position.y + character_height_half), Vector2.left, this.shock_wave_length, (1 << (int)Layers.BEAR) | (1 << (int)Layers.BEAR_BASE));
 		CharacterController enemy_character;
 		foreach (RaycastHit2D hit in hits)
 		{
@@ -457,14 +457,14 @@ public class VampireC1Wolf : CharacterController
 				if (hit.collider.GetType() == typeof(CapsuleCollider2D))
 					if (enemy_character != null)
 					{
-						int _damage = shock_wave_damage[enemy_character.Settings.index];
-						_damage += value_upgrade_extra_damage;
-						_damage += VampireC1Lance.willtowin_damage;
-						_damage -= damage_reduction_value;
-						hit.collider.transform.GetComponent<CharacterController>().Hit(_damage);
+						int damage = shock_wave_damage[enemy_character.Settings.index];
+						damage += value_upgrade_extra_damage;
+						damage += VampireC1Lance.willtowin_damage;
+						damage -= damage_reduction_value;
+						hit.collider.transform.GetComponent<CharacterController>().Hit(damage);
 						shock_wave_hist_ids[bear_wave_hit_index] = hit.collider.transform.GetInstanceID();
 						++bear_wave_hit_index;
-						Debug.Log("checkShockWave damage_value BEAR  (" + value_upgrade_extra_damage + ") " + _damage);
+						Debug.Log("checkShockWave damage_value BEAR  (" + value_upgrade_extra_damage + ") " + damage);
 					}
 			}
 			else
@@ -472,12 +472,12 @@ public class VampireC1Wolf : CharacterController
 				if (!shock_wave_base_damage && hit.collider.gameObject.layer == (int)Layers.BEAR_BASE)
 				{
 					shock_wave_base_damage = true;
-					int _damage = shock_wave_damage[settings.damage.Length - 1];
-					_damage += value_upgrade_extra_damage;
-					_damage += VampireC1Lance.willtowin_damage;
-					_damage -= damage_reduction_value;
-					Debug.Log("checkShockWave damage_value BASE (" + value_upgrade_extra_damage + ") " + _damage);
-					hit.collider.transform.parent.GetComponent<Base>().Hit(_damage);
+					int damage = shock_wave_damage[settings.damage.Length - 1];
+					damage += value_upgrade_extra_damage;
+					damage += VampireC1Lance.willtowin_damage;
+					damage -= damage_reduction_value;
+					Debug.Log("checkShockWave damage_value BASE (" + value_upgrade_extra_damage + ") " + damage);
+					hit.collider.transform.parent.GetComponent<Base>().Hit(damage);
 				}
 			}
 		}
@@ -534,12 +534,12 @@ public class VampireC1Wolf : CharacterController
 				CharacterController enemy_character = hit.collider.transform.GetComponent<CharacterController>();
 				if (enemy_character != null)
 				{
-					int _damage = settings.damage[enemy_character.Settings.index];
-					_damage += value_upgrade_extra_damage;
-					_damage += VampireC1Lance.willtowin_damage;
-					_damage -= damage_reduction_value;
-					Debug.Log("damage_value BEAR  (" + value_upgrade_extra_damage + ") " + _damage);
-					hit.collider.transform.GetComponent<CharacterController>().Hit(_damage);
+					int damage = settings.damage[enemy_character.Settings.index];
+					damage += value_upgrade_extra_damage;
+					damage += VampireC1Lance.willtowin_damage;
+					damage -= damage_reduction_value;
+					Debug.Log("damage_value BEAR  (" + value_upgrade_extra_damage + ") " + damage);
+					hit.collider.transform.GetComponent<CharacterController>().Hit(damage);
 					PlaySound(1);
 					return;
 				}
@@ -548,12 +548,12 @@ public class VampireC1Wolf : CharacterController
 			{
 				if (hit.collider.transform.parent.gameObject.layer == (int)Layers.BEAR_BASE)
 				{
-					int _damage = settings.damage[settings.damage.Length - 1];
-					_damage += value_upgrade_extra_damage;
-					_damage += VampireC1Lance.willtowin_damage;
-					_damage -= damage_reduction_value;
-					Debug.Log("damage_value BASE  (" + value_upgrade_extra_damage + ") " + _damage);
-					hit.collider.transform.parent.GetComponent<Base>().Hit(_damage);
+					int damage = settings.damage[settings.damage.Length - 1];
+					damage += value_upgrade_extra_damage;
+					damage += VampireC1Lance.willtowin_damage;
+					damage -= damage_reduction_value;
+					Debug.Log("damage_value BASE  (" + value_upgrade_extra_damage + ") " + damage);
+					hit.collider.transform.parent.GetComponent<Base>().Hit(damage);
 					PlaySound(1);
 					return;
 				}

@@ -325,7 +325,7 @@ public class VampireC1Lance : CharacterController
             {
                 IN_BATTLE = false;
 
-                Transform seleced_transform = null;
+                Transform selected_transform = null;
 
                 float hp = 0;
 
@@ -341,49 +341,49 @@ public class VampireC1Lance : CharacterController
                         if (!candidate.TELEPORTING && candidate.HP > hp && candidate.HP > MAX_HP * min_procent_teleport)
                         {
                             hp = candidate.HP;
-                            seleced_transform = character.transform;
+                            selected_transform = character.transform;
                         }
                     }
                 }
 
-                if (seleced_transform != null)
+                if (selected_transform != null)
                 {
                     ai.Mana = -300;
 
                     PlaySound(SOUND_INDEX.TELEPORT);
 
-                    CharacterController seleced_character = seleced_transform.GetComponent<CharacterController>();
-                    Vector2 seleced_character_pos = seleced_transform.position;
+                    CharacterController selected_character = selected_transform.GetComponent<CharacterController>();
+                    Vector2 selected_character_pos = selected_transform.position;
                     Vector2 this_character_pos = transform.position;
 
-                    Teleporting(seleced_character_pos, true, false);
-                    seleced_character.Teleporting(this_character_pos, true, false);
+                    Teleporting(selected_character_pos, true, false);
+                    selected_character.Teleporting(this_character_pos, true, false);
 
                     Coroutine(2f, () =>
                     {
-                        float tmp_hp = HP;
+                        float own_hp = HP;
 
-                        if (seleced_character.HP > MAX_HP)
+                        if (selected_character.HP > MAX_HP)
                         {
                             HP = MAX_HP;
                         }
                         else
                         {
-                            HP = seleced_character.HP;
+                            HP = selected_character.HP;
                         }
 
 
-                        if (seleced_character.MAX_HP < tmp_hp)
+                        if (selected_character.MAX_HP < own_hp)
                         {
-                            seleced_character.HP = seleced_character.MAX_HP;
+                            selected_character.HP = selected_character.MAX_HP;
                         }
                         else
                         {
-                            seleced_character.HP = tmp_hp;
+                            selected_character.HP = own_hp;
                         }
 
                         UpdateLifeBar();
-                        seleced_character.UpdateLifeBar();
+                        selected_character.UpdateLifeBar();
                     });
                     return true;
                 }
