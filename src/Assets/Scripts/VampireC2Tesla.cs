@@ -234,22 +234,22 @@ public class VampireC2Tesla : CharacterController {
 						
 						// check character
 						if(hit.collider.gameObject.layer == (int)CharacterController.Layers.BEAR && hit.collider.GetType() == typeof(CapsuleCollider2D)){
-							CharacterController character = hit.collider.transform.GetComponent<CharacterController>();
-							if(character != null){
-								int damage = die_explode_damage[character.Settings.index] + upgrade_damage_value;
+							CharacterController enemy_character = hit.collider.transform.GetComponent<CharacterController>();
+							if(enemy_character != null){
+								int damage = die_explode_damage[enemy_character.Settings.index] + upgrade_damage_value;
 								damage += VampireC2Officer.extra_damage;
 								damage = damage - damage_reduction_value;
-								character.Hit (damage);
+								enemy_character.Hit (damage);
 							}
 							// check Base
 						} else if(hit.collider.gameObject.layer == (int)CharacterController.Layers.BEAR_BASE && hit.collider.GetType() == typeof(PolygonCollider2D)){
 							
-							Base base_enemy = hit.collider.transform.parent.GetComponent<Base>();
-							if(base_enemy != null){
+							Base enemy_base = hit.collider.transform.parent.GetComponent<Base>();
+							if(enemy_base != null){
 								int damage = die_explode_damage[die_explode_damage.Length - 1] + upgrade_damage_value;
 								damage += VampireC2Officer.extra_damage;
 								damage = damage - damage_reduction_value;
-								base_enemy.Hit(damage);
+								enemy_base.Hit(damage);
 							}
 						} 
 					}
@@ -462,23 +462,23 @@ public class VampireC2Tesla : CharacterController {
 
 					// check character
 					if(hit.collider.gameObject.layer == (int)Layers.BEAR){
-						CharacterController character = hit.collider.transform.GetComponent<CharacterController>();
+						CharacterController enemy_character = hit.collider.transform.GetComponent<CharacterController>();
 
-                        if (character != null) {
-							int damage = lightning_attack_damage[character.Settings.index] + upgrade_damage_value;
+                        if (enemy_character != null) {
+							int damage = lightning_attack_damage[enemy_character.Settings.index] + upgrade_damage_value;
 							damage = damage - damage_reduction_value;
 
-							character.Hit (damage);
+							enemy_character.Hit (damage);
 						}
 						
 						// check Base
 					} else if(hit.collider.gameObject.layer == (int)Layers.BEAR_BASE){
 						
-						Base base_enemy = hit.collider.transform.parent.GetComponent<Base>();
-						if(base_enemy != null){
+						Base enemy_base = hit.collider.transform.parent.GetComponent<Base>();
+						if(enemy_base != null){
 							int damage = lightning_attack_damage[lightning_attack_damage.Length - 1] + upgrade_damage_value;
 							damage = damage - damage_reduction_value;
-							base_enemy.Hit(damage);
+							enemy_base.Hit(damage);
 						}
 					} 
 				} else {
@@ -546,25 +546,25 @@ public class VampireC2Tesla : CharacterController {
 						// check character
 						if(hit.collider.gameObject.layer == (int)CharacterController.Layers.BEAR && hit.collider.GetType() == typeof(CapsuleCollider2D)){
 							
-							CharacterController character = hit.collider.transform.GetComponent<CharacterController>();
+							CharacterController enemy_character = hit.collider.transform.GetComponent<CharacterController>();
 							
-							if(character != null){
-								int damage = die_explode_damage[character.Settings.index] + upgrade_damage_value;
+							if(enemy_character != null){
+								int damage = die_explode_damage[enemy_character.Settings.index] + upgrade_damage_value;
 								damage += VampireC2Officer.extra_damage;
 								damage = damage - damage_reduction_value;
 
-								character.Hit (damage);
+								enemy_character.Hit (damage);
 							}
 							
 							// check Base
 						} else if(hit.collider.gameObject.layer == (int)CharacterController.Layers.BEAR_BASE && hit.collider.GetType() == typeof(PolygonCollider2D)){
 							
-							Base base_enemy = hit.collider.transform.parent.GetComponent<Base>();
-							if(base_enemy != null){
+							Base enemy_base = hit.collider.transform.parent.GetComponent<Base>();
+							if(enemy_base != null){
 								int damage = die_explode_damage[die_explode_damage.Length - 1] + upgrade_damage_value;
 								damage += VampireC2Officer.extra_damage;
 								damage = damage - damage_reduction_value;
-								base_enemy.Hit(damage);
+								enemy_base.Hit(damage);
 							}
 						} 
 					}

@@ -549,8 +549,8 @@ public class VampireC2Officer : CharacterController
 				animation_handler.AddActionInTime (frame_time_ms_walk, () => {
 
 					GameObject bullet = Instantiate (GetGameObject (0), muzzle.position, Quaternion.identity);
-					BulletController bc = bullet.GetComponent<BulletController> ();
-					bc.Shoot (Vector2.left * bullet_velocity, 1 << (int)Layers.BEAR | 1 << (int)Layers.BEAR_BASE, settings.damage, upgrade_damage_value);
+					BulletController bullet_controller = bullet.GetComponent<BulletController> ();
+					bullet_controller.Shoot (Vector2.left * bullet_velocity, 1 << (int)Layers.BEAR | 1 << (int)Layers.BEAR_BASE, settings.damage, upgrade_damage_value);
 					PlaySound (2, 0.2f);
 				});
 

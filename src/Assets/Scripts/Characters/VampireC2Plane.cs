@@ -6,7 +6,7 @@ public class VampireC2Plane : CharacterController
 {
     public static List<CharacterController> characters = new List<CharacterController>();
     private static float climb_limit = 20f;
-    private static float minimal_hight = 10f;
+    private static float minimal_height = 10f;
 
     private static int[] damage_gun;
 
@@ -224,7 +224,7 @@ public class VampireC2Plane : CharacterController
 
         UpdateAngle(transform);
 
-        if (transform.position.y < minimal_hight)
+        if (transform.position.y < minimal_height)
         {
             climb = true;
         }

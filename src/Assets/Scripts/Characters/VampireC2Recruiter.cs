@@ -391,10 +391,10 @@ public class VampireC2Recruiter : CharacterController
 	{
 		get
 		{
-			int bools = 0;
-			Tools.set(ref bools, (byte)0, visibility);
+			int flags = 0;
+			Tools.set(ref flags, (byte)0, visibility);
 			byte[] data = new byte[4];
-			Tools.set(ref data, 0, bools);
+			Tools.set(ref data, 0, flags);
 			Tools.set(ref data, 1, wait_timer);
 			Tools.set(ref data, 2, visibility_cooldown_timer);
 			Tools.set(ref data, 3, visibility_duration_timer);
@@ -402,8 +402,8 @@ public class VampireC2Recruiter : CharacterController
 		}
 		set
 		{
-			int bools = Tools.getI(value, 0);
-			visibility = Tools.getB(bools, 0);
+			int flags = Tools.getI(value, 0);
+			visibility = Tools.getB(flags, 0);
 			if (visibility)
 			{
 				gameObject.layer = (int)Layers.VAMPIRE;

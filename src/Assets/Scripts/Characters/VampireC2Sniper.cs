@@ -19,7 +19,7 @@ public class VampireC2Sniper : CharacterController
     public static int upgrade_build_time_step;
     public static float build_time_value;
 
-    public static float minig_timer;
+    public static float mining_timer;
 
     public static List<CharacterController> characters = new List<CharacterController>();
 
@@ -132,7 +132,7 @@ public class VampireC2Sniper : CharacterController
 
         muzzle = transform.Find("muzzle");
 
-        minig_timer = 1;
+        mining_timer = 1;
         action_mining = Mining;
     }
 
@@ -351,11 +351,11 @@ public class VampireC2Sniper : CharacterController
 			{
 				if(max_mine_count > mine_count)
 				{
-					minig_timer -= Time.deltaTime;
+					mining_timer -= Time.deltaTime;
 
-					if(minig_timer < 0)
+					if(mining_timer < 0)
 					{
-						minig_timer = 1;
+						mining_timer = 1;
 
 						if(UnityEngine.Random.value < mining_chance)
 						{
@@ -420,12 +420,12 @@ public class VampireC2Sniper : CharacterController
         {
             byte[] data = null;
             Tools.set(ref data, 0, wait_timer);
-            Tools.set(ref data, 1, minig_timer);
+            Tools.set(ref data, 1, mining_timer);
             return data;
         }
         set
         {
-            minig_timer = Tools.getF(value, 1);
+            mining_timer = Tools.getF(value, 1);
 
             switch (status)
             {

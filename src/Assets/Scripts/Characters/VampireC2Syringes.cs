@@ -29,7 +29,7 @@ public class VampireC2Syringes : CharacterController {
 	public static List<CharacterController> characters = new List<CharacterController>();
     private Tools.ColliderManager collider_manager;
     private int capsule_life;
-    private Transform capusel_position;
+    private Transform capsule_position;
     public VampireC2Syringes() {}
     // abstract
     public static CharacterSettings settings {
@@ -111,7 +111,7 @@ public class VampireC2Syringes : CharacterController {
             (1 << (int)Layers.BEAR) | (1 << (int)Layers.BEAR_BASE),
             CharacterController.Layers.VAMPIRE
         );
-        capusel_position = transform.Find("capsule");
+        capsule_position = transform.Find("capsule");
     }
     public override CharacterSettings Settings {
         get { return settings; }
@@ -288,11 +288,11 @@ public class VampireC2Syringes : CharacterController {
                             break;
                         }
                         if (hit.collider.GetType() == typeof(PolygonCollider2D)) {
-                            Base targetBase = hit.collider.transform.parent.GetComponent<Base>();
+                            Base enemy_base = hit.collider.transform.parent.GetComponent<Base>();
                             int damage = settings.damage[settings.damage.Length - 1] + upgrade_damage_value;
                             damage += VampireC2Officer.extra_damage;
                             damage -= damage_reduction_value;
-                            targetBase.Hit(damage);
+                            enemy_base.Hit(damage);
                             PlaySound(1, 0.3f);
                             break;
                         }
@@ -356,9 +356,9 @@ public class VampireC2Syringes : CharacterController {
                 var hits = collider_manager.hit_list;
                 if (hits.Count > 0) {
                     if (hits[0].collider.gameObject.layer == (int)Layers.BEAR) {
-                        CharacterController character_controller = hits[0].collider.transform.GetComponent<CharacterController>();
-                        character_controller.Hit(drain_heal_point_value);
-                        if (character_controller.TELEPORTING || character_controller.DIE) {
+                        CharacterController enemy_character = hits[0].collider.transform.GetComponent<CharacterController>();
+                        enemy_character.Hit(drain_heal_point_value);
+                        if (enemy_character.TELEPORTING || enemy_character.DIE) {
                             attack = false;
                             yield break; // BREAK;
                         }
@@ -384,7 +384,7 @@ public class VampireC2Syringes : CharacterController {
                                         if (i == 2) {
                                             GameObject capsule = Instantiate(
                                                 GetGameObject(0),
-                                                capusel_position.position,
+                                                capsule_position.position,
                                                 Quaternion.identity
                                             );
                                             capsule.GetComponent<LifeCapsuleController>().Drop(this);

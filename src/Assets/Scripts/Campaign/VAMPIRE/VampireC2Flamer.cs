@@ -87,8 +87,7 @@ public class VampireC2Flamer : MonoBehaviour
         GameObject level = GameObject.Find("Level");
         if (level != null)
         {
-            LevelManager lm = level.GetComponent<LevelManager>();
-            ai = lm.artificial_intelligence;
+            ai = level.GetComponent<LevelManager>().artificial_intelligence;
         }
         animation = this.GetComponent<Animation>();
         particle_controller = this.transform.Find("flame").GetComponent<ParticleController>();
