@@ -260,8 +260,8 @@ public class VampireC2Plane : CharacterController
                     if (hits[i].collider.gameObject.layer == (int)Layers.BEAR && hits[i].collider.GetType() == typeof(CapsuleCollider2D))
                     {
                         GameObject bullet = Instantiate(GetGameObject(1), muzzle.position, transform.rotation);
-                        BulletController bulletController = bullet.GetComponent<BulletController>();
-                        bulletController.Shoot(forward * 50, 1 << (int)Layers.BEAR | 1 << (int)Layers.BEAR_BASE, damage_gun, VampireC2Officer.extra_damage + upgrade_damage_value);
+                        BulletController bullet_controller = bullet.GetComponent<BulletController>();
+                        bullet_controller.Shoot(forward * 50, 1 << (int)Layers.BEAR | 1 << (int)Layers.BEAR_BASE, damage_gun, VampireC2Officer.extra_damage + upgrade_damage_value);
                         gun_fire.enabled = true;
 
                         PlaySound(3, 0.25f);

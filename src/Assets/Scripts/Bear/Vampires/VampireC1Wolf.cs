@@ -317,11 +317,11 @@ public class VampireC1Wolf : CharacterController
 									{
 										if (hit.collider.transform.gameObject.layer == (int)Layers.BEAR)
 										{
-											CharacterController other_character = hit.collider.transform.GetComponent<CharacterController>();
+											CharacterController enemy_character = hit.collider.transform.GetComponent<CharacterController>();
 
-											if (other_character != null)
+											if (enemy_character != null)
 											{
-												other_character.CommandListener(CharacterController.COMMAND.WAIT, jump_duration);
+												enemy_character.CommandListener(CharacterController.COMMAND.WAIT, jump_duration);
 												break;
 											}
 										}

@@ -43,7 +43,7 @@ public class VampireC1Lance : CharacterController
 
         willtowin_active_time = settings.Get<float>("ability_willtowin_active_time");
 
-        min_procent_teleport = settings.Get<float>("min_hp_teleport_interest");
+        min_percent_teleport = settings.Get<float>("min_hp_teleport_interest");
 
         ability_willtowin_damage = settings.Get<int>("ability_willtowin_damage");
     }
@@ -110,7 +110,7 @@ public class VampireC1Lance : CharacterController
     private const int ANIM_IDLE = 0, ANIM_WALK = 1, ANIM_DIE = 2, ANIM_ATTACK = 3; // sequences, in the siblings' order
     private static class SOUND_INDEX { public const int DIE = 0, HIT = 1, TELEPORT = 2; } // audioClips
 
-    private static float min_procent_teleport = 0;
+    private static float min_percent_teleport = 0;
 
     private static bool willtowin_available = false;
     private static float willtowin_cooldown_time = 0;
@@ -321,7 +321,7 @@ public class VampireC1Lance : CharacterController
     {
         if (IN_BATTLE && ai.Mana >= 300)
         {
-            if (HP / MAX_HP < min_procent_teleport)
+            if (HP / MAX_HP < min_percent_teleport)
             {
                 IN_BATTLE = false;
 
@@ -338,7 +338,7 @@ public class VampireC1Lance : CharacterController
                     CharacterController candidate = character.transform.GetComponent<CharacterController>();
                     if (candidate != null)
                     {
-                        if (!candidate.TELEPORTING && candidate.HP > hp && candidate.HP > MAX_HP * min_procent_teleport)
+                        if (!candidate.TELEPORTING && candidate.HP > hp && candidate.HP > MAX_HP * min_percent_teleport)
                         {
                             hp = candidate.HP;
                             selected_transform = character.transform;
