@@ -121,7 +121,7 @@ public class VampireC2Tesla : CharacterController {
 		status = STATUS.WALK;
 		StartAnimation(1, frame_time_ms_walk); // animation WALK
 
-		enemy_rays = new Tools.ColliderManager(transform.GetInstanceID(), settings.attack_radius, Vector2.left, 1 << (int)Layers.BEAR | 1 << (int)Layers.BEAR_BASE, Layers.VAMPIRE);
+		enemy_rays = new Tools.ColliderManager(transform.GetInstanceID(), settings.attack_radius, Vector2.left, SIDE_ENEMY_IMPACT, Layers.VAMPIRE);
 
 		list_lightning = new List<LightningBoltScript>();
 
@@ -229,7 +229,7 @@ public class VampireC2Tesla : CharacterController {
 				animation_handler.AddActionInTime(anim_time_dying * 4, () => {
 					DIE = true;
 
-					RaycastHit2D[] hits =  Tools.hitsVector(new Vector2(transform.position.x - die_explode_radius, character_height_half), Vector2.right, die_explode_radius * 2, 1 << (int)Layers.BEAR | 1 << (int)Layers.BEAR_BASE);
+					RaycastHit2D[] hits =  Tools.hitsVector(new Vector2(transform.position.x - die_explode_radius, character_height_half), Vector2.right, die_explode_radius * 2, SIDE_ENEMY_IMPACT);
 					foreach(RaycastHit2D hit in hits){
 						
 						// check character
@@ -539,7 +539,7 @@ public class VampireC2Tesla : CharacterController {
 					DIE = true;
 					
 					RaycastHit2D[] hits =  Tools.hitsVector(new Vector2(transform.position.x - die_explode_radius, character_height_half), Vector2.right, 
-					                                        die_explode_radius * 2, 1 << (int)Layers.BEAR | 1 << (int)Layers.BEAR_BASE);
+					                                        die_explode_radius * 2, SIDE_ENEMY_IMPACT);
 					
 					foreach(RaycastHit2D hit in hits){
 						

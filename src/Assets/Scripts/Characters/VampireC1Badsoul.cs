@@ -79,7 +79,7 @@ public class VampireC1Badsoul : CharacterController
         status = STATUS.TAKEOFF;
         StartAnimation(0, frame_time_ms_walk, true, true);
         sprite_render = transform.Find("Sprite").GetComponent<SpriteRenderer>();
-        collider_manager = new Tools.ColliderManager(transform.GetInstanceID(), settings.attack_radius * 2f, Vector2.left, 1 << (int)Layers.BEAR, Layers.VAMPIRE);
+        collider_manager = new Tools.ColliderManager(transform.GetInstanceID(), settings.attack_radius * 2f, Vector2.left, BEAR_LAYER, Layers.VAMPIRE);
         active_particles = GameObject.Instantiate(GetGameObject(0));
         particle_controller = active_particles.GetComponent<ParticleController>();
         Upgrade(ai);

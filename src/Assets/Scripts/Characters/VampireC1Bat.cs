@@ -325,7 +325,7 @@ public class VampireC1Bat : MonoBehaviour {
             frame++;
         }
 
-        RaycastHit2D[] hits = Tools.hitsVector(new Vector2(40f, CharacterController.character_height_half), Vector2.left, value_detection_distance, 1 << (int)CharacterController.Layers.BEAR);
+        RaycastHit2D[] hits = Tools.hitsVector(new Vector2(40f, CharacterController.character_height_half), Vector2.left, value_detection_distance, CharacterController.BEAR_LAYER);
         for (int i = 0; i < hits.Length; i++)
         {
             if (hits[i].collider.GetType() == typeof(CapsuleCollider2D))

@@ -123,7 +123,7 @@ public class VampireC1Magician : CharacterController
 		setupHP = settings.heal_point + value_upgrade_extra_life;
 		status = STATUS.WALK;
 		StartAnimation(1, frame_time_ms_walk);
-		collider_manager = new Tools.ColliderManager(base.transform.GetInstanceID(), settings.attack_radius, Vector2.left, 1 << (int)Layers.BEAR | 1 << (int)Layers.BEAR_BASE, Layers.VAMPIRE);
+		collider_manager = new Tools.ColliderManager(base.transform.GetInstanceID(), settings.attack_radius, Vector2.left, SIDE_ENEMY_IMPACT, Layers.VAMPIRE);
 	}
 
 	public override void Destroy()

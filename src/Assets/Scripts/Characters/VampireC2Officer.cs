@@ -550,7 +550,7 @@ public class VampireC2Officer : CharacterController
 
 					GameObject bullet = Instantiate (GetGameObject (0), muzzle.position, Quaternion.identity);
 					BulletController bullet_controller = bullet.GetComponent<BulletController> ();
-					bullet_controller.Shoot (Vector2.left * bullet_velocity, 1 << (int)Layers.BEAR | 1 << (int)Layers.BEAR_BASE, settings.damage, upgrade_damage_value);
+					bullet_controller.Shoot (Vector2.left * bullet_velocity, SIDE_ENEMY_IMPACT, settings.damage, upgrade_damage_value);
 					PlaySound (2, 0.2f);
 				});
 
@@ -564,7 +564,7 @@ public class VampireC2Officer : CharacterController
 				});
 				animation_handler.AddActionInTime (0.28f, () => {
 
-					RaycastHit2D[] hits = Tools.hitsVector (new Vector2 (transform.position.x, melee.position.y), Vector2.left, melee_distance, 1 << (int)Layers.BEAR | 1 << (int)Layers.BEAR_BASE);
+					RaycastHit2D[] hits = Tools.hitsVector (new Vector2 (transform.position.x, melee.position.y), Vector2.left, melee_distance, SIDE_ENEMY_IMPACT);
 					foreach (RaycastHit2D hit in hits) {
 
 						if (hit && hit.collider.GetType () == typeof (CapsuleCollider2D) && hit.collider.gameObject.layer == (int)Layers.BEAR) {

@@ -152,7 +152,7 @@ public class VampireC2Plane : CharacterController
 
         if (!climb)
         {
-            RaycastHit2D[] hits = Tools.hitsVector(new Vector2(transform.position.x + search_area.x, character_height_half), direction < 0 ? Vector2.left : Vector2.right, enemy_detection_area, 1 << (int)Layers.BEAR, Color.yellow);
+            RaycastHit2D[] hits = Tools.hitsVector(new Vector2(transform.position.x + search_area.x, character_height_half), direction < 0 ? Vector2.left : Vector2.right, enemy_detection_area, BEAR_LAYER, Color.yellow);
 
             if (hits.Length > 0)
             {
@@ -246,7 +246,7 @@ public class VampireC2Plane : CharacterController
 
     private void AimTarget()
     {
-        RaycastHit2D[] hits = Tools.hitsVector(muzzle.position, forward, settings.attack_radius, 1 << (int)Layers.BEAR);
+        RaycastHit2D[] hits = Tools.hitsVector(muzzle.position, forward, settings.attack_radius, BEAR_LAYER);
 
         if (hits.Length > 0)
         {
@@ -261,7 +261,7 @@ public class VampireC2Plane : CharacterController
                     {
                         GameObject bullet = Instantiate(GetGameObject(1), muzzle.position, transform.rotation);
                         BulletController bullet_controller = bullet.GetComponent<BulletController>();
-                        bullet_controller.Shoot(forward * 50, 1 << (int)Layers.BEAR | 1 << (int)Layers.BEAR_BASE, damage_gun, VampireC2Officer.extra_damage + upgrade_damage_value);
+                        bullet_controller.Shoot(forward * 50, SIDE_ENEMY_IMPACT, damage_gun, VampireC2Officer.extra_damage + upgrade_damage_value);
                         gun_fire.enabled = true;
 
                         PlaySound(3, 0.25f);

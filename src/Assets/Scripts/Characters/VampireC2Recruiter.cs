@@ -328,7 +328,7 @@ public class VampireC2Recruiter : CharacterController
 		{
 			GameObject bullet = Instantiate(GetGameObject(0), muzzle_one.position, Quaternion.identity);
 			BulletController bullet_controller = bullet.GetComponent<BulletController>();
-			bullet_controller.Shoot(Vector2.left * bullet_velocity, 1 << (int)Layers.BEAR | 1 << (int)Layers.BEAR_BASE, settings.damage, VampireC2Officer.extra_damage + upgrade_damage_value);
+			bullet_controller.Shoot(Vector2.left * bullet_velocity, SIDE_ENEMY_IMPACT, settings.damage, VampireC2Officer.extra_damage + upgrade_damage_value);
 			Tools.set(ref shot_flags, (byte)0, true);
 			PlaySound(2, .3f, 0, false, true);
 		}
@@ -336,7 +336,7 @@ public class VampireC2Recruiter : CharacterController
 		{
 			GameObject bullet = Instantiate(GetGameObject(0), muzzle_two.position, Quaternion.identity);
 			BulletController bullet_controller = bullet.GetComponent<BulletController>();
-			bullet_controller.Shoot(Vector2.left * bullet_velocity, 1 << (int)Layers.BEAR | 1 << (int)Layers.BEAR_BASE, settings.damage, VampireC2Officer.extra_damage + upgrade_damage_value);
+			bullet_controller.Shoot(Vector2.left * bullet_velocity, SIDE_ENEMY_IMPACT, settings.damage, VampireC2Officer.extra_damage + upgrade_damage_value);
 			Tools.set(ref shot_flags, (byte)1, true);
 			PlaySound(2, .3f, 0, false, true);
 		}

@@ -128,7 +128,7 @@ public class VampireC2Sniper : CharacterController
         status = STATUS.WALK;
 
         collider_manager = new Tools.ColliderManager(transform.GetInstanceID(), settings.attack_radius, Vector2.left,
-                                                     can_bunny_kill ? (1 << (int)Layers.TEARGET | 1 << (int)Layers.BEAR | 1 << (int)Layers.BEAR_BASE) : (1 << (int)Layers.BEAR | 1 << (int)Layers.BEAR_BASE), Layers.VAMPIRE);
+                                                     can_bunny_kill ? (1 << (int)Layers.TEARGET | SIDE_ENEMY_IMPACT) : SIDE_ENEMY_IMPACT, Layers.VAMPIRE);
 
         muzzle = transform.Find("muzzle");
 
@@ -272,7 +272,7 @@ public class VampireC2Sniper : CharacterController
 					{
 						GameObject bullet = MonoBehaviour.Instantiate(GetGameObject(GO.BULLET), muzzle.position, Quaternion.identity);
 						BulletController bullet_cont = bullet.GetComponent<BulletController>();
-						bullet_cont.Shoot(Vector2.left * bullet_velocity, can_bunny_kill ? (1 << (int)Layers.TEARGET | 1 << (int)Layers.BEAR | 1 << (int)Layers.BEAR_BASE) : (1 << (int)Layers.BEAR | 1 << (int)Layers.BEAR_BASE), settings.damage, VampireC2Officer.extra_damage + upgrade_damage_value);
+						bullet_cont.Shoot(Vector2.left * bullet_velocity, can_bunny_kill ? (1 << (int)Layers.TEARGET | SIDE_ENEMY_IMPACT) : SIDE_ENEMY_IMPACT, settings.damage, VampireC2Officer.extra_damage + upgrade_damage_value);
 						PlaySound(SOUND_INDEX.SHOT, 0.3f);
 					});
 
@@ -291,7 +291,7 @@ public class VampireC2Sniper : CharacterController
 					{
 						GameObject bullet = MonoBehaviour.Instantiate(GetGameObject(GO.BULLET), muzzle.position, Quaternion.identity);
 						BulletController bullet_cont = bullet.GetComponent<BulletController>();
-						bullet_cont.Shoot(Vector2.left * bullet_velocity, can_bunny_kill ? (1 << (int)Layers.TEARGET | 1 << (int)Layers.BEAR | 1 << (int)Layers.BEAR_BASE) : (1 << (int)Layers.BEAR | 1 << (int)Layers.BEAR_BASE), settings.damage, VampireC2Officer.extra_damage + upgrade_damage_value);
+						bullet_cont.Shoot(Vector2.left * bullet_velocity, can_bunny_kill ? (1 << (int)Layers.TEARGET | SIDE_ENEMY_IMPACT) : SIDE_ENEMY_IMPACT, settings.damage, VampireC2Officer.extra_damage + upgrade_damage_value);
 						PlaySound(SOUND_INDEX.SHOT, 0.3f);
 					});
 
@@ -442,7 +442,7 @@ public class VampireC2Sniper : CharacterController
                         {
                             GameObject bullet = MonoBehaviour.Instantiate(GetGameObject(GO.BULLET), muzzle.position, Quaternion.identity);
                             BulletController bullet_cont = bullet.GetComponent<BulletController>();
-                            bullet_cont.Shoot(Vector2.left * bullet_velocity, can_bunny_kill ? (1 << (int)Layers.TEARGET | 1 << (int)Layers.BEAR | 1 << (int)Layers.BEAR_BASE) : (1 << (int)Layers.BEAR | 1 << (int)Layers.BEAR_BASE), settings.damage, VampireC2Officer.extra_damage + upgrade_damage_value);
+                            bullet_cont.Shoot(Vector2.left * bullet_velocity, can_bunny_kill ? (1 << (int)Layers.TEARGET | SIDE_ENEMY_IMPACT) : SIDE_ENEMY_IMPACT, settings.damage, VampireC2Officer.extra_damage + upgrade_damage_value);
                         });
                         break;
                     }
