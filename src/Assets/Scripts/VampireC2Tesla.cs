@@ -121,7 +121,7 @@ public class VampireC2Tesla : CharacterController {
 		status = STATUS.WALK;
 		StartAnimation(1, frame_time_ms_walk); // animation WALK
 
-		enemy_rays = new Tools.ColliderManager(transform.GetInstanceID(), settings.attack_radius, Vector2.left, 1 << (int)Layers.BEAR | 1 << (int)Layers.BEAR_BASE, Layers.VAMPIRE);
+		enemy_rays = new Tools.ColliderManager(transform.GetInstanceID(), settings.attack_radius, Vector2.left, SIDE_ENEMY_IMPACT, Layers.VAMPIRE);
 
 		list_lightning = new List<LightningBoltScript>();
 
@@ -229,27 +229,27 @@ public class VampireC2Tesla : CharacterController {
 				animation_handler.AddActionInTime(anim_time_dying * 4, () => {
 					DIE = true;
 
-					RaycastHit2D[] hits =  Tools.hitsVector(new Vector2(transform.position.x - die_explode_radius, character_height_half), Vector2.right, die_explode_radius * 2, 1 << (int)Layers.BEAR | 1 << (int)Layers.BEAR_BASE);
+					RaycastHit2D[] hits =  Tools.hitsVector(new Vector2(transform.position.x - die_explode_radius, character_height_half), Vector2.right, die_explode_radius * 2, SIDE_ENEMY_IMPACT);
 					foreach(RaycastHit2D hit in hits){
 						
 						// check character
 						if(hit.collider.gameObject.layer == (int)CharacterController.Layers.BEAR && hit.collider.GetType() == typeof(CapsuleCollider2D)){
-							CharacterController character = hit.collider.transform.GetComponent<CharacterController>();
-							if(character != null){
-								int damage = die_explode_damage[character.Settings.index] + upgrade_damage_value;
+							CharacterController enemy_character = hit.collider.transform.GetComponent<CharacterController>();
+							if(enemy_character != null){
+								int damage = die_explode_damage[enemy_character.Settings.index] + upgrade_damage_value;
 								damage += VampireC2Officer.extra_damage;
 								damage = damage - damage_reduction_value;
-								character.Hit (damage);
+								enemy_character.Hit (damage);
 							}
 							// check Base
 						} else if(hit.collider.gameObject.layer == (int)CharacterController.Layers.BEAR_BASE && hit.collider.GetType() == typeof(PolygonCollider2D)){
 							
-							Base base_enemy = hit.collider.transform.parent.GetComponent<Base>();
-							if(base_enemy != null){
+							Base enemy_base = hit.collider.transform.parent.GetComponent<Base>();
+							if(enemy_base != null){
 								int damage = die_explode_damage[die_explode_damage.Length - 1] + upgrade_damage_value;
 								damage += VampireC2Officer.extra_damage;
 								damage = damage - damage_reduction_value;
-								base_enemy.Hit(damage);
+								enemy_base.Hit(damage);
 							}
 						} 
 					}
@@ -462,23 +462,23 @@ public class VampireC2Tesla : CharacterController {
 
 					// check character
 					if(hit.collider.gameObject.layer == (int)Layers.BEAR){
-						CharacterController character = hit.collider.transform.GetComponent<CharacterController>();
+						CharacterController enemy_character = hit.collider.transform.GetComponent<CharacterController>();
 
-                        if (character != null) {
-							int damage = lightning_attack_damage[character.Settings.index] + upgrade_damage_value;
+                        if (enemy_character != null) {
+							int damage = lightning_attack_damage[enemy_character.Settings.index] + upgrade_damage_value;
 							damage = damage - damage_reduction_value;
 
-							character.Hit (damage);
+							enemy_character.Hit (damage);
 						}
 						
 						// check Base
 					} else if(hit.collider.gameObject.layer == (int)Layers.BEAR_BASE){
 						
-						Base base_enemy = hit.collider.transform.parent.GetComponent<Base>();
-						if(base_enemy != null){
+						Base enemy_base = hit.collider.transform.parent.GetComponent<Base>();
+						if(enemy_base != null){
 							int damage = lightning_attack_damage[lightning_attack_damage.Length - 1] + upgrade_damage_value;
 							damage = damage - damage_reduction_value;
-							base_enemy.Hit(damage);
+							enemy_base.Hit(damage);
 						}
 					} 
 				} else {
@@ -539,32 +539,32 @@ public class VampireC2Tesla : CharacterController {
 					DIE = true;
 					
 					RaycastHit2D[] hits =  Tools.hitsVector(new Vector2(transform.position.x - die_explode_radius, character_height_half), Vector2.right, 
-					                                        die_explode_radius * 2, 1 << (int)Layers.BEAR | 1 << (int)Layers.BEAR_BASE);
+					                                        die_explode_radius * 2, SIDE_ENEMY_IMPACT);
 					
 					foreach(RaycastHit2D hit in hits){
 						
 						// check character
 						if(hit.collider.gameObject.layer == (int)CharacterController.Layers.BEAR && hit.collider.GetType() == typeof(CapsuleCollider2D)){
 							
-							CharacterController character = hit.collider.transform.GetComponent<CharacterController>();
+							CharacterController enemy_character = hit.collider.transform.GetComponent<CharacterController>();
 							
-							if(character != null){
-								int damage = die_explode_damage[character.Settings.index] + upgrade_damage_value;
+							if(enemy_character != null){
+								int damage = die_explode_damage[enemy_character.Settings.index] + upgrade_damage_value;
 								damage += VampireC2Officer.extra_damage;
 								damage = damage - damage_reduction_value;
 
-								character.Hit (damage);
+								enemy_character.Hit (damage);
 							}
 							
 							// check Base
 						} else if(hit.collider.gameObject.layer == (int)CharacterController.Layers.BEAR_BASE && hit.collider.GetType() == typeof(PolygonCollider2D)){
 							
-							Base base_enemy = hit.collider.transform.parent.GetComponent<Base>();
-							if(base_enemy != null){
+							Base enemy_base = hit.collider.transform.parent.GetComponent<Base>();
+							if(enemy_base != null){
 								int damage = die_explode_damage[die_explode_damage.Length - 1] + upgrade_damage_value;
 								damage += VampireC2Officer.extra_damage;
 								damage = damage - damage_reduction_value;
-								base_enemy.Hit(damage);
+								enemy_base.Hit(damage);
 							}
 						} 
 					}

@@ -19,7 +19,7 @@ public class VampireC2Sniper : CharacterController
     public static int upgrade_build_time_step;
     public static float build_time_value;
 
-    public static float minig_timer;
+    public static float mining_timer;
 
     public static List<CharacterController> characters = new List<CharacterController>();
 
@@ -128,11 +128,11 @@ public class VampireC2Sniper : CharacterController
         status = STATUS.WALK;
 
         collider_manager = new Tools.ColliderManager(transform.GetInstanceID(), settings.attack_radius, Vector2.left,
-                                                     can_bunny_kill ? (1 << (int)Layers.TEARGET | 1 << (int)Layers.BEAR | 1 << (int)Layers.BEAR_BASE) : (1 << (int)Layers.BEAR | 1 << (int)Layers.BEAR_BASE), Layers.VAMPIRE);
+                                                     can_bunny_kill ? (1 << (int)Layers.TEARGET | SIDE_ENEMY_IMPACT) : SIDE_ENEMY_IMPACT, Layers.VAMPIRE);
 
         muzzle = transform.Find("muzzle");
 
-        minig_timer = 1;
+        mining_timer = 1;
         action_mining = Mining;
     }
 
@@ -272,7 +272,7 @@ public class VampireC2Sniper : CharacterController
 					{
 						GameObject bullet = MonoBehaviour.Instantiate(GetGameObject(GO.BULLET), muzzle.position, Quaternion.identity);
 						BulletController bullet_cont = bullet.GetComponent<BulletController>();
-						bullet_cont.Shoot(Vector2.left * bullet_velocity, can_bunny_kill ? (1 << (int)Layers.TEARGET | 1 << (int)Layers.BEAR | 1 << (int)Layers.BEAR_BASE) : (1 << (int)Layers.BEAR | 1 << (int)Layers.BEAR_BASE), settings.damage, VampireC2Officer.extra_damage + upgrade_damage_value);
+						bullet_cont.Shoot(Vector2.left * bullet_velocity, can_bunny_kill ? (1 << (int)Layers.TEARGET | SIDE_ENEMY_IMPACT) : SIDE_ENEMY_IMPACT, settings.damage, VampireC2Officer.extra_damage + upgrade_damage_value);
 						PlaySound(SOUND_INDEX.SHOT, 0.3f);
 					});
 
@@ -291,7 +291,7 @@ public class VampireC2Sniper : CharacterController
 					{
 						GameObject bullet = MonoBehaviour.Instantiate(GetGameObject(GO.BULLET), muzzle.position, Quaternion.identity);
 						BulletController bullet_cont = bullet.GetComponent<BulletController>();
-						bullet_cont.Shoot(Vector2.left * bullet_velocity, can_bunny_kill ? (1 << (int)Layers.TEARGET | 1 << (int)Layers.BEAR | 1 << (int)Layers.BEAR_BASE) : (1 << (int)Layers.BEAR | 1 << (int)Layers.BEAR_BASE), settings.damage, VampireC2Officer.extra_damage + upgrade_damage_value);
+						bullet_cont.Shoot(Vector2.left * bullet_velocity, can_bunny_kill ? (1 << (int)Layers.TEARGET | SIDE_ENEMY_IMPACT) : SIDE_ENEMY_IMPACT, settings.damage, VampireC2Officer.extra_damage + upgrade_damage_value);
 						PlaySound(SOUND_INDEX.SHOT, 0.3f);
 					});
 
@@ -351,11 +351,11 @@ public class VampireC2Sniper : CharacterController
 			{
 				if(max_mine_count > mine_count)
 				{
-					minig_timer -= Time.deltaTime;
+					mining_timer -= Time.deltaTime;
 
-					if(minig_timer < 0)
+					if(mining_timer < 0)
 					{
-						minig_timer = 1;
+						mining_timer = 1;
 
 						if(UnityEngine.Random.value < mining_chance)
 						{
@@ -420,12 +420,12 @@ public class VampireC2Sniper : CharacterController
         {
             byte[] data = null;
             Tools.set(ref data, 0, wait_timer);
-            Tools.set(ref data, 1, minig_timer);
+            Tools.set(ref data, 1, mining_timer);
             return data;
         }
         set
         {
-            minig_timer = Tools.getF(value, 1);
+            mining_timer = Tools.getF(value, 1);
 
             switch (status)
             {
@@ -442,7 +442,7 @@ public class VampireC2Sniper : CharacterController
                         {
                             GameObject bullet = MonoBehaviour.Instantiate(GetGameObject(GO.BULLET), muzzle.position, Quaternion.identity);
                             BulletController bullet_cont = bullet.GetComponent<BulletController>();
-                            bullet_cont.Shoot(Vector2.left * bullet_velocity, can_bunny_kill ? (1 << (int)Layers.TEARGET | 1 << (int)Layers.BEAR | 1 << (int)Layers.BEAR_BASE) : (1 << (int)Layers.BEAR | 1 << (int)Layers.BEAR_BASE), settings.damage, VampireC2Officer.extra_damage + upgrade_damage_value);
+                            bullet_cont.Shoot(Vector2.left * bullet_velocity, can_bunny_kill ? (1 << (int)Layers.TEARGET | SIDE_ENEMY_IMPACT) : SIDE_ENEMY_IMPACT, settings.damage, VampireC2Officer.extra_damage + upgrade_damage_value);
                         });
                         break;
                     }

@@ -43,7 +43,7 @@ public class VampireC1Lance : CharacterController
 
         willtowin_active_time = settings.Get<float>("ability_willtowin_active_time");
 
-        min_procent_teleport = settings.Get<float>("min_hp_teleport_interest");
+        min_percent_teleport = settings.Get<float>("min_hp_teleport_interest");
 
         ability_willtowin_damage = settings.Get<int>("ability_willtowin_damage");
     }
@@ -110,7 +110,7 @@ public class VampireC1Lance : CharacterController
     private const int ANIM_IDLE = 0, ANIM_WALK = 1, ANIM_DIE = 2, ANIM_ATTACK = 3; // sequences, in the siblings' order
     private static class SOUND_INDEX { public const int DIE = 0, HIT = 1, TELEPORT = 2; } // audioClips
 
-    private static float min_procent_teleport = 0;
+    private static float min_percent_teleport = 0;
 
     private static bool willtowin_available = false;
     private static float willtowin_cooldown_time = 0;
@@ -321,11 +321,11 @@ public class VampireC1Lance : CharacterController
     {
         if (IN_BATTLE && ai.Mana >= 300)
         {
-            if (HP / MAX_HP < min_procent_teleport)
+            if (HP / MAX_HP < min_percent_teleport)
             {
                 IN_BATTLE = false;
 
-                Transform seleced_transform = null;
+                Transform selected_transform = null;
 
                 float hp = 0;
 
@@ -338,52 +338,52 @@ public class VampireC1Lance : CharacterController
                     CharacterController candidate = character.transform.GetComponent<CharacterController>();
                     if (candidate != null)
                     {
-                        if (!candidate.TELEPORTING && candidate.HP > hp && candidate.HP > MAX_HP * min_procent_teleport)
+                        if (!candidate.TELEPORTING && candidate.HP > hp && candidate.HP > MAX_HP * min_percent_teleport)
                         {
                             hp = candidate.HP;
-                            seleced_transform = character.transform;
+                            selected_transform = character.transform;
                         }
                     }
                 }
 
-                if (seleced_transform != null)
+                if (selected_transform != null)
                 {
                     ai.Mana = -300;
 
                     PlaySound(SOUND_INDEX.TELEPORT);
 
-                    CharacterController seleced_character = seleced_transform.GetComponent<CharacterController>();
-                    Vector2 seleced_character_pos = seleced_transform.position;
+                    CharacterController selected_character = selected_transform.GetComponent<CharacterController>();
+                    Vector2 selected_character_pos = selected_transform.position;
                     Vector2 this_character_pos = transform.position;
 
-                    Teleporting(seleced_character_pos, true, false);
-                    seleced_character.Teleporting(this_character_pos, true, false);
+                    Teleporting(selected_character_pos, true, false);
+                    selected_character.Teleporting(this_character_pos, true, false);
 
                     Coroutine(2f, () =>
                     {
-                        float tmp_hp = HP;
+                        float own_hp = HP;
 
-                        if (seleced_character.HP > MAX_HP)
+                        if (selected_character.HP > MAX_HP)
                         {
                             HP = MAX_HP;
                         }
                         else
                         {
-                            HP = seleced_character.HP;
+                            HP = selected_character.HP;
                         }
 
 
-                        if (seleced_character.MAX_HP < tmp_hp)
+                        if (selected_character.MAX_HP < own_hp)
                         {
-                            seleced_character.HP = seleced_character.MAX_HP;
+                            selected_character.HP = selected_character.MAX_HP;
                         }
                         else
                         {
-                            seleced_character.HP = tmp_hp;
+                            selected_character.HP = own_hp;
                         }
 
                         UpdateLifeBar();
-                        seleced_character.UpdateLifeBar();
+                        selected_character.UpdateLifeBar();
                     });
                     return true;
                 }
