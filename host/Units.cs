@@ -157,7 +157,7 @@ namespace Host
             Build.At(gunner, "body/gun_point/gun", SR);
             Build.At(gunner, "body/gun_point/gun/gun_belts", SR);
             Build.At(gunner, "body/gun_point/gun/muzzle");
-            // the gun stands on the base tower, above the units it aims down at (AngleOutOfRage takes 0..60° below the horizon)
+            // the gun stands on the base tower, above the units it aims down at (AngleOutOfRange takes 0..60° below the horizon)
             gunner.transform.Find("body/gun_point").localPosition = new Vector3(0f, 6f, 0f);
             Build.Set(gunner.GetComponent<BearC2Gunner>(), "bullet", Get("Bullet"));
 

@@ -31,7 +31,7 @@ public class VampireC2Tesla : CharacterController {
 
 	//	ATTACK:
 	private bool change_color_ability = false;
-	private bool select_granade = false;
+	private bool select_grenade = false;
 	private bool select_molotov = false;
 
 	private static float melee_distance = 0;
@@ -164,10 +164,10 @@ public class VampireC2Tesla : CharacterController {
 
 			switch((string)obj){
 			case "g0":
-				select_granade = false;
+				select_grenade = false;
 				break;
 			case "g1":
-				select_granade = true;
+				select_grenade = true;
 				break;
 			case "m0":
 				select_molotov = false;

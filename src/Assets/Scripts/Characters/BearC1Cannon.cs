@@ -102,7 +102,7 @@ public class BearC1Cannon : MonoBehaviour
             anim_event?.Invoke();
     }
 
-    private bool AngleOutOfRage(ref float angle)
+    private bool AngleOutOfRange(ref float angle)
     {
         if (angle > 43f)
         {
@@ -218,7 +218,7 @@ public class BearC1Cannon : MonoBehaviour
                 position = new Vector2(hit.collider.transform.position.x, hit.collider.transform.position.y);
                 angle = CalcAngle(true, velocityBall, tr_muzzle.position, position);
 
-                if (!AngleOutOfRage(ref angle))
+                if (!AngleOutOfRange(ref angle))
                 {
                     if (wait)
                     {

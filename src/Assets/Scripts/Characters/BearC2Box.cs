@@ -45,7 +45,7 @@ public class BearC2Box : CharacterController {
 	static float jump_hight;
 	static float punch_distance;
 	static float punch_speed;
-	static float shock_wave_lenght;
+	static float shock_wave_length;
 	static int[] shock_wave_damage;
 
 
@@ -96,7 +96,7 @@ public class BearC2Box : CharacterController {
 
 		jump_time = settings.Get<float> ("jump_time");
 		jump_hight = settings.Get<float> ("jump_hight");
-		shock_wave_lenght = settings.Get<float> ("ability_shock_wave_lenght");
+		shock_wave_length = settings.Get<float> ("ability_shock_wave_lenght");
 		shock_wave_damage = settings.Get<int[]> ("ability_shock_wave_damage");
 
 		punch_distance = settings.Get<float> ("ability_punch_distance");
@@ -417,7 +417,7 @@ public class BearC2Box : CharacterController {
 			if (Pause) {
 			} else {
 				
-				var hits = Tools.hitsVector (new Vector2(transform.position.x, character_height_half), Vector2.right, (timer)*shock_wave_lenght, BASE_LAYER, Color.yellow);
+				var hits = Tools.hitsVector (new Vector2(transform.position.x, character_height_half), Vector2.right, (timer)*shock_wave_length, BASE_LAYER, Color.yellow);
 
 				foreach (RaycastHit2D hit in hits) {
 				

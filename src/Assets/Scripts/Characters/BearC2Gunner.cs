@@ -201,7 +201,7 @@ public class BearC2Gunner : MonoBehaviour {
             float angle = 0;
 
             foreach (var hit in hit_list) {
-                if (hit.collider.GetType() == typeof(CapsuleCollider2D) && !AngleOutOfRage(ref angle, hit.collider.transform.position)) {
+                if (hit.collider.GetType() == typeof(CapsuleCollider2D) && !AngleOutOfRange(ref angle, hit.collider.transform.position)) {
                     anim_handler.Stop();
                     body.gameObject.SetActive(true);
                     main_frame.gameObject.SetActive(false);
@@ -231,7 +231,7 @@ public class BearC2Gunner : MonoBehaviour {
                     Vector2 target = hit.collider.transform.position;
                     target.y = CharacterController.character_height_half;
 
-                    if (!AngleOutOfRage(ref angle, target)) {
+                    if (!AngleOutOfRange(ref angle, target)) {
                         
                         if (shoot_timer < 0)
                         {
@@ -306,7 +306,7 @@ public class BearC2Gunner : MonoBehaviour {
         animation_state_shoot.weight = 1- blend;
     }
 
-    bool AngleOutOfRage(ref float angle, Vector3 target) {
+    bool AngleOutOfRange(ref float angle, Vector3 target) {
         Vector2 dir = target - gun_point.position;
         angle = Vector2.Angle(Vector2.right, dir);
 

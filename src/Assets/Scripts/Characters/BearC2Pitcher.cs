@@ -109,7 +109,7 @@ public class BearC2Pitcher : CharacterController {
     public static int[] molotov_damage;
     private const float minimal_shoot_dist = 4;
     private float wait_timer;
-    private bool select_granade;
+    private bool select_grenade;
     private bool select_molotov;
     private Transform drop_point;
     private Tools.ColliderManager collider_manager;
@@ -145,8 +145,8 @@ public class BearC2Pitcher : CharacterController {
                 }
             case COMMAND.MSG: {
                     switch ((string)obj) {
-                        case "g0": { select_granade = false; break; }
-                        case "g1": { select_granade = true; break; }
+                        case "g0": { select_grenade = false; break; }
+                        case "g1": { select_grenade = true; break; }
                         case "m0": { select_molotov = false; break; }
                         case "m1": { select_molotov = true; break; }
                     }
@@ -284,7 +284,7 @@ public class BearC2Pitcher : CharacterController {
                 if (hit.collider.gameObject.layer == (int)Layers.VAMPIRE) {
                     float x = hit.transform.position.x - hit.collider.bounds.size.x / 2;
                     Vector3 target = new Vector3(x, character_height_half, 0);
-                    if (select_granade)
+                    if (select_grenade)
                         Instantiate(GetGameObject(1)).GetComponent<GasGrenadeController>()
                             .drop(drop_point.position, target);
                     else if (select_molotov)
@@ -297,7 +297,7 @@ public class BearC2Pitcher : CharacterController {
                     return;
                 } else if (hit.collider.gameObject.layer == (int)Layers.VAMPIRE_BASE) {
                     Vector3 target = new Vector3(hit.transform.position.x, drop_point.position.y, 0);
-                    if (select_granade)
+                    if (select_grenade)
                         Instantiate(GetGameObject(1)).GetComponent<GasGrenadeController>()
                             .drop(drop_point.position, target);
                     else if (select_molotov)
@@ -331,14 +331,14 @@ public class BearC2Pitcher : CharacterController {
             byte[] data = null; // wait_timer, toggle-button
             Tools.set(ref data, 0, wait_timer);
             int options = 0;
-            Tools.set(ref options, 0, select_granade);
+            Tools.set(ref options, 0, select_grenade);
             Tools.set(ref options, 1, select_molotov);
             Tools.set(ref data, 1, options);
             return data;
         }
         set {
             int options = Tools.getI(value, 1);
-            select_granade = Tools.getB(options, 0);
+            select_grenade = Tools.getB(options, 0);
             select_molotov = Tools.getB(options, 1);
             if (status == STATUS.WAIT) {
                 wait_timer = Tools.getF(value, 0);

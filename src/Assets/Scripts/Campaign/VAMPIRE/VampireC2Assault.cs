@@ -89,7 +89,7 @@ public class VampireC2Assault : CharacterController
     private float rocket_launch_cooldown_timer;
     bool destroy_base;
     bool change_color_ability;
-    bool select_granade;
+    bool select_grenade;
     bool select_molotov;
 
     bool rpg;
@@ -98,7 +98,7 @@ public class VampireC2Assault : CharacterController
     Transform rpg_front_muzzle;
     Transform rpg_up_muzzle;
     Transform grenade_muzzle;
-    int traget_id;
+    int target_id;
     Vector2 direction_up;
     Vector2 direction_front;
     Action action_attack;
@@ -150,10 +150,10 @@ public class VampireC2Assault : CharacterController
                 switch ((String)obj)
                 {
                     case "g0":
-                        this.select_granade = false;
+                        this.select_grenade = false;
                         break;
                     case "g1":
-                        this.select_granade = true;
+                        this.select_grenade = true;
                         break;
                     case "m0":
                         this.select_molotov = false;

@@ -141,7 +141,7 @@ public class VampireC2Flamer : MonoBehaviour
             foreach (RaycastHit2D target in targets)
             {
                 if (target.collider.GetType() == typeof(UnityEngine.CapsuleCollider2D))
-                    if (!AngleOutOfRage(ref angle, target.collider.transform.position))
+                    if (!AngleOutOfRange(ref angle, target.collider.transform.position))
                     {
                         animation_handler.Stop(false);
                         main_frame.gameObject.SetActive(false);
@@ -166,7 +166,7 @@ public class VampireC2Flamer : MonoBehaviour
             foreach (RaycastHit2D target in targets)
             {
                 if (target.collider.GetType() == typeof(UnityEngine.CapsuleCollider2D))
-                    if (!AngleOutOfRage(ref angle, target.collider.transform.position))
+                    if (!AngleOutOfRange(ref angle, target.collider.transform.position))
                     {
                         particle_controller.transform.position = muzzle.position;
                         particle_controller.transform.rotation = Quaternion.Euler(0, 0, angle);
@@ -199,7 +199,7 @@ public class VampireC2Flamer : MonoBehaviour
         this.animation.Play();
     }
 
-    bool AngleOutOfRage(ref float angle, Vector3 target)
+    bool AngleOutOfRange(ref float angle, Vector3 target)
     {
         Vector2 dir = target - barrel.position;
         angle = Vector2.Angle(Vector2.left, dir);
